@@ -1,0 +1,4 @@
+public class ObfuscatorSkipAttributeWarningAttribute : ObfuscatorAttribute
+{
+	public bool Derivates = false;
+}

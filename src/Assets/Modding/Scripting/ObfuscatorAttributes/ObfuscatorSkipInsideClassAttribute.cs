@@ -1,0 +1,6 @@
+using Core;
+
+public class ObfuscatorSkipInsideClassAttribute : ObfuscatorAttribute
+{
+	public AccessScope Scope = AccessScope.Public;
+}

@@ -1,0 +1,4 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Property)]
+public class ObfuscatorSkipPropertyAttribute : ObfuscatorSkipInsideClassAttribute {}

@@ -1,0 +1,4 @@
+public class ObfuscatorSkipXmlEntriesWarningAttribute : ObfuscatorAttribute
+{
+	public bool Derivates = false;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ScriptControlProxy : MonoBehaviour {
+
+	public ControlNode ControlNode;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[AddComponentMenu("SC16/SkiLift/SkiLiftGondolaConfig")]
+[ObfuscatorSkipMonoBehaviour]
+public class SkiLiftGondolaConfig : MonoBehaviour
+{
+}

@@ -1,0 +1,12 @@
+namespace Ads
+{
+	public class AdContentMessage
+	{
+		public AdContents.AdContentItem Content;
+
+		public AdContentMessage(AdContents.AdContentItem item)
+		{
+			Content = item;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Core
+{
+	using UnityEngine;
+
+	public class InputBinding
+	{
+		public bool IsActive;
+		public KeyCode Key;
+
+		public InputBinding()
+		{
+		}
+	}
+}

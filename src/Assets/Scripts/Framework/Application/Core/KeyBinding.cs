@@ -1,0 +1,13 @@
+namespace Core
+{
+	using UnityEngine;
+
+	public class KeyBinding : InputBinding
+	{
+		public KeyBinding(KeyCode key)
+		{
+			this.Key = key;
+			this.IsActive = false;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Core
+{
+	using UnityEngine;
+
+	public class ResourceRefBase
+	{
+		public string Name;
+
+		public ResourceRefBase()
+		{
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using Magic.Game.Common.Queue;
+using Core;
+
+public class StateMobileGameInitLoad : StateGameInitLoadBase
+{
+    // Methods
+    public StateMobileGameInitLoad() : base() { }
+
+    public override void OnActivate()
+    {
+        base.OnActivate();
+    }
+}

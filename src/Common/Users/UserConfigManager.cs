@@ -1,0 +1,5 @@
+using Magic.Game.Common.User;
+
+public class UserConfigManager : GameConfigManager<XmlUserConfig>
+{
+}

@@ -1,0 +1,27 @@
+using Core;
+using UnityEngine;
+
+[ObfuscatorSkipMonoBehaviour]
+public abstract class MagicBehaviour : MonoBehaviour {
+	public virtual void Awake() {
+		if (Globals.GetDialogSettings() == null) Globals.InitCachedSettings();
+		RootNode.NotifyObjectAdded(this);
+	}
+
+	public virtual void OnApplicationQuit() { }
+
+	public virtual void OnDestroy() {
+		RootNode.NotifyObjectRemoved(this);
+	}
+
+	public virtual void OnDisable() {
+		RootNode.NotifyTypedObjectAdded(this);
+		AssetBundleManager.NotifyObjectAdded(this);
+	}
+
+	public virtual void OnEnable() {
+		RootNode.NotifyTypedObjectRemoved(this);
+	}
+
+	public virtual void Start() { }
+}

@@ -1,0 +1,161 @@
+using System;
+
+using UnityEngine;
+
+using Magic.Gui.Unity.Controls ;
+
+namespace ColorPicking
+{
+	public class SnapDragControl : PointerGesture
+	{
+		private const float MinInertiaVelocity = 1f ;
+		private const float DragThreshold = 10f ;
+		private const float InertiaDuration = 0.8f ;
+
+		public Action<Vector2> PositionChanged ;
+
+		private bool wasIdle ;
+		private float velocity ;
+		private float inertiaFactor ;
+		private float inertiaVelocity ;
+
+		public SnapDragControl( Magic.Gui.Unity.Controls.Canvas canvas, GestureAxis axis = GestureAxis.Horizontal) : base(canvas, axis)
+		{
+		}
+
+		public override void Initialize ()
+		{
+			base.Initialize () ;
+
+			hitArea = activeCanvas.GetBounds () ;
+			if (axis == GestureAxis.Horizontal) {
+				if (ownerCanvas.ShowsDebugBox ().height > 0f)
+					hitArea.height = ownerCanvas.ShowsDebugBox ().height ;
+			} else if (ownerCanvas.ShowsDebugBox ().width > 0f) {
+				hitArea.width = ownerCanvas.ShowsDebugBox ().width ;
+			}
+		}
+
+		protected override void OnHorizontalDrag (float deltaTime)
+		{
+			base.OnHorizontalDrag (deltaTime) ;
+
+			float offsetDelta = currentState.DragOffset.x - previousState.DragOffset.x ;
+			if (offsetDelta != 0f) {
+				currentState.Direction = (offsetDelta > 0f) ? GestureDirection.Backward : GestureDirection.Forward ;
+			}
+
+			float positionDelta = currentState.Position.x - previousState.Position.x ;
+			if (positionDelta != 0f) {
+				velocity = positionDelta ;
+			}
+
+			if (currentState.IsDragging || Math.Abs (currentState.DragOffset.x) > DragThreshold) {
+				currentState.DragOffset.x = currentState.DragOffset.x + DragThreshold * (int) currentState.Direction ;
+				currentState.IsDragging = true ;
+
+				float position = lastPosition.x + currentState.DragOffset.x ;
+				ownerCanvas.scrollPosition.x = position ;
+			}
+		}
+
+		protected override void OnVerticalDrag (float deltaTime)
+		{
+			base.OnVerticalDrag (deltaTime) ;
+
+			float offsetDelta = currentState.DragOffset.y - previousState.DragOffset.y ;
+			if (offsetDelta != 0f) {
+				currentState.Direction = (offsetDelta > 0f) ? GestureDirection.Backward : GestureDirection.Forward ;
+			}
+
+			float positionDelta = currentState.Position.y - previousState.Position.y ;
+			if (positionDelta != 0f) {
+				velocity = positionDelta ;
+			}
+
+			if (currentState.IsDragging || Math.Abs (currentState.DragOffset.y) > DragThreshold) {
+				currentState.DragOffset.y = currentState.DragOffset.y + DragThreshold * (int) currentState.Direction ;
+				currentState.IsDragging = true ;
+
+				float position = lastPosition.y + currentState.DragOffset.y ;
+				ownerCanvas.scrollPosition.y = position ;
+			}
+		}
+
+		protected override void OnIdle (float deltaTime)
+		{
+			base.OnIdle (deltaTime) ;
+
+			wasIdle = true ;
+		}
+
+		protected override void OnEnded (float deltaTime)
+		{
+			base.OnEnded (deltaTime) ;
+
+			inertiaFactor = InertiaDuration ;
+			currentState.Duration += deltaTime ;
+
+			if (wasIdle && !currentState.IsDragging) {
+				NotifyPosition () ;
+				currentState.Phase = GesturePhase.None ;
+			} else if (Math.Abs (velocity) <= MinInertiaVelocity) {
+				currentState.Phase = GesturePhase.None ;
+			} else {
+				inertiaVelocity = velocity ;
+				currentState.Phase = GesturePhase.Cancelled ;
+			}
+
+			currentState.PressPosition = Vector2.zero ;
+			currentState.IsDragging = false ;
+		}
+
+		protected override void OnCancelled (float deltaTime)
+		{
+			base.OnCancelled (deltaTime) ;
+
+			wasIdle = false ;
+
+			if (axis == GestureAxis.Horizontal) {
+				ownerCanvas.scrollPosition.x = ownerCanvas.scrollPosition.x + velocity ;
+			} else {
+				ownerCanvas.scrollPosition.y = ownerCanvas.scrollPosition.y + velocity ;
+			}
+
+			inertiaFactor -= deltaTime / InertiaDuration ;
+			if (inertiaFactor < 0f) {
+				currentState.Phase = GesturePhase.None ;
+				return ;
+			}
+
+			velocity = inertiaVelocity * inertiaFactor ;
+		}
+
+		protected override void OnBegan (float deltaTime)
+		{
+			base.OnBegan (deltaTime) ;
+
+			velocity = 0f ;
+			lastPosition = ownerCanvas.scrollPosition ;
+		}
+
+		public override void Dispatch (float deltaTime)
+		{
+			base.Dispatch (deltaTime) ;
+		}
+
+		private void NotifyPosition ()
+		{
+			Vector2 position = currentState.PressPosition ;
+			if (isTouchDevice) {
+				position.y = Screen.height - position.y ;
+			}
+
+			position += activeCanvas.scrollPosition ;
+
+			if (PositionChanged != null) {
+				PositionChanged (position) ;
+			}
+		}
+	}
+}

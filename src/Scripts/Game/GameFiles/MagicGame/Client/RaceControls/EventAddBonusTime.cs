@@ -1,0 +1,11 @@
+namespace RaceControls {
+
+public class EventAddBonusTime : EventBase {
+
+  public float bonusTime = 0;
+
+  public EventAddBonusTime() {
+
+  }
+}
+}

@@ -1,0 +1,6 @@
+namespace RaceControls {
+
+public class EventBase {
+
+}
+}

@@ -1,0 +1,19 @@
+using Magic.Gui.Unity.Reader;
+
+using Magic.Game.Common.User;
+
+using MasterDataBase.Unity;
+
+public class StateGameMenuInit : State
+{
+    #region Methods
+
+    protected override 
+void OnLateEnable()
+	{
+		base.OnLateEnable();
+		OnPreUpdate<StateGameMenuMain>();
+	}
+
+    #endregion
+}

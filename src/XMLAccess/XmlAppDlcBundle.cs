@@ -1,0 +1,11 @@
+using ProtoBuf;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Represents a DLC bundle.
+/// </summary>
+[ProtoContract(IdForParent = 1001), XmlType("DlcBundle")]
+public class XmlAppDlcBundle : XmlAppBundle
+{
+
+}
