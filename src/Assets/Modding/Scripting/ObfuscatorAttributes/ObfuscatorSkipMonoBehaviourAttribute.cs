@@ -1,0 +1,4 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Class)]
+public class ObfuscatorSkipMonoBehaviourAttribute : ObfuscatorAttribute {}

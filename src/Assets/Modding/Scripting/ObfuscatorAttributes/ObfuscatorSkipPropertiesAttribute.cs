@@ -1,0 +1,4 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+public class ObfuscatorSkipPropertiesAttribute : ObfuscatorSkipPropertyAttribute {}
