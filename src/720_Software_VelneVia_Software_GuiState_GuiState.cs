@@ -379,7 +379,7 @@ public class ControlNode : MagicBehaviour
 
         return isEventUsed;
     }// DispatchEvent
-    protected void NotifyObjectAdded(MagicBehaviour child)
+    protected internal void NotifyObjectAdded(MagicBehaviour child)
     {
         if (m_OnAwakeAllHandler != null)
         {
@@ -391,7 +391,7 @@ public class ControlNode : MagicBehaviour
             node.NotifyObjectAdded(child);
         }
     }
-    protected void NotifyObjectRemoved(MagicBehaviour child)
+    protected internal void NotifyObjectRemoved(MagicBehaviour child)
     {
         if (m_OnDestroyAllHandler != null)
         {
@@ -403,7 +403,7 @@ public class ControlNode : MagicBehaviour
             node.NotifyObjectRemoved(child);
         }
     }
-    protected void NotifyTypedObjectAdded(MagicBehaviour child)
+    protected internal void NotifyTypedObjectAdded(MagicBehaviour child)
     {
         if (m_OnStartHandler != null)
         {
@@ -736,7 +736,7 @@ public class ControlNode : MagicBehaviour
         {
             return;
         }
-        RootNode.AddChild(this);
+        RootNode.QueueOrderedUpdate(this);
 
         if (this != Root && Parent.m_OnAwakeHandler != null)
         {

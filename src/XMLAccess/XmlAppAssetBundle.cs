@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 /// <summary>
 /// Represents an asset bundle.
 /// </summary>
-[ProtoContract(IdForParent=1000), XmlType("AssetBundle")]
+[ProtoContract, ProtoIdForParent(IdForParent=1000), XmlType("AssetBundle")]
 public class XmlAppAssetBundle : XmlAppBundle
 {
 	/// <summary>

@@ -43,6 +43,6 @@ public abstract class XmlAppBundle
 		{
 			return true;
 		}
-		return global::Core.ArrayExtensions.A(this.Platforms, buildTarget);
+		return global::Core.ArrayExtensions.ContainsTarget(this.Platforms, buildTarget);
 	}
 }

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 /// <summary>
 /// Represents a DLC bundle.
 /// </summary>
-[ProtoContract(IdForParent = 1001), XmlType("DlcBundle")]
+[ProtoContract, ProtoIdForParent(IdForParent = 1001), XmlType("DlcBundle")]
 public class XmlAppDlcBundle : XmlAppBundle
 {
 

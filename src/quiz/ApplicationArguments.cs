@@ -47,7 +47,7 @@ public class GameArgumentsBase : ApplicationArguments
             return;
         }
 
-        XmlAppSectionEditions xmlAppSectionEditions = Bitwise.AppConfig.B<XmlAppSectionEditions>();
+        XmlAppSectionEditions xmlAppSectionEditions = Bitwise.AppConfig.GetSection<XmlAppSectionEditions>();
         if (xmlAppSectionEditions == null)
         {
             MagicApplication.OnBundleLoadFailed("could not obtain XmlAppSectionEditions");

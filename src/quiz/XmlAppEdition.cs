@@ -66,7 +66,7 @@ public class XmlAppEdition
             tracks = new List<XmlAppTrack>();
         }
 
-        XmlAppSectionTracks xmlAppSectionTracks = Bitwise.AppConfig.B<XmlAppSectionTracks>();
+        XmlAppSectionTracks xmlAppSectionTracks = Bitwise.AppConfig.GetSection<XmlAppSectionTracks>();
 
         string editionId = State.EnsureRoot<GameArgumentsBase>().Edition.Id;
 

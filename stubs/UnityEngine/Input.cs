@@ -74,6 +74,17 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key) && !s_KeysLastFrame.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !s_Keys.Contains(key) && s_KeysLastFrame.Contains(key); }
 
+        /// <summary>Keys by name, as Unity names them ("escape", "left shift", "a"...).</summary>
+        public static bool GetKey(string name) { return GetKey(KeyByName(name)); }
+        public static bool GetKeyDown(string name) { return GetKeyDown(KeyByName(name)); }
+        public static bool GetKeyUp(string name) { return GetKeyUp(KeyByName(name)); }
+
+        private static KeyCode KeyByName(string name)
+        {
+            KeyCode key;
+            return System.Enum.TryParse(name.Replace(" ", string.Empty), true, out key) ? key : KeyCode.None;
+        }
+
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }

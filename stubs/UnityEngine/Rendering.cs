@@ -33,9 +33,69 @@ namespace UnityEngine
 
     public class Texture : Object
     {
+        public int width { get; protected set; }
+
+        public int height { get; protected set; }
     }
 
+    public enum TextureFormat
+    {
+        RGB24 = 3,
+        ARGB32 = 5
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    /// <summary>A texture's pixels are kept so that what the game writes can be read back; nothing is uploaded.</summary>
     public class Texture2D : Texture
     {
+        private Color[] m_Pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+        {
+            this.width = width;
+            this.height = height;
+            m_Pixels = new Color[width * height];
+        }
+
+        public FilterMode filterMode { get; set; }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            m_Pixels[y * width + x] = color;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            System.Array.Copy(colors, m_Pixels, System.Math.Min(colors.Length, m_Pixels.Length));
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+        }
+
+        public void Apply()
+        {
+        }
+
+        /// <summary>There is no frame buffer to read from: the pixels stay as they are.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
+
+        /// <summary>There is no image encoder here: the stand-in writes no image data.</summary>
+        public byte[] EncodeToPNG()
+        {
+            return new byte[0];
+        }
     }
 }

@@ -177,8 +177,8 @@ public class RootNode : ControlNode
         }
         
         State.UpdateModalState(this);
-        State.OnChildAdded(this);
-        State.RemoveChild(this);
+        State.UpdateButtonsDeactivated(this);
+        State.UpdateButtonsDisabled(this);
 		
 		LatestTimestampToUpdate = ControlNode.LastEnableTimestamp;
 	}
@@ -187,7 +187,7 @@ public class RootNode : ControlNode
 	private static List<ControlNode> m_destroyOnUpdate = new List<ControlNode>();
 	
 	// queue a ControlNode for processing after the next late update
-    public static void AddChild(ControlNode node)
+    public static void QueueOrderedUpdate(ControlNode node)
     {
         m_destroyOnUpdate.Add(node);
     }

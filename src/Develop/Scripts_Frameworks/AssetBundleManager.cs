@@ -295,7 +295,7 @@ public class AssetBundleManager : State
             return warnIfMissing ? target : null;
         }
 
-        var platforms = packageTemplate.Preprocessing.FileMappings.Where(mapping => mapping.Target.Equals(target) && (mapping.Platforms == null || ArrayExtensions.Contains(mapping.Platforms, Globals.AndroidBuildTarget())));
+        var platforms = packageTemplate.Preprocessing.FileMappings.Where(mapping => mapping.Target.Equals(target) && (mapping.Platforms == null || ArrayExtensions.ContainsTarget(mapping.Platforms, Globals.AndroidBuildTarget())));
         string result = platforms.Select(mapping => mapping.Source).FirstOrDefault();
 
         return warnIfMissing && string.IsNullOrEmpty(result) ? target : result;
@@ -1338,7 +1338,7 @@ public class AssetBundleManager : State
         double time = Globals.RealtimeSinceStartup() - currentTime;
         Globals.TraceCategoryMessage(LogCat.STREAMING, "State '" + foundBundle.owner + "' requested scene '" + foundBundle.levelName + "', loaded from AssetDatabase or Assets/Resources (blocking) in " + time.ToString("0.000") + "s", null);
 
-        Timer.Schedule(() => this.FinishSceneLoad(foundBundle), 1);
+        Timer.ScheduleAfterFrames(() => this.FinishSceneLoad(foundBundle), 1);
     }
 
     private void UnloadAssetBundle(AssetBundle foundBundle)

@@ -241,7 +241,7 @@ namespace RaceControls
 				byte[] array = global::System.Convert.FromBase64String(data);
 				byte[] array3 = null;
 				global::Core.Cipher cipher = new global::Core.Cipher(new byte[24]); // key placeholder
-				array3 = cipher.a(array, 0);
+				array3 = cipher.DecryptBytes(array, 0);
 				settings = SkiSettings.FromBytes<SkiSettings>(array3);
 			}
 			if (settings == null)

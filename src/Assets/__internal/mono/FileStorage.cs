@@ -27,7 +27,7 @@ namespace App.Serialization
 			try
 			{
 				byte[] array = Convert.FromBase64String(data);
-				this.cipher.a(array, 0);
+				this.cipher.DecryptBytes(array, 0);
 				MemoryStream source = new MemoryStream(array);
 				result = Serializer.Deserialize<T>(source);
 			}
@@ -69,7 +69,7 @@ namespace App.Serialization
 				else
 				{
 					byte[] array = Convert.FromBase64String(text);
-					this.cipher.a(array, 0);
+					this.cipher.DecryptBytes(array, 0);
 					result = Encoding.UTF8.GetString(array);
 				}
 			}
@@ -88,7 +88,7 @@ namespace App.Serialization
 		public void SaveString(string key, string value)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(value);
-			byte[] array = this.cipher.A(bytes, 0);
+			byte[] array = this.cipher.EncryptBytes(bytes, 0);
 			string data = Convert.ToBase64String(array);
 			this.Save(key, data);
 		}
@@ -99,7 +99,7 @@ namespace App.Serialization
 			{
 				Serializer.Serialize<T>(memoryStream, value);
 				byte[] array = memoryStream.ToArray();
-				byte[] encrypted = this.cipher.A(array, 0);
+				byte[] encrypted = this.cipher.EncryptBytes(array, 0);
 				result = Convert.ToBase64String(encrypted);
 			}
 			return result;

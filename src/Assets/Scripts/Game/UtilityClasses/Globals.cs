@@ -50,7 +50,7 @@ namespace Core
 
         private static bool debugEnabled;
         private static bool forceEnabled;
-        private static ConfigStore2 configStore;
+        private static ConfigStore configStore;
         private static XmlLocalSettingsDialogApp dialogSettings;
 
         public static float AppTime() {
@@ -79,11 +79,11 @@ namespace Core
         public static bool GuiHidden() {
             return GetDialogSettings().GsGuiHide;
         }
-        public static ConfigStore2 GetConfigStore() {
+        public static ConfigStore GetConfigStore() {
             var result = configStore;
             if (result != null)
                 return result;
-            return configStore = new ConfigStore2();
+            return configStore = new ConfigStore();
         }
         public static bool HudDebugBorderEnabled() {
             return GetDialogSettings().GsHudDebugBorder;
@@ -197,7 +197,7 @@ namespace Core
             }
             return null;
         }
-        public static void SetLogCategoryEnabled(LogCat name, bool value) { }
+        public static void SetLogCategoryEnabled(LogCat name, bool value) { logCategories[name] = value; }
         public static void EnableLogging(string logcat, bool value) {
             LogCat[] values = (LogCat[])Enum.GetValues(typeof(LogCat));
             foreach (LogCat current in values) {
@@ -214,8 +214,8 @@ namespace Core
         public static string DecryptString(string encryptedString) {
             if (!string.IsNullOrEmpty(encryptedString)) {
                 var inArray = Convert.FromBase64String(encryptedString);
-                var cipher = new XorCipher(new byte[24] /* key placeholder */);
-                var bytes = cipher.a(inArray, 0);
+                var cipher = new Cipher(new byte[24] /* key placeholder */);
+                var bytes = cipher.DecryptBytes(inArray, 0);
                 var result = System.Text.Encoding.UTF8.GetString(bytes);
                 return result;
             } else {
@@ -226,15 +226,15 @@ namespace Core
             if (string.IsNullOrEmpty(decryptedString)) {
                 return string.Empty;
             }
-            var cipher = new XorCipher(new byte[24] /* key placeholder */);
-            return Convert.ToBase64String(cipher.A(new ASCIIEncoding().GetBytes(decryptedString), 0));
+            var cipher = new Cipher(new byte[24] /* key placeholder */);
+            return Convert.ToBase64String(cipher.EncryptBytes(new ASCIIEncoding().GetBytes(decryptedString), 0));
         }
         public static string EncryptUtf8String(string decryptedString) {
             if (string.IsNullOrEmpty(decryptedString)) {
                 return string.Empty;
             }
-            var cipher = new XorCipher(new byte[24] /* key placeholder */);
-            return Convert.ToBase64String(cipher.A(System.Text.Encoding.UTF8.GetBytes(decryptedString), 0));
+            var cipher = new Cipher(new byte[24] /* key placeholder */);
+            return Convert.ToBase64String(cipher.EncryptBytes(System.Text.Encoding.UTF8.GetBytes(decryptedString), 0));
         }
         public static void CopyFileCreatingDirectory(string sourceFileName, string destFileName, bool overwrite) {
             int num = destFileName.LastIndexOfAny(new char[]
@@ -340,7 +340,7 @@ namespace Core
             return range.Select(i => Convert.ToByte(str.Substring(i, 2), 16)).ToArray();
         }
         public static void InitCachedSettings() {
-            Globals.dialogSettings = SettingsLoader.A<XmlLocalSettingsDialogApp>();
+            Globals.dialogSettings = SettingsLoader.Get<XmlLocalSettingsDialogApp>();
             if (Globals.dialogSettings == null) {
                 ReportError("Global.InitCachedSettings: could not load XmlLocalSettingsApp", null);
                 return;
@@ -494,7 +494,8 @@ namespace Core
             trace(LogCat.DEFAULT, text, unityObject);
         }
         public static void TraceCategoryMessage(LogCat logCat, string text, UnityEngine.Object unityObject = null) {
-            if (isTrace()) {
+            bool categoryEnabled;
+            if (isTrace() || logCategories.TryGetValue(logCat, out categoryEnabled) && categoryEnabled) {
                 var finalString = prepareTraceMessage(logCat, text, null);
                 UnityEngine.Debug.Log(finalString, unityObject);
             }

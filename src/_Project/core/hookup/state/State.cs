@@ -122,11 +122,11 @@ public abstract class State : ControlNode {
   #region Unity Events
 
   protected bool GetChildrenOfType() {
-    return Root.IsControlFlagSet(this);
+    return Root.IsStateActive(this);
   }
 
   protected void SetControlFlag(bool value) {
-    Root.SetControlFlag(this, value);
+    Root.SetStateActive(this, value);
   }
 
   public override void Awake() {
@@ -136,7 +136,7 @@ public abstract class State : ControlNode {
     DontDestroyOnLoad(this);
       
     if (!this._wasDisabledOnAwake) {
-      Root.Timer.Start(CreateEditorProxy, 1);
+      Root.Timer.ScheduleAfterFrames(CreateEditorProxy, 1);
     }
   }
 
@@ -198,7 +198,7 @@ public abstract class State : ControlNode {
 
   public override void OnDestroy() {
     base.OnDestroy();
-    Root.Timer.Stop(CreateEditorProxy);
+    Root.Timer.ScheduleOnBoth(CreateEditorProxy);
   }
 
   public override void OnDeactivate() {
@@ -220,7 +220,7 @@ public abstract class State : ControlNode {
       return;
     }
     if (RootControl != null) {
-      RootControl.GuiAction(action, ref consumed);
+      RootControl.DispatchEvent(action, ref consumed);
       if (consumed) {
         return;
       }
@@ -253,14 +253,14 @@ public abstract class State : ControlNode {
     PreviousState = null;
     IsLateEnabled = false;
     _resources = null;
-    Root.SetControlFlag(this, false);
+    Root.SetStateActive(this, false);
   }
 
   protected override void Activate (ControlNode superState) {
     PreviousState = superState as State;
     base.Activate(superState);
     if (RootControl != null) {
-      RootControl.Refresh();
+      RootControl.Relayout();
     }
   }
 
@@ -528,7 +528,7 @@ public abstract class State : ControlNode {
     IsLateEnabled = true;
     OnLateEnable();
     if (RootControl != null) {
-      RootControl.Refresh();
+      RootControl.Relayout();
     }
   }
 
@@ -628,7 +628,7 @@ public abstract class State : ControlNode {
     if (RootControl == null) {
       return;
     }
-    RootControl.SetElementsToDisabled();
+    RootControl.Draw();
   }
 
   protected bool LateUpdate2() {
@@ -709,12 +709,12 @@ public abstract class State : ControlNode {
     _disabledViaModal = b;
   }
 
-  public static void AddChild(ControlNode control) {
+  public static void DisableByModalState(ControlNode control) {
     if (control is State) {
       (control as State).IsDisabledByModalState = true;
     }
     foreach (ControlNode child in control.ChildList) {
-      AddChild (child);
+      DisableByModalState (child);
     }
   }
 
@@ -825,7 +825,7 @@ public abstract class State : ControlNode {
 
 
 
-  public static void OnChildAdded(ControlNode control) {
+  public static void UpdateButtonsDeactivated(ControlNode control) {
     var state = control as State;
     ButtonsDeactivated  = (state != null && state._enabledViaModal);
     
@@ -834,11 +834,11 @@ public abstract class State : ControlNode {
     }
     for (int i = 0; !ButtonsDeactivated && i < control.ChildList.Count; i++) {
       var c = control.ChildList[i];
-      OnChildAdded(c);
+      UpdateButtonsDeactivated(c);
     }
   }
 
-  public static void RemoveChild(ControlNode control) {
+  public static void UpdateButtonsDisabled(ControlNode control) {
     var state = control as State;
     ButtonsDisabled     = (state != null && state._disabledViaModal);
     
@@ -846,7 +846,7 @@ public abstract class State : ControlNode {
       return;
     }
     for (var i = 0; !ButtonsDisabled && i < control.ChildList.Count; i++) {
-      RemoveChild(control.ChildList[i]);
+      UpdateButtonsDisabled(control.ChildList[i]);
     }
   }
 
@@ -860,7 +860,7 @@ public abstract class State : ControlNode {
       if (!modal) {
         modal = UpdateModalState(childState);
       } else {
-        AddChild(childState);
+        DisableByModalState(childState);
       }
     }
 

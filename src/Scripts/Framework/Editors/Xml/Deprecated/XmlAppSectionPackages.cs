@@ -31,7 +31,7 @@ public class XmlAppSectionPackages : XmlSection
         }
 
         return Packages
-                .Where(pack => ArrayExtensions.containsPlatform(pack.Platforms, buildTarget) && pack.TemplateId.Equals(packageId))
+                .Where(pack => ArrayExtensions.ContainsTarget(pack.Platforms, buildTarget) && pack.TemplateId.Equals(packageId))
                 .FirstOrDefault();
     }
 }

@@ -169,7 +169,7 @@ namespace App.Serialization
 							
 							if (atop_types.Count > 1)
 							{
-								var attr = GetProtoContract(type_childCur);
+								var attr = GetIdForParent(type_childCur);
 								
 								// Skip if IdForParent is invalid
 								if (attr.IdForParent <= 0)
@@ -315,6 +315,11 @@ namespace App.Serialization
 			}
 
 			
+			private static ProtoIdForParentAttribute GetIdForParent(Type it_child)
+			{
+				return it_child.GetCustomAttributes(typeof(ProtoIdForParentAttribute), false).OfType<ProtoIdForParentAttribute>().FirstOrDefault() ?? new ProtoIdForParentAttribute();
+			}
+
 			private static bool HasProtoContract(Type it_child)
 			{
 				return GetProtoContract(it_child) != null;

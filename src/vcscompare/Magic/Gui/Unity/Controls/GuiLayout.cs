@@ -1,0 +1,17 @@
+namespace Core
+{
+    /// <summary>
+    /// The root control of a state's screen, as the state sees it: it receives the state's events,
+    /// is laid out again on activation and is drawn each GUI pass.
+    /// </summary>
+    public interface GuiLayout
+    {
+        void SetState(State value);
+
+        void DispatchEvent(object controlEvent, ref bool isEventConsumed);
+
+        void Relayout();
+
+        void Draw();
+    }
+}
