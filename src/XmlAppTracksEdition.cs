@@ -4,7 +4,7 @@ using ProtoBuf;
 /// <summary>
 /// The tracks of an edition; without an edition, the tracks of every edition.
 /// </summary>
-[XmlType("EditionTracks")]
+[XmlType("TracksEdition")]
 [ProtoContract]
 public class XmlAppTracksEdition
 {
