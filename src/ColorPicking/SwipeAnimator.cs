@@ -1,6 +1,7 @@
 using System.Linq;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;
+using Core;
 
 namespace ColorPicking
 {
@@ -99,28 +100,28 @@ namespace ColorPicking
         protected override void OnHorizontalDrag(float scaleWidth)
         {
             base.OnHorizontalDrag(scaleWidth);
-            var diff = currentState.Delta.x - previousState.Delta.x;
+            var diff = currentState.delta.x - previousState.delta.x;
             if (diff != 0f)
-                currentState.Direction = diff > 0f ? GestureDirection.Forward : GestureDirection.Backward;
+                currentState.currentDirection = diff > 0f ? GestureDirection.Positive : GestureDirection.Negative;
 
             // speed for inertia
-            currentState.Speed = diff / scaleWidth;
-            currentState.Duration = 0f;
-            currentState.SamplePosition = currentState.Position;
+            currentState.speed = diff / scaleWidth;
+            currentState.distance = 0f;
+            currentState.lastPoint = currentState.position;
 
             // move while dragging
-            if (currentState.IsDragging || Mathf.Abs(currentState.Delta.x) > DragThreshold)
+            if (currentState.isLocked || Mathf.Abs(currentState.delta.x) > DragThreshold)
             {
-                if (!currentState.IsDragging)
+                if (!currentState.isLocked)
                 {
-                    currentState.DragDirection = currentState.Direction;
-                    currentState.IsDragging = true;
+                    currentState.lastDirection = currentState.currentDirection;
+                    currentState.isLocked = true;
                 }
 
-                float moveDiff = DragThreshold * (int) currentState.DragDirection;
+                float moveDiff = DragThreshold * (int) currentState.lastDirection;
 
                 // Can we move the content canvas at all?
-                var xStart = lastPosition.x + currentState.Delta.x + moveDiff;
+                var xStart = lastPosition.x + currentState.delta.x + moveDiff;
                 if (items.Count > 0)
                 {
                     float xMin = AxisPosition(activeCanvas);
@@ -136,26 +137,26 @@ namespace ColorPicking
         protected override void OnVerticalDrag(float scaleHeight)
         {
             base.OnVerticalDrag(scaleHeight);
-            var diff = currentState.Delta.y - previousState.Delta.y;
+            var diff = currentState.delta.y - previousState.delta.y;
             if (diff != 0f)
-                currentState.Direction = diff > 0f ? GestureDirection.Forward : GestureDirection.Backward;
+                currentState.currentDirection = diff > 0f ? GestureDirection.Positive : GestureDirection.Negative;
 
             // speed for inertia
-            currentState.Speed = diff/scaleHeight;
-            currentState.Duration = 0f;
-            currentState.SamplePosition = currentState.Position;
+            currentState.speed = diff/scaleHeight;
+            currentState.distance = 0f;
+            currentState.lastPoint = currentState.position;
 
             // move while dragging
-            if (currentState.IsDragging || Mathf.Abs(currentState.Delta.y) > DragThreshold)
+            if (currentState.isLocked || Mathf.Abs(currentState.delta.y) > DragThreshold)
             {
-                if (!currentState.IsDragging)
+                if (!currentState.isLocked)
                 {
-                    currentState.DragDirection = currentState.Direction;
-                    currentState.IsDragging = true;
+                    currentState.lastDirection = currentState.currentDirection;
+                    currentState.isLocked = true;
                 }
-                float moveDiff = DragThreshold * (int) currentState.DragDirection;
+                float moveDiff = DragThreshold * (int) currentState.lastDirection;
                 int invertVertical = isTouchDevice ? -1 : 1;
-                var yStart = lastPosition.y + (currentState.Delta.y + moveDiff)*invertVertical;
+                var yStart = lastPosition.y + (currentState.delta.y + moveDiff)*invertVertical;
                 contentCanvas.MoveToY(yStart);
             }
         }
@@ -163,13 +164,13 @@ namespace ColorPicking
         protected override void OnEnded(float iX)
         {
             base.OnEnded(iX);
-            currentState.IsDragging = false;
-            currentState.Duration += iX;
+            currentState.isLocked = false;
+            currentState.distance += iX;
 
             // Which object has to be shown?
             int objDiff = CalculateTargetIndex();
             ResolveSwipe(objDiff);
-            currentState.ReleasePosition = Vector2.zero;
+            currentState.position = Vector2.zero;
         }
 
         protected override void OnCancelled(float iX)
@@ -179,7 +180,7 @@ namespace ColorPicking
             // Position Content with easeInOut
             float diff = AxisPosition(activeCanvas) - AxisPosition(currentItem);
             if (System.Math.Abs(diff) <= 0.5f)
-                currentState.Phase = GesturePhase.None;
+                currentState.phase = GesturePhase.None;
 
             float add = diff*iX*snapSpeed;
             moveRemainder += add;
@@ -212,7 +213,7 @@ namespace ColorPicking
             base.Dispatch(iX);
 
             // switch between two sets of buttons
-            buttonsActive = !currentState.IsDragging;
+            buttonsActive = !currentState.isLocked;
             for (int i = 0; i < itemButtons.Count; i++)
                 itemButtons[i].CanActivate = buttonsActive;
 
@@ -223,12 +224,12 @@ namespace ColorPicking
         // Calculate the difference in content objects to the current values
         protected virtual int CalculateTargetIndex()
         {
-            var toucheMovement = currentState.Position - currentState.SamplePosition;
+            var toucheMovement = currentState.position - currentState.lastPoint;
 
             // determines the touch speed
-            float f = AxisOf(toucheMovement) / currentState.Duration;
-            Core.Globals.LogCategoryTrace(LogCat.GUI, "posdiff: " + toucheMovement + " time: " + currentState.Duration + " speed: " + f + " movedSpeed: " + currentState.Speed);
-            f = Mathf.Abs(f) < Mathf.Abs(currentState.Speed) ? currentState.Speed : f;
+            float f = AxisOf(toucheMovement) / currentState.distance;
+            Core.Globals.LogCategoryTrace(LogCat.GUI, "posdiff: " + toucheMovement + " time: " + currentState.distance + " speed: " + f + " movedSpeed: " + currentState.speed);
+            f = Mathf.Abs(f) < Mathf.Abs(currentState.speed) ? currentState.speed : f;
             bool bMoveLeft = f > 0f;
 
             // determine the rate according to touch speed
@@ -316,7 +317,7 @@ namespace ColorPicking
         {
             if (objDiff != 0)
             {
-                if (Mathf.Abs(AxisOf(currentState.Delta)) <= DragThreshold)
+                if (Mathf.Abs(AxisOf(currentState.delta)) <= DragThreshold)
                     objDiff = 0;
                 else
                 {
@@ -330,25 +331,25 @@ namespace ColorPicking
             if (objDiff == 0)
             {
                 // The user has probably tapped an unmovable object
-                if (AxisOf(currentState.Delta) != 0f)
+                if (AxisOf(currentState.delta) != 0f)
                 {
 					if (axis == GestureAxis.Vertical)
                     {
-                        currentState.Delta *= isTouchDevice ? -1 : 1;
+                        currentState.delta *= isTouchDevice ? -1 : 1;
                     }
 
-                    var bLeft = AxisOf(currentState.Delta) > 0f;
+                    var bLeft = AxisOf(currentState.delta) > 0f;
                     int neighbourIdx;
                     Control neighbour = FindNearestItem(bLeft, out neighbourIdx);
                     var doAction = true;
-                    if (neighbour == currentItem && Mathf.Abs(AxisOf(currentState.Delta)) <= DragThreshold)
+                    if (neighbour == currentItem && Mathf.Abs(AxisOf(currentState.delta)) <= DragThreshold)
                         doAction = false;
 
                     SnapTo(neighbour, neighbourIdx, doAction);
                 }
                 else
                 {
-                    Vector2 releasedPos = currentState.ReleasePosition;
+                    Vector2 releasedPos = currentState.position;
                     var releasedObj = GetItemAtScreenPosition(ref releasedPos);
                     int releasedIdx = 0;
                     bool releaseOutsideButton;
@@ -556,7 +557,7 @@ namespace ColorPicking
 
         public bool IsIdle()
         {
-            var bIsAtCenter = UnityEngine.Mathf.Abs(currentState.Delta.x) < 5f && UnityEngine.Mathf.Abs(currentState.Delta.y) < 5f;
+            var bIsAtCenter = UnityEngine.Mathf.Abs(currentState.delta.x) < 5f && UnityEngine.Mathf.Abs(currentState.delta.y) < 5f;
             return bIsAtCenter;
         }
 
@@ -572,7 +573,7 @@ namespace ColorPicking
             currentItem = obj;
 
             // Tell the AnimStep, that the content should be centered to the given object
-            currentState.Phase = GesturePhase.Cancelled;
+            currentState.phase = GesturePhase.Cancelled;
 
             int iOld = currentIndex;
             currentIndex = idx;
@@ -592,7 +593,7 @@ namespace ColorPicking
 
             if (!toMoveDir)
             {
-                Vector2 releasedPos = currentState.ReleasePosition;
+                Vector2 releasedPos = currentState.position;
                 var releasedObj = GetItemAtScreenPosition(ref releasedPos);
                 if (releasedObj != null && AllowTransfer && releasedObj != items[currentIndex])
                 {

@@ -44,6 +44,10 @@ namespace UnityEngine
             isPlaying = true;
         }
 
+        public void PlayOneShot(AudioClip clip)
+        {
+        }
+
         public void Stop()
         {
             isPlaying = false;

@@ -5,6 +5,10 @@ namespace UnityEngine
     {
         private float m_Aspect = -1f;
 
+        public bool orthographic { get; set; }
+
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+
         public float aspect
         {
             get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; }

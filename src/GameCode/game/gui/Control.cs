@@ -3,10 +3,8 @@ using System;
 using Magic.Gui.Unity.Controls;
 
 using UnityEngine;
-using Magic.Gui.Unity.Controls.Events;
 using Core;
 using App.Serialization;
-using ObfuscatorAttributes;
 
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
 

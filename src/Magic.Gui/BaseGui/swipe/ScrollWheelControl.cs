@@ -21,12 +21,12 @@ namespace ColorPicking
 		{
 			if (!isTouchDevice) {
 				if (Input.GetAxis ("Mouse ScrollWheel") > 0f) {
-					currentState.DragOffset = new Vector2 (31f, 31f) ;
+					currentState.delta = new Vector2 (31f, 31f) ;
 					ResolveSwipe (-ScrollStep) ;
 				}
 
 				if (Input.GetAxis ("Mouse ScrollWheel") < 0f) {
-					currentState.DragOffset = new Vector2 (31f, 31f) ;
+					currentState.delta = new Vector2 (31f, 31f) ;
 					ResolveSwipe (ScrollStep) ;
 				}
 			}

@@ -40,21 +40,21 @@ namespace ColorPicking
 		{
 			base.OnHorizontalDrag (deltaTime) ;
 
-			float offsetDelta = currentState.DragOffset.x - previousState.DragOffset.x ;
+			float offsetDelta = currentState.delta.x - previousState.delta.x ;
 			if (offsetDelta != 0f) {
-				currentState.Direction = (offsetDelta > 0f) ? GestureDirection.Backward : GestureDirection.Forward ;
+				currentState.currentDirection = (offsetDelta > 0f) ? GestureDirection.Negative : GestureDirection.Positive ;
 			}
 
-			float positionDelta = currentState.Position.x - previousState.Position.x ;
+			float positionDelta = currentState.position.x - previousState.position.x ;
 			if (positionDelta != 0f) {
 				velocity = positionDelta ;
 			}
 
-			if (currentState.IsDragging || Math.Abs (currentState.DragOffset.x) > DragThreshold) {
-				currentState.DragOffset.x = currentState.DragOffset.x + DragThreshold * (int) currentState.Direction ;
-				currentState.IsDragging = true ;
+			if (currentState.isLocked || Math.Abs (currentState.delta.x) > DragThreshold) {
+				currentState.delta.x = currentState.delta.x + DragThreshold * (int) currentState.currentDirection ;
+				currentState.isLocked = true ;
 
-				float position = lastPosition.x + currentState.DragOffset.x ;
+				float position = lastPosition.x + currentState.delta.x ;
 				ownerCanvas.scrollPosition.x = position ;
 			}
 		}
@@ -63,21 +63,21 @@ namespace ColorPicking
 		{
 			base.OnVerticalDrag (deltaTime) ;
 
-			float offsetDelta = currentState.DragOffset.y - previousState.DragOffset.y ;
+			float offsetDelta = currentState.delta.y - previousState.delta.y ;
 			if (offsetDelta != 0f) {
-				currentState.Direction = (offsetDelta > 0f) ? GestureDirection.Backward : GestureDirection.Forward ;
+				currentState.currentDirection = (offsetDelta > 0f) ? GestureDirection.Negative : GestureDirection.Positive ;
 			}
 
-			float positionDelta = currentState.Position.y - previousState.Position.y ;
+			float positionDelta = currentState.position.y - previousState.position.y ;
 			if (positionDelta != 0f) {
 				velocity = positionDelta ;
 			}
 
-			if (currentState.IsDragging || Math.Abs (currentState.DragOffset.y) > DragThreshold) {
-				currentState.DragOffset.y = currentState.DragOffset.y + DragThreshold * (int) currentState.Direction ;
-				currentState.IsDragging = true ;
+			if (currentState.isLocked || Math.Abs (currentState.delta.y) > DragThreshold) {
+				currentState.delta.y = currentState.delta.y + DragThreshold * (int) currentState.currentDirection ;
+				currentState.isLocked = true ;
 
-				float position = lastPosition.y + currentState.DragOffset.y ;
+				float position = lastPosition.y + currentState.delta.y ;
 				ownerCanvas.scrollPosition.y = position ;
 			}
 		}
@@ -94,20 +94,20 @@ namespace ColorPicking
 			base.OnEnded (deltaTime) ;
 
 			inertiaFactor = InertiaDuration ;
-			currentState.Duration += deltaTime ;
+			currentState.distance += deltaTime ;
 
-			if (wasIdle && !currentState.IsDragging) {
+			if (wasIdle && !currentState.isLocked) {
 				NotifyPosition () ;
-				currentState.Phase = GesturePhase.None ;
+				currentState.phase = GesturePhase.None ;
 			} else if (Math.Abs (velocity) <= MinInertiaVelocity) {
-				currentState.Phase = GesturePhase.None ;
+				currentState.phase = GesturePhase.None ;
 			} else {
 				inertiaVelocity = velocity ;
-				currentState.Phase = GesturePhase.Cancelled ;
+				currentState.phase = GesturePhase.Cancelled ;
 			}
 
-			currentState.PressPosition = Vector2.zero ;
-			currentState.IsDragging = false ;
+			currentState.startPoint = Vector2.zero ;
+			currentState.isLocked = false ;
 		}
 
 		protected override void OnCancelled (float deltaTime)
@@ -124,7 +124,7 @@ namespace ColorPicking
 
 			inertiaFactor -= deltaTime / InertiaDuration ;
 			if (inertiaFactor < 0f) {
-				currentState.Phase = GesturePhase.None ;
+				currentState.phase = GesturePhase.None ;
 				return ;
 			}
 
@@ -146,7 +146,7 @@ namespace ColorPicking
 
 		private void NotifyPosition ()
 		{
-			Vector2 position = currentState.PressPosition ;
+			Vector2 position = currentState.startPoint ;
 			if (isTouchDevice) {
 				position.y = Screen.height - position.y ;
 			}

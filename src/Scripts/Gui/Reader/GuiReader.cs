@@ -192,7 +192,7 @@ namespace Magic.Gui.Unity.Reader
 
                 {
                     Dictionary<string, string> dict;
-                    if (Styles.elementStyles.TryGetValue(node.Name, out dict))
+                    if (Styles.typeStyles.TryGetValue(node.Name, out dict))
                     {
                         if (dict.TryGetValue(id, out string result) && !string.IsNullOrEmpty(result))
                         {
@@ -268,7 +268,7 @@ namespace Magic.Gui.Unity.Reader
             string source = null;
             string[] dirs = State.EnsureRoot<ResourceMapper>().GetResourcePaths();
 
-            var deps = AppConfig.Get<XmlAppSectionDependencies>();
+            var deps = AppConfig.GetSection<XmlAppSectionDependencies>();
 
             for (int i = 0; string.IsNullOrEmpty(source) && i < dirs.Length; i++)
             {
@@ -296,7 +296,7 @@ namespace Magic.Gui.Unity.Reader
         private static XmlDocument LoadDocument(string dir, string file)
         {
             XmlDocument doc;
-            var deps = AppConfig.Get<XmlAppSectionDependencies>();
+            var deps = AppConfig.GetSection<XmlAppSectionDependencies>();
 
             string path = dir + "/" + file + ".xml";
             var tx = AssetBundleManager.LoadBundledAsset(null, path, true) as TextAsset;
@@ -395,9 +395,9 @@ namespace Magic.Gui.Unity.Reader
                     }
                     else
                     {
-                        foreach (var p in map.elementStyles)
-                            if (!s.elementStyles.ContainsKey(p.Key))
-                                s.elementStyles[p.Key] = p.Value;
+                        foreach (var p in map.typeStyles)
+                            if (!s.typeStyles.ContainsKey(p.Key))
+                                s.typeStyles[p.Key] = p.Value;
                         foreach (var p in map.classStyles)
                             if (!s.classStyles.ContainsKey(p.Key))
                                 s.classStyles[p.Key] = p.Value;

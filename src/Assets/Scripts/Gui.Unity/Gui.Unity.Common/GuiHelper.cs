@@ -170,7 +170,7 @@ namespace Magic.Gui.Unity.Reader {
         private static Texture2D loadEmbedTexture(State state, string path) {            
             path = path.Replace('\\', '/');
             Texture2D texture = null;
-            var dirs = State.Get<ResourceMapper>().GetResourcePaths();
+            var dirs = State.EnsureRoot<ResourceMapper>().GetResourcePaths();
             for (int i = 0; texture == null && i < dirs.Length; i++) {
                 texture = AssetBundleManager.LoadBundledAsset(state, dirs[i] + "/" + path, true) as Texture2D;
             }

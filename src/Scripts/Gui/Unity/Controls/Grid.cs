@@ -5,6 +5,8 @@ namespace Magic.Gui.Unity.Controls {
 
     using Magic.Gui.Unity.Reader;
 
+    using Core;
+
     using UnityEngine;
 
 #endregion

@@ -731,7 +731,7 @@ public abstract class State : ControlNode {
     if (RootControl != null) {
       ClearStateFields (this);
       
-      RootControl.SetState (this);
+      RootControl.PropagateState (this);
     }
   }
 

@@ -112,7 +112,7 @@ namespace Magic.Gui.Unity.Controls
 
         protected Control(Control control)
         {
-            FieldInfo[] array = Globals.GetAllFields(base.GetType());
+            FieldInfo[] array = Globals.GetAllFields(base.GetType()).ToArray();
             FieldInfo[] array2 = array;
             for (int i = 0; i < array2.Length; i++)
             {
@@ -921,7 +921,7 @@ namespace Magic.Gui.Unity.Controls
             return this.GetControlById<TType>(id.GetHashCode());
         }
 
-        protected GUIStyle ResolveStyle(GUIStyle guiStyle)
+        protected internal GUIStyle ResolveStyle(GUIStyle guiStyle)
         {
             return guiStyle;
         }

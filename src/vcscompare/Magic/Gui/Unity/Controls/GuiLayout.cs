@@ -1,12 +1,12 @@
 namespace Core
 {
     /// <summary>
-    /// The root control of a state's screen, as the state sees it: it receives the state's events,
-    /// is laid out again on activation and is drawn each GUI pass.
+    /// The root control of a state's screen, as the state sees it: it hands the state's fields their
+    /// controls (by id), receives the state's events, is laid out again on activation and is drawn each GUI pass.
     /// </summary>
     public interface GuiLayout
     {
-        void SetState(State value);
+        void PropagateState(State state);
 
         void DispatchEvent(object controlEvent, ref bool isEventConsumed);
 
