@@ -109,6 +109,10 @@ namespace Geometry
             }
         }
 
+        public double A(int index) { return this[index]; }
+
+        public void A(int index, double value) { this[index] = value; }
+
         public Vector3D Cross(Vector3D other)
         {
             Vector3D result;
