@@ -131,7 +131,7 @@ namespace Physics
 			}
 			if (newRpm < CurrentRpm)
 			{
-				if (MathUtil.e((double)GetBoundState().B()) > 5.0)
+				if (MathUtil.e((double)GetBoundState().CurrentSpeed()) > 5.0)
 				{
 					Speed = (0f - CurrentRpm) * EngineData.RollingDrag;
 				}

@@ -217,7 +217,7 @@ namespace Mechanisms
 			}
 			Reset();
 			offset = offset + new Vector3D(0.0, 1.0, 0.0) + Data.SpawnOffset;
-			Body.BcM.a(hit.AnchorA + offset, DoubleQuaternion.FromRotationMatrix(rotation));
+			Body.BcM.SetPose(hit.AnchorA + offset, DoubleQuaternion.FromRotationMatrix(rotation));
 			IsPlaced = true;
 		}
 
@@ -379,8 +379,8 @@ namespace Mechanisms
 
 		public virtual void Update(float timeStep)
 		{
-			Position = Body.BcM.b();
-			Orientation = Matrix3.FromRotationViaRef(Body.BcM.C());
+			Position = Body.BcM.CurrentPosition();
+			Orientation = Matrix3.FromRotationViaRef(Body.BcM.CurrentRotation());
 			FillState(timeStep);
 			accumulatedLoad = 0f;
 			TotalForce = 0f;
@@ -412,7 +412,7 @@ namespace Mechanisms
 					StateCache.GroundContacts[i] = rotor.IsClockwise;
 					if (rotor.IsClockwise && rotor.Axle.BodyRef != null)
 					{
-						StateCache.SurfaceIds[i] = rotor.Axle.BodyRef.Bcj;
+						StateCache.SurfaceIds[i] = rotor.Axle.BodyRef.Key;
 					}
 					if (rotor.GetRatio())
 					{

@@ -2,7 +2,6 @@ namespace Physics
 {
     using Core;
     using Geometry;
-    using LANROVIK;
     using System.Collections.Generic;
     using UnityEngine;
 

@@ -130,7 +130,7 @@ namespace Mechanisms
 
         public virtual bool ApplyForce(Vector3D point, Vector3D force)
         {
-            base.GetBoundState().Body().UpdateVelocity(point, force);
+            base.GetBoundState().Body.UpdateVelocity(point, force);
             Matrix3 frame = this.Frame;
             Vector3D axis = frame.GetRow(0);
             Vector3D center = this.Center;
@@ -159,7 +159,7 @@ namespace Mechanisms
 
         protected Matrix3 GetFrame()
         {
-            Matrix3 orientation = base.GetBoundState().Orientation();
+            Matrix3 orientation = base.GetBoundState().Orientation;
             float angle = this.GetBoundState();
             if (angle == 0f)
             {

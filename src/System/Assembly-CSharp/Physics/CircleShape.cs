@@ -3,7 +3,7 @@ using ProtoBuf;
 
 namespace Physics
 {
-    [ProtoContract(IdForParent = 1004)]
+    [ProtoContract, ProtoIdForParent(IdForParent = 1004)]
     public class CircleShape : Jf, JT
     {
         public CircleShape()

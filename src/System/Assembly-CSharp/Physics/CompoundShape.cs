@@ -7,7 +7,7 @@ using ProtoBuf;
 
 namespace Physics
 {
-    [ProtoContract(IdForParent = 1001)]
+    [ProtoContract, ProtoIdForParent(IdForParent = 1001)]
     public class CompoundShape : Jf, Jr
     {
         [ProtoMember(1)]

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Physics
 {
-    [ProtoContract(IdForParent = 1002)]
+    [ProtoContract, ProtoIdForParent(IdForParent = 1002)]
     public class MeshShape : Jf, JS
     {
         public MeshShape()

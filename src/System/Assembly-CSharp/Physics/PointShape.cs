@@ -4,7 +4,7 @@ using ProtoBuf;
 
 namespace Physics
 {
-    [ProtoContract(IdForParent = 1000)]
+    [ProtoContract, ProtoIdForParent(IdForParent = 1000)]
     public class PointShape : Jf, Jq
     {
         public PointShape()

@@ -3,7 +3,7 @@ using ProtoBuf;
 
 namespace Physics
 {
-    [ProtoContract(IdForParent = 1003)]
+    [ProtoContract, ProtoIdForParent(IdForParent = 1003)]
     public class RectangleShape : Jf, Js
     {
         public RectangleShape()

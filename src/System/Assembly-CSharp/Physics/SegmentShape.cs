@@ -3,7 +3,7 @@ using ProtoBuf;
 
 namespace Physics
 {
-    [ProtoContract(IdForParent = 1006)]
+    [ProtoContract, ProtoIdForParent(IdForParent = 1006)]
     public class SegmentShape : Jf, JR
     {
         public SegmentShape()

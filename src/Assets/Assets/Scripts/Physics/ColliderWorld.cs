@@ -95,8 +95,8 @@ namespace Physics
                         continue;
                     }
 
-                    bool shapeIsMesh = shape.d() is MeshShape;
-                    bool otherIsMesh = other.d() is MeshShape;
+                    bool shapeIsMesh = shape.d() is MultiShape;
+                    bool otherIsMesh = other.d() is MultiShape;
 
                     if (!shapeIsMesh && !otherIsMesh)
                     {
@@ -125,7 +125,7 @@ namespace Physics
                         ColliderShape meshOwner;
                         ColliderShape otherShape;
 
-                        if (other.d() is MeshShape)
+                        if (other.d() is MultiShape)
                         {
                             swapped = true;
                             meshOwner = other;
@@ -137,7 +137,7 @@ namespace Physics
                             meshOwner = shape;
                         }
 
-                        MeshShape mesh = meshOwner.d() as MeshShape;
+                        MultiShape mesh = meshOwner.d() as MultiShape;
 
                         mesh = mesh.D();
 
@@ -265,7 +265,7 @@ namespace Physics
         public override void Step()
         {
             LateUpdateObjects();
-            if (null != StepDuration()) StepDuration().A(StepRate(), false);
+            if (null != StepDuration()) StepDuration().A(StepRate, false);
             base.Step();
 
             UpdateObjects();
