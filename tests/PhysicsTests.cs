@@ -1,5 +1,7 @@
 using System;
 using Geometry;
+using Mechanisms;
+using Physics;
 using Xunit;
 
 public class PhysicsTests
@@ -32,5 +34,66 @@ public class PhysicsTests
         Vector2d v = new Vector2d(3, 4);
         Near(5, v.NormalizeInPlace());
         Near(0.8, Vector2d.Dot(v, Vector2d.Up));
+    }
+
+    static Collider2 Place(PhysicsManager world, AirModel shape, Vector3D position, bool gravity = false, bool excluded = false)
+    {
+        Collider2 body = world.Cast(shape, gravity, excluded);
+        body.BcM.SetPose(position, new DoubleQuaternion(0, 0, 0, 1));
+        body.g();
+        world.AddObject(body);
+        return body;
+    }
+
+    [Fact]
+    public void ShapesMadeByTheFactoryFindTheirContacts()
+    {
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        AirModel ball = world.Config.CreateCircle(1.0);
+        Assert.Same(ball, world.Config.CreateCircle(1.0));
+
+        Collider2 near = Place(world, ball, new Vector3D(1.5, 0, 0));
+        Place(world, ball, new Vector3D(5, 0, 0));
+        Collider2 probe = Place(world, ball, Vector3D.Zero, false, true);
+        world.OnObjectAdded(probe);
+
+        Assert.True(probe.BcN);
+        Contact contact = Assert.Single(probe.Bcm);
+        Assert.Same(near, contact.Body);
+        Assert.Equal(0.5, contact.Interval, 6);
+        Assert.Equal(1.0, Math.Abs(contact.Normal.X), 6);
+        Assert.Equal(0.75, contact.Point.X, 6);
+    }
+
+    [Fact]
+    public void TheWorldCastsRaysOnFlatAndCompoundShapesAndStepsBodiesUnderGravity()
+    {
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        Collider2 ground = Place(world, world.Config.CreateRectangle(10, 10), Vector3D.Zero);
+        JointState hit;
+        Assert.True(world.Raycast(out hit, new Vector3D(1, 10, 2), new Vector3D(1, -10, 2)));
+        Assert.Same(ground, hit.Collider);
+        Assert.Equal(0.5, hit.Stiffness, 6);
+        Assert.Equal(1.0, hit.AnchorB.Y, 6);
+        Assert.False(world.Raycast(out hit, new Vector3D(8, 10, 0), new Vector3D(8, -10, 0)));
+        ground.a(true);
+        Assert.False(world.Raycast(out hit, new Vector3D(1, 10, 2), new Vector3D(1, -10, 2)));
+
+        AirModel pair = world.Config.CreateCompound(world.Config.CreateCircle(1.0), new Vector3D(20, 0, 0), new DoubleQuaternion(0, 0, 0, 1));
+        Place(world, pair, Vector3D.Zero);
+        Collider2 probe = Place(world, world.Config.CreatePoint(new Vector3D(20.5, 0, 0)), Vector3D.Zero, false, true);
+        world.OnObjectAdded(probe);
+        Assert.Equal(0.5, Assert.Single(probe.Bcm).Interval, 6);
+
+        Collider2 falling = Place(world, world.Config.CreateCircle(0.5), new Vector3D(0, 100, 0), true);
+        for (int i = 0; i < 30; i++)
+        {
+            world.Step();
+        }
+        Assert.Equal(-9.81, falling.GetVelocity().Y, 6);
+        Assert.Equal(100 - 9.81 * 465 / 900, falling.BcM.CurrentPosition().Y, 6);
+        Assert.Equal(1.0, world.ElapsedTime, 6);
     }
 }

@@ -33,29 +33,28 @@ namespace Physics
 
         protected AirModel A(ref Vector3D point)
         {
-            AirModel shape;
-            this.BDD.TryGetValue(point, out shape);
-            return shape;
+            return Find(this.BDD, point);
         }
 
         protected AirModel A(ref JV segment)
         {
-            AirModel shape;
-            this.BDd.TryGetValue(segment, out shape);
-            return shape;
+            return Find(this.BDd, segment);
         }
 
         protected AirModel A(ref Ju rectangle)
         {
-            AirModel shape;
-            this.BDe.TryGetValue(rectangle, out shape);
-            return shape;
+            return Find(this.BDe, rectangle);
         }
 
         protected AirModel A(ref double radius)
         {
+            return Find(this.BDE, radius);
+        }
+
+        private static AirModel Find<T>(Dictionary<T, AirModel> made, T key)
+        {
             AirModel shape;
-            this.BDE.TryGetValue(radius, out shape);
+            made.TryGetValue(key, out shape);
             return shape;
         }
 
