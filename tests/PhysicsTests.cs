@@ -96,4 +96,104 @@ public class PhysicsTests
         Assert.Equal(100 - 9.81 * 465 / 900, falling.BcM.CurrentPosition().Y, 6);
         Assert.Equal(1.0, world.ElapsedTime, 6);
     }
+
+    class TestCar : VehicleController
+    {
+        public TestCar(ColliderWorld world) : base(world)
+        {
+            Data = new VehicleData();
+            Data.EngineTorque.RpmPoints.AddRange(new float[] { 1000, 3000, 6000 });
+            Data.EngineTorque.TorquePoints.AddRange(new float[] { 200, 300, 250 });
+            Data.PowerUnit.TorqueCurve.AddRange(new float[] { 3.5f, 2f, 1.3f });
+            Body = world.Cast(world.Config.CreateCircle(1.0), true);
+            Body.SetMass(Data.Weight);
+            world.AddObject(Body);
+            Powertrain = new EngineController();
+            Powertrain.Bind(this);
+            Transmission = new Gearbox();
+            Transmission.Bind(this);
+            Powertrain.SetOutput(0, Transmission);
+            for (int i = 0; i < 2; i++)
+            {
+                Axles[i] = new AverageConnection();
+                Axles[i].Bind(this);
+            }
+            Transmission.SetOutput(0, Axles[0]);
+            for (int i = 0; i < 4; i++)
+            {
+                WheelSims[i] = new Rotor();
+                WheelSims[i].Attach(Axles[i / 2], Data.ChassisPart);
+                Axles[i / 2].SetOutput(i % 2, WheelSims[i]);
+                Wheels[i] = new Suspension { Offset = Data.WheelOffsets[i] };
+                Wheels[i].Initialize(Data.RearSuspension, WheelSims[i], this);
+            }
+        }
+
+        public EngineController Engine { get { return Powertrain; } }
+
+        public override void OnTick(float deltaTime)
+        {
+            Powertrain.Update(deltaTime);
+            foreach (Rotor wheel in WheelSims)
+            {
+                wheel.Step(deltaTime);
+            }
+            foreach (Suspension wheel in Wheels)
+            {
+                wheel.Update(deltaTime);
+            }
+            UpdateContactTimers(deltaTime);
+            World.Step();
+            Update(deltaTime);
+        }
+    }
+
+    [Fact]
+    public void TorqueFlowsFromTheEngineThroughTheGearsToTheWheelsAndBrakesTakeTheirShare()
+    {
+        TestCar car = new TestCar(new ColliderWorld(30.0));
+        car.Engine.Throttle = 1f;
+        car.Engine.Update(0.1f);
+
+        Assert.Equal(1, car.Gear);
+        Assert.Equal(10f, car.EngineRpm, 4);
+        Assert.Equal(200f / 3.5f * 0.5f, car.WheelSims[0].Speed, 4);
+        Assert.Equal(0f, car.WheelSims[2].Speed);
+        car.WheelSims[0].Step(0.1f);
+        Assert.Equal(200f / 3.5f * 0.5f / 15f / 1.5f * 0.1f, car.WheelSims[0].AngularVelocity, 5);
+
+        Brake brake = new Brake();
+        Assert.Equal(0f, brake.ComputeBrakeForce(1f, 10f));
+        brake.ApplySettings(car.Data.BrakeData);
+        Assert.Equal(4800f, brake.ComputeBrakeForce(1f, 10f), 2);
+        brake.IsForward = false;
+        Assert.Equal(1600f, brake.ComputeBrakeForce(0.5f, 10f), 2);
+    }
+
+    [Fact]
+    public void AVehiclePlacedOnTheGroundSettlesOnItsSpringsAndKeepsItsSpeed()
+    {
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        Place(world, world.Config.CreateRectangle(200, 200), Vector3D.Zero);
+        TestCar car = new TestCar(world);
+        car.PlaceOnGround(new Vector3D(0, 0, -50), Matrix3.Identity, Vector3D.Zero);
+        VehicleState state = car.StateView;
+        for (int i = 0; i < 90; i++)
+        {
+            car.OnTick(1f / 30f);
+        }
+        double compression = 1600 * 9.81 * 0.45 / (4 * 49000);
+        Assert.Equal(0.45 - compression, car.Position.Y, 3);
+        Assert.All(state.GroundContacts, Assert.True);
+        Assert.False(car.IsAirborneFor(0.1f));
+
+        car.Body.SetLinearVelocity(new Vector3D(0, car.GetVelocity().Y, 10));
+        for (int i = 0; i < 30; i++)
+        {
+            car.OnTick(1f / 30f);
+        }
+        Assert.Equal(36f, car.SpeedKph, 1);
+        Assert.Equal(-40, car.Position.Z, 1);
+    }
 }
