@@ -125,7 +125,7 @@ public class SplineController : SplineControllerBase {
     sum += (nodes[i].position - nodes[i - 1].position).magnitude;
    float time = sum / length;
 
-   if(OrientationMode == EOrientationMode.NODE_ORIENTATION) {
+   if(OrientationMode == EOrientationMode.NODE) {
     interpolator.AddPoint(nodes[i].position, nodes[i].rotation, time, new Vector2(0f, 1f));
    } else if(OrientationMode == EOrientationMode.TANGENT) {
 

@@ -182,8 +182,8 @@ namespace Runtime.MeshProcessing
 
 			MeshRenderer gompiRenderer = go.AddComponent<MeshRenderer>();
 			gompiRenderer.sharedMaterials = materialArray.ToArray();
-			var filter = go.AddComponent<MeshFilter>();
-			filter.sharedMesh = finalMesh;
+			var finalFilter = go.AddComponent<MeshFilter>();
+			finalFilter.sharedMesh = finalMesh;
 
 			foreach (var baked in mlist)
 			{

@@ -53,6 +53,16 @@ namespace UnityEngine
             return m_GameObject.GetComponentInChildren<T>();
         }
 
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                T component = t.gameObject.GetComponent<T>();
+                if (component != null) return component;
+            }
+            return default(T);
+        }
+
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             return m_GameObject.GetComponentsInChildren(type, includeInactive);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input. There is no device: keys, mouse, touches and acceleration are
 // state that the player and the tests set between frames; "Down" and "Up" hold for the frame after a change.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -74,6 +75,9 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key) && !s_KeysLastFrame.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !s_Keys.Contains(key) && s_KeysLastFrame.Contains(key); }
 
+        /// <summary>A key by its Unity name ("q", "space"...).</summary>
+        public static bool GetKeyDown(string name) { return GetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), name.Replace(" ", ""), true)); }
+
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
@@ -143,6 +147,7 @@ namespace UnityEngine
         Minus = 45,
         A = 97,
         D = 100,
+        Q = 113,
         R = 114,
         S = 115,
         W = 119,

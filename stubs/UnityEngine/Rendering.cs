@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine: the rendering types. The renderer is not rebuilt: these hold the values the
-// game sets and reads back, and drawing does nothing.
+// game sets and reads back, and drawing does nothing. Mesh data is plain data: combining and bounds are computed.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Renderer : Component
@@ -9,10 +11,43 @@ namespace UnityEngine
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get; set; } = new Material[0];
         public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
+
+        /// <summary>The world box around the mesh that this renderer draws (a point at the object without a mesh).</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                SkinnedMeshRenderer skinned = this as SkinnedMeshRenderer;
+                MeshFilter filter = GetComponent<MeshFilter>();
+                Mesh mesh = skinned != null ? skinned.sharedMesh : filter != null ? filter.sharedMesh : null;
+                if (mesh == null) return new Bounds(transform.position, Vector3.zero);
+                Bounds local = mesh.bounds;
+                Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z);
+                    world.Encapsulate(transform.TransformPoint(corner));
+                }
+                return world;
+            }
+        }
     }
 
     public class MeshRenderer : Renderer
     {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+
+        /// <summary>Copies the mesh in its current pose; there is no animation here, so that is the mesh as it is.</summary>
+        public void BakeMesh(Mesh mesh)
+        {
+            mesh.vertices = (Vector3[])sharedMesh.vertices.Clone();
+            mesh.triangles = (int[])sharedMesh.triangles.Clone();
+            mesh.RecalculateBounds();
+        }
     }
 
     public class MeshFilter : Component
@@ -25,10 +60,84 @@ namespace UnityEngine
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public int[] triangles { get; set; } = new int[0];
+        public Vector3[] normals { get; set; } = new Vector3[0];
+        public Vector4[] tangents { get; set; } = new Vector4[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Bounds bounds { get; set; }
+
+        public Color32[] colors32
+        {
+            get { return colors == null ? null : System.Array.ConvertAll(colors, c => (Color32)c); }
+            set { colors = value == null ? null : System.Array.ConvertAll(value, c => (Color)c); }
+        }
+
+        public void Clear()
+        {
+            vertices = new Vector3[0];
+            triangles = new int[0];
+            normals = new Vector3[0];
+            tangents = new Vector4[0];
+            uv = new Vector2[0];
+            uv2 = new Vector2[0];
+            colors = new Color[0];
+        }
+
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0)
+            {
+                bounds = new Bounds();
+                return;
+            }
+            Bounds b = new Bounds(vertices[0], Vector3.zero);
+            foreach (Vector3 v in vertices) b.Encapsulate(v);
+            bounds = b;
+        }
+
+        public void Optimize()
+        {
+        }
+
+        public void CombineMeshes(CombineInstance[] combine)
+        {
+            CombineMeshes(combine, true, true);
+        }
+
+        /// <summary>Puts the meshes into this one, each moved by its transform when useMatrices is set.</summary>
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        {
+            List<Vector3> combinedVertices = new List<Vector3>();
+            List<int> combinedTriangles = new List<int>();
+            foreach (CombineInstance instance in combine)
+            {
+                if (instance.mesh == null) continue;
+                int offset = combinedVertices.Count;
+                foreach (Vector3 v in instance.mesh.vertices) combinedVertices.Add(useMatrices ? instance.transform.MultiplyPoint3x4(v) : v);
+                foreach (int index in instance.mesh.triangles) combinedTriangles.Add(index + offset);
+            }
+            vertices = combinedVertices.ToArray();
+            triangles = combinedTriangles.ToArray();
+            RecalculateBounds();
+        }
     }
 
     public class Material : Object
     {
+        public Material()
+        {
+        }
+
+        public Material(Material source)
+        {
+            name = source.name;
+        }
+
+        public bool SetPass(int pass)
+        {
+            return false;
+        }
     }
 
     public class Texture : Object

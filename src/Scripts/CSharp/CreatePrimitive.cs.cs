@@ -1,4 +1,3 @@
-using Nektra.Obfuscator;
 using UnityEngine;
 [ObfuscatorSkipMonoBehaviour]
 public class CreatePrimitive : MonoBehaviour

@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: Graphics. The renderer is not rebuilt: drawing does nothing.
+namespace UnityEngine
+{
+    public static class Graphics
+    {
+        public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
+        {
+        }
+    }
+}
