@@ -3,6 +3,10 @@ namespace UnityEngine
 {
     public static class Graphics
     {
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+        }
+
         public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
         {
         }

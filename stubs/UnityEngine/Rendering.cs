@@ -7,6 +7,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
+        public bool castShadows { get; set; } = true;
+        public bool receiveShadows { get; set; } = true;
+        public int lightmapIndex { get; set; } = -1;
+        public Vector4 lightmapTilingOffset { get; set; }
         public Material material { get; set; }
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get; set; } = new Material[0];
@@ -125,6 +129,8 @@ namespace UnityEngine
 
     public class Material : Object
     {
+        private readonly Dictionary<string, object> m_Properties = new Dictionary<string, object>();
+
         public Material()
         {
         }
@@ -132,6 +138,48 @@ namespace UnityEngine
         public Material(Material source)
         {
             name = source.name;
+            foreach (KeyValuePair<string, object> property in source.m_Properties) m_Properties.Add(property.Key, property.Value);
+        }
+
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+
+        public Texture mainTexture { get { return Get<Texture>("_MainTex"); } set { m_Properties["_MainTex"] = value; } }
+
+        /// <summary>True when the material holds a value under that name (there is no shader to ask).</summary>
+        public bool HasProperty(string propertyName)
+        {
+            return m_Properties.ContainsKey(propertyName);
+        }
+
+        public void SetFloat(string propertyName, float value)
+        {
+            m_Properties[propertyName] = value;
+        }
+
+        public void SetColor(string propertyName, Color value)
+        {
+            m_Properties[propertyName] = value;
+        }
+
+        public Color GetColor(string propertyName)
+        {
+            return Get<Color>(propertyName);
+        }
+
+        public void SetTextureOffset(string propertyName, Vector2 offset)
+        {
+            m_Properties[propertyName + "_Offset"] = offset;
+        }
+
+        public Vector2 GetTextureOffset(string propertyName)
+        {
+            return Get<Vector2>(propertyName + "_Offset");
+        }
+
+        private T Get<T>(string key)
+        {
+            object value;
+            return m_Properties.TryGetValue(key, out value) ? (T)value : default(T);
         }
 
         public bool SetPass(int pass)
