@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Camera. Nothing is drawn: the camera holds its view settings, and
+// Stand-in for the Unity engine: Camera. Nothing is rendered; the camera keeps the values the game sets.
 // Camera.main is the first enabled camera tagged "MainCamera", as in Unity.
 using System.Linq;
 
@@ -18,10 +18,9 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
 
-        /// <summary>Width over height: the screen's unless set.</summary>
         public float aspect
         {
-            get { return m_Aspect > 0f ? m_Aspect : Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; }
+            get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; }
             set { m_Aspect = value; }
         }
 

@@ -9,9 +9,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public int width { get; private set; }
-        public int height { get; private set; }
-
         public void DiscardContents()
         {
         }
