@@ -154,6 +154,7 @@ namespace UnityEngine
         Minus = 45,
         A = 97,
         D = 100,
+        Q = 113,
         R = 114,
         S = 115,
         W = 119,
