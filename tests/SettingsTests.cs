@@ -132,3 +132,35 @@ public class SettingsTests : GameTest
         Assert.Equal(1, State.EnsureRoot<UpdateManager>().ClientVersion);
     }
 }
+
+public class BrokenSettingsTests : GameTest
+{
+    private readonly string resources = Resources.Folder;
+
+    [Fact]
+    public void MissingBundleListSendsTheLoaderToTheRetryScreen()
+    {
+        string copy = Path.Combine(DataFolder, "Resources");
+        foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(copy, Path.GetRelativePath(resources, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        File.Delete(Path.Combine(copy, "__PRECACHED_BUNDLES__.xml"));
+        Resources.Folder = copy;
+
+        ControlNode.EnsureRoot();
+        ControlNode.GetRoot().AddChild(State.EnsureRoot<ApplicationArguments>());
+        ControlNode.GetRoot().AddChild(State.EnsureRoot<StateInitLoad>());
+        FrameLoop.Run(20);
+
+        Assert.True(State.EnsureRoot<StateInitRetry>().IsActive());
+    }
+
+    public override void Dispose()
+    {
+        Resources.Folder = resources;
+        base.Dispose();
+    }
+}
