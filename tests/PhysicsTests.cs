@@ -2,6 +2,9 @@ using System;
 using Geometry;
 using Mechanisms;
 using Physics;
+using System.Collections.Generic;
+using dp;
+using SpatialGrid;
 using Xunit;
 
 public class PhysicsTests
@@ -195,5 +198,29 @@ public class PhysicsTests
         }
         Assert.Equal(36f, car.SpeedKph, 1);
         Assert.Equal(-40, car.Position.Z, 1);
+    }
+
+    [Fact]
+    public void TheTerrainGridFindsTheTrianglesUnderAPointAndSurvivesSerialization()
+    {
+        Vector3D[] vertices = { new Vector3D(0, 0, 0), new Vector3D(10, 0, 0), new Vector3D(0, 0, 10), new Vector3D(11, 5, 0), new Vector3D(20, 5, 0), new Vector3D(20, 5, 20) };
+        TriangleIndices[] triangles = { new TriangleIndices { I0 = 0, I1 = 1, I2 = 2 }, new TriangleIndices { I0 = 3, I1 = 4, I2 = 5 } };
+        TriangleGrid grid = new TriangleGrid(vertices, triangles, 5.0);
+        Assert.Equal(20, grid.GetBounds().Max.Z);
+
+        List<int> found = new List<int>();
+        grid.QueryBox(found, new Vector3D(18, 50, 18), new Vector3D(0, -100, 0));
+        Assert.Equal(new[] { 1 }, found);
+        found.Clear();
+        grid.QueryBox(found, new Vector3D(9, 50, 1), new Vector3D(4, -100, 0));
+        Assert.Contains(0, found);
+        Assert.Contains(1, found);
+
+        TriangleGrid copy = ProtoBuf.Serializer.DeepClone(grid);
+        Assert.Equal(2, copy.GetTriangleCount());
+        Assert.Equal(5, copy.GetVertex(4).Y);
+        found.Clear();
+        copy.QueryBox(found, new Vector3D(1, 50, 1), new Vector3D(0, -100, 0));
+        Assert.Equal(new[] { 0 }, found);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Core;
 using dp;
+using Point3 = Geometry.Vector3D;
 using ProtoBuf;
 
 namespace SpatialGrid
