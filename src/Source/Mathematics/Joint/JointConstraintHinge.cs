@@ -23,10 +23,10 @@ namespace Skiing
 		public bool BodyADynamic;
 
 		public double[] AxisLimitsSquared = new double[4];
-		private Matrix3 skewA = Matrix3.Zero;
-		private Matrix3 negatedSkewA = Matrix3.Zero;
-		private Matrix3 skewB = Matrix3.Zero;
-		private Matrix3 negatedSkewB = Matrix3.Zero;
+		private Matrix3 skewA = Matrix3.Zero();
+		private Matrix3 negatedSkewA = Matrix3.Zero();
+		private Matrix3 skewB = Matrix3.Zero();
+		private Matrix3 negatedSkewB = Matrix3.Zero();
 		private Geometry.Vector3D axisA;
 		private Matrix3[] effectiveInertiaA = new Matrix3[4];
 		private Geometry.Vector3D axisB;
@@ -80,8 +80,8 @@ namespace Skiing
 			IsDisabled = false;
 			LocalAnchorA = Geometry.Vector3D.Zero;
 			LocalAnchorB = Geometry.Vector3D.Zero;
-			AnchorSkewA = Matrix3.Identity;
-			AnchorSkewB = Matrix3.Identity;
+			AnchorSkewA = Matrix3.Identity();
+			AnchorSkewB = Matrix3.Identity();
 			for (int l = 0; l < 4; l++) {
 				if (l != 3) {
 					AxisLimits[l] = limits.A(l);
@@ -103,8 +103,8 @@ namespace Skiing
 			lastStep = -1;
 			LocalAnchorA = Geometry.Vector3D.Zero;
 			LocalAnchorB = Geometry.Vector3D.Zero;
-			AnchorSkewA = Matrix3.Identity;
-			AnchorSkewB = Matrix3.Identity;
+			AnchorSkewA = Matrix3.Identity();
+			AnchorSkewB = Matrix3.Identity();
 			MaxForce = Geometry.Vector3D.Zero;
 			BodyADynamic = true;
 			for (int l = 0; l < 4; l++) {
@@ -120,9 +120,9 @@ namespace Skiing
 		}
 
 		public virtual void IntegrateBodies() {
-			Matrix3.TransposeInto(ref AnchorSkewB, out tempMatrix);
-			Matrix3.MultiplyInto(ref AnchorSkewA, ref tempMatrix, out tempMatrix2);
-			Matrix3.MultiplyInto(ref BodyA.Orientation, ref tempMatrix2, out BodyB.Orientation);
+			Matrix3.Transpose(ref AnchorSkewB, ref tempMatrix);
+			Matrix3.Multiply(ref AnchorSkewA, ref tempMatrix, ref tempMatrix2);
+			Matrix3.Multiply(ref BodyA.Orientation, ref tempMatrix2, ref BodyB.Orientation);
 			Geometry.Vector3D anchorA;
 			Matrix3.TransformVector(ref BodyA.Orientation, ref LocalAnchorA, out anchorA);
 			Geometry.Vector3D anchorB;
@@ -140,8 +140,8 @@ namespace Skiing
 			Geometry.Vector3D.Add(ref momentum, ref tangentialVelocity, out momentum);
 			Geometry.Vector3D.Scale(ref momentum, BodyB.Mass, out momentum);
 			BodyB.SetMomentum(momentum);
-			Matrix3.MultiplyInto(ref BodyB.Orientation, ref BodyB.LocalInertia, out tempMatrix);
-			Matrix3.MultiplyInto(ref tempMatrix, ref BodyB.OrientationConjugate, out tempMatrix2);
+			Matrix3.Multiply(ref BodyB.Orientation, ref BodyB.LocalInertia, ref tempMatrix);
+			Matrix3.Multiply(ref tempMatrix, ref BodyB.OrientationConjugate, ref tempMatrix2);
 			Matrix3.TransformVector(ref tempMatrix2, ref angularVelocity, out BodyB.AngularMomentum);
 		}
 
@@ -158,7 +158,7 @@ namespace Skiing
 				Core.Globals.ReportError("JointConstraintP2.Iterate Error: Body2 is null", null);
 				return;
 			}
-			double rate = physics.StepRate();
+			double rate = physics.StepRate;
 			double inverseRate = 1.0 / rate;
 			for (int i = 0; i < 4; i++) {
 				if (AxisLimits[i] != Double.MaxValue) {
@@ -236,7 +236,7 @@ namespace Skiing
 				lastStep = physics.stepCount;
 			}
 			for (int j = 1; j <= 4; j++) {
-				double rate = physics.StepRate();
+				double rate = physics.StepRate;
 				double inverseRate = 1.0 / rate;
 				for (int i = 0; i < 3; i++) {
 					if (MaxForce.A(i) != 0.0) {
@@ -295,7 +295,7 @@ namespace Skiing
 				if (this.BodyADynamic) {
 					inverseMassSum += 1.0 / BodyA.Mass;
 				}
-				inverseMassSum *= physics.StepRate();
+				inverseMassSum *= physics.StepRate;
 				Geometry.Vector3D dampingForce = (velocityDifference - remaining) / inverseMassSum;
 				if (this.BodyADynamic) {
 					BodyA.ApplyForce(-dampingForce);
@@ -325,7 +325,7 @@ namespace Skiing
 				Geometry.Vector3D.Add(ref this.LocalAnchorA, ref this.axisA, out this.localOffsetsA[i]);
 				Geometry.Vector3D.Add(ref this.LocalAnchorB, ref this.axisB, out this.localOffsetsB[i]);
 			}
-			if (angularMapA[0].Equals(Matrix3.Zero)) {
+			if (angularMapA[0].Equals(Matrix3.Zero())) {
 				for (int j = 0; j < angularMapA.Length; j++) {
 					angularMapA[j] = new Matrix3();
 					angularMapB[j] = new Matrix3();
@@ -344,12 +344,12 @@ namespace Skiing
 				this.BuildSkewMatrix(worldOffsetsB[i], ref this.skewB);
 				this.negatedSkewA = -this.skewA;
 				this.negatedSkewB = -this.skewB;
-				Matrix3.MultiplyInto(ref this.negatedSkewA, ref BodyA.InertiaTensor, out angularMapA[i]);
-				Matrix3.MultiplyInto(ref this.negatedSkewB, ref BodyB.InertiaTensor, out angularMapB[i]);
+				Matrix3.Multiply(ref this.negatedSkewA, ref BodyA.InertiaTensor, ref angularMapA[i]);
+				Matrix3.Multiply(ref this.negatedSkewB, ref BodyB.InertiaTensor, ref angularMapB[i]);
 				if (this.BodyADynamic) {
-					Matrix3.MultiplyInto(ref angularMapA[i], ref this.skewA, out effectiveInertiaA[i]);
+					Matrix3.Multiply(ref angularMapA[i], ref this.skewA, ref effectiveInertiaA[i]);
 				}
-				Matrix3.MultiplyInto(ref angularMapB[i], ref this.skewB, out effectiveInertiaB[i]);
+				Matrix3.Multiply(ref angularMapB[i], ref this.skewB, ref effectiveInertiaB[i]);
 				Geometry.Vector3D.Subtract(ref worldOffsetsB[i], ref worldOffsetsA[i], out separations[i]);
 				Geometry.Vector3D.Add(ref separations[i], ref centerOffset, out separations[i]);
 			}
