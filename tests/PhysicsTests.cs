@@ -223,4 +223,20 @@ public class PhysicsTests
         copy.QueryBox(found, new Vector3D(1, 50, 1), new Vector3D(0, -100, 0));
         Assert.Equal(new[] { 0 }, found);
     }
+
+    [Fact]
+    public void ARigidBodyMovesAndTurnsUnderItsForcesAndTorques()
+    {
+        Skiing.RigidBody body = new Skiing.RigidBody(Skiing.Matrix3.Diagonal(2, 2, 2), 4.0, new Vector3D(0, 10, 0), Skiing.Matrix3.Identity());
+        body.ApplyForce(new Vector3D(0, -8, 0));
+        body.Torque = new Vector3D(0, Math.PI, 0);
+        body.IntegrateForces(0.5);
+        body.IntegrateMotion(0.5);
+
+        Near(-1, body.GetLinearVelocity().Y);
+        Near(9.5, body.Position.Y);
+        Vector3D forward = body.Orientation * Vector3D.UnitX;
+        Near(Math.Cos(Math.PI / 8), forward.X);
+        Near(-Math.Sin(Math.PI / 8), forward.Z);
+    }
 }
