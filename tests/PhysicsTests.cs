@@ -1,0 +1,242 @@
+using System;
+using Geometry;
+using Mechanisms;
+using Physics;
+using System.Collections.Generic;
+using dp;
+using SpatialGrid;
+using Xunit;
+
+public class PhysicsTests
+{
+    static void Near(double expected, double actual) { Assert.Equal(expected, actual, 9); }
+
+    [Fact]
+    public void RotationsOfVectorsMatricesAndQuaternionsAgree()
+    {
+        Vector3D turned = Vector3D.UnitX.RotateAround(Vector3D.UnitY, Math.PI / 2);
+        Near(0, turned.X); Near(-1, turned.Z);
+
+        Matrix3 m = Matrix3.RotationAroundAxis(Vector3D.UnitY, Math.PI / 2);
+        Vector3D byRow = Vector3D.Transform(Vector3D.UnitX, m);
+        Near(-1, byRow.Z);
+        Near(1, m.Determinant());
+
+        DoubleQuaternion q = DoubleQuaternion.FromRotationMatrix(m);
+        Vector3D byQuaternion = q * Vector3D.UnitX;
+        Near(byRow.X, byQuaternion.X); Near(byRow.Z, byQuaternion.Z);
+        DoubleQuaternion half = DoubleQuaternion.Slerp(new DoubleQuaternion(0, 0, 0, 1), q, 0.5);
+        Near(Math.PI / 4, 2 * DoubleQuaternion.AngleBetween(new DoubleQuaternion(0, 0, 0, 1), half));
+
+        Skiing.Matrix3 s = Skiing.Matrix3.FromAxisAngle(new Vector3D(0, 0.6, 0.8), 0.7);
+        Vector3D axis; double angle;
+        s.ToAxisAngle(out axis, out angle);
+        Near(0.7, angle); Near(0.6, axis.Y); Near(0.8, axis.Z);
+        Near(1, s.Determinant());
+
+        Vector2d v = new Vector2d(3, 4);
+        Near(5, v.NormalizeInPlace());
+        Near(0.8, Vector2d.Dot(v, Vector2d.Up));
+    }
+
+    static Collider2 Place(PhysicsManager world, AirModel shape, Vector3D position, bool gravity = false, bool excluded = false)
+    {
+        Collider2 body = world.Cast(shape, gravity, excluded);
+        body.BcM.SetPose(position, new DoubleQuaternion(0, 0, 0, 1));
+        body.g();
+        world.AddObject(body);
+        return body;
+    }
+
+    [Fact]
+    public void ShapesMadeByTheFactoryFindTheirContacts()
+    {
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        AirModel ball = world.Config.CreateCircle(1.0);
+        Assert.Same(ball, world.Config.CreateCircle(1.0));
+
+        Collider2 near = Place(world, ball, new Vector3D(1.5, 0, 0));
+        Place(world, ball, new Vector3D(5, 0, 0));
+        Collider2 probe = Place(world, ball, Vector3D.Zero, false, true);
+        world.OnObjectAdded(probe);
+
+        Assert.True(probe.BcN);
+        Contact contact = Assert.Single(probe.Bcm);
+        Assert.Same(near, contact.Body);
+        Assert.Equal(0.5, contact.Interval, 6);
+        Assert.Equal(1.0, Math.Abs(contact.Normal.X), 6);
+        Assert.Equal(0.75, contact.Point.X, 6);
+    }
+
+    [Fact]
+    public void TheWorldCastsRaysOnFlatAndCompoundShapesAndStepsBodiesUnderGravity()
+    {
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        Collider2 ground = Place(world, world.Config.CreateRectangle(10, 10), Vector3D.Zero);
+        JointState hit;
+        Assert.True(world.Raycast(out hit, new Vector3D(1, 10, 2), new Vector3D(1, -10, 2)));
+        Assert.Same(ground, hit.Collider);
+        Assert.Equal(0.5, hit.Stiffness, 6);
+        Assert.Equal(1.0, hit.AnchorB.Y, 6);
+        Assert.False(world.Raycast(out hit, new Vector3D(8, 10, 0), new Vector3D(8, -10, 0)));
+        ground.a(true);
+        Assert.False(world.Raycast(out hit, new Vector3D(1, 10, 2), new Vector3D(1, -10, 2)));
+
+        AirModel pair = world.Config.CreateCompound(world.Config.CreateCircle(1.0), new Vector3D(20, 0, 0), new DoubleQuaternion(0, 0, 0, 1));
+        Place(world, pair, Vector3D.Zero);
+        Collider2 probe = Place(world, world.Config.CreatePoint(new Vector3D(20.5, 0, 0)), Vector3D.Zero, false, true);
+        world.OnObjectAdded(probe);
+        Assert.Equal(0.5, Assert.Single(probe.Bcm).Interval, 6);
+
+        Collider2 falling = Place(world, world.Config.CreateCircle(0.5), new Vector3D(0, 100, 0), true);
+        for (int i = 0; i < 30; i++)
+        {
+            world.Step();
+        }
+        Assert.Equal(-9.81, falling.GetVelocity().Y, 6);
+        Assert.Equal(100 - 9.81 * 465 / 900, falling.BcM.CurrentPosition().Y, 6);
+        Assert.Equal(1.0, world.ElapsedTime, 6);
+    }
+
+    class TestCar : VehicleController
+    {
+        public TestCar(ColliderWorld world) : base(world)
+        {
+            Data = new VehicleData();
+            Data.EngineTorque.RpmPoints.AddRange(new float[] { 1000, 3000, 6000 });
+            Data.EngineTorque.TorquePoints.AddRange(new float[] { 200, 300, 250 });
+            Data.PowerUnit.TorqueCurve.AddRange(new float[] { 3.5f, 2f, 1.3f });
+            Body = world.Cast(world.Config.CreateCircle(1.0), true);
+            Body.SetMass(Data.Weight);
+            world.AddObject(Body);
+            Powertrain = new EngineController();
+            Powertrain.Bind(this);
+            Transmission = new Gearbox();
+            Transmission.Bind(this);
+            Powertrain.SetOutput(0, Transmission);
+            for (int i = 0; i < 2; i++)
+            {
+                Axles[i] = new AverageConnection();
+                Axles[i].Bind(this);
+            }
+            Transmission.SetOutput(0, Axles[0]);
+            for (int i = 0; i < 4; i++)
+            {
+                WheelSims[i] = new Rotor();
+                WheelSims[i].Attach(Axles[i / 2], Data.ChassisPart);
+                Axles[i / 2].SetOutput(i % 2, WheelSims[i]);
+                Wheels[i] = new Suspension { Offset = Data.WheelOffsets[i] };
+                Wheels[i].Initialize(Data.RearSuspension, WheelSims[i], this);
+            }
+        }
+
+        public EngineController Engine { get { return Powertrain; } }
+
+        public override void OnTick(float deltaTime)
+        {
+            Powertrain.Update(deltaTime);
+            foreach (Rotor wheel in WheelSims)
+            {
+                wheel.Step(deltaTime);
+            }
+            foreach (Suspension wheel in Wheels)
+            {
+                wheel.Update(deltaTime);
+            }
+            UpdateContactTimers(deltaTime);
+            World.Step();
+            Update(deltaTime);
+        }
+    }
+
+    [Fact]
+    public void TorqueFlowsFromTheEngineThroughTheGearsToTheWheelsAndBrakesTakeTheirShare()
+    {
+        TestCar car = new TestCar(new ColliderWorld(30.0));
+        car.Engine.Throttle = 1f;
+        car.Engine.Update(0.1f);
+
+        Assert.Equal(1, car.Gear);
+        Assert.Equal(10f, car.EngineRpm, 4);
+        Assert.Equal(200f / 3.5f * 0.5f, car.WheelSims[0].Speed, 4);
+        Assert.Equal(0f, car.WheelSims[2].Speed);
+        car.WheelSims[0].Step(0.1f);
+        Assert.Equal(200f / 3.5f * 0.5f / 15f / 1.5f * 0.1f, car.WheelSims[0].AngularVelocity, 5);
+
+        Brake brake = new Brake();
+        Assert.Equal(0f, brake.ComputeBrakeForce(1f, 10f));
+        brake.ApplySettings(car.Data.BrakeData);
+        Assert.Equal(4800f, brake.ComputeBrakeForce(1f, 10f), 2);
+        brake.IsForward = false;
+        Assert.Equal(1600f, brake.ComputeBrakeForce(0.5f, 10f), 2);
+    }
+
+    [Fact]
+    public void AVehiclePlacedOnTheGroundSettlesOnItsSpringsAndKeepsItsSpeed()
+    {
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        Place(world, world.Config.CreateRectangle(200, 200), Vector3D.Zero);
+        TestCar car = new TestCar(world);
+        car.PlaceOnGround(new Vector3D(0, 0, -50), Matrix3.Identity, Vector3D.Zero);
+        VehicleState state = car.StateView;
+        for (int i = 0; i < 90; i++)
+        {
+            car.OnTick(1f / 30f);
+        }
+        double compression = 1600 * 9.81 * 0.45 / (4 * 49000);
+        Assert.Equal(0.45 - compression, car.Position.Y, 3);
+        Assert.All(state.GroundContacts, Assert.True);
+        Assert.False(car.IsAirborneFor(0.1f));
+
+        car.Body.SetLinearVelocity(new Vector3D(0, car.GetVelocity().Y, 10));
+        for (int i = 0; i < 30; i++)
+        {
+            car.OnTick(1f / 30f);
+        }
+        Assert.Equal(36f, car.SpeedKph, 1);
+        Assert.Equal(-40, car.Position.Z, 1);
+    }
+
+    [Fact]
+    public void TheTerrainGridFindsTheTrianglesUnderAPointAndSurvivesSerialization()
+    {
+        Vector3D[] vertices = { new Vector3D(0, 0, 0), new Vector3D(10, 0, 0), new Vector3D(0, 0, 10), new Vector3D(11, 5, 0), new Vector3D(20, 5, 0), new Vector3D(20, 5, 20) };
+        TriangleIndices[] triangles = { new TriangleIndices { I0 = 0, I1 = 1, I2 = 2 }, new TriangleIndices { I0 = 3, I1 = 4, I2 = 5 } };
+        TriangleGrid grid = new TriangleGrid(vertices, triangles, 5.0);
+        Assert.Equal(20, grid.GetBounds().Max.Z);
+
+        List<int> found = new List<int>();
+        grid.QueryBox(found, new Vector3D(18, 50, 18), new Vector3D(0, -100, 0));
+        Assert.Equal(new[] { 1 }, found);
+        found.Clear();
+        grid.QueryBox(found, new Vector3D(9, 50, 1), new Vector3D(4, -100, 0));
+        Assert.Contains(0, found);
+        Assert.Contains(1, found);
+
+        TriangleGrid copy = ProtoBuf.Serializer.DeepClone(grid);
+        Assert.Equal(2, copy.GetTriangleCount());
+        Assert.Equal(5, copy.GetVertex(4).Y);
+        found.Clear();
+        copy.QueryBox(found, new Vector3D(1, 50, 1), new Vector3D(0, -100, 0));
+        Assert.Equal(new[] { 0 }, found);
+    }
+
+    [Fact]
+    public void ARigidBodyMovesAndTurnsUnderItsForcesAndTorques()
+    {
+        Skiing.RigidBody body = new Skiing.RigidBody(Skiing.Matrix3.Diagonal(2, 2, 2), 4.0, new Vector3D(0, 10, 0), Skiing.Matrix3.Identity());
+        body.ApplyForce(new Vector3D(0, -8, 0));
+        body.Torque = new Vector3D(0, Math.PI, 0);
+        body.IntegrateForces(0.5);
+        body.IntegrateMotion(0.5);
+
+        Near(-1, body.GetLinearVelocity().Y);
+        Near(9.5, body.Position.Y);
+        Vector3D forward = body.Orientation * Vector3D.UnitX;
+        Near(Math.Cos(Math.PI / 8), forward.X);
+        Near(-Math.Sin(Math.PI / 8), forward.Z);
+    }
+}
