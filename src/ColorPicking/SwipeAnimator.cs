@@ -170,7 +170,7 @@ namespace ColorPicking
             // Which object has to be shown?
             int objDiff = CalculateTargetIndex();
             ResolveSwipe(objDiff);
-            currentState.position = Vector2.zero;
+            currentState.startPoint = Vector2.zero;
         }
 
         protected override void OnCancelled(float iX)
@@ -349,7 +349,7 @@ namespace ColorPicking
                 }
                 else
                 {
-                    Vector2 releasedPos = currentState.position;
+                    Vector2 releasedPos = currentState.startPoint;
                     var releasedObj = GetItemAtScreenPosition(ref releasedPos);
                     int releasedIdx = 0;
                     bool releaseOutsideButton;
@@ -593,7 +593,7 @@ namespace ColorPicking
 
             if (!toMoveDir)
             {
-                Vector2 releasedPos = currentState.position;
+                Vector2 releasedPos = currentState.startPoint;
                 var releasedObj = GetItemAtScreenPosition(ref releasedPos);
                 if (releasedObj != null && AllowTransfer && releasedObj != items[currentIndex])
                 {
