@@ -111,11 +111,6 @@ public class GuiTests : GameTest
         new GameObject("Updater").AddComponent<Updater>().Tick = tick;
     }
 
-    private static Rect Bounds(Control control)
-    {
-        return control.GetBounds();
-    }
-
     [Fact]
     public void AScreenReadsItsLayoutIntoStyledControlsThatItsFieldsReceive()
     {
@@ -158,11 +153,11 @@ public class GuiTests : GameTest
     {
         StateGuiTest state = OpenScreen("GuiTestScreen");
 
-        Assert.Equal(new Rect(20f, 10f, 1240f, 700f), Bounds(state.CanvasMain));
-        Assert.Equal(new Rect(30f, 20f, 200f, 30f), Bounds(state.SNOW));
-        Assert.Equal(new Rect(590f, 650f, 100f, 40f), Bounds(state.ButtonOk));
-        Assert.Equal(new Rect(630f, 20f, 620f, 175f), Bounds(state.ImageIcon));
-        Assert.Equal(new Rect(10f, 335f, 100f, 50f), Bounds(state.Find<Control>("CanvasCentred")));
+        Assert.Equal(new Rect(20f, 10f, 1240f, 700f), state.CanvasMain.GetBounds());
+        Assert.Equal(new Rect(30f, 20f, 200f, 30f), state.SNOW.GetBounds());
+        Assert.Equal(new Rect(590f, 650f, 100f, 40f), state.ButtonOk.GetBounds());
+        Assert.Equal(new Rect(630f, 20f, 620f, 175f), state.ImageIcon.GetBounds());
+        Assert.Equal(new Rect(10f, 335f, 100f, 50f), state.Find<Control>("CanvasCentred").GetBounds());
     }
 
     [Fact]
@@ -170,9 +165,9 @@ public class GuiTests : GameTest
     {
         StateGuiTest state = OpenScreen("GuiTestScreen");
 
-        Assert.Equal(new Rect(320f, 160f, 95f, 50f), Bounds(state.Find<Control>("GridItemA")));
-        Assert.Equal(new Rect(425f, 160f, 95f, 50f), Bounds(state.Find<Control>("GridItemB")));
-        Assert.Equal(new Rect(447.5f, 160f, 50f, 20f), Bounds(state.Find<Control>("ButtonInGrid")));
+        Assert.Equal(new Rect(320f, 160f, 95f, 50f), state.Find<Control>("GridItemA").GetBounds());
+        Assert.Equal(new Rect(425f, 160f, 95f, 50f), state.Find<Control>("GridItemB").GetBounds());
+        Assert.Equal(new Rect(447.5f, 160f, 50f, 20f), state.Find<Control>("ButtonInGrid").GetBounds());
 
     }
 
@@ -242,7 +237,7 @@ public class GuiTests : GameTest
         StateGuiTest state = OpenScreen("GuiTestScreen");
         int changes = 0;
         state.Slider.ValueChanged = s => changes++;
-        Rect slider = Bounds(state.Slider);
+        Rect slider = state.Slider.GetBounds();
 
         Mouse(new Vector2(slider.x + 150f, slider.center.y), true);
         Assert.Equal(7.5f, state.Slider.Value, 3);

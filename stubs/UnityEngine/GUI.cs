@@ -2,6 +2,8 @@
 // the controls answer the mouse and keys that the player and the tests set: a release inside a button clicks
 // it, a held button drags a slider, a press focuses a text field that then takes the typed text; a scroll
 // view moves what is inside it by its scroll position.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum EventType
@@ -38,7 +40,7 @@ namespace UnityEngine
         private static GUISkin s_Skin;
         private static string s_NextControlName = string.Empty;
         private static string s_FocusedControl = string.Empty;
-        private static readonly System.Collections.Generic.Stack<System.Collections.Generic.KeyValuePair<Rect, Vector2>> s_ScrollViews = new System.Collections.Generic.Stack<System.Collections.Generic.KeyValuePair<Rect, Vector2>>();
+        private static readonly Stack<KeyValuePair<Rect, Vector2>> s_ScrollViews = new Stack<KeyValuePair<Rect, Vector2>>();
 
         static GUI()
         {
@@ -161,7 +163,7 @@ namespace UnityEngine
         /// <summary>Controls drawn until EndScrollView sit in viewRect, shown inside position moved by the scroll position.</summary>
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar)
         {
-            s_ScrollViews.Push(new System.Collections.Generic.KeyValuePair<Rect, Vector2>(position, new Vector2(position.x - scrollPosition.x - viewRect.x, position.y - scrollPosition.y - viewRect.y)));
+            s_ScrollViews.Push(new KeyValuePair<Rect, Vector2>(position, new Vector2(position.x - scrollPosition.x - viewRect.x, position.y - scrollPosition.y - viewRect.y)));
             return scrollPosition;
         }
 
@@ -188,7 +190,7 @@ namespace UnityEngine
         {
             Vector2 mouse = (Vector2)matrix.inverse.MultiplyPoint3x4(Input.GuiMousePosition());
             clipped = false;
-            System.Collections.Generic.KeyValuePair<Rect, Vector2>[] views = s_ScrollViews.ToArray();
+            KeyValuePair<Rect, Vector2>[] views = s_ScrollViews.ToArray();
             for (int i = views.Length - 1; i >= 0; i--)
             {
                 clipped |= !views[i].Key.Contains(mouse);
