@@ -260,7 +260,7 @@ public abstract class State : ControlNode {
     PreviousState = superState as State;
     base.Activate(superState);
     if (RootControl != null) {
-      RootControl.Relayout();
+      RootControl.InvokeLayout();
     }
   }
 
@@ -528,7 +528,7 @@ public abstract class State : ControlNode {
     IsLateEnabled = true;
     OnLateEnable();
     if (RootControl != null) {
-      RootControl.Relayout();
+      RootControl.InvokeLayout();
     }
   }
 

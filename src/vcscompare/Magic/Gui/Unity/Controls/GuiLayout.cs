@@ -10,7 +10,7 @@ namespace Core
 
         void DispatchEvent(object controlEvent, ref bool isEventConsumed);
 
-        void Relayout();
+        void InvokeLayout();
 
         void Draw();
     }
