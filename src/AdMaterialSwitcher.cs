@@ -35,7 +35,7 @@ public class AdMaterialSwitcher : MagicBehaviour {
         var materials = GameObject.FindObjectsOfType(typeof(Renderer)) as Renderer[];
         if (materials == null) { return; }
 
-        var pack = Bitwise.AppConfig.GetXml<NewAds.XmlAppSectionAds>();
+        var pack = Bitwise.AppConfig.GetSection<NewAds.XmlAppSectionAds>();
         var textures = new Dictionary<string, Texture>();
         foreach (var resource in pack.AdGroups) {
             Globals.LogCategoryTrace(LogCat.DIGA, resource.TextureFileResource);

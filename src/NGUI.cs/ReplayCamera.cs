@@ -37,7 +37,7 @@ public class ReplayCamera : MonoBehaviour {
         var f = 0.0f;
         while (f <= 1)
         {
-            var pos = TrackSpline.SplineInterp.GetPosition(f);
+            var pos = TrackSpline.SplineInterp.GetHermiteAtTime(f);
             foreach (var seg in segments.Where(x => x.IsPointInSensor(pos)))
             {
                 float minIntersection, maxIntersection;
@@ -115,9 +115,9 @@ public class ReplayCamera : MonoBehaviour {
         foreach (var seg in segments) {
             float min, max;
             seg.GetRange(out min, out max);
-            var pos = TrackSpline.SplineInterp.GetPosition(min);
+            var pos = TrackSpline.SplineInterp.GetHermiteAtTime(min);
             Gizmos.DrawSphere(pos, 0.5f);
-            pos = TrackSpline.SplineInterp.GetPosition(max);
+            pos = TrackSpline.SplineInterp.GetHermiteAtTime(max);
             Gizmos.DrawSphere(pos, 0.5f);
         }
     }

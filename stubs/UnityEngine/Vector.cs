@@ -26,6 +26,7 @@ namespace UnityEngine
         public static Vector2 right { get { return new Vector2(1f, 0f); } }
 
         public float sqrMagnitude { get { return x * x + y * y; } }
+        public float SqrMagnitude() { return sqrMagnitude; }
         public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
 
         public Vector2 normalized

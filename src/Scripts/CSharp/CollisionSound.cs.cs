@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Nektra.Obfuscator;
 using UnityEngine;
 [ObfuscatorSkipMonoBehaviour]
 public class CollisionSound : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using Core;
-using Nektra.Obfuscator;
 using UnityEngine;
 [ObfuscatorSkipProperties, ObfuscatorSkipFields, ObfuscatorSkipTypeName]
 public class DecalStripe : DecalMesh2

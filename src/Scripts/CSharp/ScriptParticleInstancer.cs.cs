@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Nektra.Obfuscator;
 using UnityEngine;
 [ObfuscatorSkipMonoBehaviour, RequireComponent(typeof(MeshFilter))]
 public class ScriptParticleInstancer : MonoBehaviour
