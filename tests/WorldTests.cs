@@ -3,6 +3,7 @@ using System.Linq;
 using Runtime.MeshProcessing;
 using Runtime.Splines;
 using Runtime.Splines.CustomData;
+using Runtime.Vegetation;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +38,14 @@ public class WorldTests
         renderer.sharedMaterials = new[] { material };
         renderer.sharedMaterial = material;
         return renderer;
+    }
+
+    private static Camera MainCamera(Vector3 position)
+    {
+        Camera camera = new GameObject("camera").AddComponent<Camera>();
+        camera.tag = "MainCamera";
+        camera.transform.position = position;
+        return camera;
     }
 
     // A Bezier spline through the points: control points and segments below one SplineSetup, as a scene holds them.
@@ -235,5 +244,365 @@ public class WorldTests
         GameObject sphere = GameObject.Find("Sphere");
         AssertNear(new Vector3(1, 2, 3), sphere.transform.position);
         Assert.True(sphere.GetComponent<Rigidbody>().useGravity);
+    }
+
+    [Fact]
+    public void LodShowsTheLevelForTheCameraDistanceScaledByTheFieldOfView()
+    {
+        FrameLoop.Reset();
+        Camera camera = MainCamera(new Vector3(0, 0, 8));
+        GameObject skier = new GameObject("skier");
+        MeshRenderer high = MeshObject(skier, "high", Vector3.zero, null);
+        MeshRenderer low = MeshObject(skier, "low", Vector3.zero, null);
+        Lod lod = skier.AddComponent<Lod>();
+        lod.LodRoot = new List<Transform> { high.transform, low.transform };
+        lod.Distances = new List<float> { 10, 100 };
+
+        FrameLoop.RunFrame();
+        Assert.True(high.enabled);
+        Assert.False(low.enabled);
+
+        camera.fieldOfView = 120f;
+        FrameLoop.RunFrame();
+        Assert.False(high.enabled);
+        Assert.True(low.enabled);
+
+        camera.fieldOfView = 60f;
+        camera.transform.position = new Vector3(0, 0, 500);
+        FrameLoop.RunFrame();
+        Assert.False(high.enabled || low.enabled);
+    }
+
+    [Fact]
+    public void LodGridSortsObjectsIntoCellsAndFindsThemAroundAPoint()
+    {
+        FrameLoop.Reset();
+        LodGrid grid = new GameObject("forest").AddComponent<LodGrid>();
+        GameObject[] trees = { Child(grid.gameObject, "firA", new Vector3(50, 0, 50)), Child(grid.gameObject, "firB", new Vector3(450, 0, 250)) };
+        foreach (GameObject tree in trees)
+        {
+            MeshObject(tree, tree.name + "_0", tree.transform.position, null);
+            MeshObject(tree, tree.name + "_1", tree.transform.position, null);
+        }
+
+        grid.Rebuild();
+        Assert.Same(trees[0].transform.parent, grid.transform.Find("single"));
+        Assert.Equal(new[] { trees[0] }, grid.GetObjectsInRadius(new Vector2(60, 60), 100));
+        Assert.Equal(new[] { trees[1] }, grid.GetObjectsInRadius(new Vector2(440, 240), 50));
+        Assert.Empty(grid.GetObjectsInRadius(new Vector2(250, 150), 50));
+
+        grid.SetRenderersEnabled(true);
+        Assert.True(trees[1].transform.GetChild(0).GetComponent<Renderer>().enabled);
+        Assert.False(trees[1].transform.GetChild(1).GetComponent<Renderer>().enabled);
+    }
+
+    [Fact]
+    public void DecalMeshBuildsTheMeshOfTheVisibleStripesAndCullsThoseOutOfView()
+    {
+        FrameLoop.Reset();
+        Camera camera = MainCamera(new Vector3(0, 5, -10));
+        GameObject tracks = new GameObject("SkierTracks (DecalMesh)");
+        tracks.AddComponent<MeshFilter>().mesh = new Mesh();
+        tracks.AddComponent<MeshRenderer>();
+        DecalMesh decalMesh = tracks.AddComponent<DecalMesh>();
+        DecalStripe stripe = new DecalStripe(50, 50, 1f, 0.5f, 5f, 10f, 2f, false);
+        for (int z = 0; z < 3; z++) stripe.Update(new Vector3(0, 0, z), Vector3.right);
+        decalMesh.AddDecal(stripe);
+
+        FrameLoop.RunFrame();
+        Mesh mesh = tracks.GetComponent<MeshFilter>().mesh;
+        Assert.Equal(new[] { new Vector3(-0.5f, 0, 0), new Vector3(0.5f, 0, 0), new Vector3(-0.5f, 0, 1), new Vector3(0.5f, 0, 1), new Vector3(-0.5f, 0, 2), new Vector3(0.5f, 0, 2) }, mesh.vertices);
+        Assert.Equal(new[] { 1, 0, 2, 1, 2, 3, 3, 2, 4, 3, 4, 5 }, mesh.triangles);
+        Assert.Equal(new byte[] { 0, 0, 0, 0, 255, 255 }, mesh.colors32.Select(c => c.a).ToArray());
+
+        camera.transform.rotation = Quaternion.Euler(0, 180, 0);
+        FrameLoop.RunFrame();
+        Assert.Empty(mesh.vertices);
+    }
+
+    [Fact]
+    public void TreeShadowsBuildAQuadPerDenseEnoughTreeAndTakeTheTreeSystemBlendDistances()
+    {
+        FrameLoop.Reset();
+        TreeSystem system = new GameObject("trees").AddComponent<TreeSystem>();
+        system.BlendCrossover = 40f;
+        GameObject shadowObject = Child(system.gameObject, "shadows", Vector3.zero);
+        MeshFilter filter = shadowObject.AddComponent<MeshFilter>();
+        shadowObject.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+        TreeShadows shadows = shadowObject.AddComponent<TreeShadows>();
+        shadows.Camera = MainCamera(Vector3.zero).gameObject;
+        shadows.Density = 0.5f;
+        shadows.AddTreeData(new List<TreeSystem.TreeInstance>
+        {
+            new TreeSystem.TreeInstance { Position = new Vector3(10, 0, 5), Priority = 0.8f, Scale = new Vector2(1, 2) },
+            new TreeSystem.TreeInstance { Position = new Vector3(-3, 0, 7), Priority = 0.2f }
+        });
+
+        shadows.CreateShadows();
+        Mesh mesh = filter.mesh;
+        Assert.Equal(Enumerable.Repeat(new Vector3(10, 0, 5), 4), mesh.vertices);
+        Assert.Equal(new[] { 0, 2, 1, 3, 2, 1 }, mesh.triangles);
+        Assert.Equal(new Vector2(2.5f, 20f), mesh.uv2[3]);
+        Assert.Equal(new Vector3(10, 0, 5), mesh.bounds.max);
+
+        FrameLoop.RunFrame();
+        Assert.Equal(40f, shadows.BlendDistanceCrossover);
+        Assert.True(shadowObject.GetComponent<MeshRenderer>().sharedMaterial.HasProperty("_BlendDistFar"));
+        Assert.False(shadowObject.GetComponent<MeshRenderer>().sharedMaterial.HasProperty("_BlendDistNear"));
+    }
+
+    private static ReplaySegment Segment(GameObject parent, string name, Vector3 center, Vector3 cameraPosition)
+    {
+        GameObject segment = Child(parent, name, center);
+        Child(segment, name + "_box", center).transform.localScale = new Vector3(50, 10, 10);
+        Child(segment, name + "_cam", cameraPosition);
+        return segment.AddComponent<ReplaySegment>();
+    }
+
+    [Fact]
+    public void ReplayCameraCutsToTheSegmentAroundTheSkierAndZoomsAlongIt()
+    {
+        FrameLoop.Reset();
+        GameObject track = new GameObject("track");
+        track.AddComponent<SplineInterpolator>();
+        Child(track, "n0", Vector3.zero);
+        Child(track, "n1", new Vector3(100, 0, 0));
+        SplineController trackSpline = track.AddComponent<SplineController>();
+        trackSpline.AutoClose = false;
+        GameObject replay = new GameObject("replay");
+        Segment(replay, "start", new Vector3(25, 0, 0), new Vector3(25, 10, -10));
+        ReplaySegment finish = Segment(replay, "finish", new Vector3(75, 0, 0), new Vector3(75, 5, 5));
+        finish.FovStart = 40f;
+        finish.FovEnd = 80f;
+        ReplayCamera replayCamera = replay.AddComponent<ReplayCamera>();
+        replayCamera.Enabled = true;
+        replayCamera.TrackSpline = trackSpline;
+        replayCamera.Target = new GameObject("skier");
+        Camera camera = new GameObject("replayCam").AddComponent<Camera>();
+        replayCamera.ControlledCamera = camera.gameObject;
+
+        replayCamera.Target.transform.position = new Vector3(30, 0, 0);
+        FrameLoop.RunFrame();
+        AssertNear(new Vector3(25, 10, -10), camera.transform.position);
+        AssertNear(new Vector3(5, -10, 10).normalized, camera.transform.forward);
+        Assert.Equal(60f, camera.fieldOfView);
+
+        replayCamera.Target.transform.position = new Vector3(60, 0, 0);
+        FrameLoop.RunFrame();
+        AssertNear(new Vector3(75, 5, 5), camera.transform.position);
+        float fovNearStart = camera.fieldOfView;
+        replayCamera.Target.transform.position = new Vector3(90, 0, 0);
+        FrameLoop.RunFrame();
+        Assert.InRange(fovNearStart, 40.1f, 60f);
+        Assert.InRange(camera.fieldOfView, fovNearStart + 10f, 79.9f);
+    }
+
+    [Fact]
+    public void DebugCameraFliesForwardOnWAndTurnsWithTheMouse()
+    {
+        FrameLoop.Reset();
+        ControlNode.EnsureRoot();
+        DebugCamera debugCamera = new GameObject("debugCamera").AddComponent<DebugCamera>();
+        Input.SetKey(KeyCode.W, true);
+        FrameLoop.Run(10);
+        Vector3 position = debugCamera.transform.position;
+        Assert.True(position.z > 0f);
+        Assert.Equal(0f, position.x);
+
+        Input.SetKey(KeyCode.W, false);
+        Input.SetKey(KeyCode.Mouse0, true);
+        FrameLoop.RunFrame();
+        Input.mousePosition = new Vector3(10, 0, 0);
+        FrameLoop.RunFrame();
+        Assert.Equal(5f, debugCamera.transform.eulerAngles.y, 2);
+        AssertNear(position, debugCamera.transform.position);
+    }
+
+    [Fact]
+    public void CameraFullscreenAspectFixesAndReleasesTheCameraAspect()
+    {
+        FrameLoop.Reset();
+        Camera camera = new GameObject("camera").AddComponent<Camera>();
+        CameraFullscreenAspect fullscreen = camera.gameObject.AddComponent<CameraFullscreenAspect>();
+        fullscreen.SetFixedAspect(2f);
+        Assert.Equal(2f, camera.aspect);
+        fullscreen.ResetFixedAspect();
+        Assert.Equal((float)Screen.width / Screen.height, camera.aspect);
+    }
+
+    [Fact]
+    public void LightmapTransporterHandsTheSourceLightmapToItsTargets()
+    {
+        FrameLoop.Reset();
+        MeshRenderer source = new GameObject("lightmapSource").AddComponent<MeshRenderer>();
+        source.lightmapIndex = 3;
+        source.lightmapTilingOffset = new Vector4(1, 1, 0.5f, 0);
+        source.enabled = false;
+        MeshRenderer target = new GameObject("house").AddComponent<MeshRenderer>();
+        LightmapTransporter transporter = source.gameObject.AddComponent<LightmapTransporter>();
+        transporter.Targets.Add(target.transform);
+
+        transporter.ShowSource = true;
+        Assert.True(source.enabled);
+        Assert.False(target.enabled);
+        transporter.ShowSource = false;
+        Assert.True(target.enabled);
+        Assert.Equal(-1, target.lightmapIndex);
+
+        transporter.ApplyTransfer();
+        Assert.Equal(3, target.lightmapIndex);
+        Assert.Equal(new Vector4(1, 1, 0.5f, 0), target.lightmapTilingOffset);
+        Assert.False(source.enabled);
+
+        transporter.OnValidate();
+        transporter.Targets[0] = null;
+        transporter.OnValidate();
+        Assert.Same(target.transform, transporter.Targets[0]);
+    }
+
+    [Fact]
+    public void ModelPrefabInstancingKeepsInstancesOnTheirLocationsAndDropsStrayOnes()
+    {
+        FrameLoop.Reset();
+        ModelPrefabInstancing instancing = new GameObject("prefabs").AddComponent<ModelPrefabInstancing>();
+        Transform a = new GameObject("a").transform, b = new GameObject("b").transform;
+        instancing.AddLocation("Fir.prefab", a);
+        instancing.AddLocation("Fir.prefab", b);
+        GameObject fir = new GameObject("Fir_PREFAB"), birch = new GameObject("Birch_PREFAB"), stray = new GameObject("Fir_PREFAB");
+        instancing.AddInstance(a, fir);
+        instancing.AddInstance(b, birch);
+        instancing.AddInstance(new GameObject("c").transform, stray);
+
+        Assert.Equal(new[] { a, b }, instancing.PrefabLocations["Fir.prefab"]);
+        Assert.Equal(new[] { fir }, instancing.InstancedPrefabsGo);
+        Assert.True(birch == null && stray == null);
+
+        instancing.DoneInternal = true;
+        instancing.SetId("track2");
+        Assert.False(instancing.Done);
+    }
+
+    [Fact]
+    public void TriggerRendererScriptShowsItsTargetsOnlyWhileEnabled()
+    {
+        FrameLoop.Reset();
+        MeshRenderer sign = new GameObject("sign").AddComponent<MeshRenderer>();
+        TriggerRendererScript trigger = new GameObject("trigger").AddComponent<TriggerRendererScript>();
+        trigger.Targets.Add(sign.gameObject);
+        trigger.enabled = false;
+        Assert.False(sign.enabled);
+        trigger.enabled = true;
+        Assert.True(sign.enabled);
+    }
+
+    [Fact]
+    public void ShaderDatabaseLaysOutAPreviewCubePerMaterialInFrontOfTheMainCamera()
+    {
+        FrameLoop.Reset();
+        Camera camera = MainCamera(new Vector3(0, 2, 0));
+        GameObject level = new GameObject("level");
+        Material snow = new Material { name = "snow" }, rock = new Material { name = "rock" };
+        MeshObject(level, "hill", Vector3.zero, snow);
+        MeshObject(level, "cliff", Vector3.zero, rock);
+        MeshObject(level, "slope", Vector3.zero, snow);
+        ShaderDatabase database = Child(level, "shaders", Vector3.zero).AddComponent<ShaderDatabase>();
+
+        database.ShowMaterialPreviews();
+        Assert.Equal(2, camera.transform.childCount);
+        Assert.Same(rock, camera.transform.GetChild(1).GetComponent<Renderer>().material);
+        Assert.Equal(new Vector3(0, 0, 4.5f), camera.transform.GetChild(1).localPosition);
+
+        database.ClearPreviews();
+        FrameLoop.RunFrame();
+        Assert.Equal(0, camera.transform.childCount);
+    }
+
+    [Fact]
+    public void ImageEffectChainSwitchesOffWithoutRenderTexturesAndOtherwiseRunsItsEffects()
+    {
+        FrameLoop.Reset();
+        Camera camera = new GameObject("camera").AddComponent<Camera>();
+        ImageEffectChain chain = new GameObject("effects").AddComponent<ImageEffectChain>();
+        chain.Cameras = new List<Camera> { camera };
+        chain.PostFx = new List<ImageEffectBase> { chain.gameObject.AddComponent<ImageEffectBase>() };
+        FinalBlitToScreen blit = camera.gameObject.AddComponent<FinalBlitToScreen>();
+        blit.ImageEffectChain = chain;
+
+        FrameLoop.RunFrame();
+        Assert.False(chain.enabled);
+        Assert.False(blit.enabled);
+
+        chain.Update();
+        Assert.Equal(Screen.width, camera.targetTexture.width);
+        chain.OnPostRender();
+        Assert.Same(camera.targetTexture, chain.TargetTexture);
+    }
+
+    [Fact]
+    public void TextureSwitchAndLoadSelectsTheTextureById()
+    {
+        FrameLoop.Reset();
+        TextureSwitchAndLoad switcher = new GameObject("billboard").AddComponent<TextureSwitchAndLoad>();
+        Texture2D day = new Texture2D(1, 1), night = new Texture2D(1, 1);
+        switcher.TextureId = new List<string> { "day", "night" };
+        switcher.TexturePath = new List<Texture2D> { day, night };
+
+        Assert.True(switcher.SelectTexture("night"));
+        Assert.Same(night, switcher.Texture);
+        Assert.False(switcher.SelectTexture("dusk"));
+        Assert.Same(night, switcher.Texture);
+        switcher.TextureId.Add("dusk");
+        Assert.False(switcher.SelectTexture("dusk"));
+    }
+
+    [Fact]
+    public void ScriptParticleInstancerBakesAQuadPerParticleAndStopsTheEmitter()
+    {
+        FrameLoop.Reset();
+        GameObject quad = new GameObject("spectator");
+        quad.AddComponent<MeshFilter>().sharedMesh = new Mesh
+        {
+            vertices = new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 2, 0), new Vector3(-1, 2, 0) },
+            uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) }
+        };
+        GameObject crowd = new GameObject("crowd");
+        crowd.AddComponent<MeshFilter>().mesh = new Mesh();
+        ParticleEmitter emitter = crowd.AddComponent<ParticleEmitter>();
+        emitter.particles = new[] { new Particle { position = new Vector3(1, 0, 0) }, new Particle { position = new Vector3(0, 0, 5) } };
+        ScriptParticleInstancer instancer = crowd.AddComponent<ScriptParticleInstancer>();
+        instancer.AlignToView = false;
+        instancer.InstanceGeometry = new[] { quad };
+        instancer.ParticeSystemEmitter = emitter;
+
+        FrameLoop.RunFrame();
+        Mesh mesh = crowd.GetComponent<MeshFilter>().mesh;
+        Assert.Equal(Enumerable.Repeat(new Vector3(1, 0, 0), 4).Concat(Enumerable.Repeat(new Vector3(0, 0, 5), 4)), mesh.vertices);
+        Assert.Equal(new[] { 0, 2, 1, 0, 3, 2, 4, 6, 5, 4, 7, 6 }, mesh.triangles);
+        Assert.False(emitter.emit || emitter.enabled);
+    }
+
+    [Fact]
+    public void CollisionSoundPlaysTheSoundOfTheHardestTriggerTheImpactPassed()
+    {
+        FrameLoop.Reset();
+        GameObject fence = new GameObject("fence");
+        CollisionSound collisionSound = fence.AddComponent<CollisionSound>();
+        foreach (float trigger in new[] { 2f, 8f })
+        {
+            GameObject soundObject = Child(fence, "hit" + trigger, Vector3.zero);
+            soundObject.AddComponent<AudioSource>();
+            ScriptSoundGroup sound = soundObject.AddComponent<ScriptSoundGroup>();
+            sound.SetManager(State.EnsureRoot<SoundGroupManager>());
+            collisionSound.Sounds.Add(sound);
+            collisionSound.VelocityTriggerValue.Add(trigger);
+        }
+
+        collisionSound.OnCollisionEnter(new Collision { relativeVelocity = new Vector3(0, 0, 10) });
+        Assert.False(collisionSound.Sounds[0].IsPlaying);
+        Assert.True(collisionSound.Sounds[1].IsPlaying);
+
+        collisionSound.Sounds[1].StopPlayback();
+        collisionSound.OnCollisionEnter(new Collision { relativeVelocity = new Vector3(0, 0, 5) });
+        Assert.True(collisionSound.Sounds[0].IsPlaying);
     }
 }

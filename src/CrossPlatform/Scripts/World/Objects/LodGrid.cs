@@ -114,8 +114,8 @@ public class LodGrid : MonoBehaviour
 
         float radius_sqr = radius * radius;
 
-        for (int x = x1; x < x2; x++)
-            for (int y = y1; y < y2; y++)
+        for (int x = x1; x <= x2; x++)
+            for (int y = y1; y <= y2; y++)
             {
                 var gridItem = grid.GetCell(x, y) as LodCell;
                 if (gridItem != null)
