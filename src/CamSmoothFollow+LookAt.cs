@@ -55,8 +55,8 @@ public class SmoothFollowGameDesktop : TargetCameraBase {
  public override void ApplyInterpolatedPose(float deltaTime) {
   if(!Target || Pause || isDetached) return;
   
-  Vector3 targetPos = pose.GetPositionAt(deltaTime).ToVector3();
-  Quaternion targetRot = pose.GetRotationAt(deltaTime).ToQuaternion();
+  Vector3 targetPos = pose.SamplePosition(deltaTime).ToVector3();
+  Quaternion targetRot = pose.SampleRotation(deltaTime).ToQuaternion();
   float blendT = MathUtil.Lerp(_fixedStartCamTransitionRemainingStart, _fixedStartCamTransitionRemaining, deltaTime);
 
   if(blendT > 0) {
@@ -102,8 +102,8 @@ public class SmoothFollowGameDesktop : TargetCameraBase {
  /// <param name="deltaTime">Delta time.</param>
  public override void OnTick(float deltaTime) {
   if(sourcePose == null) return;
-  Vector3 targetPos = sourcePose.GetPosition().ToVector3();
-  Vector3 newPos = pose.GetPosition().ToVector3();
+  Vector3 targetPos = sourcePose.CurrentPosition().ToVector3();
+  Vector3 newPos = pose.CurrentPosition().ToVector3();
   Quaternion targetRot;
 
   if(!FreezePosition) {
@@ -145,8 +145,8 @@ public class SmoothFollowGameDesktop : TargetCameraBase {
    pose.SetPosition(new Vector3D(cachedTransform.position));
    pose.SetRotation(new DoubleQuaternion(cachedTransform.rotation));
   } else {
-   Vector3 pos = sourcePose.GetPosition().ToVector3();
-   Quaternion rot = sourcePose.GetRotation().ToQuaternion();
+   Vector3 pos = sourcePose.CurrentPosition().ToVector3();
+   Quaternion rot = sourcePose.CurrentRotation().ToQuaternion();
    Vector3 cameraCenterpos = pos + rot * CameraOffset;
    _targetPosLast = pos + rot * TargetOffset;
    _targetPos = _targetPosLast;

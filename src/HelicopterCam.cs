@@ -108,7 +108,7 @@ public class HelicopterCam : TargetCameraBase {
 
  private bool CheckHeightChange(Vector3 camPos) {
   RaycastHit hit;
-  if(CheckAgainstPhysics && Physics.Raycast(new Ray(camPos + CheckHeightpos, -Vector3.up), out hit)) {
+  if(CheckAgainstPhysics && UnityEngine.Physics.Raycast(new Ray(camPos + CheckHeightpos, -Vector3.up), out hit)) {
    if(hit.point.y + 0.3f > camPos.y) {
     camPos.y = hit.point.y + 0.3f;
     Vector3 dir = Target.position - camPos;

@@ -104,7 +104,7 @@ public class DebugReplayCam : TargetCameraBase {
  private float CheckBounds() {
   RaycastHit hit;
   Ray ray = new Ray(new Vector3(lastPos.x, lastPos.y + maxDistance, lastPos.z), -Vector3.up);
-  if(Physics.Raycast(ray, out hit)) {
+  if(UnityEngine.Physics.Raycast(ray, out hit)) {
    if(lastPos.y < hit.point.y + heightAdjustment)
     return hit.point.y + heightAdjustment;
   } else

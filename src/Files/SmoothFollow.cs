@@ -51,10 +51,10 @@ public class SmoothFollowGame : TargetCameraBase
 	{
 		if (isDetached) return;
 		elapsedTime += deltaTime;
-		Vector3 currentVector = sourcePose.b().ToVector3();
-		Quaternion currentQuaternion1 = sourcePose.C().ToQuaternion();
-		Vector3 currentVector2 = pose.b().ToVector3();
-		Quaternion currentQuaternion2 = pose.C().ToQuaternion();
+		Vector3 currentVector = sourcePose.CurrentPosition().ToVector3();
+		Quaternion currentQuaternion1 = sourcePose.CurrentRotation().ToQuaternion();
+		Vector3 currentVector2 = pose.CurrentPosition().ToVector3();
+		Quaternion currentQuaternion2 = pose.CurrentRotation().ToQuaternion();
 
 		if (!FreezePosition)
 		{
@@ -63,7 +63,7 @@ public class SmoothFollowGame : TargetCameraBase
 
 		Vector3 vector = currentVector - currentVector2;
 		currentQuaternion2 = Quaternion.LookRotation(vector, Vector3.up);
-		pose.A(new Geometry.Vector3D(currentVector2), new Geometry.DoubleQuaternion(currentQuaternion2));
+		pose.PushPose(new Geometry.Vector3D(currentVector2), new Geometry.DoubleQuaternion(currentQuaternion2));
 	}
 
 	protected virtual void ApplyPose()
@@ -74,20 +74,20 @@ public class SmoothFollowGame : TargetCameraBase
 		{
 			cachedTransform.position = CalculatePosition(Target.position, Target.rotation, cachedTransform.position, cachedTransform.rotation, 0f, false);
 			cachedTransform.LookAt(Target);
-			pose.A(new Geometry.Vector3D(cachedTransform.position));
-			pose.A(new Geometry.DoubleQuaternion(cachedTransform.rotation));
+			pose.SetPosition(new Geometry.Vector3D(cachedTransform.position));
+			pose.SetRotation(new Geometry.DoubleQuaternion(cachedTransform.rotation));
 			return;
 		}
 
-		Vector3 currentVector = sourcePose.b().ToVector3();
-		Quaternion currentQuaternion1 = sourcePose.C().ToQuaternion();
-		Vector3 currentVector2 = pose.b().ToVector3();
-		Quaternion currentQuaternion2 = pose.C().ToQuaternion();
+		Vector3 currentVector = sourcePose.CurrentPosition().ToVector3();
+		Quaternion currentQuaternion1 = sourcePose.CurrentRotation().ToQuaternion();
+		Vector3 currentVector2 = pose.CurrentPosition().ToVector3();
+		Quaternion currentQuaternion2 = pose.CurrentRotation().ToQuaternion();
 		currentVector2 = CalculatePosition(currentVector, currentQuaternion1, currentVector2, currentQuaternion2, 0f, false);
 		Vector3 vector = currentVector - currentVector2;
 		currentQuaternion2 = Quaternion.LookRotation(vector, Vector3.up);
-		pose.A(new Geometry.Vector3D(currentVector2));
-		pose.A(new Geometry.DoubleQuaternion(currentQuaternion2));
+		pose.SetPosition(new Geometry.Vector3D(currentVector2));
+		pose.SetRotation(new Geometry.DoubleQuaternion(currentQuaternion2));
 
 		if (!Pause)
 		{

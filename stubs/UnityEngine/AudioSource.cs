@@ -37,6 +37,8 @@ namespace UnityEngine
 
         public float maxDistance { get; set; }
 
+        public float dopplerLevel { get; set; } = 1f;
+
         public bool isPlaying { get; private set; }
 
         public void Play()

@@ -112,6 +112,11 @@ namespace UnityEngine
             return FromBasis(right, up, forward);
         }
 
+        public void SetLookRotation(Vector3 view)
+        {
+            this = LookRotation(view);
+        }
+
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);

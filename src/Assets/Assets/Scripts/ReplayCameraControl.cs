@@ -76,7 +76,7 @@ public class ReplayCameraControl : TargetCameraBase
 
 		if (EvaluateSegment(Target.position, 0f, out vector, out rotation, out fov, out isCut))
 		{
-			pose.a(new Geometry.Vector3D(vector), new Geometry.DoubleQuaternion(rotation));
+			pose.SetPose(new Geometry.Vector3D(vector), new Geometry.DoubleQuaternion(rotation));
 			previousFov = fov;
 			currentFov = fov;
 
@@ -179,20 +179,20 @@ public class ReplayCameraControl : TargetCameraBase
 		float fov;
 		bool isCut;
 
-		if (!EvaluateSegment(sourcePose.b().ToVector3(), deltaTime, out vector, out rotation, out fov, out isCut))
+		if (!EvaluateSegment(sourcePose.CurrentPosition().ToVector3(), deltaTime, out vector, out rotation, out fov, out isCut))
 		{
 			return;
 		}
 
 		if (isCut)
 		{
-			pose.a(new Geometry.Vector3D(vector), new Geometry.DoubleQuaternion(rotation));
+			pose.SetPose(new Geometry.Vector3D(vector), new Geometry.DoubleQuaternion(rotation));
 			previousFov = fov;
 			currentFov = fov;
 		}
 		else
 		{
-			pose.A(new Geometry.Vector3D(vector), new Geometry.DoubleQuaternion(rotation));
+			pose.PushPose(new Geometry.Vector3D(vector), new Geometry.DoubleQuaternion(rotation));
 			previousFov = currentFov;
 			currentFov = fov;
 		}
@@ -248,7 +248,7 @@ public class ReplayCameraControl : TargetCameraBase
 
 		for (float t = 0f; t <= 1f; t += step)
 		{
-		    Vector3 point = TrackSpline.SplineInterp.A(t);
+		    Vector3 point = TrackSpline.SplineInterp.GetHermiteAtTime(t);
 
 			ReplaySegment[] array = segments.Where(segment => segment.IsPointInSensor(point)).ToArray();
 
@@ -397,7 +397,7 @@ public class ReplayCameraControl : TargetCameraBase
 		if (best != null)
 		{
 			Vector3 closest;
-			float part = TrackSpline.SplineInterp.B(targetPosition, out closest);
+			float part = TrackSpline.SplineInterp.GetClosestPoint(targetPosition, out closest);
 			isCut = (best != currentSegment);
 			best.EvaluateCamera(part, TrackSpline.SplineInterp, targetPosition, out position, out rotation, out fov);
 			currentSegment = best;

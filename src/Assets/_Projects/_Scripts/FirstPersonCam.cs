@@ -32,9 +32,9 @@ public class FirstPersonCam : TargetCameraBase
 	public override void OnTick(float deltaTime)
 	{
 		if (isDetached) return;
-		Vector3 currentVector = sourcePose.b().ToVector3();
-		Quaternion currentQuaternion = sourcePose.C().ToQuaternion();
-		Quaternion currentQuaternion1 = pose.C().ToQuaternion();
+		Vector3 currentVector = sourcePose.CurrentPosition().ToVector3();
+		Quaternion currentQuaternion = sourcePose.CurrentRotation().ToQuaternion();
+		Quaternion currentQuaternion1 = pose.CurrentRotation().ToQuaternion();
 		currentQuaternion1 = Quaternion.Slerp(currentQuaternion1, currentQuaternion, FirstPersonDamping * deltaTime);
 		currentVector -= currentQuaternion1*FirstPersonOffset;
 
@@ -52,7 +52,7 @@ public class FirstPersonCam : TargetCameraBase
 		}
 
 		currentVector.y += 0.3f;
-		pose.A(new Geometry.Vector3D(currentVector), new Geometry.DoubleQuaternion(currentQuaternion1));
+		pose.PushPose(new Geometry.Vector3D(currentVector), new Geometry.DoubleQuaternion(currentQuaternion1));
 	}
 
 	protected virtual void ApplyPose()
@@ -68,16 +68,16 @@ public class FirstPersonCam : TargetCameraBase
 		}
 		else
 		{
-			currentVector = sourcePose.b().ToVector3();
-			currentQuaternion = sourcePose.C().ToQuaternion();
+			currentVector = sourcePose.CurrentPosition().ToVector3();
+			currentQuaternion = sourcePose.CurrentRotation().ToQuaternion();
 		}
 
 		SetPoseFromTarget(currentVector, currentQuaternion);
 
 		if (!Pause)
 		{
-			cachedTransform.position = pose.b().ToVector3();
-			cachedTransform.rotation = pose.C().ToQuaternion();
+			cachedTransform.position = pose.CurrentPosition().ToVector3();
+			cachedTransform.rotation = pose.CurrentRotation().ToQuaternion();
 		}
 	}
 
@@ -87,7 +87,7 @@ public class FirstPersonCam : TargetCameraBase
 		Quaternion currentQuaternion = rotation;
 
 		currentVector -= currentQuaternion*FirstPersonOffset;
-		pose.A(new Geometry.Vector3D(currentVector));
-		pose.A(new Geometry.DoubleQuaternion(currentQuaternion));
+		pose.SetPosition(new Geometry.Vector3D(currentVector));
+		pose.SetRotation(new Geometry.DoubleQuaternion(currentQuaternion));
 	}
 }
