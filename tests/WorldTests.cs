@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Geometry;
 using Runtime.MeshProcessing;
 using Runtime.Splines;
 using Runtime.Splines.CustomData;
@@ -351,6 +352,18 @@ public class WorldTests
         Assert.False(shadowObject.GetComponent<MeshRenderer>().sharedMaterial.HasProperty("_BlendDistNear"));
     }
 
+    // The track's spline, 100 m along x, as the replay cameras measure it.
+    private static SplineController StraightTrack()
+    {
+        GameObject track = new GameObject("track");
+        track.AddComponent<SplineInterpolator>();
+        Child(track, "n0", Vector3.zero);
+        Child(track, "n1", new Vector3(100, 0, 0));
+        SplineController trackSpline = track.AddComponent<SplineController>();
+        trackSpline.AutoClose = false;
+        return trackSpline;
+    }
+
     private static ReplaySegment Segment(GameObject parent, string name, Vector3 center, Vector3 cameraPosition)
     {
         GameObject segment = Child(parent, name, center);
@@ -363,12 +376,7 @@ public class WorldTests
     public void ReplayCameraCutsToTheSegmentAroundTheSkierAndZoomsAlongIt()
     {
         FrameLoop.Reset();
-        GameObject track = new GameObject("track");
-        track.AddComponent<SplineInterpolator>();
-        Child(track, "n0", Vector3.zero);
-        Child(track, "n1", new Vector3(100, 0, 0));
-        SplineController trackSpline = track.AddComponent<SplineController>();
-        trackSpline.AutoClose = false;
+        SplineController trackSpline = StraightTrack();
         GameObject replay = new GameObject("replay");
         Segment(replay, "start", new Vector3(25, 0, 0), new Vector3(25, 10, -10));
         ReplaySegment finish = Segment(replay, "finish", new Vector3(75, 0, 0), new Vector3(75, 5, 5));
@@ -604,5 +612,226 @@ public class WorldTests
         collisionSound.Sounds[1].StopPlayback();
         collisionSound.OnCollisionEnter(new Collision { relativeVelocity = new Vector3(0, 0, 5) });
         Assert.True(collisionSound.Sounds[0].IsPlaying);
+    }
+
+    private static T CameraOn<T>(Transform target) where T : TargetCameraBase
+    {
+        T camera = new GameObject(typeof(T).Name).AddComponent<T>();
+        camera.gameObject.AddComponent<Camera>();
+        camera.Target = target;
+        FrameLoop.RunFrame();
+        return camera;
+    }
+
+    [Fact]
+    public void SmoothFollowGameSnapsBehindTheSkierAndThenTrailsItsHeightSmoothly()
+    {
+        FrameLoop.Reset();
+        Transform skier = new GameObject("skier").transform;
+        skier.rotation = Quaternion.Euler(0, 90, 0);
+        SmoothFollowGame follow = CameraOn<SmoothFollowGame>(skier);
+
+        follow.Reset();
+        AssertNear(new Vector3(-10, 5, 0), follow.transform.position);
+        AssertNear(Vector3.Normalize(new Vector3(10, -5, 0)), follow.transform.forward);
+
+        skier.position = new Vector3(0, 10, 20);
+        FrameLoop.RunFrame();
+        AssertNear(new Vector3(-10, 5 + 10 * 2f / 60f, 20), follow.transform.position);
+
+        follow.Pause = true;
+        skier.position = new Vector3(0, 10, 40);
+        FrameLoop.RunFrame();
+        Assert.Equal(20f, follow.transform.position.z, 3);
+    }
+
+    [Fact]
+    public void FirstPersonCamRidesAtTheSkiersEyesAndInterpolatesBetweenTicks()
+    {
+        FrameLoop.Reset();
+        Transform skier = new GameObject("skier").transform;
+        FirstPersonCam eyes = CameraOn<FirstPersonCam>(skier);
+        Interpolator source = new Interpolator(true);
+        source.SetPose(new Vector3D(0, 1, 0), new DoubleQuaternion(Quaternion.identity));
+
+        eyes.SetSource(source);
+        AssertNear(new Vector3(0, 1, -0.3f), eyes.transform.position);
+        source.PushPose(new Vector3D(0, 1, 10), new DoubleQuaternion(Quaternion.identity));
+        eyes.OnTick(1f / 60f);
+        eyes.ApplyInterpolatedPose(0.5f);
+        AssertNear(new Vector3(0, 1.15f, 4.7f), eyes.transform.position);
+        eyes.ApplyInterpolatedPose(1f);
+        AssertNear(new Vector3(0, 1.3f, 9.7f), eyes.transform.position);
+    }
+
+    [Fact]
+    public void SmoothLookAtGameKeepsItsDistanceAndTurnsTowardsTheSkier()
+    {
+        FrameLoop.Reset();
+        Transform skier = new GameObject("skier").transform;
+        skier.position = new Vector3(0, 0, 30);
+        SmoothLookAtGame lookAt = CameraOn<SmoothLookAtGame>(skier);
+        lookAt.Smooth = false;
+
+        FrameLoop.RunFrame();
+        Assert.Equal(0f, lookAt.transform.position.x, 3);
+        Assert.InRange(lookAt.transform.position.z, 20f, 21f);
+        Assert.True(lookAt.transform.position.y > 0f);
+        Assert.True(Vector3.Dot(lookAt.transform.forward, (skier.position - lookAt.transform.position).normalized) > 0.99f);
+    }
+
+    [Fact]
+    public void SmoothFollowGameDesktopFramesTheSkierFromItsOffsetWhenAttached()
+    {
+        FrameLoop.Reset();
+        Transform skier = new GameObject("skier").transform;
+        SmoothFollowGameDesktop desktop = CameraOn<SmoothFollowGameDesktop>(skier);
+        Interpolator source = new Interpolator(true);
+        source.SetPose(new Vector3D(0, 0, 50), new DoubleQuaternion(Quaternion.identity));
+
+        desktop.SetSource(source);
+        AssertNear(new Vector3(0, 1.37f, 47.74f), desktop.transform.position);
+        Assert.True(desktop.transform.forward.z > 0.9f);
+
+        desktop.TargetDirection = Vector3.forward;
+        desktop.TargetVelocity = new Vector3(0, 0, 20);
+        source.PushPose(new Vector3D(0, 0, 60), new DoubleQuaternion(Quaternion.identity));
+        desktop.OnTick(0.1f);
+        desktop.ApplyInterpolatedPose(1f);
+        Vector3 position = desktop.transform.position;
+        Assert.InRange(position.z, 47.74f, 60f - 2.26f);
+        Assert.Equal(0f, position.x, 3);
+    }
+
+    private static ReplaySegment ControlSegment(GameObject root, string name, ReplaySegment.CamType type, Vector3 cameraPosition)
+    {
+        ReplaySegment segment = Segment(root, name, new Vector3(50, 0, 0), cameraPosition);
+        segment.transform.Find(name + "_box").localScale = new Vector3(100, 10, 10);
+        segment.CameraType = type;
+        return segment;
+    }
+
+    [Fact]
+    public void ReplayCameraControlPicksTheSegmentOfTheCurrentCameraTypeAroundTheSkier()
+    {
+        FrameLoop.Reset();
+        SplineController trackSpline = StraightTrack();
+        GameObject segments = new GameObject("segments");
+        ControlSegment(segments, "replay", ReplaySegment.CamType.REPLAY, new Vector3(50, 20, -20));
+        ControlSegment(segments, "crash", ReplaySegment.CamType.CRASH, new Vector3(50, 2, 5));
+        Transform skier = new GameObject("skier").transform;
+        skier.position = new Vector3(40, 0, 0);
+        ReplayCameraControl control = new GameObject("replayControl").AddComponent<ReplayCameraControl>();
+        control.gameObject.AddComponent<Camera>();
+        control.TrackSpline = trackSpline;
+        control.ReplaySegmentRoot = segments;
+        control.Target = skier;
+
+        FrameLoop.RunFrame();
+        AssertNear(new Vector3(50, 20, -20), control.transform.position);
+        control.CurrentCamType = ReplaySegment.CamType.CRASH;
+        FrameLoop.RunFrame();
+        AssertNear(new Vector3(50, 2, 5), control.transform.position);
+        control.CurrentCamType = ReplaySegment.CamType.SPECIAL;
+        FrameLoop.RunFrame();
+        AssertNear(new Vector3(50, 2, 5), control.transform.position);
+        Assert.True(Vector3.Dot(control.transform.forward, (skier.position - control.transform.position).normalized) > 0.99f);
+    }
+
+    [Fact]
+    public void DebugReplayCamStartsBehindTheSkierAndCanBePlacedAtAPoint()
+    {
+        FrameLoop.Reset();
+        ControlNode.EnsureRoot();
+        Transform skier = new GameObject("skier").transform;
+        skier.position = new Vector3(0, 0, 100);
+        DebugReplayCam debugCam = CameraOn<DebugReplayCam>(skier);
+        Assert.Equal(5f, Vector3.Distance(skier.position, debugCam.transform.position), 3);
+        Assert.Equal(10f, debugCam.transform.eulerAngles.x, 2);
+        Assert.Equal(10f, debugCam.transform.eulerAngles.y, 2);
+
+        debugCam.PlaceCamera(new Vector3(30, 0, 0));
+        Assert.Equal(15f, Vector3.Distance(new Vector3(30, 0, 0), debugCam.transform.position), 3);
+    }
+
+    [Fact]
+    public void DSplineControllerAdvancesTheObjectAlongItsNodesUpToTheEnd()
+    {
+        FrameLoop.Reset();
+        GameObject path = new GameObject("finishCurve");
+        path.AddComponent<DSplineInterpolator>();
+        Child(path, "p0", Vector3.zero);
+        Child(path, "p1", new Vector3(0, 0, 10));
+        Child(path, "p2", new Vector3(0, 0, 20));
+        DSplineController controller = path.AddComponent<DSplineController>();
+        controller.AutoClose = false;
+        controller.ControlledObject = new GameObject("skier");
+        FrameLoop.RunFrame();
+
+        controller.Advance(0.5f);
+        AssertNear(new Vector3(0, 0, 10), controller.ControlledObject.transform.position);
+        controller.Advance(2f);
+        Assert.Equal(1.0, controller.GetProgress());
+        AssertNear(new Vector3(0, 0, 20), controller.ControlledObject.transform.position);
+        AssertNear(new Vector3(0, 0, 10), controller.SplineInterp.GetPositionAt(0.5).ToVector3());
+    }
+
+    private static Mesh DecalMeshNamed(string name)
+    {
+        GameObject decals = new GameObject(name);
+        decals.AddComponent<MeshFilter>().mesh = new Mesh();
+        decals.AddComponent<MeshRenderer>();
+        decals.AddComponent<DecalMesh>();
+        return decals.GetComponent<MeshFilter>().mesh;
+    }
+
+    [Fact]
+    public void RacingLineDrawsAStripeInItsColourBetweenTheEndpointsItIsGiven()
+    {
+        FrameLoop.Reset();
+        MainCamera(new Vector3(0, 5, -10));
+        Mesh mesh = DecalMeshNamed("RacingLines (DecalMesh)");
+        RacingLine line = new GameObject("racingLine").AddComponent<RacingLine>();
+        FrameLoop.RunFrame();
+
+        for (int z = 0; z < 4; z++)
+        {
+            line.SetTargets(new Vector3D(0, 0, 2 * z), new Vector3D(1, 0, 2 * z));
+            line.UpdateEndpoints(1f);
+        }
+        FrameLoop.RunFrame();
+        // the fourth point carries on in a straight line: the stripe stretches its last quad instead of adding one
+        Assert.Equal(6, mesh.vertices.Length);
+        Assert.Equal(12, mesh.triangles.Length);
+        Assert.All(mesh.colors32, c => Assert.Equal("RGBA(255, 0, 0, 128)", c.ToString()));
+        AssertNear(new Vector3(0, 0, 6) + new Vector3(1, 0, 6).normalized * 0.05f, mesh.vertices[5]);
+    }
+
+    [Fact]
+    public void ShadowBlobCasterLaysItsBlobOnTheGroundScaledByTheHeight()
+    {
+        FrameLoop.Reset();
+        MainCamera(new Vector3(0, 5, -10));
+        Mesh mesh = DecalMeshNamed("ShadowBlobs (DecalMesh)");
+        GameObject skier = new GameObject("skier");
+        MeshRenderer blobRenderer = skier.AddComponent<MeshRenderer>();
+        blobRenderer.sharedMaterial = new Material();
+        blobRenderer.sharedMaterial.color = Color.black;
+        ShadowBlobCaster caster = skier.AddComponent<ShadowBlobCaster>();
+        caster.Source = skier.transform;
+        caster.ManualMode = true;
+        GameObject ground = new GameObject("ground");
+        ground.AddComponent<Collider>();
+        caster.CollectColliders(new List<GameObject> { ground });
+        FrameLoop.RunFrame();
+
+        caster.SetManualTargets(new Vector3D(0, 0, 0), new Vector3D(0, 1, 0), 0.5f);
+        caster.SetManualTargets(new Vector3D(0, 0, 2), new Vector3D(0, 1, 0), 5.5f);
+        caster.UpdateManual(1f);
+        FrameLoop.RunFrame();
+        Assert.False(blobRenderer.enabled);
+        Assert.Equal(new[] { new Vector3(-0.5f, 0.1f, 1.5f), new Vector3(0.5f, 0.1f, 1.5f), new Vector3(0.5f, 0.1f, 2.5f), new Vector3(-0.5f, 0.1f, 2.5f) }, mesh.vertices);
+        Assert.Equal(new[] { 1, 0, 2, 2, 3, 0 }, mesh.triangles);
+        Assert.Equal(255, mesh.colors32[0].a);
     }
 }

@@ -89,9 +89,14 @@ namespace UnityEngine
             if (go != null) go.transform.root.gameObject.m_DontDestroyOnLoad = true;
         }
 
+        /// <summary>The live objects of the type, in an array of that type (as Unity gives it, so "as T[]" works).</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
-            return FrameLoop.LiveObjects().Where(o => type.IsInstanceOfType(o) && (!(o is Component) || ((Component)o).gameObject.activeInHierarchy)).ToArray();
+            Object[] found = FrameLoop.LiveObjects().Where(o => type.IsInstanceOfType(o) && (!(o is Component) || ((Component)o).gameObject.activeInHierarchy)).ToArray();
+            if (!typeof(Object).IsAssignableFrom(type)) return found;
+            Array typed = Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return (Object[])typed;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
