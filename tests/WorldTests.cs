@@ -834,4 +834,40 @@ public class WorldTests
         Assert.Equal(new[] { 1, 0, 2, 2, 3, 0 }, mesh.triangles);
         Assert.Equal(255, mesh.colors32[0].a);
     }
+
+    [Fact]
+    public void GhostAlphaBlenderFadesTheGhostAsThePlayerComesClose()
+    {
+        FrameLoop.Reset();
+        GameObject ghost = new GameObject("ghost");
+        ghost.SetActive(false);
+        Material original = new Material { name = "skin" };
+        MeshRenderer body = Child(ghost, "body", Vector3.zero).AddComponent<MeshRenderer>();
+        body.sharedMaterial = original;
+        MaterialSwitcher switcher = ghost.AddComponent<MaterialSwitcher>();
+        Material transparent = new Material { name = "transparent" };
+        transparent.color = Color.white;
+        switcher.Materials = new[] { new Material { name = "opaque" }, transparent, new Material { name = "legacy" } };
+        switcher.OriginalMaterial = original;
+        GhostAlphaBlender blender = ghost.AddComponent<GhostAlphaBlender>();
+        blender.Target = new GameObject("player").transform;
+        ghost.SetActive(true);
+
+        blender.Target.position = new Vector3(0, 0, 20);
+        FrameLoop.RunFrame();
+        Assert.Equal(1f, blender.Alpha);
+        Assert.Same(switcher.Materials[0], body.sharedMaterial);
+
+        blender.Target.position = new Vector3(0, 0, 6.5f);
+        FrameLoop.RunFrame();
+        Assert.Equal(0.5f, blender.Alpha, 4);
+        Assert.Same(switcher.Materials[1], body.sharedMaterial);
+        Assert.Equal(0.5f, body.sharedMaterial.color.a, 4);
+        Assert.True(body.enabled);
+
+        blender.Target.position = new Vector3(0, 0, 2f);
+        FrameLoop.RunFrame();
+        Assert.Equal(0f, blender.Alpha);
+        Assert.False(body.enabled);
+    }
 }
