@@ -871,3 +871,37 @@ public class WorldTests
         Assert.False(body.enabled);
     }
 }
+
+// World objects that a scene being loaded holds: they need the loader's settings and saved data.
+public class WorldSceneTests : GameTest
+{
+    public class SceneUser : State
+    {
+    }
+
+    [Fact]
+    public void PlaymodePersistScriptNamesItsObjectAndTheSceneBeingLoaded()
+    {
+        ControlNode.EnsureRoot();
+        GameArgumentsBase arguments = State.EnsureRoot<GameArgumentsBase>();
+        ControlNode.GetRoot().AddChild(arguments);
+        Bitwise.AppConfig.LoadAppConfig(true);
+        arguments.OnLateUpdate();
+        ControlNode.GetRoot().AddChild(State.EnsureRoot<AssetBundleManager>());
+        ControlNode.GetRoot().AddChild(State.EnsureRoot<UpdateManager>());
+        SceneUser user = State.EnsureRoot<SceneUser>();
+        ControlNode.GetRoot().AddChild(user);
+        PlaymodePersistScript early = new GameObject("early").AddComponent<PlaymodePersistScript>();
+        Assert.Null(early.ObjectIdentifier);
+
+        user.LoadScene2("Menu");
+        FrameLoop.RunFrame();
+        GameObject props = new GameObject("Props");
+        props.transform.parent = new GameObject("Menu").transform;
+        GameObject bench = new GameObject("bench");
+        bench.transform.parent = props.transform;
+        PlaymodePersistScript persist = bench.AddComponent<PlaymodePersistScript>();
+        Assert.Equal("Scenes/Menu.unity", persist.ScenePath);
+        Assert.Equal("Menu/Props/bench", persist.ObjectIdentifier);
+    }
+}
