@@ -18,6 +18,10 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
 
+        public bool orthographic { get; set; }
+
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+
         public float aspect
         {
             get { return m_Aspect > 0f ? m_Aspect : (float)Screen.width / Screen.height; }
