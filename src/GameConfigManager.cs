@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Core;
 
 public class GameConfigManager<TType> : State where TType : XmlSection, new()
 {
@@ -26,7 +27,7 @@ public class GameConfigManager<TType> : State where TType : XmlSection, new()
       {
         this.mergeDefaultsPending = false;
         if ((object) this.config != null)
-          GameConfigManager<TType>.MergeMissingFields((object) this.config, (object) global::Bitwise.AppConfig.B<TType>());
+          GameConfigManager<TType>.MergeMissingFields((object) this.config, (object) global::Bitwise.AppConfig.GetSection<TType>());
         this.save();
       }
       return this.config;
@@ -90,7 +91,7 @@ public class GameConfigManager<TType> : State where TType : XmlSection, new()
 
   private void LoadDefaultConfig()
   {
-    this.config = XmlTools.Clone<TType>(global::Bitwise.AppConfig.B<TType>());
+    this.config = XmlTools.Clone<TType>(global::Bitwise.AppConfig.GetSection<TType>());
     if ((object) this.config != null)
       return;
     global::Core.Globals.ReportError("Failed to load default config", (UnityEngine.Object) null);

@@ -62,18 +62,18 @@ namespace Profiles {
 		public void setStats(Geometry.ProfileStats.PlayerStats run) {
 			if (run == null) return;
 
-			Weather weather = (Weather)run.Weather();
+			Weather weather = (Weather)run.Weather;
 
-			int time = (int)(run.Time() * 0.001f);
-			int distTraveled = run.Meters();
-			int surfaceRegionsCompletedResets = run.Finishes();
-			int runCompSun = weather != Weather.SUN ? 0 : run.Finishes();
-			int runCompIce = weather != Weather.ICE ? 0 : run.Finishes();
-			int runCompSnow = weather != Weather.SNOW ? 0 : run.Finishes();
-			int runCrashes = run.Crashes();
-			int runStarts = run.Starts();
-			int runMaxJump = run.MaxJumpDistance();
-			int topSpd = run.TopSpeed();
+			int time = (int)(run.Time * 0.001f);
+			int distTraveled = run.Meters;
+			int surfaceRegionsCompletedResets = run.Finishes;
+			int runCompSun = weather != Weather.SUN ? 0 : run.Finishes;
+			int runCompIce = weather != Weather.ICE ? 0 : run.Finishes;
+			int runCompSnow = weather != Weather.SNOW ? 0 : run.Finishes;
+			int runCrashes = run.Crashes;
+			int runStarts = run.Starts;
+			int runMaxJump = run.MaxJumpDistance;
+			int topSpd = run.TopSpeed;
 
 			profile.Stats.Set("time", time);
 			profile.Stats.Set("dist", distTraveled);

@@ -41,6 +41,8 @@ namespace UnityEngine
         public float progress { get { return 1f; } }
 
         public AssetBundle assetBundle { get { return null; } }
+
+        public Texture2D texture { get { return null; } }
     }
 
     public static class Caching

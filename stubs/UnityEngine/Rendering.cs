@@ -79,6 +79,11 @@ namespace UnityEngine
             System.Array.Copy(colors, m_Pixels, System.Math.Min(colors.Length, m_Pixels.Length));
         }
 
+        public Color32[] GetPixels32(int miplevel)
+        {
+            return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
+        }
+
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
         }

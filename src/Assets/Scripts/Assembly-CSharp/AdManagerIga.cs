@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Magic.Game.Common.Profile;
 using System;
 using Core;
+using Geometry;
 using UnityEngine;
 
 public class AdManagerIga : State

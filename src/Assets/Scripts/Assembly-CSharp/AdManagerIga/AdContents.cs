@@ -4,6 +4,7 @@ using System.Xml;
 using App.Serialization;
 using Core;
 using UnityEngine;
+using Geometry;
 
 namespace Ads
 {
