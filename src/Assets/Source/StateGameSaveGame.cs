@@ -12,7 +12,7 @@ public class StateGameSaveGame : StateSaveGame {
     /// </summary>
     public void SaveOnline() {
         // Mark the profile as saved online.
-        XmlProfile localp = State.Get<ProfileManager>().CurrentProfile;
+        XmlProfile localp = State.EnsureRoot<ProfileManager>().CurrentProfile;
         localp.Player.OnlineSaved = true;
         localp.Settings.OnlineSaved = true;
         localp.Controls.OnlineSaved = true;

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using App.Serialization;
+using Bitwise;
+using Magic.Game.Common.Profile;
+using Magic.Game.Common.User;
+using Profiles;
+using Singletons;
+using UnityEngine;
+using Xunit;
+
+public class ProfileTests : GameTest
+{
+    private static T Start<T>() where T : State
+    {
+        ControlNode.EnsureRoot();
+        AppConfig.LoadAppConfig(true);
+        MagicSerializer.InitializeContractTypes();
+        T state = State.EnsureRoot<T>();
+        if (!state.IsActive()) ControlNode.GetRoot().AddChild(state);
+        return state;
+    }
+
+    private static Geometry.ProfileStats.PlayerStats Run(Geometry.ProfileStats profile, Weather weather, int meters, int topSpeed, int maxJump, int crashes)
+    {
+        return profile.AddPlayerStats(1, -1, (int)weather, GameMode.DEFAULT, RaceType.TRAINING, 65000, meters, 1, 1, 0, topSpeed, maxJump, crashes, 0);
+    }
+
+    [Fact]
+    public void AProfileIsCreatedFromTheDefaultRenamedSavedAndFoundAgainOnTheNextStart()
+    {
+        XmlProfile profile = Start<ProfileManager>().CurrentProfile;
+        Assert.IsType<XmlGameProfile>(profile);
+        Assert.True(profile.IsDefaultProfile);
+        Assert.Equal("Player", profile.Player.Nickname);
+        profile.Player.Nickname = "Anna";
+        State.EnsureRoot<ProfileManager>().save();
+
+        FrameLoop.Reset();
+        Assert.True(File.Exists(Path.Combine(DataFolder, "Profiles.xml")));
+        Assert.Equal("Anna", Start<ProfileManager>().CurrentProfile.Player.Nickname);
+    }
+
+    [Fact]
+    public void TheOfflineProfileFollowsTheProfilesNicknameClaimingAShippedDefaultFirst()
+    {
+        Start<ProfileManager>().CurrentProfile.Player.Nickname = "Anna";
+        OfflineProfileManager offline = Start<OfflineProfileManager>();
+
+        XmlOfflineProfile bob = offline.FindOrCreateProfile("Bob");
+        Assert.Equal("Bob", bob.Nickname);
+        Assert.NotSame(offline.DefaultProfile, bob);
+        offline.Config.ProfilList.Add(new XmlOfflineProfile { Nickname = "Guest", IsDefaultProfile = true });
+
+        XmlOfflineProfile anna = offline.CurrentProfile;
+        Assert.Equal("Anna", anna.Nickname);
+        Assert.True(anna.IsDefaultProfile);
+        Assert.Equal(2, offline.Config.ProfilList.Count);
+        Assert.Same(bob, offline.FindOrCreateProfile("Bob"));
+        Assert.False(offline.isMultiGhost);
+        offline.Config.DeveloperSettings = "MultiGhost=true";
+        Assert.True(offline.isMultiGhost);
+    }
+
+    [Fact]
+    public void ARunsFiguresAddUpInTheProfileAndItsRecordsKeepTheBest()
+    {
+        Start<ProfileManager>();
+        Start<UserConfigManager>();
+        Geometry.ProfileManager2 igaProfiles = new Geometry.ProfileManager2();
+        igaProfiles.SwitchProfile("Anna", true);
+        ProfileStats stats = ((ProfileStatsHolder)SingletonBase.Instance()).Instance();
+        stats.Reload();
+        stats.ResetStats();
+
+        stats.setStats(Run(igaProfiles.GetCurrentProfile(), Weather.SUN, 1200, 25000, 3500, 2));
+        stats.setStats(Run(igaProfiles.GetCurrentProfile(), Weather.ICE, 800, 30000, 2000, 1));
+
+        Assert.Equal(2000, stats.GetDistance());
+        Assert.Equal(3, stats.GetCrashes());
+        Assert.Equal(130, stats.GetTime());
+        Assert.Equal(3500, stats.GetMaxJumps());
+        Assert.Equal(30000, stats.GetTopSpeed());
+        Assert.Equal(1, stats.GetSunCompetitions());
+        Assert.Equal(1, stats.GetIceCompetitions());
+        Assert.Equal(0, stats.GetSnowCompetitions());
+        Assert.Equal(2, stats.GetCompetitions());
+    }
+
+    [Fact]
+    public void SavingOnlineMarksTheProfileSentKeepsItsProgressAndWritesIt()
+    {
+        XmlGameProfile profile = (XmlGameProfile)Start<ProfileManager>().CurrentProfile;
+        profile.Stats.Set("crashes", 2);
+        StateGameSaveGame save = Start<StateGameSaveGame>();
+
+        save.SaveOnline();
+
+        Assert.False(save.IsActive());
+        Assert.True(profile.Player.OnlineSaved);
+        Assert.True(profile.Controls.OnlineSaved.GetValue());
+        Assert.False(profile.Progress.HasLocalChanges());
+        FrameLoop.Reset();
+        XmlGameProfile loaded = (XmlGameProfile)Start<ProfileManager>().CurrentProfile;
+        Assert.True(loaded.Settings.OnlineSaved.GetValue());
+        Assert.Equal(2, loaded.Stats.Get("crashes"));
+    }
+
+    [Fact]
+    public void ASaveThatCannotBeWrittenIsReportedAndTheGameGoesOn()
+    {
+        string blocked = Path.Combine(DataFolder, "file");
+        File.WriteAllText(blocked, string.Empty);
+        Application.persistentDataPath = Path.Combine(blocked, "saves");
+        Start<ProfileManager>();
+        TextWriter console = Console.Error;
+        StringWriter errors = new StringWriter();
+        Console.SetError(errors);
+        try
+        {
+            Start<StateSaveGame>().SaveAndClose();
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        Assert.Contains("WriteFile('" + Application.persistentDataPath + "/Profiles.xml') failed", errors.ToString());
+        Assert.False(State.EnsureRoot<StateSaveGame>().IsActive());
+    }
+
+    [Fact]
+    public void OptionsAreKeptInTheUserConfigAndTheSoundVolumesReachTheirGroups()
+    {
+        XmlUserConfig config = Start<UserConfigManager>().Config;
+        config.Language = "de";
+        config.SoundVolumes.Add(new SoundGroupPair { Id = SoundGroupManager.SoundGroup.MUSIC.ToString(), Value = 0f });
+        config.UiHints.Add(new UiHintPair { Level = 2, State = "StateGameMenuMain", SeenHints = { "Play" } });
+        State.EnsureRoot<UserConfigManager>().save();
+        FrameLoop.Reset();
+
+        config = Start<UserConfigManager>().Config;
+        Assert.Equal("de", config.Language);
+        Assert.Equal("Play", config.UiHints[0].SeenHints[0]);
+        SoundGroupManager sounds = Start<SoundGroupManager>();
+        GameObject music = new GameObject("music");
+        music.AddComponent<AudioSource>().loop = true;
+        ScriptSoundGroup group = music.AddComponent<ScriptSoundGroup>();
+        group.PlayInternal();
+        Assert.True(group.AudioSource.isPlaying);
+
+        sounds.ApplyVolume(SoundGroupManager.SoundGroup.MUSIC, config.SoundVolumes.Find(p => p.Id == "MUSIC").Value);
+        Assert.False(group.AudioSource.isPlaying);
+        sounds.SetBaseVolume(SoundGroupManager.SoundGroup.MUSIC, 0.5f);
+        sounds.ApplyVolume(SoundGroupManager.SoundGroup.MUSIC, 1f);
+        Assert.True(group.AudioSource.isPlaying);
+        Assert.Equal(0.5f, group.AudioSource.volume);
+        sounds.SetMuted(true);
+        Assert.Equal(0f, sounds.GetVolume(SoundGroupManager.SoundGroup.MUSIC));
+        Assert.Equal(0f, group.AudioSource.volume);
+    }
+
+    [Fact]
+    public void ASavedConfigGetsWhatItLacksFromTheDefaultsAndAnUnreadableOneFallsBackToThem()
+    {
+        File.WriteAllText(Path.Combine(DataFolder, "Profiles.xml"), "<Profiles CurrentProfile=\"5\"><ProfilList><Profile><Player Nickname=\"Bob\" /></Profile><Profile><Player Nickname=\"Cleo\" /></Profile></ProfilList></Profiles>");
+        File.WriteAllText(Path.Combine(DataFolder, "UserConfig.xml"), "<Nonsense />");
+
+        ProfileManager profiles = Start<ProfileManager>();
+        Assert.Equal("Cleo", profiles.CurrentProfile.Player.Nickname);
+        Assert.Equal(1, profiles.Config.CurrentProfile);
+        Assert.Equal("Player", profiles.DefaultProfile.Player.Nickname);
+        Assert.Contains("Nickname=\"Player\"", File.ReadAllText(Path.Combine(DataFolder, "Profiles.xml")));
+        Assert.Empty(Start<UserConfigManager>().Config.SoundVolumes);
+        Assert.Null(Start<UserConfigManager>().Config.Language);
+    }
+
+    [Fact]
+    public void RunStatsAreKeptAsVersionedCommandStringsMergedPerTrackAndWeather()
+    {
+        Start<ProfileManager>();
+        XmlUserConfig config = Start<UserConfigManager>().Config;
+        Geometry.ProfileManager2 igaProfiles = new Geometry.ProfileManager2();
+        igaProfiles.SwitchProfile("Anna", false);
+        Run(igaProfiles.GetCurrentProfile(), Weather.SUN, 1200, 25000, 3500, 2);
+        Run(igaProfiles.GetCurrentProfile(), Weather.SUN, 800, 30000, 2000, 1);
+        Run(igaProfiles.GetCurrentProfile(), Weather.ICE, 500, 10000, 0, 0);
+        igaProfiles.SaveProfiles();
+
+        string saved = config.ProfileStats[0];
+        string[] parts = saved.Split(',');
+        Assert.Equal(new[] { "Anna", "0" }, new[] { parts[0], parts[1] });
+        Assert.Equal("4", parts[4]);
+        Assert.Equal("1;-1;3;1;1;130000;2000;2;2;0;30000;3500;3;0;0,1;-1;2;1;1;65000;500;1;1;0;10000;0;0;0;0", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parts[3])));
+        Geometry.ProfileManager2 loaded = new Geometry.ProfileManager2();
+        loaded.SwitchProfile("Anna", false);
+        Assert.Equal(saved, loaded.GetCurrentProfile().ToCommandStringWithLocations());
+
+        Assert.Null(Geometry.ProfileStats.Parse(saved.Substring(0, saved.Length - 1) + "3"));
+        Assert.Null(Geometry.ProfileStats.Parse("Anna,0,4"));
+        Assert.Null(Geometry.ProfileStats.PlayerStats.Parse("1;-1;3"));
+    }
+
+    [Fact]
+    public void ProgressCountersMergeByPolicyAndTravelEncryptedWithTheNickname()
+    {
+        XmlGameProfile profile = (XmlGameProfile)Start<ProfileManager>().CurrentProfile;
+        profile.Player.Nickname = "Anna";
+        XmlDictServerSync stats = profile.Stats;
+        stats.Set(ProfileStats.TopSpeedKey, 100);
+        stats.Set(ProfileStats.TopSpeedKey, 80);
+        stats.Set("crashes", 1);
+        stats.Set("crashes", 1);
+        profile.Progress.OnSendSuccess();
+        stats.Set(ProfileStats.TopSpeedKey, 90);
+        stats.Set("crashes", 1);
+        Assert.Equal(100, stats.Get(ProfileStats.TopSpeedKey));
+        Assert.Equal(3, stats.Get("crashes"));
+
+        string server = profile.Progress.ToServerString();
+        Assert.StartsWith("id=stats&value=", server);
+        Assert.DoesNotContain("crashes", server);
+        XmlProgress other = new XmlProgress();
+        other.FromServerString(server, "Anna");
+        Assert.Equal(3, other.Get("stats").Get("crashes"));
+        Assert.False(other.HasLocalChanges());
+        other.FromServerString("broken", "Anna");
+        Assert.Single(other.Entries);
+    }
+}
