@@ -227,4 +227,16 @@ public class ProfileTests : GameTest
         other.FromServerString("broken", "Anna");
         Assert.Single(other.Entries);
     }
+
+    [Fact]
+    public void APlayerWithoutAKnownLocationGetsTheDefaultAndIsToBeSentAgain()
+    {
+        GameArgumentsBase arguments = Start<GameArgumentsBase>();
+        arguments.OnLateUpdate();
+        arguments.SetEdition(((XmlGameSettings)arguments.GameSettings).GetDefaultEdition());
+        XmlPlayer player = new XmlPlayer { RawLocation = 7, OnlineSaved = true };
+
+        Assert.Equal(XmlPlayer.DEFAULT_LOCATION, player.Location);
+        Assert.False(player.OnlineSaved);
+    }
 }
