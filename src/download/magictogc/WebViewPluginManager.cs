@@ -10,6 +10,7 @@ public class WebViewPluginManager : PluginManager
     
 	public void OpenUrl(string targetURL)
 	{
+		AppendQueryParams(ref targetURL);
 		Globals.LogCategoryTrace(LogCat.PLUGINS, "WebView opening url: " + targetURL);
 		this.SendRequest("Open", new string[] { targetURL });
 	}

@@ -81,6 +81,8 @@ public abstract class PluginManager : State
         var plugin = GetPluginObject();
         if (plugin != null)
             plugin.Call(methodName, args);
+        else
+            ProcessMessage(methodName, out PendingMessage, args);
     }
 
     string ReadFromPlugin(string methodName, string[] args)
