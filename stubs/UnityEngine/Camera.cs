@@ -24,6 +24,14 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
+        /// <summary>Where a world point falls on the view: (0,0) bottom left, (1,1) top right, z its distance in front.</summary>
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = local.z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return new Vector3(0.5f + local.x / (halfHeight * aspect) * 0.5f, 0.5f + local.y / halfHeight * 0.5f, local.z);
+        }
+
         public void ResetAspect()
         {
             m_Aspect = -1f;

@@ -138,8 +138,11 @@ namespace UnityEngine
         public Material(Material source)
         {
             name = source.name;
+            shader = source.shader;
             foreach (KeyValuePair<string, object> property in source.m_Properties) m_Properties.Add(property.Key, property.Value);
         }
+
+        public Shader shader { get; set; }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
@@ -154,6 +157,21 @@ namespace UnityEngine
         public void SetFloat(string propertyName, float value)
         {
             m_Properties[propertyName] = value;
+        }
+
+        public float GetFloat(string propertyName)
+        {
+            return Get<float>(propertyName);
+        }
+
+        public void SetTexture(string propertyName, Texture texture)
+        {
+            m_Properties[propertyName] = texture;
+        }
+
+        public Texture GetTexture(string propertyName)
+        {
+            return Get<Texture>(propertyName);
         }
 
         public void SetColor(string propertyName, Color value)
@@ -197,7 +215,9 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
+        Alpha8 = 1,
         RGB24 = 3,
+        RGBA32 = 4,
         ARGB32 = 5
     }
 
@@ -221,10 +241,15 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
+            this.format = format;
             m_Pixels = new Color[width * height];
         }
 
         public FilterMode filterMode { get; set; }
+
+        public TextureWrapMode wrapMode { get; set; }
+
+        public TextureFormat format { get; private set; }
 
         public void SetPixel(int x, int y, Color color)
         {
@@ -247,6 +272,53 @@ namespace UnityEngine
         /// <summary>There is no frame buffer to read from: the pixels stay as they are.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            return m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        }
+
+        public Color[] GetPixels()
+        {
+            return (Color[])m_Pixels.Clone();
+        }
+
+        public Color32[] GetPixels32()
+        {
+            return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            SetPixels(System.Array.ConvertAll(colors, c => (Color)c));
+        }
+
+        /// <summary>The colour at (u, v) in 0..1, blended from the four nearest pixels; outside it repeats or clamps.</summary>
+        public Color GetPixelBilinear(float u, float v)
+        {
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
+            Color bottom = Color.Lerp(Wrapped(x0, y0), Wrapped(x0 + 1, y0), x - x0);
+            Color top = Color.Lerp(Wrapped(x0, y0 + 1), Wrapped(x0 + 1, y0 + 1), x - x0);
+            return Color.Lerp(bottom, top, y - y0);
+        }
+
+        private Color Wrapped(int x, int y)
+        {
+            if (wrapMode == TextureWrapMode.Repeat)
+                return GetPixel(((x % width) + width) % width, ((y % height) + height) % height);
+            return GetPixel(x, y);
+        }
+
+        /// <summary>Gives the texture a new size and format; its pixels are cleared.</summary>
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            this.width = width;
+            this.height = height;
+            this.format = format;
+            m_Pixels = new Color[width * height];
+            return true;
         }
 
         /// <summary>There is no image encoder here: the stand-in writes no image data.</summary>

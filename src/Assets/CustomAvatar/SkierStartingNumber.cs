@@ -52,7 +52,7 @@ namespace CustomAvatar
 				DrawDigit(Number / 10, TwoDigitSpot0.x, TwoDigitSpot0.y);
 				DrawDigit(Number % 10, TwoDigitSpot1.x, TwoDigitSpot1.y);
 			}
-			compositor.A(false);
+			compositor.Finish(false);
 			isDirty = false;
 		}
 
@@ -62,7 +62,7 @@ namespace CustomAvatar
 		}
 
 		private void                     DrawDigit(int digit, int x, int y) {
-			compositor.A(Digits[digit], x, y, BlendMode);
+			compositor.ApplyTexture(Digits[digit], x, y, BlendMode);
 		}
 
 		public void                      OnNumberChanged(AvatarAppearance appearance) {
