@@ -56,8 +56,8 @@ namespace RaceControls
 		protected override void OnTouchEnded(int fingerId)
 		{
 			base.OnTouchEnded(fingerId);
-			BrakePedal.A(fingerId);
-			ThrottlePedal.A(fingerId);
+			BrakePedal.OnTouchEnded(fingerId);
+			ThrottlePedal.OnTouchEnded(fingerId);
 		}
 
 		public override void Update()
@@ -89,11 +89,11 @@ namespace RaceControls
 		protected override void ProcessTouches()
 		{
 			base.ProcessTouches();
-			if (BrakePedal.A())
+			if (BrakePedal.IsPressed())
 			{
 				ThrottleAmount = -1f;
 			}
-			else if (ThrottlePedal.A())
+			else if (ThrottlePedal.IsPressed())
 			{
 				ThrottleAmount = 1f;
 			}
@@ -102,8 +102,8 @@ namespace RaceControls
 		protected override void OnTouchActive(Touch touch)
 		{
 			base.OnTouchActive(touch);
-			BrakePedal.A(touch);
-			ThrottlePedal.A(touch);
+			BrakePedal.OnTouchActive(touch);
+			ThrottlePedal.OnTouchActive(touch);
 		}
 
 		public virtual void Reset()

@@ -46,11 +46,11 @@ namespace RaceControls
             this.slowerPressed = this.fasterPressed = false;
             if (Input.GetMouseButtonDown(0))
             {
-                if (this.slowerButton.TouchArea.Contains(RootNode.MousePosition))
+                if (this.slowerButton.BoundingClientRect.Contains(RootNode.MousePosition))
                 {
                     this.slowerPressed = true;
                 }
-                else if (this.fasterButton.TouchArea.Contains(RootNode.MousePosition))
+                else if (this.fasterButton.BoundingClientRect.Contains(RootNode.MousePosition))
                 {
                     this.fasterPressed = true;
                 }
