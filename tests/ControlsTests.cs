@@ -35,9 +35,10 @@ public class ControlsTests : GameTest
         OnePedalControl control = new OnePedalControl();
 
         Touch(control, Finger(1, 900f, 100f, TouchPhase.Began));
+        Touch(control, Finger(1, 100f, 100f, TouchPhase.Moved));
         Assert.False(control.Pedal.IsPressed());
 
-        Touch(control, Finger(1, 900f, 100f, TouchPhase.Stationary), Finger(2, 320f, 144f, TouchPhase.Began));
+        Touch(control, Finger(1, 900f, 100f, TouchPhase.Moved), Finger(2, 320f, 144f, TouchPhase.Began));
         Assert.True(control.Pedal.IsPressed());
         Assert.Equal(new Vector2(0.25f, 0.2f), control.Pedal.Position);
 

@@ -30,11 +30,11 @@ namespace RaceControls
 		}
 
 		/// <summary>
-		/// A free pedal is taken by a touch inside its area; the holding finger moves it
+		/// A free pedal is taken by a touch that begins inside its area; the holding finger moves it
 		/// </summary>
 		public void OnTouchActive(Touch touch)
 		{
-			if (fingerId < 0 && BoundingClientRect.Contains(touch.position))
+			if (fingerId < 0 && touch.phase == TouchPhase.Began && BoundingClientRect.Contains(touch.position))
 			{
 				fingerId = touch.fingerId;
 			}
