@@ -89,7 +89,7 @@ public class StateIga : State
 
     public void LoadButtonIds()
     {
-        XmlAppSectionIgaAds file = Boxing.AppConfig.GetSection<XmlAppSectionIgaAds>();
+        XmlAppSectionIgaAds file = Bitwise.AppConfig.GetSection<XmlAppSectionIgaAds>();
 
         if (file != null)
 		{            
@@ -114,7 +114,7 @@ public class StateIga : State
     {
 		if (m_dIgaTypes.ContainsKey(locationId))
 		{
-			EnsureRoot<AdManagerIga>().CountView(locationId);
+			EnsureRoot<AdManagerIga>().CountClick(locationId);
 		}
     }
 
@@ -360,14 +360,14 @@ public class StateIga : State
 	{	
 		AddSingletonNode<WebViewPluginManager>().OpenUrl(url);
 		
-		EnsureRoot<AdManagerIga>().CountView(locationId);
+		EnsureRoot<AdManagerIga>().CountClick(locationId);
 	}
 
 	public void OpenAdLink(string url, int locationId)
 	{	
 		AddSingletonNode<WebViewPluginManager>().OpenUrl(url);
 		
-		EnsureRoot<AdManagerIga>().CountView(locationId);
+		EnsureRoot<AdManagerIga>().CountClick(locationId);
 	}
 
 }// end of StateIga
