@@ -904,4 +904,25 @@ public class WorldSceneTests : GameTest
         Assert.Equal("Scenes/Menu.unity", persist.ScenePath);
         Assert.Equal("Menu/Props/bench", persist.ObjectIdentifier);
     }
+
+    [Fact]
+    public void AdMaterialSwitcherPutsTheConfiguredAdTextureOnTheBillboardsThatShowIt()
+    {
+        ControlNode.EnsureRoot();
+        Bitwise.AppConfig.LoadAppConfig(true);
+        Material sponsor = new Material { name = "sponsor", mainTexture = new Texture2D(1, 1) { name = "banner_sponsor" } };
+        Material snow = new Material { name = "snow", mainTexture = new Texture2D(1, 1) { name = "snow" } };
+        MeshRenderer left = new GameObject("billboardLeft").AddComponent<MeshRenderer>();
+        MeshRenderer right = new GameObject("billboardRight").AddComponent<MeshRenderer>();
+        MeshRenderer slope = new GameObject("slope").AddComponent<MeshRenderer>();
+        left.sharedMaterial = right.sharedMaterial = sponsor;
+        slope.sharedMaterial = snow;
+
+        AdMaterialSwitcher.SwitchAdMaterials(new GameObject("ads").AddComponent<AdMaterialSwitcher>());
+        Assert.NotSame(sponsor, left.sharedMaterial);
+        Assert.Same(left.sharedMaterial, right.sharedMaterial);
+        Assert.Equal("banner_sponsor", left.sharedMaterial.mainTexture.name);
+        Assert.NotSame(sponsor.mainTexture, left.sharedMaterial.mainTexture);
+        Assert.Same(snow, slope.sharedMaterial);
+    }
 }
