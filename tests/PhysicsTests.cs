@@ -240,3 +240,24 @@ public class PhysicsTests
         Near(-Math.Sin(Math.PI / 8), forward.Z);
     }
 }
+
+public class SnowProfileTests
+{
+    [Fact]
+    public void TheSkiSettingsShapeTheSnowsFrictionForEachWeather()
+    {
+        Skiing.SkiProfileSet grippy = new Skiing.SkiProfileSet();
+        grippy.ApplySettings(new RaceControls.SkiSettings { carve = 0, grip = 100, speed = 0 });
+        Skiing.SkiProfileSet fast = new Skiing.SkiProfileSet();
+        fast.ApplySettings(new RaceControls.SkiSettings { carve = 0, grip = 0, speed = 100 });
+
+        Skiing.SurfaceProfile sun = grippy.ForWeather(Magic.Game.Common.User.Weather.SUN);
+        Assert.Equal(4.0, sun.Damping[0], 9);
+        Assert.True(sun.Damping[0] > fast.ForWeather(Magic.Game.Common.User.Weather.SUN).Damping[0]);
+        Assert.True(grippy.ForWeather(Magic.Game.Common.User.Weather.ICE).Damping[0] < sun.Damping[0]);
+        Assert.Equal(0.0, fast.ForWeather(Magic.Game.Common.User.Weather.SUN).Drag, 9);
+        Assert.Equal(0.015, grippy.ForWeather(Magic.Game.Common.User.Weather.SUN).Drag, 9);
+        Skiing.SurfaceProfile between = grippy.BlendProfile(96.0 / 255.0);
+        Assert.InRange(between.Damping[0], grippy.ForWeather(Magic.Game.Common.User.Weather.ICE).Damping[0], sun.Damping[0]);
+    }
+}

@@ -1,4 +1,5 @@
 using Magic.Game.Common.User;
+using Core;
 
 namespace Skiing
 {

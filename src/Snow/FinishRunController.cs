@@ -56,13 +56,13 @@ namespace Skiing {
 					skier.SetStatus(SkierBase.SkierStatus.FINISHANIMATION);
 					skier.ShowSkier();
 					skier.Teleport(new Vector3D(finishLine.position), new DoubleQuaternion(finishLine.rotation), true);
-					skier.SkierPhysics2.rB = resultFlag;
+					skier.SkierPhysics2.IsWin = resultFlag;
 					board.isFrozen = true;
 					board.SetBoardPosition(Vector3D.Zero);
-					board.GetBoardBody().qA = Vector3D.Zero;
-					board.GetBoardBody().QV = Vector3D.Zero;
-					board.GetBoardBody().Qv = Vector3D.Zero;
-					board.GetBoardBody().QZ = Vector3D.Zero;
+					board.GetBoardBody().Momentum = Vector3D.Zero;
+					board.GetBoardBody().Force = Vector3D.Zero;
+					board.GetBoardBody().Torque = Vector3D.Zero;
+					board.GetBoardBody().AngularMomentum = Vector3D.Zero;
 				}
 			}
 		}
@@ -132,7 +132,7 @@ namespace Skiing {
 			zero.Normalize();
 			var item         = (eye - skier.StopShadow()) / deltaTime;
 			dir += item;
-			board.GetBoardBody().C(dir * board.GetBoardBody().QY);
+			board.GetBoardBody().SetMomentum(dir * board.GetBoardBody().Mass);
 			Vector3D xA3 = zero;
 			var      aD    = xA2;
 			aD.Normalize();
@@ -141,23 +141,23 @@ namespace Skiing {
 			aQ.Normalize();
 			aD.Normalize();
 			Matrix3 frame  = new Matrix3(aQ, xA3, aD, true);
-			Matrix3 ca2    = frame * board.GetBoardBody().Qz.Transposed();
+			Matrix3 ca2    = frame * board.GetBoardBody().Orientation.Transposed();
 			ca2.ToAxisAngle(out var xA4, out var w);
 			xA4 = xA4 * w / deltaTime;
-			Vector3D aV  = board.GetBoardBody().qa.Inverse() * xA4;
-			board.GetBoardBody().QZ = aV;
+			Vector3D aV  = board.GetBoardBody().InertiaTensor.Inverse() * xA4;
+			board.GetBoardBody().AngularMomentum = aV;
 			double num10 = 0.0;
 			if (num3 >= runOutDuration - num10 && !finished) {
 				finished = true;
 				skier.SetStatus(SkierBase.SkierStatus.FINISHANIMATION);
 				skier.ShowSkier();
-				skier.SkierPhysics2.rB = resultFlag;
+				skier.SkierPhysics2.IsWin = resultFlag;
 				board.isFrozen = true;
 				board.SetBoardPosition(Vector3D.Zero);
-				board.GetBoardBody().qA = Vector3D.Zero;
-				board.GetBoardBody().QV = Vector3D.Zero;
-				board.GetBoardBody().Qv = Vector3D.Zero;
-				board.GetBoardBody().QZ = Vector3D.Zero;
+				board.GetBoardBody().Momentum = Vector3D.Zero;
+				board.GetBoardBody().Force = Vector3D.Zero;
+				board.GetBoardBody().Torque = Vector3D.Zero;
+				board.GetBoardBody().AngularMomentum = Vector3D.Zero;
 			}
 		}
 

@@ -54,5 +54,10 @@ namespace UnityEngine
         {
             isPlaying = false;
         }
+
+        public void Pause()
+        {
+            isPlaying = false;
+        }
     }
 }

@@ -3,6 +3,8 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        public bool enabled { get; set; } = true;
+
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();

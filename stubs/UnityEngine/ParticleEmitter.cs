@@ -9,6 +9,13 @@ namespace UnityEngine
         public Particle[] particles { get; set; } = new Particle[0];
 
         public int particleCount { get { return particles.Length; } }
+        public float minSize { get; set; }
+        public float maxSize { get; set; }
+        public Vector3 worldVelocity { get; set; }
+
+        public void Emit(int count)
+        {
+        }
     }
 
     public struct Particle

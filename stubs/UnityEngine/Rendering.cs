@@ -44,6 +44,7 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
+        public SkinQuality quality { get; set; }
 
         /// <summary>Copies the mesh in its current pose; there is no animation here, so that is the mesh as it is.</summary>
         public void BakeMesh(Mesh mesh)
@@ -331,5 +332,13 @@ namespace UnityEngine
         {
             return new byte[0];
         }
+    }
+
+    public enum SkinQuality
+    {
+        Auto = 0,
+        Bone1 = 1,
+        Bone2 = 2,
+        Bone4 = 4
     }
 }

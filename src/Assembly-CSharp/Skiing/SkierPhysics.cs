@@ -212,13 +212,13 @@ namespace Skiing
 			{
 				Vector3D shadowPoint = this.physics.GetGroundPoint();
 				shadowPoint.Y += 0.15;
-				this.ShadowBlob.A(shadowPoint, this.physics.GetGroundUp(), (float)this.physics.GetCurrentSpeed());
+				this.ShadowBlob.SetManualTargets(shadowPoint, this.physics.GetGroundUp(), (float)this.physics.GetCurrentSpeed());
 			}
 			if (this.RacingLineRenderer != null)
 			{
 				Vector3D linePoint = this.physics.GetGroundPoint();
 				linePoint.Y += 0.125;
-				this.RacingLineRenderer.A(linePoint, this.physics.GetBoardRight());
+				this.RacingLineRenderer.SetTargets(linePoint, this.physics.GetBoardRight());
 			}
 			if (this.IsInteractive)
 			{
@@ -287,21 +287,21 @@ namespace Skiing
 
 		public override void Tick(double deltaTime, double interpolation, bool applyGhostOffset)
 		{
-			this.IsReplaying = this.RagdollConfig.PositionDirty();
+			this.IsReplaying = this.RagdollConfig.PositionDirty;
 			if (this.IsReplaying)
 			{
 				this.RagdollConfig.Reset();
 				this.SkierPhysics2.Reset();
 				if (this.ShadowBlob != null)
 				{
-					this.ShadowBlob.A(this.physics.GetGroundPoint(), this.physics.GetGroundUp(), 0f);
-					this.ShadowBlob.A(this.physics.GetGroundPoint(), this.physics.GetGroundUp(), 0f);
+					this.ShadowBlob.SetManualTargets(this.physics.GetGroundPoint(), this.physics.GetGroundUp(), 0f);
+					this.ShadowBlob.SetManualTargets(this.physics.GetGroundPoint(), this.physics.GetGroundUp(), 0f);
 				}
 				if (this.RacingLineRenderer != null)
 				{
-					this.RacingLineRenderer.A(this.physics.GetGroundPoint(), this.physics.GetBoardRight());
-					this.RacingLineRenderer.A(this.physics.GetGroundPoint(), this.physics.GetBoardRight());
-					this.RacingLineRenderer.A(false, false);
+					this.RacingLineRenderer.SetTargets(this.physics.GetGroundPoint(), this.physics.GetBoardRight());
+					this.RacingLineRenderer.SetTargets(this.physics.GetGroundPoint(), this.physics.GetBoardRight());
+					this.RacingLineRenderer.AddStripe(false, false);
 				}
 			}
 			this.BaseTransform.position = this.RagdollConfig.SamplePosition(interpolation).ToVector3();
@@ -309,7 +309,7 @@ namespace Skiing
 			base.Tick(deltaTime, interpolation, applyGhostOffset);
 			if (this.ShadowBlob != null)
 			{
-				this.ShadowBlob.A((float)interpolation);
+				this.ShadowBlob.UpdateManual((float)interpolation);
 			}
 			this.UpdateTracks(applyGhostOffset);
 			this.UpdateRacingLineTime(interpolation);
@@ -369,7 +369,7 @@ namespace Skiing
 
 		private bool CheckCrash()
 		{
-			if (this.physics.GetBeamHit().BodyRef.Bcj == 1)
+			if (this.physics.GetBeamHit().BodyRef.Key == 1)
 			{
 				if (!this.IsInactive())
 				{
@@ -436,7 +436,7 @@ namespace Skiing
 				JointState hit;
 				bool hitFound = this.RaceClock.Raycast(out hit, from, to, true);
 				this.Session.TrackPhysics().A("trackColl", false);
-				if (hitFound && hit.BodyRef.Bcj == 1)
+				if (hitFound && hit.BodyRef.Key == 1)
 				{
 					if (!this.IsInactive())
 					{
@@ -535,7 +535,7 @@ namespace Skiing
 				}
 				this.currentSnapShot = snapShot;
 				this.RaceClock.stepCount = this.currentFrame;
-				using (List<SkierTracks>.Enumerator enumerator = this.Tracks.GetEnumerator())
+				using (List<SkierTracks>.Enumerator enumerator = new List<SkierTracks>(this.Tracks).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -639,7 +639,7 @@ namespace Skiing
 					base.SetStatus(SkierStatus.RACING);
 				}
 			}
-			double step = this.RaceClock.StepRate();
+			double step = this.RaceClock.StepRate;
 			if (!this.finishedByTimeBomb && (int)base.GetStatus() >= 7 && !this.IsInactive())
 			{
 				this.finishRun.Update(step);
@@ -700,7 +700,7 @@ namespace Skiing
 				}
 				if (this.Obstacles != null)
 				{
-					this.Obstacles.BcM.a(this.physics.GetCurrentPosition(), this.physics.GetBoardOrientation());
+					this.Obstacles.BcM.SetPose(this.physics.GetCurrentPosition(), this.physics.GetBoardOrientation());
 					this.Obstacles.g();
 					this.Session.TrackPhysics().A("trackColl", true);
 					this.RaceClock.OnObjectAdded(this.Obstacles);
@@ -935,13 +935,13 @@ namespace Skiing
 		{
 			if (this.RacingLineRenderer != null)
 			{
-				this.RacingLineRenderer.A((float)time);
+				this.RacingLineRenderer.UpdateEndpoints((float)time);
 			}
 		}
 
 		private void UpdateTracks(bool applyGhostOffset)
 		{
-			using (List<SkierTracks>.Enumerator enumerator = this.Tracks.GetEnumerator())
+			using (List<SkierTracks>.Enumerator enumerator = new List<SkierTracks>(this.Tracks).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -1010,8 +1010,8 @@ namespace Skiing
 			this.airFrictions = airFrictions;
 			this.airFrictionIndex = -1;
 			this.finishRun = new FinishRunController(this.RaceClock, this, this.physics);
-			this.finishRun.finishLine = this.Session.FinishCurves.A(ghost.FirstRaceData().laneIdx);
-			this.finishRun.trajectories = this.Session.EndPositions.A(ghost.FirstRaceData().laneIdx);
+			this.finishRun.finishLine = this.Session.FinishCurves.GetCheckpoint(ghost.FirstRaceData().laneIdx);
+			this.finishRun.trajectories = this.Session.EndPositions.GetCurves(ghost.FirstRaceData().laneIdx);
 		}
 
 		public bool OwnsPhysics(BoardPhysics other)
@@ -1052,7 +1052,7 @@ namespace Skiing
 			right.Normalize();
 			up.Normalize();
 			look.Normalize();
-			Matrix3 orientation = new Matrix3(ref right, ref up, ref look, false);
+			Geometry.Matrix3 orientation = new Geometry.Matrix3(ref right, ref up, ref look, false);
 			double load = this.physics.GetNormalLoad();
 			this.physics.BeamTo(splinePosition, DoubleQuaternion.FromRotationMatrix(orientation), resetVelocity);
 			this.physics.SetBoardPosition(tangent * load);

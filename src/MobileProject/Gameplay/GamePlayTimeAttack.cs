@@ -57,7 +57,7 @@ namespace RaceControls
         protected override void OnInitialize()
         {
             base.OnInitialize();
-            XmlGameMiniModes xmlGameMiniModes = AppConfig.B<XmlGameMiniModes>();
+            XmlGameMiniModes xmlGameMiniModes = AppConfig.GetSection<XmlGameMiniModes>();
             if (xmlGameMiniModes == null)
             {
                 Globals.ReportError("GamePlayTimeAttack: could not load XmlGameMiniModes", null);
@@ -91,15 +91,15 @@ namespace RaceControls
         protected override bool TryPassCheckpoint()
         {
             double checkpointTime = this.CheckpointTimes[this.CheckpointIndex];
-            bool reached = this.World.k() >= checkpointTime;
+            bool reached = this.World.Distance() >= checkpointTime;
             bool result;
             if (reached)
             {
-                double fraction = (checkpointTime - this.World.l()) / (this.World.k() - this.World.l());
-                double partialFrame = this.FrameClock.c() * fraction;
+                double fraction = (checkpointTime - this.World.Offset()) / (this.World.Distance() - this.World.Offset());
+                double partialFrame = this.FrameClock.StepRate * fraction;
                 double currentTime = this.World.CurrentTime();
                 int item = (int)((currentTime + partialFrame) * 1.0 * 1000.0);
-                this.World.qV.a().checkPointList.Add(item);
+                this.World.RaceSource.FirstRaceData().checkPointList.Add(item);
                 this.CheckpointIndex++;
                 this.segmentTime -= partialFrame;
                 double segmentFactor = this.segmentTime / (4.0 * 60.0);
@@ -125,7 +125,7 @@ namespace RaceControls
                 this.remainingTime += bonus;
                 if (this.CheckpointIndex >= this.CheckpointTimes.Count)
                 {
-                    this.World.a(10.0, false);
+                    this.World.BeamToTrack(10.0, false);
                     this.CheckpointIndex = 0;
                     this.FlagIndex = 0;
                     this.GateWindowStart = 0;
@@ -151,7 +151,7 @@ namespace RaceControls
 
         protected override void RecordTime()
         {
-            double frameTime = this.FrameClock.c();
+            double frameTime = this.FrameClock.StepRate;
             this.segmentTime -= frameTime;
             this.totalTime += frameTime;
             if (this.messageTimer > 0.0)
@@ -182,9 +182,9 @@ namespace RaceControls
             if (this.remainingTime <= 0.0)
             {
                 this.messageTimer = 10.0;
-                this.World.qV.a().finalTime = (int)((this.totalTime + this.remainingTime) * 1000.0);
+                this.World.RaceSource.FirstRaceData().finalTime = (int)((this.totalTime + this.remainingTime) * 1000.0);
                 Globals.TraceCategoryMessage(LogCat.GAMEPLAY, "finaltime = " + (int)((this.totalTime + this.remainingTime) * 1000.0), null);
-                int difference = this.World.qV.a().finalTime - this.BestFinishTime;
+                int difference = this.World.RaceSource.FirstRaceData().finalTime - this.BestFinishTime;
                 if (this.BestFinishTime != 0 && difference < 0)
                 {
                     this.FinishedBest = 0;
@@ -213,9 +213,9 @@ namespace RaceControls
 
             private double savedMessageTimer;
 
-            public virtual void ApplyTo(RaceController controller)
+            public override void readData(RaceController controller)
             {
-                base.ApplyTo(controller);
+                base.readData(controller);
                 if (controller is TimeAttackGame)
                 {
                     TimeAttackGame game = controller as TimeAttackGame;
@@ -228,9 +228,9 @@ namespace RaceControls
                 }
             }
 
-            public virtual void CaptureFrom(RaceController controller)
+            public override void saveData(RaceController controller)
             {
-                base.CaptureFrom(controller);
+                base.saveData(controller);
                 if (controller is TimeAttackGame)
                 {
                     TimeAttackGame game = controller as TimeAttackGame;

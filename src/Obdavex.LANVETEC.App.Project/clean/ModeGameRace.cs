@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Magic.Utils;
+using Core;
 
 using Magic.Game.Common.User;
 public class ModeGameRace : ModeRace
@@ -249,7 +249,7 @@ public class ModeGameRace : ModeRace
 		{
 			if (current.RaceTimer != null)
 			{
-				current.RaceTimer.a();
+				current.RaceTimer.OnExit();
 			}
 		}
 	}
@@ -264,9 +264,9 @@ public class ModeGameRace : ModeRace
 		}
 		if (!this.IsPaused && this.RaceWorld != null && this.RaceWorld.IsTrackReady)
 		{
-			if (this.LiveControls != null && this.RaceWorld.IsRunning() && (int)this.RaceWorld.getLiveSkier().GetStatus() < 7)
+			if (this.LiveControls != null && this.RaceWorld.IsRunning() && (int)((Skiing.SkierBase)this.RaceWorld.getLiveSkier()).GetStatus() < 7)
 			{
-				this.LiveControls.Update(ref this.ghostData.FirstRaceData().raceData, this.RaceWorld.Clock().BDA);
+				this.LiveControls.Update(ref this.ghostData.FirstRaceData().raceData, this.RaceWorld.Clock().stepCount);
 			}
 			this.RaceWorld.Update();
 		}

@@ -322,7 +322,7 @@ namespace Skiing
 				this.raceMode.LiveControls.a();
 			}
 			State.EnsureRoot<Hud>().CreateEditorProxy();
-			this.RaceTime = this.Clock().ElapsedTime();
+			this.RaceTime = this.Clock().ElapsedTime;
 			if (this.RaceTime == 0.0)
 			{
 				this.RaceTime -= 1.0;
@@ -525,7 +525,7 @@ namespace Skiing
 			this.SetRunning(true);
 			foreach (SkierPhysics skier in this.Skiers())
 			{
-				if (skier.GetStatus() < SkierBase.SkierStatus.RUNNING)
+				if (((SkierBase)skier).GetStatus() < SkierBase.SkierStatus.RACING)
 				{
 					skier.Start();
 				}
@@ -548,7 +548,7 @@ namespace Skiing
 			{
 				return;
 			}
-			this.cameraRig.UpdateCameras((float)this.Clock().StepRate());
+			this.cameraRig.UpdateCameras((float)this.Clock().StepRate);
 		}
 		
 		public void DetachCamera()
@@ -563,9 +563,9 @@ namespace Skiing
 			{
 				return;
 			}
-			if (this.getLiveSkier().RaceSource.a().maxFrameForReplay <= 0)
+			if (this.getLiveSkier().RaceSource.FirstRaceData().maxFrameForReplay <= 0)
 			{
-				this.getLiveSkier().RaceSource.a().maxFrameForReplay = this.Clock().stepCount;
+				this.getLiveSkier().RaceSource.FirstRaceData().maxFrameForReplay = this.Clock().stepCount;
 			}
 		}
 		
@@ -603,8 +603,8 @@ namespace Skiing
 				this.FrameDelta = this.maxFrameDelta;
 			}
 			this.RaceTime += this.FrameDelta;
-			double num = (double)(this.RaceTime - this.Clock().ElapsedTime());
-			int num2 = (int)(num / this.Clock().StepRate());
+			double num = (double)(this.RaceTime - this.Clock().ElapsedTime);
+			int num2 = (int)(num / this.Clock().StepRate);
 			for (int i = 0; i < num2; i++)
 			{
 				this.StepFrame();
@@ -613,16 +613,16 @@ namespace Skiing
 			{
 				this.UpdatePhysxState();
 			}
-			float num3 = (float)((this.RaceTime - this.Clock().ElapsedTime()) / this.Clock().StepRate());
+			float num3 = (float)((this.RaceTime - this.Clock().ElapsedTime) / this.Clock().StepRate);
 			num3 = Mathf.Clamp01(num3);
 			foreach (SkierPhysics skier2 in this.Skiers())
 			{
-				int maxFrameForReplay = skier2.RaceSource.a().maxFrameForReplay;
+				int maxFrameForReplay = skier2.RaceSource.FirstRaceData().maxFrameForReplay;
 				if (maxFrameForReplay > 0)
 				{
 					if (skier2 != this.getCamSkier() && this.getCamSkier() != null && maxFrameForReplay > 0 && maxFrameForReplay >= this.Clock().stepCount)
 					{
-						Vector3 vector = skier2.RagdollConfig.b().A() - this.getCamSkier().RagdollConfig.b().A();
+						Vector3 vector = skier2.RagdollConfig.CurrentPosition().ToVector3() - this.getCamSkier().RagdollConfig.CurrentPosition().ToVector3();
 						if (!skier2.isInVisible && vector.sqrMagnitude > skier2.MaxLodDistance * skier2.MaxLodDistance)
 						{
 							skier2.HideGhost();

@@ -3,6 +3,7 @@ using Magic.Game.Common.User;
 using System.Collections.Generic;
 using RaceControls;
 using Records;
+using Core;
 
 namespace Appearances {
 

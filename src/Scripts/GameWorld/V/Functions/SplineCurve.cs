@@ -2,7 +2,6 @@ namespace App.Serialization
 {
     using Core;
     using Geometry;
-    using LANROVIK;
     using ProtoBuf;
     using Scheduling;
     using System;
@@ -547,7 +546,7 @@ namespace App.Serialization
         {
             Vector3D position = Vector3D.Zero;
             DoubleQuaternion rotation = new DoubleQuaternion();
-            this.controller.SplineInterp.GetPositionAndRotation(param, ref position, ref rotation);
+            this.controller.SplineInterp.Evaluate(param, ref position, ref rotation);
             return position;
         }
 
@@ -566,11 +565,11 @@ namespace App.Serialization
             this.controller = controller;
             DSplineInterpolator splineInterp = this.controller.SplineInterp;
             this.sampleSpacing = spacing;
-            this.startPoint = new PackedPoint(splineInterp.GetPosition(0.0));
+            this.startPoint = new PackedPoint(splineInterp.GetPositionAt(0.0));
             double stepSize = 0.25 / splineInterp.GetLength();
             double param = 0.0;
             double squaredSpacing = spacing * spacing;
-            Vector3D lastPoint = splineInterp.GetPosition(0);
+            Vector3D lastPoint = splineInterp.GetPositionAt(0);
             CurveSample item = new CurveSample
             {
                 Point = new PackedPoint(lastPoint),

@@ -31,4 +31,10 @@ public class DSplineInterpolator : SplineInterpolatorBase
     {
         EvaluateAt(ref t, ref position, ref rotation);
     }
+
+    // length of the curve in world units
+    public double GetLength()
+    {
+        return mLength;
+    }
 }

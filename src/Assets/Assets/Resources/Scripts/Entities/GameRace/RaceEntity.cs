@@ -8,6 +8,7 @@ namespace RaceControls
 	using System.Collections.Generic;
 	using Appearances;
 	using Physics;
+	using Core;
 
 	public class RaceController
 	{
@@ -20,7 +21,8 @@ namespace RaceControls
 		public enum ResultKind
 		{
 			None,
-			Standard
+			Standard,
+			TimeAttack
 		}
 
 		public class RunSnapshot
@@ -384,7 +386,7 @@ namespace RaceControls
 			}
 			if (this.respawnTimer > 0.0)
 			{
-				double num = this.FrameClock.StepRate();
+				double num = this.FrameClock.StepRate;
 				this.respawnTimer -= num;
 				if (this.respawnTimer <= 0.0 && !this.RespawnCancelled)
 				{
@@ -524,17 +526,17 @@ namespace RaceControls
 			{
 				double num2 = this.World.CurrentTime();
 				double num3 = (num - this.World.Offset()) / (this.World.Distance() - this.World.Offset());
-				double num4 = num2 + this.FrameClock.StepRate() * num3;
+				double num4 = num2 + this.FrameClock.StepRate * num3;
 				int time = (int)(num4 * 1000.0);
 				EventCheckPoint item = new EventCheckPoint(this.CheckpointIndex, time, false);
 				this.Events.Add(item);
-				this.World.RaceSource.a().checkPointList.Add((int)(num4 * 1000.0));
+				this.World.RaceSource.FirstRaceData().checkPointList.Add((int)(num4 * 1000.0));
 				this.CheckpointIndex++;
 				if (this.CheckpointIndex >= this.CheckpointTimes.Count)
 				{
 					global::Core.Globals.LogCategoryTrace(LogCat.PHYSICS, "Finish, finaltime = " + time);
-					this.World.RaceSource.a().finalTime = time;
-					bool flag = this.BestFinishTime == 0 || this.BestFinishTime - this.World.RaceSource.d() >= 0;
+					this.World.RaceSource.FirstRaceData().finalTime = time;
+					bool flag = this.BestFinishTime == 0 || this.BestFinishTime - this.World.RaceSource.TotalFinalTime() >= 0;
 					this.FinishedBest = ((!flag) ? 0 : 1);
 					this.ResetInputs();
 					this.SetDone(true);
@@ -563,7 +565,7 @@ namespace RaceControls
 		{
 			int num;
 			int num2;
-			while (this.World.RaceSource.a().raceData.readEvent(((SkierBase)this.World).GetCurrentFrame(), out num, out num2))
+			while (this.World.RaceSource.FirstRaceData().raceData.readEvent(((SkierBase)this.World).GetCurrentFrame(), out num, out num2))
 			{
 				switch (num)
 				{

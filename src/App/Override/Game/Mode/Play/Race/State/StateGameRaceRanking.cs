@@ -160,7 +160,7 @@ public class StateGameRaceRanking : State
         currentRank = 1;
         if (GhostDataTraining != null)
         {
-            if (core<ModeGameRace>().RaceWorld.GetSkiers()[0].GetData().GetResultKind() == RaceResultKind.TimeBomb)
+            if (core<ModeGameRace>().RaceWorld.GetSkiers()[0].GetData().GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack)
             {
                 if (ownGhost.TotalFinalTime() < GhostDataTraining.TotalFinalTime())
                     currentRank++;

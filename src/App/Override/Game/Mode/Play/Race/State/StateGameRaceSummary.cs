@@ -180,13 +180,13 @@ public class StateGameRaceSummary : StateGameMenuBar
     private bool isTimeBomb()
     {
         RaceController controller = RaceController.CreateForMode(core<ModeGameRace>().CurrentGameMode, string.Empty, null);
-        return controller.GetResultKind() == RaceResultKind.TimeBomb;
+        return controller.GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack;
     }
 
     private bool compareTime(int time1, int time2)
     {
         RaceController controller = RaceController.CreateForMode(core<ModeGameRace>().CurrentGameMode, string.Empty, null);
-        if (controller.GetResultKind() == RaceResultKind.TimeBomb)
+        if (controller.GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack)
         {
             // time bomb
             return time1 > time2;
