@@ -58,7 +58,7 @@ public class StateGameRacePaused : StateGameMenuBar
 		ButtonReplay.OnClick = new System.Action<Button>(OnReplayClick);
 		ButtonSettings.OnClick = new System.Action<Button>(OnSettingsClick);
 		ButtonRestart.SetEnabled(modeRace.credit3TC == 0L);
-		ButtonReplay.SetEnabled(modeRace.RaceWorld.B());
+		ButtonReplay.SetEnabled(modeRace.RaceWorld.IsRunning());
 		Parent.InsertChildBefore(State.EnsureRoot<StateGameRaceOverlay>(), this);
 		isOpen = true;
 	}
@@ -98,13 +98,13 @@ public class StateGameRacePaused : StateGameMenuBar
 	private void StartReplay() {
 		if (Parent is State) {
 			ModeGameRace modeGameRace = State.EnsureRoot<ModeGameRace>();
-			modeGameRace.RaceWorld.K();
+			modeGameRace.RaceWorld.RecordReplayMaxFrame();
 			StateGameRaceStartReplay stateGameRaceStartReplay = State.EnsureRoot<StateGameRaceStartReplay>();
 			if (State.EnsureRoot<StateGameRaceRacing>().IsSingleGhostReplay != 0) {
 				stateGameRaceStartReplay.ReplayData = modeGameRace.RaceInfo.readData(modeGameRace.RaceInfo.searchSkierIdx(0)).eventData;
 			}
 			else {
-				stateGameRaceStartReplay.ReplayData = modeGameRace.RaceWorld.getLiveSkier().qV;
+				stateGameRaceStartReplay.ReplayData = modeGameRace.RaceWorld.getLiveSkier().RaceSource;
 			}
 			stateGameRaceStartReplay.IsSingleGhostReplay = State.EnsureRoot<StateGameRaceRacing>().IsSingleGhostReplay;
 			var state = Parent as State;
@@ -146,7 +146,7 @@ public class StateGameRacePaused : StateGameMenuBar
 
 	private void OnReplayClick(Button button) {
 		TryGoBack();
-		Timer.A(OnReplayTimer, 1);
+		Timer.ScheduleAfterFrames(OnReplayTimer, 1);
 	}
 
 	private void OnSettingsClick(Button button) {

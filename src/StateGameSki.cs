@@ -2,7 +2,6 @@ using System;
 
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Inputs;
 using Magic.Gui.Unity.Reader;
 using Magic.Game.Common.Profile;
 using Core;
@@ -124,7 +123,7 @@ void OnDeactivate()
 		ImageProgressGrip.ApplyWidth(cachedWidth * (editedSki.grip / 100f));
 		ImageProgressSpeed.ApplyWidth(cachedWidth * (editedSki.speed / 100f));
 
-		var s = StringTable.Translate(LabelSum.GetQualifiedId());
+		var s = StringTable.Translate(((Control)LabelSum).GetQualifiedId());
 		s = s.Replace("%sum%", editedSki.TotalGrip().ToString());
 		LabelSum.SetText(s);
 

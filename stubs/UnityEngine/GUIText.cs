@@ -15,5 +15,9 @@ namespace UnityEngine
             }
             set { m_Material = value; }
         }
+
+        public string text { get; set; }
+        public int fontSize { get; set; }
+        public float lineSpacing { get; set; } = 1f;
     }
 }

@@ -299,7 +299,7 @@ public class MobileHud : Hud {
         this.isReplay = raceMode.IsReplay;
         if (this.isReplay) {
             if (State.EnsureRoot<OfflineProfileManager>().isShowControls) {
-                (this.liveControls as ReplayOverlay).setCamSkierControl(this.camSkier.d());
+                (this.liveControls as ReplayOverlay).setCamSkierControl(this.camSkier.GetData());
             } else {
                 (this.liveControls as ReplayOverlay).setCamSkierControl(null);
             }
@@ -336,8 +336,8 @@ public class MobileHud : Hud {
             this.hasGhost = false;
             this.HudGhost.SetEnabled(false);
         }
-        SkiSettings settings = this.camSkier.qV.GetSettings();
-        this.C(State.EnsureRoot<UserConfigManager>().Config.get_PB(string.Concat(new object[]
+        SkiSettings settings = this.camSkier.RaceSource.GetSettings();
+        this.showPlayerTimeText(State.EnsureRoot<UserConfigManager>().Config.get_PB(string.Concat(new object[]
         {
             settings.gameMode,
             settings.track,
@@ -369,7 +369,7 @@ public class MobileHud : Hud {
                 this.SetPlayerTexture(this.TextureHudTimeRed);
             }
         }
-        this.C(time);
+        this.showPlayerTimeText(time);
     }
 
     protected override void setToFinished() {
@@ -382,7 +382,7 @@ public class MobileHud : Hud {
         this.HudOnlineTime.SetEnabled(false);
         this.buttonCamera.SetEnabled(false);
         this.buttonSkier.SetEnabled(false);
-        int finalTime = this.camSkier.qV.FirstRaceData().finalTime;
+        int finalTime = this.camSkier.RaceSource.FirstRaceData().finalTime;
         if (this.hasGhost) {
             if (!this.isTimeBomb) {
                 int checkPointTime = Hud.getCheckPointTime(5, this.checkPointList);
@@ -404,7 +404,7 @@ public class MobileHud : Hud {
         } else {
             this.SetPlayerTexture(this.TextureHudTimeSingle);
         }
-        this.C(finalTime);
+        this.showPlayerTimeText(finalTime);
     }
 
     protected override void setToFocus() {

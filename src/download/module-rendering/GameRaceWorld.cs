@@ -319,7 +319,7 @@ namespace Skiing
 			{
 				this.getLiveSkier().removeData();
 				this.Clock().stepCount = this.getLiveSkier().currentFrame;
-				this.raceMode.LiveControls.a();
+				this.raceMode.LiveControls.ResetSent();
 			}
 			State.EnsureRoot<Hud>().CreateEditorProxy();
 			this.RaceTime = this.Clock().ElapsedTime;

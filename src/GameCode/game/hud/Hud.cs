@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Magic.Game.Common.User;
-using ObfuscatorAttributes;
 
 using UnityEngine;
 
@@ -47,14 +46,14 @@ public abstract class Hud : State
                 RaceInfo.SkierData sd = skierData[i];
                 GhostData skierDetails = sd.data;
 
-                Globals.trace(LogCat.GAMEPLAY, skierDetails.Header.PlayerName + " -> anzahl Checkpoints: " + skierDetails.FirstRaceData().checkPointList.Count);
+                Globals.trace(LogCat.GAMEPLAY, skierDetails.Header.Key + " -> anzahl Checkpoints: " + skierDetails.FirstRaceData().checkPointList.Count);
 
                 if (skierDetails.FirstRaceData().checkPointList.Count > number)
                 {
                     int sortValue = skierDetails.FirstRaceData().checkPointList[number];
                     if (sortValue != 0)
                     {
-                        string skierName = skierDetails.Header.PlayerName;
+                        string skierName = skierDetails.Header.Key;
 
                         int sortIdx;
                         for (sortIdx = skierIdxList.Count - 1; sortIdx >= 0; --sortIdx)
@@ -94,7 +93,7 @@ public abstract class Hud : State
                 int sortValue = skierDetails.FirstRaceData().finalTime;
                 if (sortValue != 0)
                 {
-                    string skierName = skierDetails.Header.PlayerName;
+                    string skierName = skierDetails.Header.Key;
 
                     int sortIdx;
                     for (sortIdx = skierIdxList.Count - 1; sortIdx >= 0; --sortIdx)
@@ -222,7 +221,7 @@ public abstract class Hud : State
         if (!raceMode.IsReplay) GetChildrenOfType();
 
         camSkier = raceMode.RaceWorld.getCamSkier();
-        playerName = StringTable.Translate(camSkier.RaceSource.Header.PlayerName);
+        playerName = StringTable.Translate(camSkier.RaceSource.Header.Key);
     }
 
     private void resetState()
@@ -295,7 +294,7 @@ public abstract class Hud : State
 
     protected void CheckFinishedSkiers()
     {
-        foreach (SkierPhysics skier in raceMode.RaceWorld.getSkiers())
+        foreach (Skiing.SkierPhysics skier in raceMode.RaceWorld.Skiers())
         {
             isOneSkierFinished |= ((SkierBase)skier).GetStatus() == SkierBase.SkierStatus.FINISHED;
         }
@@ -446,7 +445,7 @@ public abstract class Hud : State
                 ((ReplayOverlay)liveControls).setCamSkierControl(camSkier.GetData());
             else
                 ((ReplayOverlay)liveControls).setCamSkierControl((RaceController)null);
-        playerName = camSkier.RaceSource.Header.PlayerName;
+        playerName = camSkier.RaceSource.Header.Key;
 
         checkPointShowTime = 0;
 
@@ -465,7 +464,7 @@ public abstract class Hud : State
         }
         else if (leadingPosition >= 0 && leadingPosition == skierPosition)
         {
-            float scoreBoardTime = (float)raceMode.RaceWorld.getScoreBoard().getTime();
+            float scoreBoardTime = (float)raceMode.RaceWorld.Clock().ElapsedTime;
             scoreBoardTime = Mathf.Max(scoreBoardTime, 0.0f);
 
             float checkPointTime = camSkier.RaceSource.FirstRaceData().checkPointList[skierPosition] * 0.001f;
@@ -631,7 +630,7 @@ public abstract class Hud : State
         if (!messageIsRemainTime) return;
 
         float remainTime = (float)camSkier.GetData().LastTime;
-        if (CurrentState != HudState.STARTING && raceMode.RaceWorld.isRaceRunning() && remainTime >= 0 && remainTime < 5)
+        if (CurrentState != HudState.STARTING && raceMode.RaceWorld.IsRunning() && remainTime >= 0 && remainTime < 5)
             ((MobileHud)this).showTimeBombMessage(remainTime.ToString("0.0"));
     }
 
@@ -642,9 +641,9 @@ public abstract class Hud : State
         int max1 = -1;
         int max2 = -1;
 
-        for (int i = 0; i < raceMode.RaceWorld.getSkiers().Count; i++)
+        for (int i = 0; i < raceMode.RaceWorld.Skiers().Count; i++)
         {
-            float val1 = (float)raceMode.RaceWorld.getSkiers()[i].Distance();
+            float val1 = (float)raceMode.RaceWorld.Skiers()[i].Distance();
             if (max1 < 0)
             {
                 max1Val = val1;

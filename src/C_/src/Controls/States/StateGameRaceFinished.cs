@@ -137,9 +137,9 @@ public class StateGameRaceFinished : StateGameMenuBar
         GameObject trackCamera = GameObject.Find("EndCamera");
         if (trackCamera != null)
         {
-            IssueModeMode.RaceWorld.j();
-            IssueModeMode.RaceWorld.tA.GetComponent<TargetCameraBase>().Pause = true;
-            TrackCamTransform = IssueModeMode.RaceWorld.tA.transform;
+            IssueModeMode.RaceWorld.DetachCamera();
+            IssueModeMode.RaceWorld.CameraObject.GetComponent<TargetCameraBase>().Pause = true;
+            TrackCamTransform = IssueModeMode.RaceWorld.CameraObject.transform;
             TrackCamersParent = TrackCamTransform.parent;
             TrackCamTransform.parent = trackCamera.transform;
             TrackCamTransform.localPosition = Vector3.zero;
@@ -299,7 +299,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 
         if (trainingGhost != null)
 		{
-			if ((int) IssueModeMode.RaceWorld.c()[0].GetData().c() == 0) savePlayerData = ghostData.TotalFinalTime() > trainingGhost.Time;
+			if ((int) IssueModeMode.RaceWorld.Skiers()[0].GetData().GetResultKind() == 0) savePlayerData = ghostData.TotalFinalTime() > trainingGhost.Time;
 			else savePlayerData = ghostData.TotalFinalTime() < trainingGhost.Time;
 		}
 
@@ -450,7 +450,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 
         // get fastest ghost from all skiers, except live skier
         int minTime = 99999999;
-        foreach (SkierPhysics skier in IssueModeMode.RaceWorld.c())
+        foreach (SkierPhysics skier in IssueModeMode.RaceWorld.Skiers())
         {
             if (skier.isLiveSkier) continue;
             // get ghost
@@ -494,7 +494,7 @@ public class StateGameRaceFinished : StateGameMenuBar
         public bool Update()
         {
             timer.Update(Time.deltaTime);
-            return !timer.IsRunning();
+            return !timer.IsRunning;
         }
     }
 }

@@ -35,7 +35,7 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 				if(!string.IsNullOrEmpty(ctrl))
 					ski += "-" + ctrl;
 				
-				string name = gd.Header.awP;
+				string name = gd.Header.Key;
 				if(first)
 					text += "\n";
 				text += Core.StringTable.Translate("StateNotificationPopup.TextDesc.Decryptor").Replace("%name%", Core.StringTable.Translate(name)).Replace("%ski%", ski);
@@ -68,7 +68,7 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 		if(controls != null && controls.IsCameraTiltEnabled() && controls.ResetSent() is RaceControls.TiltSteeringControl)
 		{
 			MobileTiltCam comp;
-			comp = raceMode.RaceWorld.tA.GetComponentInChildren<MobileTiltCam>();
+			comp = raceMode.RaceWorld.CameraObject.GetComponentInChildren<MobileTiltCam>();
 			if(comp != null && !raceMode.IsReplay)
 				comp.Enabled = hasTilt;
 		}
@@ -96,7 +96,7 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 		{
 			AvatarCustomization.ControlSchemeOptions controls = raceMode.LiveControls as AvatarCustomization.ControlSchemeOptions;
 			MobileTiltCam comp;
-			comp = raceMode.RaceWorld.tA.GetComponentInChildren<MobileTiltCam>();
+			comp = raceMode.RaceWorld.CameraObject.GetComponentInChildren<MobileTiltCam>();
 			if(comp != null && !raceMode.IsReplay)
 			{
 				bool hasTilt = controls.ResetSent() is RaceControls.TiltSteeringControl && controls.IsCameraTiltEnabled();
@@ -135,14 +135,14 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 					camMode = (int)Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON;
 					break;
 				}
-				raceMode.RaceWorld.A((Skiing.RaceCameraRig.CameraType)camMode);
+				raceMode.RaceWorld.SetCameraType((Skiing.RaceCameraRig.CameraType)camMode);
 				userConfig.ReplayCameraMode = camMode;
 			}
 			else
 			{
 				bool firstPerson = userConfig.FirstPerson;
 				userConfig.FirstPerson = !firstPerson;
-				raceMode.RaceWorld.A(firstPerson ? Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON : Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON);
+				raceMode.RaceWorld.SetCameraType(firstPerson ? Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON : Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON);
 			}
 			break;
 		case MobileHud.Action.Faster:
@@ -152,7 +152,7 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 			ChangeReplaySpeed(false);
 			break;
 		case MobileHud.Action.Skier:
-			raceMode.RaceWorld.I();
+			raceMode.RaceWorld.SelectNextSkier();
 			MobileHud.CreateEditorProxy();
 			break;		
 		}

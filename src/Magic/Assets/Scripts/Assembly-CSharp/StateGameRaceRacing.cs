@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Core;
 
 public class StateGameRaceRacing : State
 {
@@ -54,10 +55,10 @@ public class StateGameRaceRacing : State
 		}
 
 		base.OnDeactivate();
-		if(raceMode.RaceWorld != null && raceMode.RaceWorld.tA != null)
+		if(raceMode.RaceWorld != null && raceMode.RaceWorld.CameraObject != null)
 		{
 			MobileTiltCam comp;
-			comp = raceMode.RaceWorld.tA.GetComponentInChildren<MobileTiltCam>();
+			comp = raceMode.RaceWorld.CameraObject.GetComponentInChildren<MobileTiltCam>();
 			if(comp != null)
 				comp.Enabled = false;
 		}
@@ -83,7 +84,7 @@ public class StateGameRaceRacing : State
 		
 		hud = State.EnsureRoot<Hud>();
 		finishCountdown = GetFinishCountdown();
-		hasCourseFinish = raceMode.RaceWorld.Tz.A(0) != null;
+		hasCourseFinish = raceMode.RaceWorld.EndPositions.GetCurves(0) != null;
 		State.EnsureRoot<OfflineProfileManager>().load();
 		
 		this.SetControlFlag(true);	
@@ -147,14 +148,14 @@ public class StateGameRaceRacing : State
 			}
 		}
 
-		raceMode.RaceWorld.a(true);
+		raceMode.RaceWorld.SetCameraEnabled(true);
 		raceMode.SetRacingLinesVisible(userConfig.ShowGhostLine);
 		raceMode.SetDeactivatesButtons((!raceMode.IsReplay && !userConfig.ShowGhost && !userConfig.ShowGhostLine) ? false : true);
 		raceMode.CreateEditorProxy();
-		mainCamera = raceMode.RaceWorld.tA;
+		mainCamera = raceMode.RaceWorld.CameraObject;
 		if(raceMode.IsReplay)
 		{
-			raceMode.RaceWorld.A(Skiing.RaceCameraRig.CameraType.CAM_REPLAY);
+			raceMode.RaceWorld.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_REPLAY);
 		}
 		else
 		{
@@ -166,7 +167,7 @@ public class StateGameRaceRacing : State
 				mainCamera.transform.localPosition = Vector3.zero;
 				mainCamera.transform.localRotation = Quaternion.identity;
 				mainCamera.transform.localScale = Vector3.one;
-				raceMode.RaceWorld.a(false);
+				raceMode.RaceWorld.SetCameraEnabled(false);
 				startCam.GetComponent<Animation>().Play();
 			}
 		}
@@ -208,7 +209,7 @@ public class StateGameRaceRacing : State
 			
 		float deltaTime = !raceMode.IsPaused ? Time.deltaTime : 0f;
 		
-		if(!raceMode.RaceWorld.B())
+		if(!raceMode.RaceWorld.IsRunning())
 		{
 			if(startCam != null && !startCam.GetComponent<Animation>().isPlaying)
 				RestoreCameraParent();
@@ -226,7 +227,7 @@ public class StateGameRaceRacing : State
 		
 		if(CamSkier != null)
 		{
-			Skiing.SkierBase.SkierStatus skierStatus = CamSkier.GetStatus();
+			Skiing.SkierBase.SkierStatus skierStatus = ((Skiing.SkierBase)CamSkier).GetStatus();
 			bool statusChanged = status != skierStatus;
 
 			switch(skierStatus)
@@ -238,16 +239,16 @@ public class StateGameRaceRacing : State
 						{
 							if(raceMode.CurrentGameMode == Magic.Game.Common.User.GameMode.MINIMODE_EXTREME)
 							{
-								raceMode.RaceWorld.A(Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON);
+								raceMode.RaceWorld.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON);
 								hud.setExtremeMode();
 								hud.ForceInputViewUpdate = true;
 							}
 							else
-								raceMode.RaceWorld.A(!userConfig.FirstPerson ? Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON : Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON);
+								raceMode.RaceWorld.SetCameraType(!userConfig.FirstPerson ? Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON : Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON);
 						}
 						else
 						{
-							raceMode.RaceWorld.A((Skiing.RaceCameraRig.CameraType)userConfig.ReplayCameraMode);
+							raceMode.RaceWorld.SetCameraType((Skiing.RaceCameraRig.CameraType)userConfig.ReplayCameraMode);
 						}
 					}
 					break;
@@ -258,8 +259,8 @@ public class StateGameRaceRacing : State
 					{
 						if(statusChanged)
 						{
-							if(!raceMode.RaceWorld.A(Skiing.RaceCameraRig.CameraType.CAM_REPLAY))
-							raceMode.RaceWorld.A(Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON);
+							if(!raceMode.RaceWorld.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_REPLAY))
+							raceMode.RaceWorld.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON);
 							((ModeRace)raceMode).SetTimeScale(1f);
 						}
 					}
@@ -275,13 +276,13 @@ public class StateGameRaceRacing : State
 
 	protected virtual Geometry.ProfileStats.PlayerStats RefreshRoot()
 	{
-		if(CamSkier == null || raceMode == null || raceMode.RaceWorld == null || CamSkier.GetStatus() == Skiing.SkierBase.SkierStatus.BEFORE_START)
+		if(CamSkier == null || raceMode == null || raceMode.RaceWorld == null || ((Skiing.SkierBase)CamSkier).GetStatus() == Skiing.SkierBase.SkierStatus.BEFORE_START)
 			return null;
 		Appearances.GhostData ghost = raceMode.RaceWorld.getLiveSkier().RaceSource;
 		int trackId = raceMode.CurrentTrackId;
 		int weather = (int)raceMode.CurrentWeather;
 		Magic.Game.Common.User.GameMode gameMode = raceMode.CurrentGameMode;
-		float raceTime = (float)raceMode.RaceWorld.D().C();
+		float raceTime = (float)raceMode.RaceWorld.Clock().ElapsedTime;
 		int time = ghost.OverallTime <= 0 ? (int)(raceTime * 1000f) : ghost.OverallTime;
 		int finalTime = ghost.TotalFinalTime();
 		if(finalTime > 0)
@@ -296,7 +297,7 @@ public class StateGameRaceRacing : State
 		int replays = 0;
 		if(raceMode.IsReplay)
 			replays = 1;
-		return State.EnsureRoot<AdManagerIga>().GetProfile().a().AddPlayerStats(trackId, -1, weather, gameMode, Magic.Game.Common.User.RaceType.TRAINING, time, distance, starts, finishes, unused, maxSpeed, maxJump, crashes, replays);
+		return State.EnsureRoot<AdManagerIga>().GetProfile().GetCurrentProfile().AddPlayerStats(trackId, -1, weather, gameMode, Magic.Game.Common.User.RaceType.TRAINING, time, distance, starts, finishes, unused, maxSpeed, maxJump, crashes, replays);
 	}
 
 	protected virtual void ChangeReplaySpeed(bool faster) //Change replay speed
@@ -341,7 +342,7 @@ public class StateGameRaceRacing : State
 
 	protected virtual void PauseRace()
 	{
-		if(CamSkier != null && CamSkier.GetStatus() >= Skiing.SkierBase.SkierStatus.FINISHED)
+		if(CamSkier != null && ((Skiing.SkierBase)CamSkier).GetStatus() >= Skiing.SkierBase.SkierStatus.FINISHED)
 			return;
 		this.SetControlFlag(false);
 		this.AddSingletonNode<StateGameRacePaused>();
@@ -401,10 +402,10 @@ public class StateGameRaceRacing : State
 	protected void ProcessRaceEvents()
 	{
 		Skiing.SkierPhysics skier = raceMode.RaceWorld.getCamSkier();
-		while(skier.GetData().Nt.Count > 0 && raceMode != null)
+		while(skier.GetData().Events.Count > 0 && raceMode != null)
 		{
-			RaceControls.EventBase raceEvent = skier.GetData().Nt[0];
-			skier.GetData().Nt.RemoveAt(0);
+			RaceControls.EventBase raceEvent = skier.GetData().Events[0];
+			skier.GetData().Events.RemoveAt(0);
 			Core.Globals.LogCategoryTrace(LogCat.GAMEPLAY, "Event: " + raceEvent);
 			if(raceEvent is RaceControls.EventCheckPoint)
 				State.EnsureRoot<Hud>().OnCheckPoint(raceEvent as RaceControls.EventCheckPoint);
@@ -429,7 +430,7 @@ public class StateGameRaceRacing : State
 				mainCamera.transform.localRotation = Quaternion.identity;
 				mainCamera.transform.localScale = Vector3.one;
 			}
-			raceMode.RaceWorld.a(true);
+			raceMode.RaceWorld.SetCameraEnabled(true);
 			startCam = null;
 		}
 	}
@@ -448,7 +449,7 @@ public class StateGameRaceRacing : State
 		}
 
 		State.EnsureRoot<Hud>().SetState(Hud.HudState.STARTING);
-		raceMode.RaceWorld.i();
+		raceMode.RaceWorld.StartAllSkiers();
 	}
 
 	private void showToast(string text)

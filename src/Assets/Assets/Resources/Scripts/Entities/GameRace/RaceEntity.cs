@@ -22,7 +22,7 @@ namespace RaceControls
 		{
 			None,
 			Standard,
-			TimeAttack
+			TimeAttack = 0
 		}
 
 		public class RunSnapshot

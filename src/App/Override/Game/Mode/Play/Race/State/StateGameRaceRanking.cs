@@ -112,7 +112,7 @@ public class StateGameRaceRanking : State
         labelRank = node.GetControlById<Label>("LabelName");
         if (labelRank != null)
         {
-            Color color = labelRank.GetTextColor();
+            Color color = labelRank.GetQualifiedId();
             color.a = 1.0f;
             labelRank.SetTextColor(color);
             
@@ -152,15 +152,15 @@ public class StateGameRaceRanking : State
 
     private void OnLoad()
     {
-        if (core<ModeGameRace>().IsReplay)
+        if (State.EnsureRoot<ModeGameRace>().IsReplay)
             return;
 
-        GhostData ownGhost = core<ModeGameRace>().RaceWorld.getLiveSkier().RaceSource;
+        GhostData ownGhost = State.EnsureRoot<ModeGameRace>().RaceWorld.getLiveSkier().RaceSource;
 
         currentRank = 1;
         if (GhostDataTraining != null)
         {
-            if (core<ModeGameRace>().RaceWorld.GetSkiers()[0].GetData().GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack)
+            if (State.EnsureRoot<ModeGameRace>().RaceWorld.Skiers()[0].GetData().GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack)
             {
                 if (ownGhost.TotalFinalTime() < GhostDataTraining.TotalFinalTime())
                     currentRank++;
@@ -170,9 +170,9 @@ public class StateGameRaceRanking : State
         }
 
         LineRecord ownRecord = new LineRecord();
-        ownRecord.Label = ownGhost.Header.UserName;
-        ownRecord.Tag = ownGhost.Header.Edition;
-        ownRecord.Rank = ownGhost.Header.Location;
+        ownRecord.Label = ownGhost.Header.Key;
+        ownRecord.Tag = ownGhost.Header.Owner;
+        ownRecord.Rank = ownGhost.Header.Revision;
         ownRecord.Count = ownGhost.TotalFinalTime();
         ownRecord.Id = currentRank;
         ownRecord.Weight = -1f;
@@ -184,9 +184,9 @@ public class StateGameRaceRanking : State
         if (GhostDataTraining != null)
         {
             LineRecord trainingRecord = new LineRecord();
-            trainingRecord.Label = GhostDataTraining.Header.UserName;
-            trainingRecord.Tag = GhostDataTraining.Header.Edition;
-            trainingRecord.Rank = GhostDataTraining.Header.Location;
+            trainingRecord.Label = GhostDataTraining.Header.Key;
+            trainingRecord.Tag = GhostDataTraining.Header.Owner;
+            trainingRecord.Rank = GhostDataTraining.Header.Revision;
             trainingRecord.Count = GhostDataTraining.TotalFinalTime();
             trainingRecord.Id = currentRank == 1 ? 2 : 1;
             trainingRecord.Weight = -1f;
@@ -203,7 +203,7 @@ public class StateGameRaceRanking : State
         SetList(new RankingData(list, ownIndex));
 
         string cTitle = StringTable.Translate("Training") + " " +
-            StringTable.Translate(core<ModeGameRace>().CurrentTrackName);
+            StringTable.Translate(State.EnsureRoot<ModeGameRace>().CurrentTrackName);
 
         LabelRankTitle.SetText(cTitle);
     }

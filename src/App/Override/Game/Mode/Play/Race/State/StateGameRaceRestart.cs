@@ -4,7 +4,7 @@ public class StateGameRaceRestart : State
     {
         base.OnActivate();
 
-        ModeGameRace mode = core<ModeGameRace>();
+        ModeGameRace mode = State.EnsureRoot<ModeGameRace>();
 
         mode.SetUpTrainingSession();
         mode.SetReplayMode(false);
@@ -15,12 +15,12 @@ public class StateGameRaceRestart : State
 
     protected new void GetLoadingPhase()
     {
-        if (!core<StateLoading>().IsActive())
-            core<ModePlay>().ExitToMenu();
+        if (!State.EnsureRoot<StateLoading>().IsActive())
+            State.EnsureRoot<ModePlay>().ExitToMenu();
     }
 
     private void finished()
     {
-        RequestState<StateGameRaceRacing>();
+        OnPreUpdate<StateGameRaceRacing>();
     }
 }

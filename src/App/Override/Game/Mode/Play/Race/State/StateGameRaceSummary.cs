@@ -97,13 +97,13 @@ public class StateGameRaceSummary : StateGameMenuBar
 	{
         base.OnActivate();
 
-        game = core<ModeGameRace>();
+        game = State.EnsureRoot<ModeGameRace>();
         ownRaceData = null;
         ghostRaceData = null;
         if (game.RaceWorld != null && game.RaceWorld.getLiveSkier() != null)
         {
             ownRaceData = game.RaceWorld.getLiveSkier().RaceSource;
-            ghostRaceData = core<StateGameRaceFinished>().fastestGhost;
+            ghostRaceData = State.EnsureRoot<StateGameRaceFinished>().fastestGhost;
             pbData = getPersonalBest();
         }
 
@@ -150,7 +150,7 @@ public class StateGameRaceSummary : StateGameMenuBar
     {
         SkiSettings settings = ownRaceData.GetSettings();
         string type = string.Concat(settings.gameMode, settings.track, settings.weather);
-        return core<UserConfigManager>().Config.get_PB(type);
+        return State.EnsureRoot<UserConfigManager>().Config.get_PB(type);
     }
 
     private bool checkPersonalBest()
@@ -173,19 +173,19 @@ public class StateGameRaceSummary : StateGameMenuBar
             list = new List<int> { 0, 0, 0, 0, 0, ownRaceData.TotalFinalTime() };
         }
 
-        core<UserConfigManager>().Config.set_PB(type, list);
-        core<UserConfigManager>().save();
+        State.EnsureRoot<UserConfigManager>().Config.set_PB(type, list);
+        State.EnsureRoot<UserConfigManager>().save();
     }
 
     private bool isTimeBomb()
     {
-        RaceController controller = RaceController.CreateForMode(core<ModeGameRace>().CurrentGameMode, string.Empty, null);
+        RaceController controller = RaceController.CreateForMode(State.EnsureRoot<ModeGameRace>().CurrentGameMode, string.Empty, null);
         return controller.GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack;
     }
 
     private bool compareTime(int time1, int time2)
     {
-        RaceController controller = RaceController.CreateForMode(core<ModeGameRace>().CurrentGameMode, string.Empty, null);
+        RaceController controller = RaceController.CreateForMode(State.EnsureRoot<ModeGameRace>().CurrentGameMode, string.Empty, null);
         if (controller.GetResultKind() == RaceControls.RaceController.ResultKind.TimeAttack)
         {
             // time bomb
@@ -200,7 +200,7 @@ public class StateGameRaceSummary : StateGameMenuBar
 
         // ghosts in game
         int fastestTime = 99999999;
-        foreach (SkierPhysics skier in game.RaceWorld.GetSkiers())
+        foreach (Skiing.SkierPhysics skier in game.RaceWorld.Skiers())
         {
             if (skier.isLiveSkier)
                 continue;
