@@ -183,10 +183,10 @@ namespace AvatarCustomization
 				{
 					case CustomAvatar.FeatureId.DressColor1:
 					case CustomAvatar.FeatureId.DressColor2:
-						this.SetColor( i.ToString(string.Empty ) , ( Color )features.GetFeature( i ) );
+						this.SetColor( i.ToString(string.Empty ) , ( Color )features[ i ] );
 						continue;
 					default:
-						this.SetValue( i.ToString(string.Empty ), features.GetFeature( i ).ToString() );
+						this.SetValue( i.ToString(string.Empty ), features[ i ].ToString() );
 						continue;
 				}
 			}
@@ -200,10 +200,10 @@ namespace AvatarCustomization
 				{
 					case CustomAvatar.FeatureId.DressColor1:
 					case CustomAvatar.FeatureId.DressColor2:
-						_base.SetFeature( i, this.GetOrCreateColor( i.ToString(string.Empty ) ) );
+						_base[ i ] = this.GetOrCreateColor( i.ToString(string.Empty ) );
 						continue;
 					default:
-						_base.SetFeature( i, this.GetOrCreateValue( i.ToString(string.Empty ), ( int )_second.GetFeature( i ) ) );
+						_base[ i ] = this.GetOrCreateValue( i.ToString(string.Empty ), ( int )_second[ i ] );
 						continue;
 				}
 			}

@@ -261,7 +261,7 @@ namespace UnityEngine
             System.Array.Copy(colors, m_Pixels, System.Math.Min(colors.Length, m_Pixels.Length));
         }
 
-        public Color32[] GetPixels32(int miplevel)
+        public Color32[] GetPixels32(int miplevel = 0)
         {
             return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
         }
@@ -287,11 +287,6 @@ namespace UnityEngine
         public Color[] GetPixels()
         {
             return (Color[])m_Pixels.Clone();
-        }
-
-        public Color32[] GetPixels32()
-        {
-            return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
         }
 
         public void SetPixels32(Color32[] colors)
