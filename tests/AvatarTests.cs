@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using Appearances;
 using CustomAvatar;
-using ProtoBuf.Meta;
 using UnityEngine;
 using Xunit;
 
@@ -207,13 +205,10 @@ public class AvatarTests : GameTest
         Assert.Equal(default(Color), appearance.DressColor2);
         Assert.Throws<FormatException>(() => appearance[FeatureId.Dress] = Color.red);
 
-        // as a race record holds it: a member of the interface type
-        RuntimeTypeModel model = RuntimeTypeModel.Create();
-        model.Add(typeof(Records.IAppearanceData), true);
-        MemoryStream stream = new MemoryStream();
-        model.Serialize(stream, appearance);
-        stream.Position = 0;
-        AvatarAppearance copy = (AvatarAppearance)model.Deserialize(stream, null, typeof(Records.IAppearanceData));
+        // as a race record holds it: under its contract base, as the game sets the serializer up
+        App.Serialization.MagicSerializer.InitializeContractTypes();
+        byte[] record = App.Serialization.MagicSerializer.Serialize(appearance);
+        AvatarAppearance copy = (AvatarAppearance)App.Serialization.MagicSerializer.Deserialize<Records.IAppearanceData>(record);
         Assert.Equal(3, copy.Helmet);
         Assert.Equal(new Color(1f, 0f, 0f), copy.DressColor1);
     }
