@@ -83,6 +83,12 @@ namespace UnityEngine
             return current;
         }
 
+        [System.Obsolete("use Transform.Find")]
+        public Transform FindChild(string name)
+        {
+            return Find(name);
+        }
+
         public IEnumerator GetEnumerator()
         {
             return new List<Transform>(m_Children).GetEnumerator();

@@ -355,7 +355,7 @@ public partial class StateGameAvatar : State
     protected virtual void ApplyFeatureValue(AvatarFeatureDescriptor descriptor, object value)
     {
         SetFeatureValueRaw(descriptor, value);
-        int flagIndex = (int)currentSettings.GetValue(Fid.Flag);
+        int flagIndex = (int)currentSettings[Fid.Flag];
         AvatarSettings.GetInstance().SetLocation(GetLocationFlagId(flagNames[flagIndex]));
     }
 
@@ -374,7 +374,7 @@ public partial class StateGameAvatar : State
 
     protected void SetFeatureValueRaw(AvatarFeatureDescriptor descriptor, object value)
     {
-        if ((int)currentSettings.GetValue(descriptor.FeatureId) == (int)value)
+        if ((int)currentSettings[descriptor.FeatureId] == (int)value)
             return;
 
         RefreshMode = RefreshPending;
@@ -384,7 +384,7 @@ public partial class StateGameAvatar : State
             if (descriptor.Feature != null)
                 descriptor.Feature.MarkRefreshNeeded(true);
         }
-        currentSettings.SetValue(descriptor.FeatureId, value);
+        currentSettings[descriptor.FeatureId] = value;
     }
 
     protected void SetDressVariation(AvatarFeatureDescriptor descriptor, object value)
@@ -500,7 +500,7 @@ public partial class StateGameAvatar : State
         {
             try
             {
-                pendingSettings.SetValue(featureId, featureDescriptors.ContainsKey(featureId) ? featureDescriptors[featureId].NumVariations : 0);
+                pendingSettings[featureId] = featureDescriptors.ContainsKey(featureId) ? featureDescriptors[featureId].NumVariations : 0;
             }
             catch (FormatException)
             {
@@ -538,7 +538,7 @@ public partial class StateGameAvatar : State
 
     protected void SetupDressColors(AvatarFeatureDescriptor descriptor)
     {
-        int variation = (int)committedSettings.GetValue(descriptor.FeatureId);
+        int variation = (int)committedSettings[descriptor.FeatureId];
         descriptor.SecondaryCanvas.Visible = variation > 10 || variation <= 8;
 
         ButtonDressColor1.OnClick = ButtonDressColor2.OnClick = OnDressColorPicked;
@@ -548,12 +548,12 @@ public partial class StateGameAvatar : State
 
         dressColorFeature = Fid.DressColor1;
         descriptor = featureDescriptors[dressColorFeature];
-        Color color = (Color)currentSettings.GetValue(descriptor.FeatureId);
+        Color color = (Color)currentSettings[descriptor.FeatureId];
         ColorPicker.SetColor(color);
         ApplyDressColor(descriptor, color);
 
         descriptor = featureDescriptors[Fid.DressColor2];
-        color = (Color)currentSettings.GetValue(descriptor.FeatureId);
+        color = (Color)currentSettings[descriptor.FeatureId];
         ApplyDressColor(descriptor, color);
     }
 
@@ -572,11 +572,11 @@ public partial class StateGameAvatar : State
     {
         if (cancel)
         {
-            descriptor.SwitchTo(descriptor, committedSettings.GetValue(descriptor.FeatureId));
+            descriptor.SwitchTo(descriptor, committedSettings[descriptor.FeatureId]);
             descriptor = featureDescriptors[Fid.DressColor1];
-            descriptor.SwitchTo(descriptor, (Color)committedSettings.GetValue(descriptor.FeatureId));
+            descriptor.SwitchTo(descriptor, (Color)committedSettings[descriptor.FeatureId]);
             descriptor = featureDescriptors[Fid.DressColor2];
-            descriptor.SwitchTo(descriptor, (Color)committedSettings.GetValue(descriptor.FeatureId));
+            descriptor.SwitchTo(descriptor, (Color)committedSettings[descriptor.FeatureId]);
         }
     }
 
@@ -586,7 +586,7 @@ public partial class StateGameAvatar : State
             return;
 
         dressColorFeature = button != ButtonDressColor1 ? Fid.DressColor2 : Fid.DressColor1;
-        ColorPicker.SetColor((Color)currentSettings.GetValue(dressColorFeature));
+        ColorPicker.SetColor((Color)currentSettings[dressColorFeature]);
         Image image = CanvasDressColors.GetControlById<Image>("Image" + dressColorFeature);
         image.Tint = ColorPicker.CurrentWheelColor();
     }
@@ -642,9 +642,9 @@ public partial class StateGameAvatar : State
     {
         if (cancel)
         {
-            descriptor.SwitchTo(descriptor, committedSettings.GetValue(descriptor.FeatureId));
+            descriptor.SwitchTo(descriptor, committedSettings[descriptor.FeatureId]);
             descriptor = featureDescriptors[Fid.PlayerModel];
-            descriptor.SwitchTo(descriptor, committedSettings.GetValue(descriptor.FeatureId));
+            descriptor.SwitchTo(descriptor, committedSettings[descriptor.FeatureId]);
         }
     }
 
@@ -706,7 +706,7 @@ public partial class StateGameAvatar : State
         if (IsDisabledByModalState)
             return;
 
-        int val = (int)currentSettings.GetValue(Fid.Jersey) + 1;
+        int val = (int)currentSettings[Fid.Jersey] + 1;
         AvatarFeatureDescriptor descriptor = featureDescriptors[Fid.Jersey];
 
         if (val >= 6)
@@ -912,7 +912,7 @@ public partial class StateGameAvatar : State
             ColorPicker.Update();
 
             featureDescriptor = featureDescriptors[dressColorFeature];
-            if ((Color)currentSettings.GetValue(dressColorFeature) != ColorPicker.CurrentColor())
+            if ((Color)currentSettings[dressColorFeature] != ColorPicker.CurrentColor())
                 featureDescriptor.SwitchTo(featureDescriptor, ColorPicker.CurrentColor());
         }
 
@@ -1012,7 +1012,7 @@ public partial class StateGameAvatar : State
         pageOffset = ItemsPerRow * rows;
         rowCount   = rows;
 
-        int selected = (int)currentSettings.GetValue(avatarFeatureDescriptor.FeatureId);
+        int selected = (int)currentSettings[avatarFeatureDescriptor.FeatureId];
         for (int variation = 0; variation < avatarFeatureDescriptor.NumVariations; ++variation)
         {
             AvatarItem item = new AvatarItem(this, CanvasOneVariation);
@@ -1145,7 +1145,7 @@ public partial class StateGameAvatar : State
                     selectedItem.Selected = false;
 
                 selectedDescriptor.Randomize(selectedDescriptor, true);
-                int valtor = items.Count <= 0 ? -1 : (int)currentSettings.GetValue(selectedDescriptor.FeatureId);
+                int valtor = items.Count <= 0 ? -1 : (int)currentSettings[selectedDescriptor.FeatureId];
                 selectedItem = items.Find(ai => ai.Variation == valtor);
             }
             foreach (var kv in featureDescriptors)
@@ -1256,9 +1256,9 @@ public partial class StateGameAvatar : State
 
     protected virtual void SetDressColor(Fid featureId, Color color)
     {
-        if ((Color)currentSettings.GetValue(featureId) != color)
+        if ((Color)currentSettings[featureId] != color)
         {
-            currentSettings.SetValue(featureId, color);
+            currentSettings[featureId] = color;
             RefreshMode = RefreshPending;
         }
 
@@ -1283,7 +1283,7 @@ public partial class StateGameAvatar : State
         appearance.Flag = GetLocationFlag(AvatarSettings.GetInstance().GetLocation());
 
         foreach (AvatarFeatureDescriptor descriptor in featureDescriptors.Select(entry => entry.Value).Where(candidate => candidate.SwitchTo != null))
-            descriptor.SwitchTo(descriptor, appearance.GetValue(descriptor.FeatureId));
+            descriptor.SwitchTo(descriptor, appearance[descriptor.FeatureId]);
 
         currentSettings.Jersey = AvatarSettings.GetInstance().GetFeature(Fid.Jersey);
         SetJerseyNumber(featureDescriptors[Fid.Jersey], currentSettings.Jersey);
@@ -1308,7 +1308,7 @@ public partial class StateGameAvatar : State
         if (selectedDescriptor == null)
             return;
 
-        int ndx = (int)currentSettings.GetValue(selectedDescriptor.FeatureId);
+        int ndx = (int)currentSettings[selectedDescriptor.FeatureId];
         AvatarItem avatarItem = items[ndx];
         if (avatarItem != null)
         {
@@ -1414,7 +1414,7 @@ public partial class StateGameAvatar : State
     private YieldInstruction RunStep1() 
     {
         SetRootControl((GuiLayout)GuiReader.LoadGuiSource(this, "StateGameAvatar", null));
-        RootControl.LayoutChanged = ArrangePages;
+        ((Control)RootControl).LayoutChanged = ArrangePages;
         RootControl.InvokeLayout();
 
         mLoadingProgress = new ColorPicking.ImageSpinner(ImageSpinner);
