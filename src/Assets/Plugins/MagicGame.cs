@@ -104,7 +104,7 @@ public class MagicGame : MagicApplication
 
 		if (soundGroup == null)
 		{
-			soundGroup = AppConfig.Get<XmlUserConfig>().SoundVolumes.Find(x => x.Id == id);
+			soundGroup = AppConfig.GetSection<XmlUserConfig>().SoundVolumes.Find(x => x.Id == id);
 		}
 
 		if (soundGroup == null)

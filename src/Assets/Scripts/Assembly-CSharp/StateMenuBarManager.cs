@@ -1,4 +1,5 @@
 using System;
+using Core;
 using Magic.Gui.Unity.Controls;
 
 public class MenuBarManager : State

@@ -30,7 +30,7 @@ namespace Records {
     public void LeaveState<T>(State s) where T : State {
       s.SetDeactivatesButtons(true);
       this.Toggle();
-      s.Timer.setTimeout(() => {
+      s.Timer.ScheduleAfterSeconds(() => {
         s.SetDeactivatesButtons(false);
         s.OnPreUpdate<T>();
       }, ButtonFadeController.animationTime);
@@ -56,7 +56,7 @@ namespace Records {
     public void EnterState<T>(State s) where T : State {
       s.SetDeactivatesButtons(true);
       this.Toggle();
-      s.Timer.setTimeout(() => {
+      s.Timer.ScheduleAfterSeconds(() => {
         s.SetDeactivatesButtons(false);
         s.AddSingletonNode<T>();
       }, ButtonFadeController.animationTime);
@@ -66,7 +66,7 @@ namespace Records {
       s.SetDeactivatesButtons(true);
       if (this.TryCompleteShow()) {
         // after the menu has closed for some time
-        s.Timer.setTimeout(() => {
+        s.Timer.ScheduleAfterSeconds(() => {
           // turn off input blocker
           s.SetDeactivatesButtons(false);
           // Trigger actual change of state

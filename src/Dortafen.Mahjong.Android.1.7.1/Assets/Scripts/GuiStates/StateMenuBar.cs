@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Magic.Game.Enums;
 using Magic.Gui.Unity.Controls;
 using Magic.Game.Common.User;
 
@@ -413,7 +412,7 @@ public class StateMenuBar : State
 			return false;
 
 		foreach ( ButtonFadeController kz in animators ) {
-			if ( kz != null && kz.IsTransitioning() )
+			if ( kz != null && kz.IsTransitioning )
 				return true;
 		}
 

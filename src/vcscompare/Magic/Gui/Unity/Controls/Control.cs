@@ -14,7 +14,7 @@ namespace Magic.Gui.Unity.Controls
         public object Tag;
         public bool HeightInPercent;
         public bool IsCovered;
-        public System.Action LayoutChanged;
+        public System.Action LayoutChanged { get; set; }
         public bool NeedsRelayout;
         public List<string> LoadConditions;
         public bool NameCheck;

@@ -13,5 +13,9 @@ namespace Core
         void InvokeLayout();
 
         void Draw();
+
+        System.Action LayoutChanged { get; set; }
+
+        TType GetControlById<TType>(string id) where TType : Magic.Gui.Unity.Controls.Control;
     }
 }

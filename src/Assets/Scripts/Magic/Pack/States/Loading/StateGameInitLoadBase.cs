@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using Magic.Game.Common.Queue;
 using Core;
 
 public class StateGameInitLoadBase : StateInitLoad

@@ -1,4 +1,3 @@
-using Magic.Game.Common.Queue;
 using Core;
 
 public class StateMobileGameInitLoad : StateGameInitLoadBase
