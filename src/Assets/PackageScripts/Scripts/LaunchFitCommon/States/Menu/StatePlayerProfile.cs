@@ -7,7 +7,6 @@ using UnityEngine;
 
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Elements;
 using Magic.Gui.Unity.Reader;
 using Magic.Game.Common.Profile;
 using Core;
