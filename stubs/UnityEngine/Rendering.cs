@@ -44,6 +44,7 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
+        public SkinQuality quality { get; set; }
 
         /// <summary>Copies the mesh in its current pose; there is no animation here, so that is the mesh as it is.</summary>
         public void BakeMesh(Mesh mesh)
@@ -261,7 +262,7 @@ namespace UnityEngine
             System.Array.Copy(colors, m_Pixels, System.Math.Min(colors.Length, m_Pixels.Length));
         }
 
-        public Color32[] GetPixels32(int miplevel)
+        public Color32[] GetPixels32(int miplevel = 0)
         {
             return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
         }
@@ -287,11 +288,6 @@ namespace UnityEngine
         public Color[] GetPixels()
         {
             return (Color[])m_Pixels.Clone();
-        }
-
-        public Color32[] GetPixels32()
-        {
-            return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
         }
 
         public void SetPixels32(Color32[] colors)
@@ -331,5 +327,13 @@ namespace UnityEngine
         {
             return new byte[0];
         }
+    }
+
+    public enum SkinQuality
+    {
+        Auto = 0,
+        Bone1 = 1,
+        Bone2 = 2,
+        Bone4 = 4
     }
 }
