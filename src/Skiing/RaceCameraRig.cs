@@ -197,7 +197,7 @@ namespace Skiing
 					{
 						var targetCameraBase = enumerator.Current;
 						targetCameraBase.Target = player.CamTarget;
-						targetCameraBase.TargetDirection = player.GetStatus().A();
+						targetCameraBase.TargetDirection = player.GetStatus().ToVector3();
 						targetCameraBase.TargetVelocity = Vector3.zero;
 					}
 				}
@@ -250,8 +250,8 @@ namespace Skiing
 
 		public void UpdateCameras(float deltaTime)
 		{
-			var direction = _player.GetStatus().A();
-			var velocity = _player.Forward().A();
+			var direction = _player.GetStatus().ToVector3();
+			var velocity = _player.Forward().ToVector3();
 			using (var enumerator = _allCams.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -303,7 +303,7 @@ namespace Skiing
 				var debugReplayCam = _allCams[index] as DebugReplayCam;
 				if (debugReplayCam != null)
 				{
-					debugReplayCam.PlaceCamera(_player.RagdollConfig.CurrentPosition().A());
+					debugReplayCam.PlaceCamera(_player.RagdollConfig.CurrentPosition().ToVector3());
 				}
 			}
 			SelectCamera(index);
@@ -533,7 +533,7 @@ namespace Skiing
 			var debugReplayCam = _allCams[_camIdx] as DebugReplayCam;
 			if (debugReplayCam != null)
 			{
-				debugReplayCam.PlaceCamera(_player.RagdollConfig.CurrentPosition().A());
+				debugReplayCam.PlaceCamera(_player.RagdollConfig.CurrentPosition().ToVector3());
 			}
 		}
 

@@ -8,7 +8,7 @@ using Magic.Gui.Unity.Controls;
 /// <summary>
 /// Game application
 /// </summary>
-public class MagicGame : MagicApplication
+public partial class MagicGame : MagicApplication
 {
 	/// <summary>
 	/// CTOR

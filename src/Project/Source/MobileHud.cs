@@ -229,7 +229,7 @@ public class MobileHud : Hud {
         this.initElementSize();
         this.initFontSize();
         StateIga.EnsureRoot<StateIga>().ChangeToState(this);
-        StateIga.EnsureRoot<StateIga>().BindAdsToRoot(this.RootControl, this.getHudAdsObject(), false);
+        StateIga.EnsureRoot<StateIga>().BindAdsToRoot((Magic.Gui.Unity.Controls.Control)(object)this.RootControl, this.getHudAdsObject(), false);
     }
 
     public override void setControl(SteeringControl steering) {

@@ -459,6 +459,6 @@ public class StateGameRaceRacing : State
 			st.RemoveSelf();
 		st.Visiblity = 1.5f;
 		ControlNode.GetRoot().AddChild(st);
-		st.Text.A(text);
+		st.Text.SetText(text);
 	}
 }
