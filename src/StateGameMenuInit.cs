@@ -2,7 +2,6 @@ using Magic.Gui.Unity.Reader;
 
 using Magic.Game.Common.User;
 
-using MasterDataBase.Unity;
 
 public class StateGameMenuInit : State
 {

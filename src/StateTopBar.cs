@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 using UnityEngine;
+using Magic.Game.Common.Profile;
 
 public class StateTopBar : State
 {

@@ -161,6 +161,8 @@ namespace UnityEngine
     {
         public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
 
+        public static string deviceModel { get { return Environment.OSVersion.Platform.ToString(); } }
+
         public static int graphicsShaderLevel { get { return 30; } }
 
         public static bool supportsRenderTextures { get { return false; } }

@@ -27,6 +27,11 @@ namespace UnityEngine
             error = "no network in the Unity stand-in";
         }
 
+        public static string EscapeURL(string s)
+        {
+            return System.Net.WebUtility.UrlEncode(s);
+        }
+
         public static WWW LoadFromCacheOrDownload(string url, int version)
         {
             return new WWW(url);

@@ -10,7 +10,7 @@ using UnityEngine;
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
 
 namespace Appearances {
-	public class TrackCatalog {
+	public partial class TrackCatalog {
 		protected Action<TrackItem> trackSelected;
 		protected Canvas pageCanvas;
 		protected Canvas swipeContent;

@@ -1,7 +1,7 @@
 using Core;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Navigation;
+using Records;
 using UnityEngine;
 
 /// <summary>
@@ -270,7 +270,7 @@ public class StateGameMenuMain : StateGameMenuBar
 
 		State.EnsureRoot<StateIga>().ChangeToState(this);
 
-		State.EnsureRoot<StateIga>().BindAdsToRoot(this.RootControl, null, true);
+		State.EnsureRoot<StateIga>().BindAdsToRoot((Control)this.RootControl, null, true);
 		State.EnsureRoot<ModeGameMenu>().EnabledCameraAds = true;
 
 		this.RootControl.InvokeLayout();
@@ -357,7 +357,7 @@ public class StateGameMenuMain : StateGameMenuBar
 	private void onButtonCredits(Button ign)
 	{
 		this.TryGoBack();
-		this.ChangeToState(State.EnsureRoot<StateMenuCredits>());
+		((State)this).ChangeToState(State.EnsureRoot<StateMenuCredits>());
 
 	}
 

@@ -158,7 +158,7 @@ public partial class StateGameMenuModeSelection : StateGameMenuBar
 		
 		if (this.selectedEntry != null)
 		{
-			this.Swipe.AxisSize(this.selectedEntry.modeCanvas);
+			this.Swipe.MoveTo(this.selectedEntry.modeCanvas);
 		}
 	}
 
@@ -342,7 +342,7 @@ public partial class StateGameMenuModeSelection : StateGameMenuBar
 	/// </summary>
 	private void closeThenOpen(State target)
 	{
-		this.CloseThen(() => this.ChangeToState(target), true);
+		this.CloseThen(() => ((State)this).ChangeToState(target), true);
 	}
 
 	/// <summary>
@@ -471,7 +471,7 @@ public partial class StateGameMenuModeSelection : StateGameMenuBar
 		public void RefreshText()
 		{
 			this.LabelTitle.SetText(StringTable.Translate("StateMenuModeSelection." + this.modeType));
-			this.TextInfo.SetText(StringTable.Translate(this.TextInfo.GetQualifiedId() + "." + this.modeType));
+			this.TextInfo.SetText(StringTable.Translate(((Control)this.TextInfo).GetQualifiedId() + "." + this.modeType));
 		}
 	}
 

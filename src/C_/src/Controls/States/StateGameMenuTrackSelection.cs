@@ -111,7 +111,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 
         // dots
         Rect uvRect = ImageDots.GetBottom();
-        uvRect.width = Mathf.Clamp01(Tracks.PageCount() * 0.1f);
+        uvRect.width = Mathf.Clamp01(Tracks.PageCount * 0.1f);
         ImageDots.SetUvRect(uvRect);
 
         // done
@@ -176,7 +176,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 
         if (block != null)
         {
-            TrackItem pItem = block.TrackItems()[0];
+            TrackItem pItem = block.TrackItems[0];
             SelectedTrack = pItem;
         }
     }
@@ -235,11 +235,11 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
     
     private void MoveToTrack(TrackItem track)
     {   
-		Globals.LogCategoryTrace(LogCat.MENU, "move to track: " + track.TrackName());
+		Globals.LogCategoryTrace(LogCat.MENU, "move to track: " + track.TrackName);
         TrackPage page = Tracks.GetPageForTrack(track);
         if (page != null)
         {
-            if (Swipe != null) Swipe.AxisSize(page.Canvas());
+            if (Swipe != null) Swipe.MoveTo(page.Canvas);
             SelectedTrack = track;
         }
     }
@@ -260,7 +260,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
         set
         {
             // this changes only the config, not the menu
-			UserConfig.SelectedTracks[UserConfig.GameType.ToString()] = value.TrackName();
+			UserConfig.SelectedTracks[UserConfig.GameType.ToString()] = value.TrackName;
         }
     }
 
@@ -278,14 +278,14 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
     private void UpdateElements()
     {
         if (!IssueUpdateElementsEngaged) return;
-        if (!Tracks.IsActive()) return;
+        if (!Tracks.IsActive) return;
 
         BuildTrackList();
     }
 
 	private bool IsSelectedTrack(TrackItem track)
     {
-        return track.TrackName().Equals(UserConfig.SelectedTrack);
+        return track.TrackName.Equals(UserConfig.SelectedTrack);
     }
 
 	private void OnBackPressed(Button button)

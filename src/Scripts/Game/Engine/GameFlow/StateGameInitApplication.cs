@@ -20,6 +20,7 @@ public class StateGameInitApplication : StateInitApplication
     {
         base.OnActivate();
         AddSingletonNode<StateGameEditionChooserBase>();
+        AddSingletonNode<StateGameInitSplashAnimator>();
         ControlNode.GetRoot().AddChild(State.EnsureRoot<NativeToolsPluginManager>());
     }    
 

@@ -89,7 +89,7 @@ public class StateIga : State
 
     public void LoadButtonIds()
     {
-        XmlAppSectionIgaAds file = Boxing.AppConfig.GetSection<XmlAppSectionIgaAds>();
+        XmlAppSectionIgaAds file = Bitwise.AppConfig.GetSection<XmlAppSectionIgaAds>();
 
         if (file != null)
 		{            

@@ -1,5 +1,4 @@
 using System;
-using Magic.Game.Common.Queue;
 
 public class StateGameMenuBar : StateMenuBar
 {
