@@ -114,7 +114,7 @@ public class StateIga : State
     {
 		if (m_dIgaTypes.ContainsKey(locationId))
 		{
-			EnsureRoot<AdManagerIga>().CountView(locationId);
+			EnsureRoot<AdManagerIga>().CountClick(locationId);
 		}
     }
 
@@ -360,14 +360,14 @@ public class StateIga : State
 	{	
 		AddSingletonNode<WebViewPluginManager>().OpenUrl(url);
 		
-		EnsureRoot<AdManagerIga>().CountView(locationId);
+		EnsureRoot<AdManagerIga>().CountClick(locationId);
 	}
 
 	public void OpenAdLink(string url, int locationId)
 	{	
 		AddSingletonNode<WebViewPluginManager>().OpenUrl(url);
 		
-		EnsureRoot<AdManagerIga>().CountView(locationId);
+		EnsureRoot<AdManagerIga>().CountClick(locationId);
 	}
 
 }// end of StateIga
