@@ -40,6 +40,11 @@ namespace UnityEngine
         private static GUISkin s_Skin;
         private static string s_NextControlName = string.Empty;
         private static string s_FocusedControl = string.Empty;
+
+        // the text field that holds the focus (a device shows its touch screen keyboard for it)
+        private static string s_KeyboardField = string.Empty;
+
+        internal static bool TextFieldFocused { get { return s_KeyboardField.Length > 0; } }
         private static readonly Stack<KeyValuePair<Rect, Vector2>> s_ScrollViews = new Stack<KeyValuePair<Rect, Vector2>>();
 
         static GUI()
@@ -128,17 +133,24 @@ namespace UnityEngine
             return leftValue + t * (rightValue - leftValue);
         }
 
-        /// <summary>A press inside the field focuses it; the focused field takes Input.inputString ('\b' deletes).</summary>
+        /// <summary>A press inside the field focuses it; the focused field takes Input.inputString ('\b' deletes).
+        /// A device's touch screen keyboard types into its field while it shows, whatever GUI.enabled says; its return closes it.</summary>
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
             string name = s_NextControlName;
             s_NextControlName = string.Empty;
             if (enabled && Input.GetMouseButtonDown(0)) s_FocusedControl = MouseInside(position) ? name : string.Empty;
-            if (!enabled || name.Length == 0 || name != s_FocusedControl) return text;
+            s_KeyboardField = name.Length > 0 && name == s_FocusedControl ? name : (s_KeyboardField == name ? string.Empty : s_KeyboardField);
+            bool keyboard = name == s_KeyboardField && TouchScreenKeyboard.visible;
+            if (!(enabled || keyboard) || name.Length == 0 || name != s_FocusedControl) return text;
             System.Text.StringBuilder result = new System.Text.StringBuilder(text ?? string.Empty);
             foreach (char c in Input.inputString)
             {
-                if (c == '\b')
+                if (keyboard && (c == '\n' || c == '\r'))
+                {
+                    s_FocusedControl = s_KeyboardField = string.Empty;
+                }
+                else if (c == '\b')
                 {
                     if (result.Length > 0) result.Length--;
                 }
