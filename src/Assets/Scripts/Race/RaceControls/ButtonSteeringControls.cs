@@ -7,7 +7,7 @@ namespace RaceControls
         private bool initialFadeDone;
         private bool leftPressed;
         private bool rightPressed;
-        private ButtonSource buttonSource;
+        private DigitalSteeringControl buttonSource;
         private float elapsed;
         private Transform leftTransform;
         private Transform rightTransform;
@@ -15,7 +15,7 @@ namespace RaceControls
 
         public ButtonSteeringControls(SteeringControl source) : base(source)
         {
-            buttonSource = (source as ButtonSource);
+            buttonSource = (source as DigitalSteeringControl);
             leftTransform = InputLeft.transform;
             rightTransform = InputRight.transform;
             Vector3 position = new Vector3(0.08f, 0.1f, 0f);

@@ -5,7 +5,7 @@ namespace RaceControls
     public class PadSteeringControls : RaceInputControls
     {
         private bool initialFadeDone;
-        protected SteeringPadSource SteeringSource;
+        protected PadSteeringControl SteeringSource;
         private Vector2 thumbSize;
         protected Transform PadBackgroundTransform;
         protected Transform PadThumbTransform;
@@ -18,7 +18,7 @@ namespace RaceControls
             PadBackgroundTransform = InputPadBackground.transform;
             PadThumbTransform = InputPadThumb.transform;
             thumbSize = new Vector2(InputPadThumb.pixelInset.width / (float)Screen.width, InputPadThumb.pixelInset.height / (float)Screen.height);
-            SteeringSource = (source as SteeringPadSource);
+            SteeringSource = (source as PadSteeringControl);
             Vector3 padPosition = new Vector3(0.25f, 0.2f, 0f);
             InputPad.transform.position = padPosition;
             Vector3 position = new Vector3(padPosition.x, padPosition.y, PadBackgroundTransform.position.z);

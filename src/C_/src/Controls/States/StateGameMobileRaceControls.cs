@@ -148,7 +148,7 @@ public class StateGameMobileRaceControls : State
 		bool supportsShake = lCurrentUnit.Scheme is TiltSteeringControl;
 		this.CanvasSensitivity.Visible = this.CanvasCamTilt.Visible = supportsShake;
 		IssueCamTiltCurrent = supportsShake ? 1 : 0;
-        this.TrackSwipe.AxisSize(lCurrentUnit.Canvas);
+        this.TrackSwipe.MoveTo(lCurrentUnit.Canvas);
         
         MoveToControlUnit();
     }
