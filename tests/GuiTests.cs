@@ -60,14 +60,6 @@ public class GuiTests : GameTest
         public void Update() { Tick(); }
     }
 
-    private readonly RuntimePlatform platform = Application.platform;
-
-    public override void Dispose()
-    {
-        Application.platform = platform;
-        base.Dispose();
-    }
-
     private static StateGuiTest OpenScreen(string layout)
     {
         ControlNode.EnsureRoot();
@@ -81,29 +73,6 @@ public class GuiTests : GameTest
         ControlNode.GetRoot().AddChild(state);
         FrameLoop.RunFrame();
         return state;
-    }
-
-    // the mouse at a point of the screen (GUI coordinates, from the top left), the left button held or not
-    private static void Mouse(Vector2 point, bool down)
-    {
-        Input.mousePosition = new Vector3(point.x, Screen.height - point.y, 0f);
-        Input.SetKey(KeyCode.Mouse0, down);
-        FrameLoop.RunFrame();
-    }
-
-    // a press and release, then the frame in which the root node runs the GUI action it queued
-    private static void Click(Vector2 point)
-    {
-        Mouse(point, true);
-        Mouse(point, false);
-        FrameLoop.RunFrame();
-    }
-
-    // a finger on the screen at a point (GUI coordinates), as the device reports it (from the bottom left)
-    private static void Touch(Vector2 point, TouchPhase phase)
-    {
-        Input.touches = phase == TouchPhase.Canceled ? new Touch[0] : new[] { new Touch { fingerId = 0, phase = phase, position = new Vector2(point.x, Screen.height - point.y) } };
-        FrameLoop.RunFrame();
     }
 
     private static void EachFrame(Action tick)

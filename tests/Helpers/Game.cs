@@ -3,11 +3,14 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Starts each test on a fresh scene, clock and input, with saved data in a folder of its own.
+/// Starts each test on a fresh scene, clock and input, with saved data in a folder of its own; the platform a test
+/// picks is put back afterwards. A test presses the mouse and touches the screen as a player does.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
     protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "magicski-tests", Guid.NewGuid().ToString("N"));
+
+    private readonly RuntimePlatform platform = Application.platform;
 
     protected GameTest()
     {
@@ -18,7 +21,31 @@ public abstract class GameTest : IDisposable
 
     public virtual void Dispose()
     {
+        Application.platform = platform;
         FrameLoop.Reset();
         Directory.Delete(DataFolder, true);
+    }
+
+    // the mouse at a point of the screen (GUI coordinates, from the top left), the left button held or not
+    protected static void Mouse(Vector2 point, bool down)
+    {
+        Input.mousePosition = new Vector3(point.x, Screen.height - point.y, 0f);
+        Input.SetKey(KeyCode.Mouse0, down);
+        FrameLoop.RunFrame();
+    }
+
+    // a press and release, then the frame in which the root node runs the GUI action it queued
+    protected static void Click(Vector2 point)
+    {
+        Mouse(point, true);
+        Mouse(point, false);
+        FrameLoop.RunFrame();
+    }
+
+    // a finger on the screen at a point (GUI coordinates), as the device reports it (from the bottom left)
+    protected static void Touch(Vector2 point, TouchPhase phase)
+    {
+        Input.touches = phase == TouchPhase.Canceled ? new Touch[0] : new[] { new Touch { fingerId = 0, phase = phase, position = new Vector2(point.x, Screen.height - point.y) } };
+        FrameLoop.RunFrame();
     }
 }

@@ -88,7 +88,7 @@ namespace ColorPicking {
 			return control.GetBounds().y;
 		}
 
-		public float AxisSize(Control control)
+		protected float AxisSize(Control control)
 		{
 			if (this.axis == GestureAxis.Horizontal)
 			{

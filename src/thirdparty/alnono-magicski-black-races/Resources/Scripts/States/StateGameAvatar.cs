@@ -1055,7 +1055,7 @@ public partial class StateGameAvatar : State
         selectedItem = items.Find(ai => ai.Selected);
         if (selectedItem != null)
         {
-            wheelInput.AxisSize(selectedItem.Canvas.GetParent());
+            wheelInput.MoveTo(selectedItem.Canvas.GetParent());
             SetMenuBarVisible(true, false);
         } 
     }
@@ -1156,7 +1156,7 @@ public partial class StateGameAvatar : State
             if (selectedItem != null)
             {
                 selectedItem.Selected = true;
-                wheelInput.AxisSize(selectedItem.Canvas.GetParent());
+                wheelInput.MoveTo(selectedItem.Canvas.GetParent());
                 SetMenuBarVisible(true, false);
             }
         }
