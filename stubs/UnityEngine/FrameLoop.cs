@@ -249,12 +249,49 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                    Object value = f.GetValue(o) as Object;
-                    Object mapped;
-                    if (!ReferenceEquals(value, null) && map.TryGetValue(value, out mapped)) f.SetValue(o, mapped);
+                    f.SetValue(o, CopyValue(f.GetValue(o), map, 0));
                 }
             }
+        }
+
+        /// <summary>
+        /// A field's value as the copy gets it: a reference into the copied hierarchy points at the copy's object,
+        /// and arrays, lists and [Serializable] objects are copied (with their contents), as Unity copies serialized data
+        /// (down to a depth of 7, as Unity's serializer goes).
+        /// </summary>
+        private static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
+        {
+            Object unityObject = value as Object;
+            if (!ReferenceEquals(unityObject, null))
+            {
+                Object mapped;
+                return map.TryGetValue(unityObject, out mapped) ? mapped : value;
+            }
+            Array array = value as Array;
+            if (array != null)
+            {
+                Array copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(copy.GetValue(i), map, depth + 1), i);
+                return copy;
+            }
+            if (value == null || value is string || value.GetType().IsValueType || value is Delegate || depth > 7) return value;
+            Type type = value.GetType();
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                System.Collections.IList copy = (System.Collections.IList)Activator.CreateInstance(type);
+                foreach (object item in (System.Collections.IList)value) copy.Add(CopyValue(item, map, depth + 1));
+                return copy;
+            }
+            if (!type.IsSerializable || type.Namespace == "System" || (type.Namespace ?? "").StartsWith("System.")) return value;
+            object clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    f.SetValue(clone, CopyValue(f.GetValue(clone), map, depth + 1));
+                }
+            }
+            return clone;
         }
 
         /// <summary>Calls the named method of the object (public or not) when it has one; returns its result.</summary>
