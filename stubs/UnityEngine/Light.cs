@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Light. Nothing is lit here; a light is a behaviour that can be switched off.
+// Stand-in for the Unity engine: Light. Nothing is lit here: a light is a behaviour that can be switched on and off.
 namespace UnityEngine
 {
     public class Light : Behaviour
