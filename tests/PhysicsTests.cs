@@ -261,3 +261,32 @@ public class SnowProfileTests
         Assert.InRange(between.Damping[0], grippy.ForWeather(Magic.Game.Common.User.Weather.ICE).Damping[0], sun.Damping[0]);
     }
 }
+
+public class TrackTests : GameTest
+{
+    [Fact]
+    public void TheShippedTrackLoadsItsCurveAndItsTerrainAnswersTheGroundUnderIt()
+    {
+        Skiing.TrackCurveLoader loader = new Skiing.TrackCurveLoader("Alpine");
+        Assert.True(loader.Load());
+        App.Serialization.SplineCurve curve = Assert.Single(loader.TrackCurves);
+        Assert.Equal(250, curve.GetLength(), 6);
+        Vector3D at100 = curve.GetPosition(100.0);
+        Assert.Equal(100.0, curve.GetLengthFromPosition(at100), 1);
+        Vector3D tangent;
+        Assert.True(curve.TryGetFrame(out tangent, curve.GetParamFromLength(100.0)));
+        Assert.Equal(-0.4, tangent.Y / tangent.Z, 2);
+
+        ColliderWorld world = new ColliderWorld(30.0);
+        world.IsReady();
+        Skiing.TrackPhysics track = new Skiing.TrackPhysics(world, "Alpine", false);
+        Assert.True(track.A(true));
+        track.A();
+        JointState hit;
+        Assert.True(world.Raycast(out hit, at100 + new Vector3D(3, 50, 0), at100 + new Vector3D(3, -50, 0)));
+        Assert.Equal(at100.Y, hit.AnchorA.Y, 1);
+        Assert.Equal(1.0 / Math.Sqrt(1.16), hit.AnchorB.Y, 3);
+        Assert.Equal(0, hit.BodyRef.Key);
+        Assert.False(new Skiing.TrackPhysics(world, "Nowhere", false).A(false));
+    }
+}

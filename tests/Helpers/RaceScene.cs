@@ -1,0 +1,135 @@
+using Appearances;
+using Bitwise;
+using Magic.Game.Common.User;
+using RaceControls;
+using Records;
+using Skiing;
+using UnityEngine;
+
+/// <summary>
+/// The objects the track and skier scenes hold (their art is not here), as far as the race code looks them up,
+/// and a race world on a shipped track with one live skier.
+/// </summary>
+public static class RaceScene
+{
+    public static GameRaceWorld Start(string track, GameMode mode, Texture2D crashMap = null)
+    {
+        GameObject trackRoot = Build(track, mode, crashMap);
+        GameRaceWorld world = new GameRaceWorld(track, mode);
+        world.InitPhysicTrack();
+        world.InitWorld(trackRoot);
+        return world;
+    }
+
+    /// <summary>The game's settings and user config for a race on the track, and the scene objects; returns the track root.</summary>
+    public static GameObject Build(string track, GameMode mode, Texture2D crashMap = null)
+    {
+        App.Serialization.MagicSerializer.InitializeContractTypes();
+        ControlNode.EnsureRoot();
+        GameArgumentsBase arguments = State.EnsureRoot<GameArgumentsBase>();
+        ControlNode.GetRoot().AddChild(arguments);
+        AppConfig.LoadAppConfig(true);
+        arguments.OnLateUpdate();
+        arguments.SetEdition(((XmlGameSettings)arguments.GameSettings).GetDefaultEdition());
+        XmlGameUserConfig config = new XmlGameUserConfig();
+        config.TrackName = track;
+        config.GameMode = mode;
+        config.Weather = (int)Weather.SUN;
+        State.EnsureRoot<UserConfigManager>().Config = config;
+
+        ModeGameRace race = State.EnsureRoot<ModeGameRace>();
+        race.CurrentTrackName = track;
+        race.CurrentWeather = Weather.SUN;
+        race.CurrentGameMode = mode;
+        race.RaceInfo = new RaceInfo();
+
+        GameObject trackRoot = new GameObject("Track");
+        GameObject camera = new GameObject("Camera");
+        camera.transform.parent = trackRoot.transform;
+        camera.AddComponent<Camera>();
+        camera.AddComponent<SmoothFollowGame>();
+        camera.AddComponent<SmoothLookAtGame>();
+        CrashMap(crashMap);
+        SkierPrefabs();
+        return trackRoot;
+    }
+
+    /// <summary>A training run of the live skier, as the race mode sets one up.</summary>
+    public static GhostData Run(string track, GameMode mode)
+    {
+        GhostData ghost = new GhostData(RaceData.DataType.DATATYPE_TRAINING, 0, new RaceHeader(), null, new SkiSettings(mode, track, Weather.SUN, SkiSettings.Preset.ALLROUND), mode);
+        ghost.raceData.Add(new SingleRoundData());
+        return ghost;
+    }
+
+    /// <summary>Runs frames until the skier's run is done or the frames are used up; returns the frames run.</summary>
+    public static int RaceUntilDone(GameRaceWorld world, int frames)
+    {
+        int frame = 0;
+        for (; frame < frames && !world.getLiveSkier().GetData().GetDone(); frame++)
+        {
+            FrameLoop.RunFrame();
+            world.Update();
+        }
+        return frame;
+    }
+
+    private static void CrashMap(Texture2D bitmap)
+    {
+        GameObject map = new GameObject("posMap0");
+        map.SetActive(false);
+        Mesh quad = new Mesh();
+        quad.vertices = new[] { new Vector3(-40, 0, -40), new Vector3(40, 0, -40), new Vector3(-40, 0, 400), new Vector3(40, 0, 400) };
+        map.AddComponent<MeshFilter>().sharedMesh = quad;
+        if (bitmap == null)
+        {
+            bitmap = new Texture2D(1, 1);
+            bitmap.SetPixel(0, 0, Color.white);
+        }
+        map.AddComponent<FeatureMap>().Bitmap = bitmap;
+        map.SetActive(true);
+    }
+
+    private static void SkierPrefabs()
+    {
+        GameObject model = new GameObject("SkierModel");
+        SkierSetup setup = model.AddComponent<SkierSetup>();
+        setup.CamTargetRoot = Child(model, "CamTargetRoot");
+        setup.LeftFoot = Child(model, "LeftFoot");
+        setup.RightFoot = Child(model, "RightFoot");
+        setup.SkierRig = Child(model, "SkierRig");
+        setup.MeshesRoot = Child(model, "Meshes");
+        setup.MeshesRoot.gameObject.AddComponent<Lod>();
+        setup.Models = new[] { setup.MeshesRoot };
+        setup.SkierAnimationRoot = Child(model, "Animation");
+        setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
+        setup.ShadowBlobMaterialSwitcher = Child(model, "ShadowBlob").gameObject;
+        setup.SkierSnowParticles = new ParticleEmitter[0];
+        setup.SkierLargeSnowParticles = new ParticleEmitter[0];
+
+        GameObject skierBase = new GameObject("SkierModel_Base");
+        SkierBaseSetup baseSetup = skierBase.AddComponent<SkierBaseSetup>();
+        baseSetup.CamTarget = Child(skierBase, "CamTarget");
+        baseSetup.SkierMountPoint = Child(skierBase, "Mount");
+        baseSetup.SoundBaseNode = Child(skierBase, "Sounds");
+        baseSetup.SoundSki = Sound(skierBase, "Ski");
+        baseSetup.SoundLanding = Sound(skierBase, "Landing");
+        baseSetup.SoundCrashing = Sound(skierBase, "Crashing");
+        baseSetup.SoundFlagHit = Sound(skierBase, "FlagHit");
+    }
+
+    private static Transform Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child.transform;
+    }
+
+    private static Transform Sound(GameObject parent, string name)
+    {
+        Transform sound = Child(parent, name);
+        sound.gameObject.AddComponent<AudioSource>();
+        sound.gameObject.AddComponent<ScriptSoundGroup>();
+        return sound;
+    }
+}
