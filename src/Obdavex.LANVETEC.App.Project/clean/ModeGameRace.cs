@@ -288,11 +288,12 @@ public class ModeGameRace : ModeRace
 
 	public virtual Skiing.ControlInputBase CreateLiveControls()
 	{
-		return null;
+		return new AvatarCustomization.ControlSchemeOptions();
 	}
 
 	public virtual void OnRaceReady()
 	{
+		State.EnsureRoot<Hud>().setControl((this.LiveControls as AvatarCustomization.ControlSchemeOptions).ResetSent());
 	}
 
 	public void AddSkier(bool isReplay)
