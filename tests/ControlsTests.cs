@@ -1,5 +1,4 @@
 using System;
-using App.Serialization;
 using Appearances;
 using AvatarCustomization;
 using Bitwise;
@@ -17,7 +16,6 @@ public class ControlsTests : GameTest
     {
         ControlNode.EnsureRoot();
         AppConfig.LoadAppConfig(true);
-        MagicSerializer.InitializeContractTypes();
         return State.EnsureRoot<ProfileManager>();
     }
 
