@@ -24,16 +24,23 @@ public class AvatarTests : GameTest
         return go;
     }
 
-    [Fact]
-    public void ApplyingAnAppearancePutsTheChosenHelmetAndStartingNumberOnTheSkier()
+    // the skier's helmet, and its switcher with a texture for each of three variations
+    private static AvatarFeatureTextureSwitcher Helmets(GameObject skier)
     {
-        GameObject skier = new GameObject("Skier");
         MeshRenderer helmet = Child(skier, "Helmet").AddComponent<MeshRenderer>();
         helmet.material = new Material();
         AvatarFeatureTextureSwitcher helmets = skier.AddComponent<AvatarFeatureTextureSwitcher>();
         helmets.Id = FeatureId.Helmet;
         helmets.Target = helmet;
         helmets.Textures.AddRange(new[] { Filled("h0", 1, 1, Color.red), Filled("h1", 1, 1, Color.green), Filled("h2", 1, 1, Color.blue) });
+        return helmets;
+    }
+
+    [Fact]
+    public void ApplyingAnAppearancePutsTheChosenHelmetAndStartingNumberOnTheSkier()
+    {
+        GameObject skier = new GameObject("Skier");
+        AvatarFeatureTextureSwitcher helmets = Helmets(skier);
 
         SkierStartingNumber bib = Child(skier, "Bib").AddComponent<SkierStartingNumber>();
         bib.Base = Filled("bib", 6, 2, Color.white);
@@ -49,7 +56,7 @@ public class AvatarTests : GameTest
 
         customizer.ApplyAppearance(new AvatarAppearance { Helmet = 2, StartingNumber = 42 });
 
-        Assert.Same(helmets.Textures[2], helmet.material.GetTexture("_MainTex"));
+        Assert.Same(helmets.Textures[2], helmets.Target.material.GetTexture("_MainTex"));
         Assert.Equal(42, bib.Number);
         Assert.Equal(new Color(0.4f, 0f, 0f), bib.Target.GetPixel(1, 1));
         Assert.Equal(new Color(0.2f, 0f, 0f), bib.Target.GetPixel(4, 0));
@@ -205,11 +212,204 @@ public class AvatarTests : GameTest
         Assert.Equal(default(Color), appearance.DressColor2);
         Assert.Throws<FormatException>(() => appearance[FeatureId.Dress] = Color.red);
 
-        // as a race record holds it: under its contract base, as the game sets the serializer up
-        App.Serialization.MagicSerializer.InitializeContractTypes();
+        // as a race record holds it: under its contract base
         byte[] record = App.Serialization.MagicSerializer.Serialize(appearance);
         AvatarAppearance copy = (AvatarAppearance)App.Serialization.MagicSerializer.Deserialize<Records.IAppearanceData>(record);
         Assert.Equal(3, copy.Helmet);
         Assert.Equal(new Color(1f, 0f, 0f), copy.DressColor1);
+    }
+
+    // the skier's dress, as the scene's dress script drives its material's colours
+    private class Dress : DressCustomizer
+    {
+        protected override void SetShaderColor(string property, Color color)
+        {
+            foreach (Material material in materialSwitcher.Materials) material.SetColor(property, color);
+        }
+    }
+
+    // the application whose skin the screen's controls take their styles from
+    public class AvatarTestApplication : MagicApplication
+    {
+    }
+
+    private static T Add<T>() where T : State
+    {
+        T state = State.EnsureRoot<T>();
+        if (!state.IsActive()) ControlNode.GetRoot().AddChild(state);
+        return state;
+    }
+
+    // the shipped settings and edition (its flags and free avatar items), the player's profile and the bundle loader
+    private static void StartGame()
+    {
+        ControlNode.EnsureRoot();
+        State.EnsureRoot<ScreenManager>();
+        State.EnsureRoot<AvatarTestApplication>().GuiSkin = GUI.skin;
+        Bitwise.AppConfig.LoadAppConfig(true);
+        Core.StringTable.Destroy();
+        Core.StringTable.GetData();
+        GameArgumentsBase arguments = Add<GameArgumentsBase>();
+        arguments.OnLateUpdate();
+        arguments.SetEdition(((XmlGameSettings)arguments.GameSettings).GetDefaultEdition());
+        Add<ProfileManager>();
+        Add<AssetBundleManager>();
+        Add<UpdateManager>();
+        Add<MenuBarManager>();
+    }
+
+    // the avatar scene as it loads: its camera and the skier's place, and the skier with a helmet in three variations
+    private static Texture2D[] AvatarScene()
+    {
+        GameObject options = new GameObject("OptionsAvatar");
+        Child(options, "OptionsAvatarCamera").AddComponent<Camera>();
+        Child(options, "SkierPosition");
+        new GameObject("SkierScene");
+
+        GameObject skier = new GameObject("SkierModel");
+        skier.SetActive(false);
+        SkierSetup setup = skier.AddComponent<SkierSetup>();
+        setup.Models = new[] { Child(skier, "Male").transform, Child(skier, "Female").transform };
+        Child(skier, "Skier").AddComponent<Animation>();
+        AvatarFeatureTextureSwitcher helmets = Helmets(skier);
+        GameObject body = Child(skier, "Body");
+        body.AddComponent<MaterialSwitcher>().Materials = new[] { new Material(), new Material(), new Material(), new Material { shader = Shader.Find("Dynamic Dress Shader") } };
+        body.AddComponent<Dress>().ColorblendTextures = new System.Collections.Generic.List<Texture2D> { Filled("d0", 1, 1, Color.white), Filled("d1", 1, 1, Color.grey) };
+        AvatarCustomizer customizer = skier.AddComponent<AvatarCustomizer>();
+        customizer.AvatarFeatures.Add(new AvatarFeature { Id = FeatureId.Helmet });
+        AvatarFeature jersey = new AvatarFeature { Id = FeatureId.Jersey };
+        jersey.EnsureVariationCount(6);
+        customizer.AvatarFeatures.Add(jersey);
+        skier.SetActive(true);
+        return helmets.Textures.ToArray();
+    }
+
+    // the screen opened on a handheld, as the menu opens it, once its scene and skier are in
+    private static StateGameAvatar OpenScreen(out Texture2D[] helmets, out Renderer helmet)
+    {
+        Application.platform = RuntimePlatform.Android;
+        StartGame();
+        helmets = AvatarScene();
+        StateGameAvatar screen = Add<StateGameAvatar>();
+        FrameLoop.Run(30);
+        helmet = GameObject.Find("OptionsAvatarSkierModel").transform.Find("Helmet").GetComponent<Renderer>();
+        return screen;
+    }
+
+    // opens a feature's list and taps one of its items once the list has come to rest
+    private static void Pick(StateGameAvatar screen, Magic.Gui.Unity.Controls.Button feature, string item)
+    {
+        Click(feature.GetCenter());
+        FrameLoop.Run(60);
+        Vector2 point = ((Magic.Gui.Unity.Controls.Control)screen.RootControl).GetControlById<Magic.Gui.Unity.Controls.Canvas>(item).GetCenter();
+        Touch(point, TouchPhase.Began);
+        Touch(point, TouchPhase.Ended);
+        Touch(point, TouchPhase.Canceled);
+        FrameLoop.Run(5);
+    }
+
+    [Fact]
+    public void TheAvatarScreenListsAFeaturesItemsPutsThePickedOneOnTheSkierAndKeepsItInTheProfile()
+    {
+        Texture2D[] helmets;
+        Renderer helmet;
+        StateGameAvatar screen = OpenScreen(out helmets, out helmet);
+        Assert.Same(helmets[0], helmet.material.GetTexture("_MainTex"));
+        Transform skier = helmet.transform.parent;
+        bool female = State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["PlayerModel"] == "1";
+        Assert.Equal(female, skier.Find("Female").gameObject.activeSelf);
+        Assert.Equal(!female, skier.Find("Male").gameObject.activeSelf);
+
+        Pick(screen, screen.ButtonHelmet, "CanvasContentHelmet2");
+        Assert.False(screen.CanvasMain.Visible);
+        Assert.Equal(3, ((Magic.Gui.Unity.Controls.Control)screen.RootControl).FindControlsByIdPrefix<Magic.Gui.Unity.Controls.Canvas>("CanvasContentHelmet").Count);
+        Assert.Same(helmets[2], helmet.material.GetTexture("_MainTex"));
+
+        Click(screen.ButtonOkay.GetCenter());
+        Assert.True(screen.CanvasMain.Visible);
+        Assert.Equal("2", State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["Helmet"]);
+    }
+
+    [Fact]
+    public void CancelTakesBackTheChoiceAndTheStartingNumberStepsWithinItsRange()
+    {
+        Texture2D[] helmets;
+        Renderer helmet;
+        StateGameAvatar screen = OpenScreen(out helmets, out helmet);
+
+        Pick(screen, screen.ButtonHelmet, "CanvasContentHelmet1");
+        Assert.Same(helmets[1], helmet.material.GetTexture("_MainTex"));
+        Click(screen.ButtonCancel.GetCenter());
+        FrameLoop.Run(5);
+        Assert.Same(helmets[0], helmet.material.GetTexture("_MainTex"));
+        Assert.Equal("0", State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["Helmet"]);
+
+        Click(screen.ButtonStartingNumber.GetCenter());
+        screen.SliderStartingNumber.Value = 99;
+        Click(screen.ButtonOnePlus.GetCenter());
+        Assert.Equal("99", screen.LabelStartingNumber.IsEnabled());
+        Click(screen.ButtonOneMinus.GetCenter());
+        FrameLoop.Run(40);
+        Click(screen.ButtonOkay.GetCenter());
+        Assert.Equal("98", State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["StartingNumber"]);
+    }
+
+    [Fact]
+    public void TheFirstStartGivesAFreeLookThatIsSavedWithTheProfileAndRestoredOnTheNextStart()
+    {
+        StartGame();
+        AvatarCustomization.AvatarSettings settings = AvatarCustomization.AvatarSettings.GetInstance();
+        settings.SnapshotAvatar();
+        AvatarAppearance first = new AvatarAppearance(State.EnsureRoot<ProfileManager>().CurrentProfile.Settings);
+        Assert.InRange(first.Helmet, 0, 1);
+        Assert.InRange(first.Dress, 0, 1);
+        Assert.InRange(new ColorPicking.HsbColor(first.DressColor1).brightness, 0.09f, 0.75f);
+
+        AvatarAppearance chosen = new AvatarAppearance { Helmet = 2, Boots = 1, StartingNumber = 42, Jersey = 3, DressColor1 = Color.red, DressColor2 = Color.blue };
+        settings.SaveFeatures(chosen);
+        State.EnsureRoot<ProfileManager>().save();
+
+        FrameLoop.Reset();
+        StartGame();
+        AvatarAppearance restored = new AvatarAppearance();
+        settings.LoadFeatures(ref restored, new AvatarAppearance());
+        Assert.Equal(chosen.ToString(), restored.ToString());
+    }
+
+    [Fact]
+    public void TheDressTakesItsPatternAndColoursAndMergesThemIntoOneTexture()
+    {
+        StartGame();
+        GameObject body = new GameObject("Body");
+        body.SetActive(false);
+        Material dressMaterial = new Material { shader = Shader.Find("Dynamic Dress Shader") };
+        dressMaterial.SetTexture("_MainTex", null);
+        dressMaterial.SetTexture("_ShirtTex", null);
+        dressMaterial.SetTexture("_ColorDetailTex", Filled("detail", 2, 1, Color.clear));
+        MaterialSwitcher switcher = body.AddComponent<MaterialSwitcher>();
+        switcher.Materials = new[] { new Material(), new Material(), new Material(), dressMaterial };
+        Dress dress = body.AddComponent<Dress>();
+        dress.ColorblendTextures = new System.Collections.Generic.List<Texture2D>();
+        for (int i = 0; i < 11; i++) dress.ColorblendTextures.Add(Filled("blend" + i, 2, 1, Color.white));
+        dress.ColorblendTextures[1].SetPixels(new[] { Color.white, Color.black });
+        body.SetActive(true);
+        Material material = switcher.Materials[3];
+
+        dress.ColorblendTexture = 9;
+        Assert.Equal("Dynamic Dress Shader (no pattern)", material.shader.name);
+        dress.ColorblendTexture = 1;
+        Assert.Equal("Dynamic Dress Shader", material.shader.name);
+        Assert.Null(dress.MergeTextures());
+
+        Texture2D pattern = new Texture2D(2, 1);
+        pattern.SetPixels(new[] { Color.clear, Color.green });
+        material.SetTexture("_ShirtTex", pattern);
+        dress.Color0 = Color.red;
+        dress.Color1 = Color.blue;
+        Assert.Equal(Color.red, material.GetColor("_Color"));
+        Texture2D merged = dress.MergeTextures();
+        Assert.Equal(Color.red, merged.GetPixel(0, 0));
+        Assert.Equal(Color.green, merged.GetPixel(1, 0));
+        Assert.Same(merged, material.GetTexture("_MainTex"));
     }
 }

@@ -234,6 +234,7 @@ public class ProfileTests : GameTest
         GameArgumentsBase arguments = Start<GameArgumentsBase>();
         arguments.OnLateUpdate();
         arguments.SetEdition(((XmlGameSettings)arguments.GameSettings).GetDefaultEdition());
+        arguments.Edition.Locations = new XmlAppLocation[0]; // an edition without flags
         XmlPlayer player = new XmlPlayer { RawLocation = 7, OnlineSaved = true };
 
         Assert.Equal(XmlPlayer.DEFAULT_LOCATION, player.Location);
