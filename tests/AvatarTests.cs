@@ -355,6 +355,31 @@ public class AvatarTests : GameTest
     }
 
     [Fact]
+    public void TheDressColourIsPickedOnTheWheelPutOnTheDressAndKept()
+    {
+        Texture2D[] helmets;
+        Renderer helmet;
+        StateGameAvatar screen = OpenScreen(out helmets, out helmet);
+        Material dress = helmet.transform.parent.Find("Body").GetComponent<MaterialSwitcher>().Materials[3];
+
+        Click(screen.ButtonDress.GetCenter());
+        Assert.True(screen.CanvasDressColors.Visible);
+        // a finger right of the wheel's centre, half way out: red at half saturation
+        Vector2 point = screen.ImageColorWheel.GetCenter() + new Vector2(screen.ImageColorWheel.GetBounds().width / 4f, 0f);
+        Input.SetKey(KeyCode.Mouse0, true);
+        Touch(point, TouchPhase.Began);
+        Touch(point, TouchPhase.Moved);
+        Input.SetKey(KeyCode.Mouse0, false);
+        Touch(point, TouchPhase.Canceled);
+
+        ColorPicking.HsbColor picked = ColorPicking.HsbColor.FromColor(dress.GetColor("_Color"));
+        Assert.Equal(0f, picked.hue, 2);
+        Assert.Equal(0.5f, picked.saturation, 2);
+        Click(screen.ButtonOkay.GetCenter());
+        Assert.Equal(Magic.Game.Common.Profile.XmlProfile.ColorToString(dress.GetColor("_Color")), State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["DressColor1"]);
+    }
+
+    [Fact]
     public void TheFirstStartGivesAFreeLookThatIsSavedWithTheProfileAndRestoredOnTheNextStart()
     {
         StartGame();
