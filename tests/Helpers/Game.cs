@@ -3,8 +3,8 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Starts each test on a fresh scene, clock and input, with saved data in a folder of its own and the serializer set
-/// up as the game's start sets it up (before anything is saved); the platform a test picks is put back afterwards. A test presses the mouse and touches the screen as a player does.
+/// Starts each test on a fresh scene, clock and input, with saved data in a folder of its own; the platform a test
+/// picks is put back afterwards. A test presses the mouse and touches the screen as a player does.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
@@ -17,7 +17,6 @@ public abstract class GameTest : IDisposable
         FrameLoop.Reset();
         Directory.CreateDirectory(DataFolder);
         Application.persistentDataPath = DataFolder;
-        App.Serialization.MagicSerializer.InitializeContractTypes();
     }
 
     public virtual void Dispose()
