@@ -17,6 +17,7 @@ internal static class Program
             }
         }
 
+        new GameObject("ModeGameMenu").AddComponent<ModeGameMenu>();
         int run = FrameLoop.Run(frames);
         Console.WriteLine("player: " + run + " frames" + (FrameLoop.QuitRequested ? ", quit" : string.Empty));
         return 0;

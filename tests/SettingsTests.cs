@@ -140,15 +140,8 @@ public class BrokenSettingsTests : GameTest
     [Fact]
     public void MissingBundleListSendsTheLoaderToTheRetryScreen()
     {
-        string copy = Path.Combine(DataFolder, "Resources");
-        foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(copy, Path.GetRelativePath(resources, file));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(file, target);
-        }
+        string copy = GameStart.CopyResources(DataFolder);
         File.Delete(Path.Combine(copy, "__PRECACHED_BUNDLES__.xml"));
-        Resources.Folder = copy;
 
         ControlNode.EnsureRoot();
         ControlNode.GetRoot().AddChild(State.EnsureRoot<ApplicationArguments>());

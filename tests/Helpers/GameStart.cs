@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Starts the game as the player does (the first scene's object with the menu mode) and runs frames.
+/// </summary>
+public static class GameStart
+{
+    public static void LoadFirstScene()
+    {
+        new GameObject("ModeGameMenu").AddComponent<ModeGameMenu>();
+    }
+
+    /// <summary>Runs frames until the condition holds (at most the given count); returns whether it holds.</summary>
+    public static bool RunUntil(Func<bool> done, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            FrameLoop.RunFrame();
+        }
+        return done();
+    }
+
+    /// <summary>Points Resources at a copy of the shipped resources in the given folder, to be broken by a test.</summary>
+    public static string CopyResources(string folder)
+    {
+        string copy = Path.Combine(folder, "Resources");
+        foreach (string file in Directory.GetFiles(Resources.Folder, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(copy, Path.GetRelativePath(Resources.Folder, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        Resources.Folder = copy;
+        return copy;
+    }
+}

@@ -1,0 +1,291 @@
+using System.Linq;
+using Appearances;
+using Core;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests : GameTest
+{
+    // frames for a screen's swipe to settle on its page
+    private const int Settle = 90;
+
+    // a screen with a text input, as a profile screen has one
+    public class StateNameInput : State
+    {
+        public TextInput TextInputName;
+
+        public override void OnActivate()
+        {
+            base.OnActivate();
+            SetRootControl((GuiLayout)GuiReader.LoadGuiSource(this, "GuiTestScreen", null));
+        }
+    }
+
+    // starts the game into the main menu; the player has made a profile of his own, so its screen closes
+    private static StateGameMenuMain StartIntoMainMenu()
+    {
+        GameStart.LoadFirstScene();
+        Assert.True(GameStart.RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && !State.EnsureRoot<StateInit>().IsActive(), 600));
+        State.EnsureRoot<ProfileManager>().CurrentProfile.IsDefaultProfile = false;
+        StateGameMenuMain menu = State.EnsureRoot<StateGameMenuMain>();
+        Click(menu.ButtonBack);
+        return menu;
+    }
+
+    private static StateGameMenuModeSelection OpenModeSelection()
+    {
+        Click(StartIntoMainMenu().ButtonPlay);
+        FrameLoop.Run(Settle);
+        return State.EnsureRoot<StateGameMenuModeSelection>();
+    }
+
+    private static StateGameMenuTrackSelection OpenTrackSelection(string mode)
+    {
+        Click(Find<Button>(OpenModeSelection(), "ButtonPlay" + mode));
+        FrameLoop.Run(Settle);
+        return State.EnsureRoot<StateGameMenuTrackSelection>();
+    }
+
+    private static T Find<T>(State state, string id) where T : Control
+    {
+        return ((Control)state.RootControl).GetControlById<T>(id);
+    }
+
+    private static void Click(Control control)
+    {
+        Click(control.GetBounds().center);
+    }
+
+    private static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        FrameLoop.RunFrame();
+        Input.SetKey(key, false);
+        FrameLoop.RunFrame();
+        FrameLoop.RunFrame();
+    }
+
+    private static XmlGameUserConfig UserConfig()
+    {
+        return (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
+    }
+
+    [Fact]
+    public void TheMainMenuComesUpUnderTheMenuBarAndItsButtonsLeadOn()
+    {
+        StateGameMenuMain menu = StartIntoMainMenu();
+
+        Assert.IsType<StateGameMobileMenuMain>(menu);
+        Assert.Contains(menu, State.EnsureRoot<MenuBarManager>().BarStates);
+        Assert.IsType<StateTopBar>(menu.ChildList.Single());
+        Assert.Equal("Player", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
+
+        ((State)menu).ChangeToState(State.EnsureRoot<StateGameMenuInit>());
+        FrameLoop.Run(2);
+        Assert.True(menu.IsActive());
+        Assert.False(State.EnsureRoot<StateGameMenuInit>().IsActive());
+
+        Click(menu.ButtonSettings);
+        Assert.True(State.EnsureRoot<StateGameOptions>().IsActive());
+        Assert.False(menu.CanvasContent.Visible);
+
+        Click(menu.ButtonBack);
+        Click(menu.ButtonPlay);
+        Assert.False(menu.IsActive());
+        Assert.IsType<StateGameMobileMenuModeSelection>(State.EnsureRoot<ModeGameMenu>().ChildList.Single());
+    }
+
+    [Fact]
+    public void TheModeSelectionListsTheEditionsModesOnPagesAndGoesOnToTheTrackSelection()
+    {
+        StateGameMenuModeSelection modes = OpenModeSelection();
+
+        Assert.Equal(2, modes.CanvasSwipeContent.GetChildren().Count);
+        Assert.True(Find<Button>(modes, "ButtonPlayTIMERACE").IsVisibleInHierarchy());
+        Assert.True(Find<Button>(modes, "ButtonPlayTIMEBOMB").IsVisibleInHierarchy());
+        Assert.Null(Find<Button>(modes, "ButtonPlayEXTREME"));
+
+        Click(Find<Button>(modes, "ButtonPlayFREERIDE"));
+
+        Assert.Equal(StateGameMenuModeSelection.GameType.FREERIDE, UserConfig().GameType);
+        Assert.Equal(Magic.Game.Common.User.GameMode.MINIMODE_ROWDY, UserConfig().GameMode);
+        Assert.True(State.EnsureRoot<StateGameMobileMenuTrackSelection>().IsActive());
+    }
+
+    [Fact]
+    public void TheTrackSelectionPagesTheModesTracksAndHandsTheChosenOneToThePlayMode()
+    {
+        StateGameMenuTrackSelection tracks = OpenTrackSelection("TIMERACE");
+        TrackCatalog catalog = new TrackCatalog(tracks, null);
+
+        Assert.Equal(2, catalog.PageCount);
+        Assert.Equal(new[] { "Alpine", "Forest", "Glacier" }, catalog.GetAllTracks().Select(t => t.TrackName));
+        Assert.Same(catalog.GetPage(1), catalog.GetPageByName("Glacier"));
+        Assert.Equal("Alpine", tracks.SelectedTrack.TrackName);
+
+        Click(Find<RadioButton>(tracks, "RadioButtonSnowForest"));
+        Click(Find<Button>(tracks, "ButtonPlayForest"));
+
+        Assert.Equal("Forest", UserConfig().TrackName);
+        Assert.Equal((int)Magic.Game.Common.User.Weather.SNOW, UserConfig().Weather);
+        Assert.Equal("Forest", UserConfig().SelectedTrack);
+        Assert.True(State.EnsureRoot<ModePlay>().IsActive());
+        Assert.IsType<StateGameMenuLoading>(State.EnsureRoot<ModeMenu>().ChildList.Single());
+    }
+
+    [Fact]
+    public void BackAndEscapeReturnToThePreviousScreensAndThePlayModeReturnsToTheMenu()
+    {
+        StateGameMenuTrackSelection tracks = OpenTrackSelection("TIMERACE");
+
+        Click(tracks.ButtonBack);
+        Assert.True(State.EnsureRoot<StateGameMenuModeSelection>().IsActive());
+        FrameLoop.Run(Settle);
+        Press(KeyCode.Escape);
+        Assert.True(State.EnsureRoot<StateGameMenuMain>().IsActive());
+
+        Click(State.EnsureRoot<StateGameMenuMain>().ButtonPlay);
+        FrameLoop.Run(Settle);
+        Click(Find<Button>(State.EnsureRoot<StateGameMenuModeSelection>(), "ButtonPlayTIMERACE"));
+        FrameLoop.Run(Settle);
+        Click(Find<Button>(State.EnsureRoot<StateGameMenuTrackSelection>(), "ButtonPlayAlpine"));
+        FrameLoop.RunFrame();
+        State.EnsureRoot<ModePlay>().ExitToMenu();
+        FrameLoop.Run(5);
+
+        Assert.False(State.EnsureRoot<ModePlay>().IsActive());
+        Assert.True(State.EnsureRoot<ModeGameMenu>().IsActive());
+        Assert.True(State.EnsureRoot<StateGameMenuTrackSelection>().IsActive());
+    }
+
+    [Fact]
+    public void AConfirmationRunsTheChosenAnswerAndAnErrorClosesOnOk()
+    {
+        StateGameMenuTrackSelection tracks = OpenTrackSelection("TIMERACE");
+        UserConfig().set_PB("DEFAULTAlpineSUN", new System.Collections.Generic.List<int> { 0, 0, 0, 0, 0, 61500 });
+        tracks.SelectedTrack.RefreshInfoPanel();
+        Assert.Equal("1:01.500", Find<Label>(tracks, "LabelPBTime").IsEnabled());
+
+        Click(Find<Button>(tracks, "ButtonDelPB"));
+        StateConfirm confirm = State.EnsureRoot<StateConfirm>();
+        Assert.True(tracks.IsDisabledByModalState);
+        Click(confirm.ButtonCancel);
+        Assert.False(confirm.IsActive());
+        Assert.Equal(61500, UserConfig().get_PB("DEFAULTAlpineSUN")[5]);
+
+        Click(Find<Button>(tracks, "ButtonDelPB"));
+        Click(confirm.ButtonOk);
+        Assert.Equal("-:--.---", Find<Label>(tracks, "LabelPBTime").IsEnabled());
+
+        StateError error = tracks.AddSingletonNode<StateError>();
+        FrameLoop.RunFrame();
+        Assert.True(tracks.IsDisabledByModalState);
+        Click(error.ButtonOk);
+        Assert.False(error.IsActive());
+        Assert.False(tracks.IsDisabledByModalState);
+    }
+
+    [Fact]
+    public void AToastAndNotificationsShowForAWhileAndLeave()
+    {
+        StateGameMenuMain menu = StartIntoMainMenu();
+        StateToast toast = State.EnsureRoot<StateToast>();
+        menu.AddChild(toast);
+        toast.Text.SetText("Saved");
+        FrameLoop.Run(30);
+        Assert.Equal(1f, toast.CanvasDialog.Tint.a);
+        FrameLoop.Run(150);
+        Assert.False(toast.IsActive());
+
+        StateNotificationPopup popup = State.EnsureRoot<StateNotificationPopup>();
+        popup.ShowPopup("Track unlocked", null);
+        popup.ShowPopup("Ghost beaten", null);
+        FrameLoop.Run(30);
+        Assert.Equal("Track unlocked", popup.TextDesc.IsEnabled());
+        Assert.True(popup.CanvasDialog.GetBounds().y >= 0f);
+        FrameLoop.Run(270);
+        Assert.Equal("Ghost beaten", popup.TextDesc.IsEnabled());
+        FrameLoop.Run(300);
+        Assert.False(popup.IsActive());
+    }
+
+    [Fact]
+    public void TheLoadingScreenNamesTrackModeAndWeatherAndChangesItsHint()
+    {
+        StartIntoMainMenu();
+        UserConfig().TrackName = "Glacier";
+        UserConfig().Weather = (int)Magic.Game.Common.User.Weather.ICE;
+        StateGameMenuLoading loading = (StateGameMenuLoading)State.EnsureRoot<StateLoading>();
+        loading.PreLoadingInProgress = true;
+        State.EnsureRoot<ModeGameMenu>().AddChild(loading);
+        FrameLoop.RunFrame();
+
+        Assert.Equal("Glacier", loading.LabelTrack.IsEnabled());
+        Assert.Equal("StateMenuModeSelection.ModeParallel, Ice", loading.LabelDescription.IsEnabled());
+        string hint = loading.TextHint.IsEnabled();
+        Assert.Contains("StateLoading.TextHint.", UserConfig().LastLoadingHint);
+        FrameLoop.Run(600);
+        Assert.NotEqual(hint, loading.TextHint.IsEnabled());
+        Assert.Contains(loading.TextHint.IsEnabled(), new[] { "Lean into the turns to keep your speed.", "Snow is slower than ice." });
+    }
+
+    [Fact]
+    public void TheTouchKeyboardHoldsTheMenusWhileTheTypedTextReachesItsField()
+    {
+        StateGameMenuMain menu = StartIntoMainMenu();
+        Application.platform = RuntimePlatform.Android;
+        StateNameInput screen = State.EnsureRoot<StateNameInput>();
+        State.EnsureRoot<ModeGameMenu>().AddChild(screen);
+        FrameLoop.RunFrame();
+
+        Click(screen.TextInputName);
+        Input.inputString = "Anna";
+        FrameLoop.RunFrame();
+        Input.inputString = string.Empty;
+
+        Assert.Equal("Anna", screen.TextInputName.IsEnabled());
+        Assert.True(State.EnsureRoot<StateTouchScreenKeyboard>().IsModal);
+        Assert.True(menu.IsDisabledByModalState);
+
+        Input.inputString = "\n";
+        FrameLoop.Run(2);
+        Assert.False(State.EnsureRoot<StateTouchScreenKeyboard>().IsModal);
+        Assert.False(menu.IsDisabledByModalState);
+    }
+
+    [Fact]
+    public void TheCreditsScrollUpAndLeaveForTheMainMenu()
+    {
+        StateGameMenuMain menu = StartIntoMainMenu();
+        Click(menu.ButtonCredits);
+        StateMenuCredits credits = State.EnsureRoot<StateMenuCredits>();
+        Text text = Find<Text>(credits, "Text");
+        float top = text.GetBounds().y;
+
+        FrameLoop.Run(60);
+        Assert.Equal("OC:18 Mobile  v1.01", credits.TextRevision.IsEnabled());
+        Assert.Equal(top - Screen.height * 0.1f, text.GetBounds().y, 0);
+        Assert.False(menu.IsActive());
+
+        GameStart.RunUntil(() => menu.IsActive(), 1200);
+        Assert.False(credits.IsActive());
+    }
+
+    [Fact]
+    public void ExitAsksAndOnlyYesQuits()
+    {
+        StateGameMenuMain menu = StartIntoMainMenu();
+        Click(menu.ButtonExit);
+        StateConfirm confirm = State.EnsureRoot<StateConfirm>();
+        Assert.Equal("StateMenuExit.Text", confirm.Text.IsEnabled());
+        Click(confirm.ButtonCancel);
+        Assert.False(State.EnsureRoot<StateMenuExit>().IsActive());
+        Assert.False(FrameLoop.QuitRequested);
+
+        Press(KeyCode.Escape);
+        Click(confirm.ButtonOk);
+        Assert.True(FrameLoop.QuitRequested);
+    }
+}
