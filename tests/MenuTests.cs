@@ -92,6 +92,12 @@ public class MenuTests : GameTest
         Assert.False(menu.CanvasContent.Visible);
 
         Click(menu.ButtonBack);
+        Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
+        Assert.True(State.EnsureRoot<StateProfile>().IsActive());
+        Click(menu.ButtonBack);
+        Click(State.EnsureRoot<StateTopBar>().ButtonAvatar);
+        Assert.True(State.EnsureRoot<StateGameAvatar>().IsActive());
+        Click(menu.ButtonBack);
         Click(menu.ButtonPlay);
         Assert.False(menu.IsActive());
         Assert.IsType<StateGameMobileMenuModeSelection>(State.EnsureRoot<ModeGameMenu>().ChildList.Single());

@@ -25,6 +25,8 @@ public class StartTests : GameTest
         Assert.IsType<ModeGameMenu>(application.ChildList.Single());
         Assert.IsType<StateGameMobileMenuMain>(State.EnsureRoot<ModeGameMenu>().ChildList.Last());
         Assert.True(State.EnsureRoot<MenuBarManager>().IsActive());
+        Assert.True(State.EnsureRoot<SoundGroupManager>().IsActive());
+        Assert.True(State.EnsureRoot<StateTouchScreenKeyboard>().IsActive());
         Assert.Equal("World", State.EnsureRoot<GameArgumentsBase>().Edition.Id);
         Assert.Equal("en", State.EnsureRoot<UserConfigManager>().Config.Language);
     }
