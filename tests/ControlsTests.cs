@@ -33,38 +33,11 @@ public class ControlsTests : GameTest
         return new Touch { fingerId = id, position = new Vector2(x, y), phase = phase };
     }
 
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
-    }
-
-    private static void Image(GameObject holder, string name, int size = 64)
-    {
-        GUITexture image = Child(holder, name).AddComponent<GUITexture>();
-        image.texture = new Texture2D(size, size);
-        image.pixelInset = new Rect(-size * 0.5f, -size * 0.5f, size, size);
-    }
-
     // The HUD scene's input and replay overlay, found by name as the race controls look it up.
     private static void InputOverlay()
     {
         ControlNode.EnsureRoot();
-        GameObject input = new GameObject("Input");
-        GameObject pad = Child(input, "InputPad");
-        Image(pad, "InputPadBackground", 256);
-        Image(pad, "InputPadThumb");
-        Image(Child(input, "InputBrake"), "Brake");
-        Image(Child(input, "InputThrottle"), "Throttle");
-        Image(Child(input, "InputLeft"), "Left");
-        Image(Child(input, "InputRight"), "Right");
-        GameObject replay = Child(input, "Replay");
-        Image(Child(replay, "ButtonSlower"), "Slower");
-        Image(Child(replay, "ButtonFaster"), "Faster");
-        GameObject speed = Child(replay, "ReplaySpeed");
-        Image(speed, "Speed");
-        Child(speed, "SpeedText").AddComponent<GUIText>();
+        RaceScene.HudScene();
     }
 
     // A race on the shipped track with the scheme saved in the profile, its live controls made and handed to the HUD.
@@ -321,17 +294,6 @@ public class ControlsTests : GameTest
 
     private class ControlsApplication : MagicApplication
     {
-    }
-
-    private static void Click(Control control)
-    {
-        Rect bounds = control.GetBounds();
-        Input.mousePosition = new Vector3(bounds.center.x, Screen.height - bounds.center.y, 0f);
-        Input.SetKey(KeyCode.Mouse0, true);
-        FrameLoop.RunFrame();
-        Input.SetKey(KeyCode.Mouse0, false);
-        FrameLoop.RunFrame();
-        FrameLoop.RunFrame();
     }
 
     // A screen of the race opened with the scheme saved in the profile, as the race's schemes are made when a screen asks for them.

@@ -46,10 +46,10 @@ public class RaceTests : GameTest
         Assert.True(run.GetDone());
         Assert.Equal(SkierBase.SkierStatus.FINISHED, ((SkierBase)skier).GetStatus());
         EventCheckPoint[] passed = run.Events.OfType<EventCheckPoint>().Where(e => !e.isPreCheckPoint).ToArray();
-        Assert.Equal(new[] { 0, 1, 2 }, passed.Select(e => e.number));
+        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, passed.Select(e => e.number));
         Assert.Equal(passed.Select(e => e.time), skier.RaceSource.FirstRaceData().checkPointList);
-        Assert.True(passed[0].time < passed[1].time && passed[1].time < passed[2].time);
-        Assert.Equal(passed[2].time, skier.RaceSource.FirstRaceData().finalTime);
+        Assert.Equal(passed.Select(e => e.time).OrderBy(t => t), passed.Select(e => e.time));
+        Assert.Equal(passed[5].time, skier.RaceSource.FirstRaceData().finalTime);
         Assert.Equal(3, run.GetPassedFlagCount());
         Assert.True(run.ValidateFlags());
     }
@@ -67,9 +67,9 @@ public class RaceTests : GameTest
         Assert.IsType<TimeAttackGame>(run);
         Assert.Equal(RaceController.ResultKind.TimeAttack, run.GetResultKind());
         float[] bonus = run.Events.OfType<EventAddBonusTime>().Select(e => e.bonusTime).ToArray();
-        Assert.True(bonus.Length > 3, "a second lap was started");
-        Assert.InRange(bonus[0], 7.5f, 8f);
-        Assert.True(bonus[3] < bonus[0], "later laps give less");
+        Assert.True(bonus.Length > 6, "a second lap was started");
+        Assert.InRange(bonus[0], 3.5f, 4f);
+        Assert.True(bonus[6] < bonus[0], "later laps give less");
         Assert.True(run.GetDone());
         Assert.True(run.LastTime <= 0.0);
         int expected = (int)((12 + bonus.Sum()) * 1000);
@@ -167,8 +167,6 @@ public class RaceTests : GameTest
     [Fact]
     public void AtTheFinishLineTheSkierStopsThereAndCheers()
     {
-        GameObject finish = new GameObject("EndPosition");
-        finish.transform.position = new Vector3(0, -100, 250);
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT);
         world.CreateSkier(RaceScene.Run("Alpine", GameMode.DEFAULT), false);
         world.StartAllSkiers();
@@ -199,7 +197,7 @@ public class RaceTests : GameTest
         world.StartAllSkiers();
         RaceScene.RaceUntilDone(world, 3000);
         int[] times = run.FirstRaceData().checkPointList.ToArray();
-        Assert.Equal(3, times.Length);
+        Assert.Equal(6, times.Length);
 
         FrameLoop.Reset();
         world = RaceScene.Start("Alpine", GameMode.DEFAULT);
@@ -214,5 +212,78 @@ public class RaceTests : GameTest
             world.Update();
         }
         Assert.Equal(times, racer.RaceSource.FirstRaceData().checkPointList);
+    }
+}
+
+public class RaceFlowTests : GameTest
+{
+    // the racer taps the screen to set off from the start
+    private static void TapToStart()
+    {
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true);
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), false);
+    }
+
+    private static string HudText(string element)
+    {
+        return GameObject.Find(element).GetComponent<GUIText>().text;
+    }
+
+    [Fact]
+    public void ARaceBegunFromTrackSelectionGoesFromTheStartMenuAndItsSkiScreenIntoARunWithTheChosenSki()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        StateGameRaceStartMenu menu = State.EnsureRoot<StateGameRaceStartMenu>();
+        Assert.IsType<StateGameMobileRaceStartMenu>(menu);
+        Assert.Equal("Alpine", race.CurrentTrackName);
+
+        Click(menu.ButtonSki);
+        StateGameSki ski = State.EnsureRoot<StateGameSki>();
+        Click(ski.ButtonSpeedMore);
+        Assert.Equal(new[] { 69, 15, 16 }, new[] { ski.EditedSki.carve, ski.EditedSki.grip, ski.EditedSki.speed });
+        Click(menu.ButtonBack);
+        Assert.False(ski.IsActive());
+        Assert.Equal(16, new SkiSettings(GameMode.DEFAULT, "Alpine", Weather.SUN).speed);
+
+        Click(menu.ButtonStart);
+        StateGameRaceRacing racing = State.EnsureRoot<StateGameRaceRacing>();
+        Assert.IsType<StateGameMobileRaceRacing>(racing);
+        Assert.True(racing.IsActive());
+        for (int i = 0; i < 30; i++) FrameLoop.RunFrame();
+        Assert.False(race.RaceWorld.IsRunning());
+        TapToStart();
+        Assert.True(race.RaceWorld.IsRunning());
+        Skiing.SkierPhysics skier = race.RaceWorld.getLiveSkier();
+        for (int i = 0; i < 3000 && !skier.GetData().GetDone(); i++) FrameLoop.RunFrame();
+
+        Assert.True(skier.GetData().GetDone());
+        Assert.Equal(16, skier.RaceSource.GetSettings().speed);
+        Assert.Equal(6, skier.RaceSource.FirstRaceData().checkPointList.Count);
+    }
+
+    [Fact]
+    public void TheHudShowsTheRunsTimeSpeedAndCheckpointTimesWithTheFlagsOfItsState()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        MobileHud hud = (MobileHud)State.EnsureRoot<Hud>();
+        Assert.Equal(Hud.HudState.BEFORE_STARTING, hud.CurrentState);
+        TapToStart();
+        Skiing.SkierPhysics skier = race.RaceWorld.getLiveSkier();
+        while (hud.CurrentState != Hud.HudState.RACING) FrameLoop.RunFrame();
+        FrameLoop.RunFrame();
+
+        Assert.Equal(ModeGameRace.FormatTimeTenths((int)(skier.GetData().LastTime * 1000)), HudText("HudPlayer"));
+        Assert.Equal((skier.Speed() * 3.6).ToString("0.0") + " km/h", HudText("HudSpeed"));
+        Assert.True(hud.HudSpeed.IsEnabled());
+        Assert.False(hud.HudGhost.IsEnabled());
+
+        while (hud.CurrentState != Hud.HudState.CHECKPOINT) FrameLoop.RunFrame();
+        Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().checkPointList[0]), HudText("HudPlayer"));
+        while (!skier.GetData().GetDone()) FrameLoop.RunFrame();
+        FrameLoop.RunFrame();
+        Assert.Equal(Hud.HudState.FINISHED, hud.CurrentState);
+        Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().finalTime), HudText("HudPlayer"));
+        Assert.False(hud.HudSpeed.IsEnabled());
     }
 }

@@ -45,6 +45,12 @@ namespace UnityEngine
         private static string s_KeyboardField = string.Empty;
 
         internal static bool TextFieldFocused { get { return s_KeyboardField.Length > 0; } }
+
+        // a new run starts with no control holding the focus
+        internal static void Reset()
+        {
+            s_NextControlName = s_FocusedControl = s_KeyboardField = string.Empty;
+        }
         private static readonly Stack<KeyValuePair<Rect, Vector2>> s_ScrollViews = new Stack<KeyValuePair<Rect, Vector2>>();
 
         static GUI()

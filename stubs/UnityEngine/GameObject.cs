@@ -75,6 +75,10 @@ namespace UnityEngine
                 return null;
             }
             if (componentType == typeof(Transform)) return transform;
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
+            }
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.m_GameObject = this;
             component.name = name;

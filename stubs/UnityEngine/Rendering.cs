@@ -57,8 +57,11 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+        private Mesh m_Mesh;
+
+        // as in Unity, reading the mesh of a filter that has none creates one
+        public Mesh mesh { get { if (m_Mesh == null) m_Mesh = new Mesh(); return m_Mesh; } set { m_Mesh = value; } }
+        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
     }
 
     public class Mesh : Object

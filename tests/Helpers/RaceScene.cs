@@ -7,11 +7,45 @@ using Skiing;
 using UnityEngine;
 
 /// <summary>
-/// The objects the track and skier scenes hold (their art is not here), as far as the race code looks them up,
-/// and a race world on a shipped track with one live skier.
+/// The objects the track, HUD and skier scenes hold (their art is not here), as far as the race code looks them up;
+/// a race world on a shipped track with one live skier, or a race begun from the menu as the game begins it.
 /// </summary>
 public static class RaceScene
 {
+    /// <summary>
+    /// The game as its start leaves it (settings, edition, profiles, bundle loader, ad manager and the application), then a
+    /// race on the track begun as track selection hands it on: the choice in the user config and the menu's call of the
+    /// play mode. Returns the race mode once its scenes are loaded and its start menu is up.
+    /// </summary>
+    public static ModeGameRace StartFromMenu(string track, GameMode mode)
+    {
+        Application.platform = RuntimePlatform.Android;
+        GameTest.StartTheGame();
+        GameTest.Add<AdManagerIga>();
+        ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
+        XmlGameUserConfig config = (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
+        config.Language = "en";
+        config.TrackName = track;
+        config.GameMode = mode;
+        config.Weather = (int)Weather.SUN;
+        State.EnsureRoot<MagicGame>().GuiSkin = GUI.skin;
+        GameTest.Add<MagicGame>();
+
+        State.EnsureRoot<ModeMenu>().GotoModePlayAction();
+        // the stand-in loads no art: the scenes' objects come when the game has loaded the track (and with it unloaded
+        // what was there) until the start menu is set up on them
+        for (int frame = 0; frame < 300 && State.EnsureRoot<StateGameRaceStartMenu>().RootControl == null; frame++)
+        {
+            if (GameObject.Find("Track") == null)
+            {
+                TrackScene();
+                HudScene();
+            }
+            FrameLoop.RunFrame();
+        }
+        return State.EnsureRoot<ModeGameRace>();
+    }
+
     public static GameRaceWorld Start(string track, GameMode mode, Texture2D crashMap = null)
     {
         GameObject trackRoot = Build(track, mode, crashMap);
@@ -42,13 +76,20 @@ public static class RaceScene
         race.CurrentWeather = Weather.SUN;
         race.CurrentGameMode = mode;
         race.RaceInfo = new RaceInfo();
+        return TrackScene(crashMap);
+    }
 
+    /// <summary>The track scene's objects (the root, its camera and crash map) and the skier prefabs; returns the track root.</summary>
+    public static GameObject TrackScene(Texture2D crashMap = null)
+    {
         GameObject trackRoot = new GameObject("Track");
         GameObject camera = new GameObject("Camera");
         camera.transform.parent = trackRoot.transform;
         camera.AddComponent<Camera>();
+        camera.AddComponent<AudioListener>();
         camera.AddComponent<SmoothFollowGame>();
         camera.AddComponent<SmoothLookAtGame>();
+        Child(trackRoot, "EndPosition").position = new Vector3(0, -100, 250);
         CrashMap(crashMap);
         SkierPrefabs();
         return trackRoot;
@@ -72,6 +113,41 @@ public static class RaceScene
             world.Update();
         }
         return frame;
+    }
+
+    /// <summary>The HUD scene: the HUD's texts and images, the ads' place and the race controls' touch overlay.</summary>
+    public static void HudScene()
+    {
+        GameObject scene = new GameObject("HudScene");
+        GameObject hud = Child(scene, "Hud").gameObject;
+        foreach (string name in new[] { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "ButtonSkier", "HudSpeedAd", "HudMessage" })
+        {
+            Image(hud, name).AddComponent<GUIText>();
+        }
+        Child(scene, "HudAds");
+        GameObject input = Child(scene, "Input").gameObject;
+        GameObject pad = Child(input, "InputPad").gameObject;
+        Image(pad, "InputPadBackground", 256);
+        Image(pad, "InputPadThumb");
+        Image(Child(input, "InputBrake").gameObject, "Brake");
+        Image(Child(input, "InputThrottle").gameObject, "Throttle");
+        Image(Child(input, "InputLeft").gameObject, "Left");
+        Image(Child(input, "InputRight").gameObject, "Right");
+        GameObject replay = Child(input, "Replay").gameObject;
+        Image(Child(replay, "ButtonSlower").gameObject, "Slower");
+        Image(Child(replay, "ButtonFaster").gameObject, "Faster");
+        GameObject speed = Child(replay, "ReplaySpeed").gameObject;
+        Image(speed, "Speed");
+        Child(speed, "SpeedText").gameObject.AddComponent<GUIText>();
+    }
+
+    private static GameObject Image(GameObject holder, string name, int size = 64)
+    {
+        GameObject image = Child(holder, name).gameObject;
+        GUITexture texture = image.AddComponent<GUITexture>();
+        texture.texture = new Texture2D(size, size);
+        texture.pixelInset = new Rect(-size * 0.5f, -size * 0.5f, size, size);
+        return image;
     }
 
     private static void CrashMap(Texture2D bitmap)
