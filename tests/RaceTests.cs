@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Appearances;
 using Bitwise;
@@ -6,6 +7,7 @@ using RaceControls;
 using Skiing;
 using UnityEngine;
 using Xunit;
+using Magic.Game.Common.Profile;
 
 public class RaceTests : GameTest
 {
@@ -285,5 +287,116 @@ public class RaceFlowTests : GameTest
         Assert.Equal(Hud.HudState.FINISHED, hud.CurrentState);
         Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().finalTime), HudText("HudPlayer"));
         Assert.False(hud.HudSpeed.IsEnabled());
+    }
+
+    // the run set off and skied to the end, until the finish screen shows its summary
+    private static Skiing.SkierPhysics SkiToTheFinish()
+    {
+        TapToStart();
+        for (int i = 0; i < 3000 && !State.EnsureRoot<StateGameRaceSummary>().IsActive(); i++) FrameLoop.RunFrame();
+        return State.EnsureRoot<ModeGameRace>().RaceWorld.getLiveSkier();
+    }
+
+    [Fact]
+    public void AtTheFinishTheSummaryShowsTheCheckpointTimesTheRankingTheRunAndTheProfileKeepsItsFigures()
+    {
+        RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        Skiing.SkierPhysics skier = SkiToTheFinish();
+        StateGameRaceFinished finished = State.EnsureRoot<StateGameRaceFinished>();
+        Assert.True(finished.IsActive());
+        StateGameRaceSummary summary = State.EnsureRoot<StateGameRaceSummary>();
+
+        SingleRoundData run = skier.RaceSource.FirstRaceData();
+        Assert.Equal("StateGameRaceSummary.PersonalBest", summary.LabelTitle.IsEnabled());
+        Assert.Equal(ModeGameRace.FormatTime(run.checkPointList[0]), summary.LabelTime1.IsEnabled());
+        Assert.Equal(StateGameRaceSummary.convertSectorTime(run.checkPointList[3] - run.checkPointList[2]), summary.LabelSector4.IsEnabled());
+        Assert.Equal(ModeGameRace.FormatTime(run.finalTime), summary.LabelTime6.IsEnabled());
+        Assert.Equal(run.checkPointList, State.EnsureRoot<UserConfigManager>().Config.get_PB("DEFAULTAlpineSUN"));
+
+        XmlGameProfile profile = (XmlGameProfile)State.EnsureRoot<ProfileManager>().CurrentProfile;
+        Assert.Equal(new[] { 1, 1, run.distance, run.finalTime / 1000 }, new[] { profile.Stats.Get("starts"), profile.Stats.Get("comp"), profile.Stats.Get("dist"), profile.Stats.Get("time") });
+        XmlGameOfflineProfile offline = (XmlGameOfflineProfile)State.EnsureRoot<OfflineProfileManager>().CurrentProfile;
+        Assert.Equal(run.finalTime, offline.GetTrainingGhost("Alpine", Weather.SUN, GameMode.DEFAULT).Time);
+
+        Click(finished.RadioButtonRanking);
+        StateGameRaceRanking ranking = State.EnsureRoot<StateGameRaceRanking>();
+        Assert.True(ranking.IsActive());
+        Assert.False(summary.IsActive());
+        Assert.Equal(new[] { "1", "Player", ModeGameRace.FormatTime(run.finalTime) }, new[] { "LabelRank", "LabelName", "LabelResult" }.Select(id => ranking.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>(id).IsEnabled()));
+    }
+
+    [Fact]
+    public void APauseHoldsTheRunTheResumeCountsDownThreeSecondsAndARestartSetsOffAFreshRun()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        TapToStart();
+        for (int i = 0; i < 120; i++) FrameLoop.RunFrame();
+        // the pause button in the top right corner of the HUD
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), true);
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), false);
+        StateGameRacePaused paused = State.EnsureRoot<StateGameRacePaused>();
+        Assert.IsType<StateGameMobileRacePaused>(paused);
+        Assert.True(paused.IsActive() && State.EnsureRoot<StateGameRaceOverlay>().IsActive());
+        Assert.True(race.IsPaused);
+        double held = race.RaceWorld.Clock().ElapsedTime;
+        for (int i = 0; i < 60; i++) FrameLoop.RunFrame();
+        Assert.Equal(held, race.RaceWorld.Clock().ElapsedTime);
+
+        Click(State.EnsureRoot<StateGameRaceOverlay>().ButtonResume);
+        StateGameRaceResume resume = State.EnsureRoot<StateGameRaceResume>();
+        Assert.True(resume.IsActive());
+        Assert.Equal("3", resume.LabelResumeCountdown.IsEnabled());
+        for (int i = 0; i < 150; i++) FrameLoop.RunFrame();
+        Assert.Equal("1", resume.LabelResumeCountdown.IsEnabled());
+        Assert.True(race.IsPaused);
+        for (int i = 0; i < 40; i++) FrameLoop.RunFrame();
+        Assert.False(resume.IsActive());
+        Assert.False(race.IsPaused);
+        Assert.True(race.RaceWorld.Clock().ElapsedTime > held);
+
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), true);
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), false);
+        Skiing.SkierPhysics first = race.RaceWorld.getLiveSkier();
+        Assert.True(first.Distance() > 10);
+        Click(paused.ButtonRestart);
+        for (int i = 0; i < 10; i++) FrameLoop.RunFrame();
+        Assert.True(State.EnsureRoot<StateGameRaceRacing>().IsActive());
+        Assert.False(race.IsPaused);
+        Assert.False(race.RaceWorld.IsRunning());
+        Assert.NotSame(first, race.RaceWorld.getLiveSkier());
+        // back at the track's start (its SplineStartPos)
+        Assert.Equal(5, race.RaceWorld.getLiveSkier().Distance(), 3);
+    }
+
+    [Fact]
+    public void TheNextRaceIsSkiedAgainstTheRecordedRunAndTheGhostScreenPlaysItBack()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        StateGameRaceStartMenu menu = State.EnsureRoot<StateGameRaceStartMenu>();
+        Click(menu.ButtonStart);
+        List<int> recorded = new List<int>(SkiToTheFinish().RaceSource.FirstRaceData().checkPointList);
+        Click(State.EnsureRoot<StateGameRaceFinished>().ButtonBack);
+        Assert.True(menu.IsActive());
+
+        Click(menu.ButtonStart);
+        Assert.Equal(2, race.RaceWorld.Skiers().Count);
+        Skiing.SkierPhysics ghost = race.RaceWorld.Skiers()[1];
+        Assert.False(ghost.isLiveSkier);
+        Assert.Equal("Player:     " + ModeGameRace.FormatTime(recorded[5]), HudText("HudGhost"));
+        SkiToTheFinish();
+        Assert.Equal(recorded, ghost.RaceSource.FirstRaceData().checkPointList);
+
+        Click(State.EnsureRoot<StateGameRaceFinished>().ButtonBack);
+        Click(menu.ButtonGhost);
+        StateGameMobileRaceGhostTraining ghosts = (StateGameMobileRaceGhostTraining)State.EnsureRoot<StateGameRaceGhostTraining>();
+        Assert.True(((Magic.Gui.Unity.Controls.Control)ghosts.ButtonReplayOwnGhost).IsEnabled());
+        Click(ghosts.ButtonReplayOwnGhost);
+        Assert.True(race.IsReplay);
+        Assert.True(State.EnsureRoot<StateGameRaceRacing>().IsActive());
+        Skiing.SkierPhysics replayed = race.RaceWorld.getCamSkier();
+        for (int i = 0; i < 3000 && !replayed.GetData().GetDone(); i++) FrameLoop.RunFrame();
+        Assert.Equal(recorded, replayed.RaceSource.FirstRaceData().checkPointList);
     }
 }
