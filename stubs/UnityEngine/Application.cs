@@ -154,7 +154,6 @@ namespace UnityEngine
 
         public float progress { get { return 1f; } }
 
-        public bool allowSceneActivation { get; set; }
     }
 
     public static class SystemInfo

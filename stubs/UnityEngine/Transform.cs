@@ -195,11 +195,6 @@ namespace UnityEngine
             return rotation * direction;
         }
 
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
         public Vector3 TransformVector(Vector3 vector)
         {
             return localToWorldMatrix.MultiplyVector(vector);
