@@ -136,6 +136,27 @@ public class AdsTests : GameTest
         }
     }
 
+    [Fact]
+    public void FromTheStartTheMainMenusAdButtonShowsTheAdCountsItsViewAndAClickOpensItsPage()
+    {
+        GameStart.LoadFirstScene();
+        AdManagerIga ads = State.EnsureRoot<AdManagerIga>();
+        Assert.True(GameStart.RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && ads.IsInitialized, 600));
+        StateGameMenuMain menu = State.EnsureRoot<StateGameMenuMain>();
+        Click(menu.ButtonBack.GetBounds().center); // from the profile screen that the first start opens
+        Button button = ((Control)menu.RootControl).GetControlById<Button>("ButtonIgaMenu");
+
+        Assert.True(button.IsVisibleInHierarchy());
+        Assert.Equal("AdMenu", button.GetChildren().normal.background.name);
+        // the menu binds its ads as it comes up and StateIga binds them again on its first display: two views
+        Assert.Equal(2, ads.GetChildrenOfType()[0].ViewCount);
+
+        Click(button.GetBounds().center);
+
+        Assert.StartsWith("http://localhost/ads/menu?target=mobile&lang=en", Application.LastOpenedURL);
+        Assert.Equal(1, ads.GetChildrenOfType()[0].ClickCount);
+    }
+
     // the rules the jobs rest on
 
     [Fact]

@@ -32,6 +32,8 @@ public partial class MagicGame : MagicApplication
 		this.ApplySoundVolumes();
 
 		ControlNode.GetRoot().AddChild(State.EnsureRoot<MenuBarManager>());
+		ControlNode.GetRoot().AddChild(State.EnsureRoot<AdManagerIga>());
+		ControlNode.GetRoot().AddChild(State.EnsureRoot<StateIga>());
 
 		State.EnsureRoot<ModeMenu>().GotoModePlayAction = this.ShowModePlay;
 		State.EnsureRoot<ModePlay>().GotoModeMenuAction = this.ShowModeMenu;
