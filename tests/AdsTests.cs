@@ -139,11 +139,9 @@ public class AdsTests : GameTest
     [Fact]
     public void FromTheStartTheMainMenusAdButtonShowsTheAdCountsItsViewAndAClickOpensItsPage()
     {
-        GameStart.LoadFirstScene();
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         AdManagerIga ads = State.EnsureRoot<AdManagerIga>();
-        Assert.True(GameStart.RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && ads.IsInitialized, 600));
-        StateGameMenuMain menu = State.EnsureRoot<StateGameMenuMain>();
-        Click(menu.ButtonBack.GetBounds().center); // from the profile screen that the first start opens
+        Click(menu.ButtonBack); // from the profile screen that the first start opens
         Button button = ((Control)menu.RootControl).GetControlById<Button>("ButtonIgaMenu");
 
         Assert.True(button.IsVisibleInHierarchy());
@@ -151,7 +149,7 @@ public class AdsTests : GameTest
         // the menu binds its ads as it comes up and StateIga binds them again on its first display: two views
         Assert.Equal(2, ads.GetChildrenOfType()[0].ViewCount);
 
-        Click(button.GetBounds().center);
+        Click(button);
 
         Assert.StartsWith("http://localhost/ads/menu?target=mobile&lang=en", Application.LastOpenedURL);
         Assert.Equal(1, ads.GetChildrenOfType()[0].ClickCount);

@@ -26,10 +26,8 @@ public class MenuTests : GameTest
     // starts the game into the main menu; the player has made a profile of his own, so its screen closes
     private static StateGameMenuMain StartIntoMainMenu()
     {
-        GameStart.LoadFirstScene();
-        Assert.True(GameStart.RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && !State.EnsureRoot<StateInit>().IsActive(), 600));
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         State.EnsureRoot<ProfileManager>().CurrentProfile.IsDefaultProfile = false;
-        StateGameMenuMain menu = State.EnsureRoot<StateGameMenuMain>();
         Click(menu.ButtonBack);
         return menu;
     }
@@ -51,11 +49,6 @@ public class MenuTests : GameTest
     private static T Find<T>(State state, string id) where T : Control
     {
         return ((Control)state.RootControl).GetControlById<T>(id);
-    }
-
-    private static void Click(Control control)
-    {
-        Click(control.GetBounds().center);
     }
 
     private static void Press(KeyCode key)

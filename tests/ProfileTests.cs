@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using App.Serialization;
 using Bitwise;
+using Core;
 using Magic.Game.Common.Profile;
 using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
 using Profiles;
 using Singletons;
 using UnityEngine;
@@ -25,6 +28,94 @@ public class ProfileTests : GameTest
     private static Geometry.ProfileStats.PlayerStats Run(Geometry.ProfileStats profile, Weather weather, int meters, int topSpeed, int maxJump, int crashes)
     {
         return profile.AddPlayerStats(1, -1, (int)weather, GameMode.DEFAULT, RaceType.TRAINING, 65000, meters, 1, 1, 0, topSpeed, maxJump, crashes, 0);
+    }
+
+    private static void Type(TextInput field, string keys)
+    {
+        Click(field);
+        Input.inputString = keys;
+        FrameLoop.RunFrame();
+        Input.inputString = string.Empty;
+    }
+
+    // a drag across the screen from one point to another, then the frames for the swipe to settle
+    private static void Swipe(Vector2 from, Vector2 to)
+    {
+        for (int step = 0; step <= 5; step++)
+        {
+            Mouse(from + (to - from) * (step / 5f), true);
+        }
+        Mouse(to, false);
+        FrameLoop.Run(90);
+    }
+
+    [Fact]
+    public void TheProfileScreenThatTheFirstStartOpensRenamesThePlayerAndTheNextStartFindsTheName()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        StatePlayerProfile screen = State.EnsureRoot<StatePlayerProfile>();
+        Assert.True(screen.IsActive());
+        Assert.Equal("Player", screen.TextInputEnterNick.IsEnabled());
+
+        Type(screen.TextInputEnterNick, "\b\b\b\b\b\bAnna_1");
+        Click(menu.ButtonBack);
+
+        Assert.False(screen.IsActive());
+        Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
+        FrameLoop.Reset();
+        GameStart.StartIntoMainMenu();
+        Assert.Equal("Anna_1", State.EnsureRoot<StatePlayerProfile>().LabelUsername.IsEnabled());
+        Assert.Equal("Anna_1", State.EnsureRoot<ProfileManager>().Config.ProfilList.Single().Player.Nickname);
+        // the offline profile made for the default name followed the rename
+        Assert.Equal("Anna_1", State.EnsureRoot<OfflineProfileManager>().Config.ProfilList.Single().Nickname);
+    }
+
+    [Fact]
+    public void TheProfileScreenKeepsTheNameWhenTheTypedOneIsEmptyOrTooShort()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        StatePlayerProfile screen = State.EnsureRoot<StatePlayerProfile>();
+        Type(screen.TextInputEnterNick, "\b\b\b\b\b\b");
+        Click(menu.ButtonBack);
+        Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
+        Type(screen.TextInputEnterNick, "\b\b\b\b\b\bAn");
+        Click(menu.ButtonBack);
+
+        Assert.Equal("Player", State.EnsureRoot<ProfileManager>().CurrentProfile.Player.Nickname);
+        Assert.Equal("Player", State.EnsureRoot<OfflineProfileManager>().CurrentProfile.Nickname);
+    }
+
+    [Fact]
+    public void TheOptionsScreenSwitchesMusicLanguageAndControlSchemeKeepsThemAndTheNextStartAppliesThem()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        GameObject music = new GameObject("MenuMusic");
+        music.AddComponent<AudioSource>().loop = true;
+        music.AddComponent<ScriptSoundGroup>().PlayInternal();
+        Click(menu.ButtonSettings);
+        FrameLoop.Run(90);
+        StateGameMobileOptions options = (StateGameMobileOptions)State.EnsureRoot<StateGameOptions>();
+
+        Click(options.ButtonControlRight);
+        Click(options.ButtonControlRight);
+        Assert.Equal("TiltMan", options.CurrentRaceControlUnit.SchemeName);
+        Swipe(new Vector2(400f, 250f), new Vector2(100f, 250f)); // to the page of the game settings
+        Click(options.CanvasMusic);
+        Assert.Equal(0f, music.GetComponent<AudioSource>().volume);
+        Assert.False(music.GetComponent<AudioSource>().isPlaying);
+        Click(options.ButtonLanguage);
+        Assert.Equal("Sonne", StringTable.Translate("SUN"));
+        Click(menu.ButtonBack);
+
+        FrameLoop.Reset();
+        menu = GameStart.StartIntoMainMenu();
+        Assert.Equal(0f, State.EnsureRoot<SoundGroupManager>().GetVolume(SoundGroupManager.SoundGroup.MUSIC));
+        Assert.Equal(1f, State.EnsureRoot<SoundGroupManager>().GetVolume(SoundGroupManager.SoundGroup.AMBIENCE));
+        Assert.Equal("Sonne", StringTable.Translate("SUN"));
+        Click(menu.ButtonBack);
+        Click(menu.ButtonSettings);
+        Assert.Equal("TiltMan", ((StateGameMobileOptions)State.EnsureRoot<StateGameOptions>()).CurrentRaceControlUnit.SchemeName);
     }
 
     [Fact]

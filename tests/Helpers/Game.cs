@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Magic.Gui.Unity.Controls;
 using UnityEngine;
 
 /// <summary>
@@ -40,6 +41,11 @@ public abstract class GameTest : IDisposable
         Mouse(point, true);
         Mouse(point, false);
         FrameLoop.RunFrame();
+    }
+
+    protected static void Click(Control control)
+    {
+        Click(control.GetBounds().center);
     }
 
     // a finger on the screen at a point (GUI coordinates), as the device reports it (from the bottom left)

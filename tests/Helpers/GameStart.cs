@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Starts the game as the player does (the first scene's object with the menu mode) and runs frames.
@@ -10,6 +11,14 @@ public static class GameStart
     public static void LoadFirstScene()
     {
         new GameObject("ModeGameMenu").AddComponent<ModeGameMenu>();
+    }
+
+    /// <summary>Loads the first scene and runs the start chain into the main menu.</summary>
+    public static StateGameMenuMain StartIntoMainMenu()
+    {
+        LoadFirstScene();
+        Assert.True(RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && !State.EnsureRoot<StateInit>().IsActive(), 600));
+        return State.EnsureRoot<StateGameMenuMain>();
     }
 
     /// <summary>Runs frames until the condition holds (at most the given count); returns whether it holds.</summary>
