@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Magic.Gui.Unity.Controls;
 using UnityEngine;
 
 /// <summary>
