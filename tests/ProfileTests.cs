@@ -106,6 +106,7 @@ public class ProfileTests : GameTest
         Assert.False(music.GetComponent<AudioSource>().isPlaying);
         Click(options.ButtonLanguage);
         Assert.Equal("Sonne", StringTable.Translate("SUN"));
+        Assert.Equal("GER", options.ImageFlag.IsEnabled().normal.background.name);
         Click(menu.ButtonBack);
 
         FrameLoop.Reset();
@@ -116,6 +117,35 @@ public class ProfileTests : GameTest
         Click(menu.ButtonBack);
         Click(menu.ButtonSettings);
         Assert.Equal("TiltMan", ((StateGameMobileOptions)State.EnsureRoot<StateGameOptions>()).CurrentRaceControlUnit.SchemeName);
+    }
+
+    // the text of the hint that the menu shows at a control
+    private static string Hint(State menu, string id)
+    {
+        Control hint = ((Control)menu.RootControl).GetControlById<Control>(id + "UiHint");
+        return hint.GetAllControlsByType<Text>().Single(t => t.IsVisibleInHierarchy()).IsEnabled();
+    }
+
+    [Fact]
+    public void TheMainMenusHintsFollowTheLanguageAndOnceSeenTheNextStartShowsTheNextLevel()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        Assert.Equal("More in here", Hint(menu, "ButtonToggleMenu"));
+        Click(menu.ButtonSettings);
+        FrameLoop.Run(90);
+        Swipe(new Vector2(400f, 250f), new Vector2(100f, 250f));
+        Click(State.EnsureRoot<StateGameMobileOptions>().ButtonLanguage);
+        Click(menu.ButtonBack);
+        Assert.Equal("Hier gibt es mehr", Hint(menu, "ButtonToggleMenu"));
+
+        Click(((Control)menu.RootControl).GetControlById<Button>("ButtonToggleMenu"));
+        Assert.False(((Control)menu.RootControl).GetControlById<Control>("ButtonToggleMenuUiHint").Visible);
+        FrameLoop.Reset();
+        menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        Assert.Equal("Musik, Sprache und Steuerung", Hint(menu, "ButtonSettings"));
+        Assert.Null(((Control)menu.RootControl).GetControlById<Control>("ButtonToggleMenuUiHint"));
     }
 
     [Fact]
