@@ -33,19 +33,30 @@ public class ProfileTests : GameTest
     private static void Type(TextInput field, string keys)
     {
         Click(field);
-        Input.inputString = keys;
+        Input.inputString = keys + "\n"; // the return closes a handheld's keyboard
         FrameLoop.RunFrame();
         Input.inputString = string.Empty;
     }
 
-    // a drag across the screen from one point to another, then the frames for the swipe to settle
-    private static void Swipe(Vector2 from, Vector2 to)
+    // the options from the main menu's settings button on a handheld (where the pages swipe), once settled
+    private static StateGameMobileOptions OpenOptions(StateGameMenuMain menu)
     {
-        for (int step = 0; step <= 5; step++)
+        Application.platform = RuntimePlatform.Android;
+        Click(menu.ButtonSettings);
+        FrameLoop.Run(90);
+        return (StateGameMobileOptions)State.EnsureRoot<StateGameOptions>();
+    }
+
+    // a finger across the screen to the next page, then the frames for the swipe to settle
+    private static void SwipeToNextPage()
+    {
+        Touch(new Vector2(400f, 250f), TouchPhase.Began);
+        for (float x = 392f; x >= 240f; x -= 8f)
         {
-            Mouse(from + (to - from) * (step / 5f), true);
+            Touch(new Vector2(x, 250f), TouchPhase.Moved);
         }
-        Mouse(to, false);
+        Touch(new Vector2(240f, 250f), TouchPhase.Ended);
+        Touch(Vector2.zero, TouchPhase.Canceled);
         FrameLoop.Run(90);
     }
 
@@ -86,21 +97,24 @@ public class ProfileTests : GameTest
     }
 
     [Fact]
-    public void TheOptionsScreenSwitchesMusicLanguageAndControlSchemeKeepsThemAndTheNextStartAppliesThem()
+    public void TheOptionsScreenSwitchesControlSchemeSensitivityMusicAndLanguageKeepsThemAndTheNextStartAppliesThem()
     {
         StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         Click(menu.ButtonBack);
         GameObject music = new GameObject("MenuMusic");
         music.AddComponent<AudioSource>().loop = true;
         music.AddComponent<ScriptSoundGroup>().PlayInternal();
-        Click(menu.ButtonSettings);
-        FrameLoop.Run(90);
-        StateGameMobileOptions options = (StateGameMobileOptions)State.EnsureRoot<StateGameOptions>();
+        StateGameMobileOptions options = OpenOptions(menu);
 
         Click(options.ButtonControlRight);
         Click(options.ButtonControlRight);
         Assert.Equal("TiltMan", options.CurrentRaceControlUnit.SchemeName);
-        Swipe(new Vector2(400f, 250f), new Vector2(100f, 250f)); // to the page of the game settings
+        FrameLoop.Run(30); // the tilt's sensitivity fades in
+        Rect slider = options.SliderSensitivity.GetBounds();
+        Mouse(new Vector2(slider.xMax - 1f, slider.center.y), true);
+        Mouse(new Vector2(slider.xMax - 1f, slider.center.y), false);
+        Assert.Equal("100", options.LabelSensitivityValue.IsEnabled());
+        SwipeToNextPage(); // the game settings
         Click(options.CanvasMusic);
         Assert.Equal(0f, music.GetComponent<AudioSource>().volume);
         Assert.False(music.GetComponent<AudioSource>().isPlaying);
@@ -115,8 +129,46 @@ public class ProfileTests : GameTest
         Assert.Equal(1f, State.EnsureRoot<SoundGroupManager>().GetVolume(SoundGroupManager.SoundGroup.AMBIENCE));
         Assert.Equal("Sonne", StringTable.Translate("SUN"));
         Click(menu.ButtonBack);
-        Click(menu.ButtonSettings);
-        Assert.Equal("TiltMan", ((StateGameMobileOptions)State.EnsureRoot<StateGameOptions>()).CurrentRaceControlUnit.SchemeName);
+        options = OpenOptions(menu);
+        Assert.Equal("TiltMan", options.CurrentRaceControlUnit.SchemeName);
+        Assert.Equal("100", options.LabelSensitivityValue.IsEnabled());
+    }
+
+    [Fact]
+    public void WithTheSoundOffTheStartBeepCannotBeSwitched()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        StateGameMobileOptions options = OpenOptions(menu);
+        SwipeToNextPage();
+        XmlUserConfig config = State.EnsureRoot<UserConfigManager>().Config;
+
+        Click(options.CanvasSound);
+        Click(options.CanvasStartBeep);
+        Assert.Equal(new[] { "AMBIENCE:0" }, config.SoundVolumes.Select(p => p.Id + ":" + p.Value));
+        Assert.Equal(0f, State.EnsureRoot<SoundGroupManager>().GetVolume(SoundGroupManager.SoundGroup.AMBIENCE));
+        Click(options.CanvasSound);
+        Click(options.CanvasStartBeep);
+        Assert.Equal(new[] { "AMBIENCE:1", "STARTBEEP:0" }, config.SoundVolumes.Select(p => p.Id + ":" + p.Value));
+    }
+
+    [Fact]
+    public void TheCheckpointTimeAndFlycamDistanceAreKeptInSecondsAndMetresAndAnEmptyFieldTakesTheDefault()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        XmlGameUserConfig config = (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
+        config.FlycamDistance = -20f;
+        StateGameMobileOptions options = OpenOptions(menu);
+        SwipeToNextPage();
+        SwipeToNextPage();
+
+        Type(options.TextInputCpDuration, "\b\b\b\b4500");
+        Type(options.TextInputFcDistance, "\b\b\b\b\b");
+        Click(menu.ButtonBack);
+
+        Assert.Equal(4.5f, config.CheckPointDuration);
+        Assert.Equal(-12f, config.FlycamDistance);
     }
 
     // the text of the hint that the menu shows at a control
@@ -132,10 +184,9 @@ public class ProfileTests : GameTest
         StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         Click(menu.ButtonBack);
         Assert.Equal("More in here", Hint(menu, "ButtonToggleMenu"));
-        Click(menu.ButtonSettings);
-        FrameLoop.Run(90);
-        Swipe(new Vector2(400f, 250f), new Vector2(100f, 250f));
-        Click(State.EnsureRoot<StateGameMobileOptions>().ButtonLanguage);
+        StateGameMobileOptions options = OpenOptions(menu);
+        SwipeToNextPage();
+        Click(options.ButtonLanguage);
         Click(menu.ButtonBack);
         Assert.Equal("Hier gibt es mehr", Hint(menu, "ButtonToggleMenu"));
 

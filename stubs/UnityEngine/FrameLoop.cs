@@ -84,6 +84,7 @@ namespace UnityEngine
             QuitRequested = false;
             Time.Reset();
             Input.Reset();
+            GUI.ResetFocus();
         }
 
         /// <summary>Unloads the current scene: every root object not kept by DontDestroyOnLoad is destroyed.</summary>

@@ -41,10 +41,21 @@ namespace UnityEngine
         private static string s_NextControlName = string.Empty;
         private static string s_FocusedControl = string.Empty;
 
+        // the frame in which a press focused a text field
+        private static int s_FocusFrame = -1;
+
         // the text field that holds the focus (a device shows its touch screen keyboard for it)
         private static string s_KeyboardField = string.Empty;
 
         internal static bool TextFieldFocused { get { return s_KeyboardField.Length > 0; } }
+
+        /// <summary>No text field holds the focus (a fresh scene).</summary>
+        internal static void ResetFocus()
+        {
+            s_FocusedControl = s_KeyboardField = string.Empty;
+            s_FocusFrame = -1;
+        }
+
         private static readonly Stack<KeyValuePair<Rect, Vector2>> s_ScrollViews = new Stack<KeyValuePair<Rect, Vector2>>();
 
         static GUI()
@@ -133,13 +144,19 @@ namespace UnityEngine
             return leftValue + t * (rightValue - leftValue);
         }
 
-        /// <summary>A press inside the field focuses it; the focused field takes Input.inputString ('\b' deletes).
+        /// <summary>A press inside the field focuses it (a press elsewhere takes the focus away); the focused field takes
+        /// Input.inputString ('\b' deletes).
         /// A device's touch screen keyboard types into its field while it shows, whatever GUI.enabled says; its return closes it.</summary>
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
             string name = s_NextControlName;
             s_NextControlName = string.Empty;
-            if (enabled && Input.GetMouseButtonDown(0)) s_FocusedControl = MouseInside(position) ? name : string.Empty;
+            if (enabled && Input.GetMouseButtonDown(0) && (MouseInside(position) || s_FocusFrame != Time.frameCount))
+            {
+                // a field drawn after the one that took this press's focus leaves it there
+                s_FocusedControl = MouseInside(position) ? name : string.Empty;
+                s_FocusFrame = MouseInside(position) ? Time.frameCount : -1;
+            }
             s_KeyboardField = name.Length > 0 && name == s_FocusedControl ? name : (s_KeyboardField == name ? string.Empty : s_KeyboardField);
             bool keyboard = name == s_KeyboardField && TouchScreenKeyboard.visible;
             if (!(enabled || keyboard) || name.Length == 0 || name != s_FocusedControl) return text;
