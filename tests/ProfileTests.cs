@@ -38,6 +38,22 @@ public class ProfileTests : GameTest
         Input.inputString = string.Empty;
     }
 
+    [Fact]
+    public void TheProfileScreenListsTheFiguresOfThePlayersRuns()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        ProfileStats stats = ((ProfileStatsHolder)SingletonBase.Instance()).Instance();
+        stats.Reload();
+        Geometry.ProfileStats runs = State.EnsureRoot<AdManagerIga>().GetProfile().GetCurrentProfile();
+        stats.setStats(Run(runs, Weather.SUN, 1200, 25000, 3500, 2));
+        stats.setStats(Run(runs, Weather.ICE, 800, 30000, 2000, 1));
+        Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
+
+        Assert.Equal(new[] { "Playtime", "0h 02m 10s", "Distance", "2.00 km", "", "", "Starts", "2", "Finished", "2", "Crashes", "3", "Highest jump", "3.50 m", "Top speed", "108.00 km/h" },
+            State.EnsureRoot<StatePlayerProfile>().CanvasStats.GetAllControlsByType<Label>().Select(l => l.IsEnabled()));
+    }
+
     // the options from the main menu's settings button on a handheld (where the pages swipe), once settled
     private static StateGameMobileOptions OpenOptions(StateGameMenuMain menu)
     {
