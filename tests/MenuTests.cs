@@ -152,7 +152,7 @@ public class MenuTests : GameTest
         Click(Find<Button>(State.EnsureRoot<StateGameMenuTrackSelection>(), "ButtonPlayAlpine"));
         FrameLoop.RunFrame();
         State.EnsureRoot<ModePlay>().ExitToMenu();
-        FrameLoop.Run(5);
+        Assert.True(GameStart.RunUntil(() => !State.EnsureRoot<ModePlay>().IsActive(), 600));
 
         Assert.False(State.EnsureRoot<ModePlay>().IsActive());
         Assert.True(State.EnsureRoot<ModeGameMenu>().IsActive());
