@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Appearances;
 using Bitwise;
@@ -6,6 +7,7 @@ using RaceControls;
 using Skiing;
 using UnityEngine;
 using Xunit;
+using Magic.Game.Common.Profile;
 
 public class RaceTests : GameTest
 {
@@ -46,10 +48,10 @@ public class RaceTests : GameTest
         Assert.True(run.GetDone());
         Assert.Equal(SkierBase.SkierStatus.FINISHED, ((SkierBase)skier).GetStatus());
         EventCheckPoint[] passed = run.Events.OfType<EventCheckPoint>().Where(e => !e.isPreCheckPoint).ToArray();
-        Assert.Equal(new[] { 0, 1, 2 }, passed.Select(e => e.number));
+        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, passed.Select(e => e.number));
         Assert.Equal(passed.Select(e => e.time), skier.RaceSource.FirstRaceData().checkPointList);
-        Assert.True(passed[0].time < passed[1].time && passed[1].time < passed[2].time);
-        Assert.Equal(passed[2].time, skier.RaceSource.FirstRaceData().finalTime);
+        Assert.Equal(passed.Select(e => e.time).OrderBy(t => t), passed.Select(e => e.time));
+        Assert.Equal(passed[5].time, skier.RaceSource.FirstRaceData().finalTime);
         Assert.Equal(3, run.GetPassedFlagCount());
         Assert.True(run.ValidateFlags());
     }
@@ -67,9 +69,9 @@ public class RaceTests : GameTest
         Assert.IsType<TimeAttackGame>(run);
         Assert.Equal(RaceController.ResultKind.TimeAttack, run.GetResultKind());
         float[] bonus = run.Events.OfType<EventAddBonusTime>().Select(e => e.bonusTime).ToArray();
-        Assert.True(bonus.Length > 3, "a second lap was started");
-        Assert.InRange(bonus[0], 7.5f, 8f);
-        Assert.True(bonus[3] < bonus[0], "later laps give less");
+        Assert.True(bonus.Length > 6, "a second lap was started");
+        Assert.InRange(bonus[0], 3.5f, 4f);
+        Assert.True(bonus[6] < bonus[0], "later laps give less");
         Assert.True(run.GetDone());
         Assert.True(run.LastTime <= 0.0);
         int expected = (int)((12 + bonus.Sum()) * 1000);
@@ -167,8 +169,6 @@ public class RaceTests : GameTest
     [Fact]
     public void AtTheFinishLineTheSkierStopsThereAndCheers()
     {
-        GameObject finish = new GameObject("EndPosition");
-        finish.transform.position = new Vector3(0, -100, 250);
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT);
         world.CreateSkier(RaceScene.Run("Alpine", GameMode.DEFAULT), false);
         world.StartAllSkiers();
@@ -199,7 +199,7 @@ public class RaceTests : GameTest
         world.StartAllSkiers();
         RaceScene.RaceUntilDone(world, 3000);
         int[] times = run.FirstRaceData().checkPointList.ToArray();
-        Assert.Equal(3, times.Length);
+        Assert.Equal(6, times.Length);
 
         FrameLoop.Reset();
         world = RaceScene.Start("Alpine", GameMode.DEFAULT);
@@ -214,5 +214,189 @@ public class RaceTests : GameTest
             world.Update();
         }
         Assert.Equal(times, racer.RaceSource.FirstRaceData().checkPointList);
+    }
+}
+
+public class RaceFlowTests : GameTest
+{
+    // the racer taps the screen to set off from the start
+    private static void TapToStart()
+    {
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true);
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), false);
+    }
+
+    private static string HudText(string element)
+    {
+        return GameObject.Find(element).GetComponent<GUIText>().text;
+    }
+
+    [Fact]
+    public void ARaceBegunFromTrackSelectionGoesFromTheStartMenuAndItsSkiScreenIntoARunWithTheChosenSki()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        StateGameRaceStartMenu menu = State.EnsureRoot<StateGameRaceStartMenu>();
+        Assert.IsType<StateGameMobileRaceStartMenu>(menu);
+        Assert.Equal("Alpine", race.CurrentTrackName);
+
+        Click(menu.ButtonSki);
+        StateGameSki ski = State.EnsureRoot<StateGameSki>();
+        Click(ski.ButtonSpeedMore);
+        Assert.Equal(new[] { 69, 15, 16 }, new[] { ski.EditedSki.carve, ski.EditedSki.grip, ski.EditedSki.speed });
+        Click(menu.ButtonBack);
+        Assert.False(ski.IsActive());
+        Assert.Equal(16, new SkiSettings(GameMode.DEFAULT, "Alpine", Weather.SUN).speed);
+
+        Click(menu.ButtonStart);
+        StateGameRaceRacing racing = State.EnsureRoot<StateGameRaceRacing>();
+        Assert.IsType<StateGameMobileRaceRacing>(racing);
+        Assert.True(racing.IsActive());
+        for (int i = 0; i < 30; i++) FrameLoop.RunFrame();
+        Assert.False(race.RaceWorld.IsRunning());
+        TapToStart();
+        Assert.True(race.RaceWorld.IsRunning());
+        Skiing.SkierPhysics skier = race.RaceWorld.getLiveSkier();
+        for (int i = 0; i < 3000 && !skier.GetData().GetDone(); i++) FrameLoop.RunFrame();
+
+        Assert.True(skier.GetData().GetDone());
+        Assert.Equal(16, skier.RaceSource.GetSettings().speed);
+        Assert.Equal(6, skier.RaceSource.FirstRaceData().checkPointList.Count);
+    }
+
+    [Fact]
+    public void TheHudShowsTheRunsTimeSpeedAndCheckpointTimesWithTheFlagsOfItsState()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        MobileHud hud = (MobileHud)State.EnsureRoot<Hud>();
+        Assert.Equal(Hud.HudState.BEFORE_STARTING, hud.CurrentState);
+        TapToStart();
+        Skiing.SkierPhysics skier = race.RaceWorld.getLiveSkier();
+        while (hud.CurrentState != Hud.HudState.RACING) FrameLoop.RunFrame();
+        FrameLoop.RunFrame();
+
+        Assert.Equal(ModeGameRace.FormatTimeTenths((int)(skier.GetData().LastTime * 1000)), HudText("HudPlayer"));
+        Assert.Equal((skier.Speed() * 3.6).ToString("0.0") + " km/h", HudText("HudSpeed"));
+        Assert.True(hud.HudSpeed.IsEnabled());
+        Assert.False(hud.HudGhost.IsEnabled());
+
+        while (hud.CurrentState != Hud.HudState.CHECKPOINT) FrameLoop.RunFrame();
+        Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().checkPointList[0]), HudText("HudPlayer"));
+        while (!skier.GetData().GetDone()) FrameLoop.RunFrame();
+        FrameLoop.RunFrame();
+        Assert.Equal(Hud.HudState.FINISHED, hud.CurrentState);
+        Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().finalTime), HudText("HudPlayer"));
+        Assert.False(hud.HudSpeed.IsEnabled());
+    }
+
+    // the run set off and skied to the end, until the finish screen shows its summary
+    private static Skiing.SkierPhysics SkiToTheFinish()
+    {
+        TapToStart();
+        for (int i = 0; i < 3000 && !State.EnsureRoot<StateGameRaceSummary>().IsActive(); i++) FrameLoop.RunFrame();
+        return State.EnsureRoot<ModeGameRace>().RaceWorld.getLiveSkier();
+    }
+
+    [Fact]
+    public void AtTheFinishTheSummaryShowsTheCheckpointTimesTheRankingTheRunAndTheProfileKeepsItsFigures()
+    {
+        RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        Skiing.SkierPhysics skier = SkiToTheFinish();
+        StateGameRaceFinished finished = State.EnsureRoot<StateGameRaceFinished>();
+        Assert.True(finished.IsActive());
+        StateGameRaceSummary summary = State.EnsureRoot<StateGameRaceSummary>();
+
+        SingleRoundData run = skier.RaceSource.FirstRaceData();
+        Assert.Equal("StateGameRaceSummary.PersonalBest", summary.LabelTitle.IsEnabled());
+        Assert.Equal(ModeGameRace.FormatTime(run.checkPointList[0]), summary.LabelTime1.IsEnabled());
+        Assert.Equal(StateGameRaceSummary.convertSectorTime(run.checkPointList[3] - run.checkPointList[2]), summary.LabelSector4.IsEnabled());
+        Assert.Equal(ModeGameRace.FormatTime(run.finalTime), summary.LabelTime6.IsEnabled());
+        Assert.Equal(run.checkPointList, State.EnsureRoot<UserConfigManager>().Config.get_PB("DEFAULTAlpineSUN"));
+
+        XmlGameProfile profile = (XmlGameProfile)State.EnsureRoot<ProfileManager>().CurrentProfile;
+        Assert.Equal(new[] { 1, 1, run.distance, run.finalTime / 1000 }, new[] { profile.Stats.Get("starts"), profile.Stats.Get("comp"), profile.Stats.Get("dist"), profile.Stats.Get("time") });
+        XmlGameOfflineProfile offline = (XmlGameOfflineProfile)State.EnsureRoot<OfflineProfileManager>().CurrentProfile;
+        Assert.Equal(run.finalTime, offline.GetTrainingGhost("Alpine", Weather.SUN, GameMode.DEFAULT).Time);
+
+        Click(finished.RadioButtonRanking);
+        StateGameRaceRanking ranking = State.EnsureRoot<StateGameRaceRanking>();
+        Assert.True(ranking.IsActive());
+        Assert.False(summary.IsActive());
+        Assert.Equal(new[] { "1", "Player", ModeGameRace.FormatTime(run.finalTime) }, new[] { "LabelRank", "LabelName", "LabelResult" }.Select(id => ranking.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>(id).IsEnabled()));
+    }
+
+    [Fact]
+    public void APauseHoldsTheRunTheResumeCountsDownThreeSecondsAndARestartSetsOffAFreshRun()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        TapToStart();
+        for (int i = 0; i < 120; i++) FrameLoop.RunFrame();
+        // the pause button in the top right corner of the HUD
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), true);
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), false);
+        StateGameRacePaused paused = State.EnsureRoot<StateGameRacePaused>();
+        Assert.IsType<StateGameMobileRacePaused>(paused);
+        Assert.True(paused.IsActive() && State.EnsureRoot<StateGameRaceOverlay>().IsActive());
+        Assert.True(race.IsPaused);
+        double held = race.RaceWorld.Clock().ElapsedTime;
+        for (int i = 0; i < 60; i++) FrameLoop.RunFrame();
+        Assert.Equal(held, race.RaceWorld.Clock().ElapsedTime);
+
+        Click(State.EnsureRoot<StateGameRaceOverlay>().ButtonResume);
+        StateGameRaceResume resume = State.EnsureRoot<StateGameRaceResume>();
+        Assert.True(resume.IsActive());
+        Assert.Equal("3", resume.LabelResumeCountdown.IsEnabled());
+        for (int i = 0; i < 150; i++) FrameLoop.RunFrame();
+        Assert.Equal("1", resume.LabelResumeCountdown.IsEnabled());
+        Assert.True(race.IsPaused);
+        for (int i = 0; i < 40; i++) FrameLoop.RunFrame();
+        Assert.False(resume.IsActive());
+        Assert.False(race.IsPaused);
+        Assert.True(race.RaceWorld.Clock().ElapsedTime > held);
+
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), true);
+        Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), false);
+        Skiing.SkierPhysics first = race.RaceWorld.getLiveSkier();
+        Assert.True(first.Distance() > 10);
+        Click(paused.ButtonRestart);
+        for (int i = 0; i < 10; i++) FrameLoop.RunFrame();
+        Assert.True(State.EnsureRoot<StateGameRaceRacing>().IsActive());
+        Assert.False(race.IsPaused);
+        Assert.False(race.RaceWorld.IsRunning());
+        Assert.NotSame(first, race.RaceWorld.getLiveSkier());
+        // back at the track's start (its SplineStartPos)
+        Assert.Equal(5, race.RaceWorld.getLiveSkier().Distance(), 3);
+    }
+
+    [Fact]
+    public void TheNextRaceIsSkiedAgainstTheRecordedRunAndTheGhostScreenPlaysItBack()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        StateGameRaceStartMenu menu = State.EnsureRoot<StateGameRaceStartMenu>();
+        Click(menu.ButtonStart);
+        List<int> recorded = new List<int>(SkiToTheFinish().RaceSource.FirstRaceData().checkPointList);
+        Click(State.EnsureRoot<StateGameRaceFinished>().ButtonBack);
+        Assert.True(menu.IsActive());
+
+        Click(menu.ButtonStart);
+        Assert.Equal(2, race.RaceWorld.Skiers().Count);
+        Skiing.SkierPhysics ghost = race.RaceWorld.Skiers()[1];
+        Assert.False(ghost.isLiveSkier);
+        Assert.Equal("Player:     " + ModeGameRace.FormatTime(recorded[5]), HudText("HudGhost"));
+        SkiToTheFinish();
+        Assert.Equal(recorded, ghost.RaceSource.FirstRaceData().checkPointList);
+
+        Click(State.EnsureRoot<StateGameRaceFinished>().ButtonBack);
+        Click(menu.ButtonGhost);
+        StateGameMobileRaceGhostTraining ghosts = (StateGameMobileRaceGhostTraining)State.EnsureRoot<StateGameRaceGhostTraining>();
+        Assert.True(((Magic.Gui.Unity.Controls.Control)ghosts.ButtonReplayOwnGhost).IsEnabled());
+        Click(ghosts.ButtonReplayOwnGhost);
+        Assert.True(race.IsReplay);
+        Assert.True(State.EnsureRoot<StateGameRaceRacing>().IsActive());
+        Skiing.SkierPhysics replayed = race.RaceWorld.getCamSkier();
+        for (int i = 0; i < 3000 && !replayed.GetData().GetDone(); i++) FrameLoop.RunFrame();
+        Assert.Equal(recorded, replayed.RaceSource.FirstRaceData().checkPointList);
     }
 }

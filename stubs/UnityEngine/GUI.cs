@@ -49,13 +49,12 @@ namespace UnityEngine
 
         internal static bool TextFieldFocused { get { return s_KeyboardField.Length > 0; } }
 
-        /// <summary>No text field holds the focus (a fresh scene).</summary>
-        internal static void ResetFocus()
+        // a new run starts with no control holding the focus
+        internal static void Reset()
         {
-            s_FocusedControl = s_KeyboardField = string.Empty;
+            s_NextControlName = s_FocusedControl = s_KeyboardField = string.Empty;
             s_FocusFrame = -1;
         }
-
         private static readonly Stack<KeyValuePair<Rect, Vector2>> s_ScrollViews = new Stack<KeyValuePair<Rect, Vector2>>();
 
         static GUI()
