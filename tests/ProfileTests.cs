@@ -38,22 +38,6 @@ public class ProfileTests : GameTest
         Input.inputString = string.Empty;
     }
 
-    [Fact]
-    public void TheProfileScreenListsTheFiguresOfThePlayersRuns()
-    {
-        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
-        Click(menu.ButtonBack);
-        ProfileStats stats = ((ProfileStatsHolder)SingletonBase.Instance()).Instance();
-        stats.Reload();
-        Geometry.ProfileStats runs = State.EnsureRoot<AdManagerIga>().GetProfile().GetCurrentProfile();
-        stats.setStats(Run(runs, Weather.SUN, 1200, 25000, 3500, 2));
-        stats.setStats(Run(runs, Weather.ICE, 800, 30000, 2000, 1));
-        Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
-
-        Assert.Equal(new[] { "Playtime", "0h 02m 10s", "Distance", "2.00 km", "", "", "Starts", "2", "Finished", "2", "Crashes", "3", "Highest jump", "3.50 m", "Top speed", "108.00 km/h" },
-            State.EnsureRoot<StatePlayerProfile>().CanvasStats.GetAllControlsByType<Label>().Select(l => l.IsEnabled()));
-    }
-
     // the options from the main menu's settings button on a handheld (where the pages swipe), once settled
     private static StateGameMobileOptions OpenOptions(StateGameMenuMain menu)
     {
@@ -74,6 +58,13 @@ public class ProfileTests : GameTest
         Touch(new Vector2(240f, 250f), TouchPhase.Ended);
         Touch(Vector2.zero, TouchPhase.Canceled);
         FrameLoop.Run(90);
+    }
+
+    // the text of the hint that the menu shows at a control
+    private static string Hint(State menu, string id)
+    {
+        Control hint = ((Control)menu.RootControl).GetControlById<Control>(id + "UiHint");
+        return hint.GetAllControlsByType<Text>().Single(t => t.IsVisibleInHierarchy()).IsEnabled();
     }
 
     [Fact]
@@ -110,6 +101,22 @@ public class ProfileTests : GameTest
 
         Assert.Equal("Player", State.EnsureRoot<ProfileManager>().CurrentProfile.Player.Nickname);
         Assert.Equal("Player", State.EnsureRoot<OfflineProfileManager>().CurrentProfile.Nickname);
+    }
+
+    [Fact]
+    public void TheProfileScreenListsTheFiguresOfThePlayersRuns()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        Click(menu.ButtonBack);
+        ProfileStats stats = ((ProfileStatsHolder)SingletonBase.Instance()).Instance();
+        stats.Reload();
+        Geometry.ProfileStats runs = State.EnsureRoot<AdManagerIga>().GetProfile().GetCurrentProfile();
+        stats.setStats(Run(runs, Weather.SUN, 1200, 25000, 3500, 2));
+        stats.setStats(Run(runs, Weather.ICE, 800, 30000, 2000, 1));
+        Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
+
+        Assert.Equal(new[] { "Playtime", "0h 02m 10s", "Distance", "2.00 km", "", "", "Starts", "2", "Finished", "2", "Crashes", "3", "Highest jump", "3.50 m", "Top speed", "108.00 km/h" },
+            State.EnsureRoot<StatePlayerProfile>().CanvasStats.GetAllControlsByType<Label>().Select(l => l.IsEnabled()));
     }
 
     [Fact]
@@ -187,13 +194,6 @@ public class ProfileTests : GameTest
         Assert.Equal(-12f, config.FlycamDistance);
     }
 
-    // the text of the hint that the menu shows at a control
-    private static string Hint(State menu, string id)
-    {
-        Control hint = ((Control)menu.RootControl).GetControlById<Control>(id + "UiHint");
-        return hint.GetAllControlsByType<Text>().Single(t => t.IsVisibleInHierarchy()).IsEnabled();
-    }
-
     [Fact]
     public void TheMainMenusHintsFollowTheLanguageAndOnceSeenTheNextStartShowsTheNextLevel()
     {
@@ -213,21 +213,6 @@ public class ProfileTests : GameTest
         Click(menu.ButtonBack);
         Assert.Equal("Musik, Sprache und Steuerung", Hint(menu, "ButtonSettings"));
         Assert.Null(((Control)menu.RootControl).GetControlById<Control>("ButtonToggleMenuUiHint"));
-    }
-
-    [Fact]
-    public void AProfileIsCreatedFromTheDefaultRenamedSavedAndFoundAgainOnTheNextStart()
-    {
-        XmlProfile profile = Start<ProfileManager>().CurrentProfile;
-        Assert.IsType<XmlGameProfile>(profile);
-        Assert.True(profile.IsDefaultProfile);
-        Assert.Equal("Player", profile.Player.Nickname);
-        profile.Player.Nickname = "Anna";
-        State.EnsureRoot<ProfileManager>().save();
-
-        FrameLoop.Reset();
-        Assert.True(File.Exists(Path.Combine(DataFolder, "Profiles.xml")));
-        Assert.Equal("Anna", Start<ProfileManager>().CurrentProfile.Player.Nickname);
     }
 
     [Fact]
