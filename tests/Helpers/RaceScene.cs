@@ -13,25 +13,23 @@ using UnityEngine;
 public static class RaceScene
 {
     /// <summary>
-    /// The game as its start leaves it (settings, edition, profiles, bundle loader, ad manager and the application), then a
-    /// race on the track begun as track selection hands it on: the choice in the user config and the menu's call of the
-    /// play mode. Returns the race mode once its scenes are loaded and its start menu is up.
+    /// The game started into its main menu as the player starts it, then a race on the track begun as track selection
+    /// hands it on: the choice in the user config and the menu mode's preparation of the play mode. Returns the race
+    /// mode once its scenes are loaded and its start menu is up.
     /// </summary>
     public static ModeGameRace StartFromMenu(string track, GameMode mode)
     {
         Application.platform = RuntimePlatform.Android;
-        GameTest.StartTheGame();
-        GameTest.Add<AdManagerIga>();
+        GameStart.LoadFirstScene();
+        // the in-game ads' manager, a state on an object of the first scene that joins the application as the menu mode does
+        new GameObject("AdManagerIga").AddComponent<AdManagerIga>();
+        GameStart.RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && !State.EnsureRoot<StateInit>().IsActive(), 600);
         ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
         XmlGameUserConfig config = (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
-        config.Language = "en";
         config.TrackName = track;
         config.GameMode = mode;
         config.Weather = (int)Weather.SUN;
-        State.EnsureRoot<MagicGame>().GuiSkin = GUI.skin;
-        GameTest.Add<MagicGame>();
-
-        State.EnsureRoot<ModeMenu>().GotoModePlayAction();
+        State.EnsureRoot<ModeMenu>().PrepareMode();
         // the stand-in loads no art: the scenes' objects come when the game has loaded the track (and with it unloaded
         // what was there) until the start menu is set up on them
         for (int frame = 0; frame < 300 && State.EnsureRoot<StateGameRaceStartMenu>().RootControl == null; frame++)
