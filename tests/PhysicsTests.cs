@@ -290,3 +290,224 @@ public class TrackTests : GameTest
         Assert.False(new Skiing.TrackPhysics(world, "Nowhere", false).A(false));
     }
 }
+
+// The skier's body as a race world on the shipped track runs it: sounds, snow spray, gates and the physics engine's steps.
+public class SkierBodyTests : GameTest
+{
+    // a run with a hard turn right then left, which makes the skis skid and throws the skier into the air
+    private static Skiing.SkierPhysics TurnRun(Skiing.GameRaceWorld world)
+    {
+        Appearances.GhostData run = RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        run.FirstRaceData().raceData.addEvent(100, 1, 1000);
+        run.FirstRaceData().raceData.addEvent(130, 1, -1000);
+        run.FirstRaceData().raceData.addEvent(160, 1, 0);
+        world.CreateSkier(run, false);
+        world.StartAllSkiers();
+        return world.getLiveSkier();
+    }
+
+    private static bool RunUntil(Skiing.GameRaceWorld world, Func<bool> done)
+    {
+        for (int i = 0; i < 1500 && !done(); i++)
+        {
+            UnityEngine.FrameLoop.RunFrame();
+            world.Update();
+        }
+        return done();
+    }
+
+    [Fact]
+    public void TheSkiSoundFollowsTheSpeedTheLandingSoundsAfterAJumpAndTheSkiSoundStopsAtTheFinish()
+    {
+        Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        SoundGroupManager sounds = State.EnsureRoot<SoundGroupManager>();
+        ControlNode.GetRoot().AddChild(sounds);
+        sounds.ApplyVolume(SoundGroupManager.SoundGroup.PLAYER, 0.5f);
+        Skiing.SkierPhysics skier = TurnRun(world);
+        ScriptSoundGroup ski = skier.BaseSetup.SoundSki.GetComponent<ScriptSoundGroup>();
+        ScriptSoundGroup landing = skier.BaseSetup.SoundLanding.GetComponent<ScriptSoundGroup>();
+
+        Assert.True(RunUntil(world, () => ((Skiing.SkierBase)skier).GetStatus() == Skiing.SkierBase.SkierStatus.RACING));
+        Assert.True(ski.IsPlaying);
+        Assert.Equal((float)skier.Speed() / 30f * 0.5f, ski.AudioSource.volume, 5);
+        Assert.False(landing.IsPlaying);
+        Assert.True(RunUntil(world, () => landing.IsPlaying));
+        Assert.Contains(skier.GetData().Events, e => e is RaceControls.EventJump);
+        Assert.True(RunUntil(world, () => skier.GetData().GetDone()));
+        Assert.False(ski.IsPlaying);
+    }
+
+    [Fact]
+    public void SkiddingSkisInAHardTurnSprayTheSnow()
+    {
+        Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        UnityEngine.ParticleEmitter spray = new UnityEngine.GameObject("Spray").AddComponent<UnityEngine.ParticleEmitter>();
+        spray.minSize = 0.5f;
+        UnityEngine.GameObject.Find("SkierModel").GetComponent<SkierSetup>().SkierSnowParticles = new[] { spray };
+        Skiing.SkierPhysics skier = TurnRun(world);
+
+        Assert.True(RunUntil(world, () => skier.currentFrame >= 100));
+        Assert.Equal(0f, spray.maxSize);
+        Assert.True(RunUntil(world, () => spray.maxSize > 0f));
+        Assert.InRange(spray.minSize, 0.001f, 0.5f * 1.25f);
+        Assert.Equal(spray.minSize * 1.2f, spray.maxSize, 5);
+        Assert.NotEqual(UnityEngine.Vector3.zero, spray.worldVelocity);
+    }
+
+    [Fact]
+    public void AtACrashThePhysicsEngineTakesTheRagdollForAFrameAtItsFixedStepThenTheClockRunsAsBefore()
+    {
+        UnityEngine.Texture2D trackArea = new UnityEngine.Texture2D(8, 1);
+        for (int x = 0; x < 8; x++) trackArea.SetPixel(x, 0, x >= 2 && x <= 4 ? UnityEngine.Color.white : UnityEngine.Color.clear);
+        Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT, trackArea);
+        Appearances.GhostData run = RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        run.FirstRaceData().raceData.addEvent(100, 1, 1000);
+        world.CreateSkier(run, false);
+        world.StartAllSkiers();
+        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Assert.Equal(10f, UnityEngine.Time.fixedDeltaTime);
+
+        Func<bool> frame = () =>
+        {
+            UnityEngine.FrameLoop.RunFrame();
+            // the race mode's FixedUpdate, then its update
+            world.ResetPhysicsTimer();
+            world.Update();
+            return ((Skiing.SkierBase)skier).GetStatus() == Skiing.SkierBase.SkierStatus.CRASHING;
+        };
+        for (int i = 0; i < 1000 && !frame(); i++) { }
+        Assert.True(skier.PhysicsPending);
+        Assert.Equal(0.02f, UnityEngine.Time.fixedDeltaTime);
+        Assert.Equal(99f, UnityEngine.Time.timeScale);
+        frame();
+        Assert.Equal(1f, UnityEngine.Time.timeScale);
+        frame();
+        Assert.False(skier.PhysicsPending);
+        Assert.Equal(10f, UnityEngine.Time.fixedDeltaTime);
+    }
+
+    [Fact]
+    public void AGatePassedOutsideItsPolesIsSkiedAgainFromBeforeIt()
+    {
+        Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        Appearances.GhostData run = RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        run.FirstRaceData().raceData.addEvent(110, 1, 200);
+        run.FirstRaceData().raceData.addEvent(125, 1, 0);
+        world.CreateSkier(run, false);
+        world.StartAllSkiers();
+        Skiing.SkierPhysics skier = world.getLiveSkier();
+
+        // the second gate stands 4 m either side of the line at z 111.4
+        Assert.True(RunUntil(world, () => skier.StopShadow().Z > 111.4));
+        Assert.True(skier.StopShadow().X > 4.55);
+        Assert.Equal(1, skier.GetData().GetPassedFlagCount());
+        Assert.True(RunUntil(world, () => skier.StopShadow().Z < 111.4));
+        Assert.Equal(0, skier.StopShadow().X, 3);
+        Assert.True(RunUntil(world, () => skier.GetData().GetDone()));
+        Assert.Equal(3, skier.GetData().GetPassedFlagCount());
+        Assert.Equal(0, run.FirstRaceData().crashCounter);
+    }
+
+    [Fact]
+    public void TheShippedGatesStandAsPolesInThePhysicsWorldAndFlagsForOtherLanesAreRefused()
+    {
+        RaceScene.Build("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        ColliderWorld physics = new ColliderWorld(30.0);
+        physics.IsReady();
+        Skiing.TrackCurveLoader track = new Skiing.TrackCurveLoader("Alpine");
+        Assert.True(track.Load());
+        Skiing.PhysicFlagSet flags = new Skiing.PhysicFlagSet(physics, "Alpine", track.TrackCurves, true);
+        Assert.True(flags.LoadAndInitialize());
+
+        RaceControls.TrackSegment gate = flags.Lanes[0].qg[1];
+        Assert.Equal(new[] { 50.0, 120.0, 190.0 }, flags.Lanes[0].qg.ConvertAll(g => g.Offset));
+        JointState hit;
+        Vector3D pole = gate.GetEnd();
+        Assert.True(physics.Raycast(out hit, pole + new Vector3D(-1, 0, 0), pole + new Vector3D(1, 0, 0)));
+        Assert.Equal(1, hit.BodyRef.Key);
+        Assert.Equal(pole.X - 0.05, hit.AnchorA.X, 6);
+
+        List<App.Serialization.SplineCurve> twoLanes = new List<App.Serialization.SplineCurve>(track.TrackCurves);
+        twoLanes.Add(track.TrackCurves[0]);
+        Assert.False(new Skiing.PhysicFlagSet(physics, "Alpine", twoLanes, false).LoadAndInitialize());
+    }
+}
+
+// The ragdoll's rig: bones over a skeleton's transforms, rigid bodies at its joints linked by joint constraints. Nothing in
+// the game builds one yet, so it is driven through its public calls.
+public class RagdollTests : GameTest
+{
+    private static UnityEngine.Transform Bone(UnityEngine.Transform parent, string name, float x, float y)
+    {
+        UnityEngine.Transform bone = new UnityEngine.GameObject(name).transform;
+        bone.parent = parent;
+        bone.localPosition = new UnityEngine.Vector3(x, y, 0f);
+        return bone;
+    }
+
+    // hips at 1 m with the spine, the head on the spine and a leg
+    private static UnityEngine.Transform Skeleton(string name)
+    {
+        UnityEngine.Transform hips = Bone(new UnityEngine.GameObject(name).transform, "Hips", 0f, 1f);
+        Bone(Bone(hips, "Spine", 0f, 0.5f), "Head", 0f, 0.4f);
+        Bone(hips, "Leg", 0.2f, -0.5f);
+        return hips;
+    }
+
+    private static Skiing.RigSolver Rig(out Skiing.BoneNode pose, out Skiing.BoneNode ragdoll)
+    {
+        ColliderWorld physics = new ColliderWorld(30.0);
+        physics.IsReady();
+        pose = Skiing.BoneNode.Build(Skeleton("Model"), null);
+        ragdoll = Skiing.BoneNode.Build(Skeleton("Ragdoll"), null);
+        Skiing.RigSolver rig = new Skiing.RigSolver(physics, pose, ragdoll, false);
+        foreach (string joint in new[] { "Hips", "Spine", "Leg" })
+        {
+            rig.AddConstraint(joint, joint == "Spine" ? "Head" : null, Vector3D.Zero, 5.0, Skiing.Matrix3.Diagonal(1, 1, 1), Skiing.Matrix3.Identity(), false, 0, 0, false, new Vector3D(0.05, 0.05, 0.05), new Vector3D(100, 100, 100), true);
+        }
+        rig.LinkConstraints();
+        rig.Initialize();
+        return rig;
+    }
+
+    [Fact]
+    public void TheRigsJointsCarryTheBodiesAlongAndPullASeparatedOneBackAndTheRagdollTakesTheirPose()
+    {
+        Skiing.BoneNode pose, ragdoll;
+        Skiing.RigSolver rig = Rig(out pose, out ragdoll);
+        Assert.Equal(3, rig.ConstraintCount());
+        Assert.Equal(1.9, Skiing.RigSolver.FindNode(pose, "Head").WorldPosition.Y, 6);
+        Skiing.SimulationNode hips = rig.GetConstraint(0), spine = rig.GetConstraint(1);
+        Assert.Same(hips, spine.Parent);
+        Assert.Equal(1.7, spine.Body.Position.Y, 6);
+
+        rig.ApplyRootPose(new Vector3D(0, 0, 2), Skiing.Matrix3.Identity());
+        hips.Body.Position += new Vector3D(1, 0, 0);
+        rig.DisableRoot();
+        Assert.Equal(0, (spine.Body.Position - new Vector3D(1, 1.7, 2)).Magnitude(), 6);
+
+        spine.Body.Position += new Vector3D(0, 0.5, 0);
+        rig.StepLinks();
+        Assert.True(spine.Body.Momentum.Y < 0);
+
+        rig.ResetPose();
+        rig.Evaluate(1.0);
+        Assert.Equal(new UnityEngine.Vector3(1, 1, 2), ragdoll.Transform.localPosition);
+    }
+
+    [Fact]
+    public void APoseSnapshotPutsTheBonesBackWhereTheyWere()
+    {
+        Skiing.BoneNode pose, ragdoll;
+        Skiing.RigSolver rig = Rig(out pose, out ragdoll);
+        Skiing.RigSolver.PoseSnapshotter snapshot = new Skiing.RigSolver.PoseSnapshotter();
+        snapshot.Capture(rig);
+        UnityEngine.Transform head = Skiing.RigSolver.FindNode(pose, "Head").Transform;
+        head.localPosition = new UnityEngine.Vector3(0.3f, 0.1f, 0f);
+        head.localRotation = UnityEngine.Quaternion.Euler(0f, 90f, 0f);
+
+        snapshot.Restore(rig);
+        Assert.Equal(new UnityEngine.Vector3(0f, 0.4f, 0f), head.localPosition);
+        Assert.Equal(UnityEngine.Quaternion.identity, head.localRotation);
+    }
+}

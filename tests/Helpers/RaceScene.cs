@@ -203,7 +203,7 @@ public static class RaceScene
     {
         Transform sound = Child(parent, name);
         sound.gameObject.AddComponent<AudioSource>();
-        sound.gameObject.AddComponent<ScriptSoundGroup>();
+        sound.gameObject.AddComponent<ScriptSoundGroup>().SoundGroup = SoundGroupManager.SoundGroup.PLAYER;
         return sound;
     }
 }

@@ -325,7 +325,7 @@ namespace Skiing
 				Geometry.Vector3D.Add(ref this.LocalAnchorA, ref this.axisA, out this.localOffsetsA[i]);
 				Geometry.Vector3D.Add(ref this.LocalAnchorB, ref this.axisB, out this.localOffsetsB[i]);
 			}
-			if (angularMapA[0].Equals(Matrix3.Zero())) {
+			if (angularMapA[0] == null) {
 				for (int j = 0; j < angularMapA.Length; j++) {
 					angularMapA[j] = new Matrix3();
 					angularMapB[j] = new Matrix3();
