@@ -11,7 +11,7 @@ using Xunit;
 // Cameras, replay and world objects: MonoBehaviours that a scene would hold, set up here as their code expects.
 public class WorldTests
 {
-    private static void AssertNear(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
+    internal static void AssertNear(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
     {
         Assert.True((expected - actual).magnitude < tolerance, "expected " + expected + ", got " + actual);
     }
@@ -924,5 +924,89 @@ public class WorldSceneTests : GameTest
         Assert.Equal("banner_sponsor", left.sharedMaterial.mainTexture.name);
         Assert.NotSame(sponsor.mainTexture, left.sharedMaterial.mainTexture);
         Assert.Same(snow, slope.sharedMaterial);
+    }
+}
+
+// The race's cameras and the skis' tracks as a race on the shipped track runs them.
+public class RaceCameraTests : GameTest
+{
+    private static void Frames(Skiing.GameRaceWorld world, int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            FrameLoop.RunFrame();
+            world.Update();
+        }
+    }
+
+    [Fact]
+    public void TheTrackCameraFollowsTheSkierAndSwitchesToFirstPersonAndTheHelicopterWhichADragTurns()
+    {
+        Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        world.CreateSkier(RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT), false);
+        world.StartAllSkiers();
+        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Transform camera = world.CameraObject.transform;
+        Assert.Same(world.CameraRig(), world.CameraObject.GetComponent<RaceCamerasTrigger>().Target);
+        FrameLoop.RunFrame();
+        // as the racing screen switches the cameras on
+        world.SetCameraEnabled(true);
+        Frames(world, 300);
+
+        Transform target = skier.CamTarget;
+        Assert.Equal(Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON, world.CameraRig().GetActiveOptions().Type);
+        Assert.InRange(target.position.z - camera.position.z, 9f, 11f);
+        Assert.True(camera.position.y > target.position.y + 4f);
+        Assert.True(Vector3.Dot(camera.forward, (target.position - camera.position).normalized) > 0.99f);
+
+        Assert.True(world.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON));
+        Frames(world, 10);
+        Assert.True((camera.position - target.position).magnitude < 2f);
+        Assert.False(skier.ModelSetup.RenderersToDisableForFirstPersonMode[0].enabled);
+
+        Assert.True(world.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_HELICOPTER));
+        Assert.True(skier.ModelSetup.RenderersToDisableForFirstPersonMode[0].enabled);
+        Frames(world, 10);
+        FrameLoop.RunFrame();
+        WorldTests.AssertNear(target.position + new Vector3(0f, 0f, -12f), camera.position);
+        Input.mousePosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+        Input.SetKey(KeyCode.Mouse0, true);
+        FrameLoop.RunFrame();
+        Input.mousePosition += new Vector3(Screen.height * 0.1f, 0f, 0f);
+        FrameLoop.RunFrame();
+        WorldTests.AssertNear(target.position + Quaternion.Euler(0f, 36f, 0f) * new Vector3(0f, 0f, -12f), camera.position);
+
+        world.SetCameraLocked(true);
+        Assert.Equal(Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON, world.CameraRig().GetActiveOptions().Type);
+        world.SetCameraLocked(true);
+        Assert.Equal(Skiing.RaceCameraRig.CameraType.CAM_FIRST_PERSON, world.CameraRig().GetActiveOptions().Type);
+        world.SetCameraLocked(false);
+        Assert.Equal(Skiing.RaceCameraRig.CameraType.CAM_HELICOPTER, world.CameraRig().GetActiveOptions().Type);
+        world.RestartRace();
+        FrameLoop.RunFrame();
+        Assert.Null(world.CameraObject.GetComponent<RaceCamerasTrigger>());
+    }
+
+    [Fact]
+    public void TheSkisLayTheirTrackBehindTheSkierOnceItGoesFast()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true);
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), false);
+        Skiing.SkierPhysics skier = race.RaceWorld.getLiveSkier();
+        Transform ski = skier.ModelSetup.LeftFoot;
+        Mesh track = GameObject.Find("SkierTracks (DecalMesh)").GetComponent<MeshFilter>().mesh;
+
+        while (skier.Speed() < 9.5) FrameLoop.RunFrame();
+        Assert.Empty(track.vertices);
+        float start = ski.position.z;
+        FrameLoop.Run(150);
+        int laid = track.vertices.Length;
+        Assert.InRange(track.vertices.Min(v => v.z), start, start + 2f);
+        Assert.InRange(track.vertices.Max(v => v.z), ski.position.z - 1f, ski.position.z);
+        Assert.All(track.vertices, v => Assert.InRange(v.x, ski.position.x - 0.15f, ski.position.x + 0.15f));
+        FrameLoop.Run(100);
+        Assert.True(track.vertices.Length > laid);
     }
 }

@@ -83,10 +83,13 @@ public static class RaceScene
         GameObject trackRoot = new GameObject("Track");
         GameObject camera = new GameObject("Camera");
         camera.transform.parent = trackRoot.transform;
+        camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.AddComponent<AudioListener>();
         camera.AddComponent<SmoothFollowGame>();
         camera.AddComponent<SmoothLookAtGame>();
+        camera.AddComponent<FirstPersonCam>();
+        camera.AddComponent<HelicopterCam>();
         Child(trackRoot, "EndPosition").position = new Vector3(0, -100, 250);
         CrashMap(crashMap);
         SkierPrefabs();
@@ -171,6 +174,7 @@ public static class RaceScene
         setup.CamTargetRoot = Child(model, "CamTargetRoot");
         setup.LeftFoot = Child(model, "LeftFoot");
         setup.RightFoot = Child(model, "RightFoot");
+        setup.LeftFoot.gameObject.AddComponent<SkierTracks>();
         setup.SkierRig = Child(model, "SkierRig");
         setup.MeshesRoot = Child(model, "Meshes");
         setup.MeshesRoot.gameObject.AddComponent<Lod>();
@@ -178,6 +182,7 @@ public static class RaceScene
         setup.SkierAnimationRoot = Child(model, "Animation");
         setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
         setup.ShadowBlobMaterialSwitcher = Child(model, "ShadowBlob").gameObject;
+        setup.RenderersToDisableForFirstPersonMode = new Renderer[] { Child(model, "Head").gameObject.AddComponent<MeshRenderer>() };
         setup.SkierSnowParticles = new ParticleEmitter[0];
         setup.SkierLargeSnowParticles = new ParticleEmitter[0];
 
