@@ -342,4 +342,34 @@ public class ControlsTests : GameTest
         for (int i = 0; i < 12; i++) FrameLoop.RunFrame();
         Assert.Equal(0f, hint.ImageControls.GetRotation());
     }
+
+    [Fact]
+    public void TheSchemePickedOnTheRacesSettingsScreenSteersAtOnceAndIsTheOneOfTheNextRace()
+    {
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        StateGameRaceStartMenu menu = State.EnsureRoot<StateGameRaceStartMenu>();
+        Click(menu.ButtonSettings);
+        FrameLoop.Run(60);
+        StateGameMobileOptions options = (StateGameMobileOptions)State.EnsureRoot<StateGameOptions>();
+        for (int i = 0; i < 3; i++) Click(options.ButtonControlRight);
+        Assert.Equal("Digital", options.CurrentRaceControlUnit.SchemeName);
+        Click(menu.ButtonBack);
+
+        Assert.False(options.IsActive());
+        Assert.Equal("Digital", State.EnsureRoot<ProfileManager>().CurrentProfile.Controls["CurrentScheme"]);
+        Assert.IsType<ButtonSteeringControls>(State.EnsureRoot<Hud>().InputView);
+        Assert.Equal("Digital", ((ControlSchemeOptions)race.LiveControls).ResetSent().ControlName);
+
+        // the next start of the game and its race
+        FrameLoop.Reset();
+        race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        Assert.IsType<DigitalSteeringControl>(((ControlSchemeOptions)race.LiveControls).ResetSent());
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true);
+        Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), false);
+        for (int i = 0; i < 240; i++) FrameLoop.RunFrame();
+        Touch(new Vector2(Screen.width - 20f, Screen.height - 20f), TouchPhase.Began);
+        for (int i = 0; i < 3; i++) Touch(new Vector2(Screen.width - 20f, Screen.height - 20f), TouchPhase.Stationary);
+        Assert.Equal(1000, race.RaceWorld.getLiveSkier().GetData().linksRechtsDigital);
+    }
 }
