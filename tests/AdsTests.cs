@@ -136,6 +136,25 @@ public class AdsTests : GameTest
         }
     }
 
+    [Fact]
+    public void FromTheStartTheMainMenusAdButtonShowsTheAdCountsItsViewAndAClickOpensItsPage()
+    {
+        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
+        AdManagerIga ads = State.EnsureRoot<AdManagerIga>();
+        Click(menu.ButtonBack); // from the profile screen that the first start opens
+        Button button = ((Control)menu.RootControl).GetControlById<Button>("ButtonIgaMenu");
+
+        Assert.True(button.IsVisibleInHierarchy());
+        Assert.Equal("AdMenu", button.GetChildren().normal.background.name);
+        // the menu binds its ads as it comes up and StateIga binds them again on its first display: two views
+        Assert.Equal(2, ads.GetChildrenOfType()[0].ViewCount);
+
+        Click(button);
+
+        Assert.StartsWith("http://localhost/ads/menu?target=mobile&lang=en", Application.LastOpenedURL);
+        Assert.Equal(1, ads.GetChildrenOfType()[0].ClickCount);
+    }
+
     // the rules the jobs rest on
 
     [Fact]

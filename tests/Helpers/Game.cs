@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Magic.Gui.Unity.Controls;
 using UnityEngine;
 
 /// <summary>
@@ -43,7 +44,7 @@ public abstract class GameTest : IDisposable
     }
 
     // a press and release in the middle of a control of a screen
-    protected static void Click(Magic.Gui.Unity.Controls.Control control)
+    protected static void Click(Control control)
     {
         Click(control.GetBounds().center);
     }

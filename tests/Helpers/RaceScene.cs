@@ -20,10 +20,7 @@ public static class RaceScene
     public static ModeGameRace StartFromMenu(string track, GameMode mode)
     {
         Application.platform = RuntimePlatform.Android;
-        GameStart.LoadFirstScene();
-        // the in-game ads' manager, a state on an object of the first scene that joins the application as the menu mode does
-        new GameObject("AdManagerIga").AddComponent<AdManagerIga>();
-        GameStart.RunUntil(() => State.EnsureRoot<StateGameMenuMain>().IsActive() && !State.EnsureRoot<StateInit>().IsActive(), 600);
+        GameStart.StartIntoMainMenu();
         ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
         XmlGameUserConfig config = (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
         config.TrackName = track;
