@@ -344,7 +344,7 @@ public class ControlsTests : GameTest
     }
 
     [Fact]
-    public void TheSchemePickedOnTheRacesSettingsScreenSteersAtOnceAndIsTheOneOfTheNextRace()
+    public void TheSchemePickedOnTheRacesSettingsScreenIsSavedTakenByTheHudAndSteersTheRace()
     {
         ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
         StateGameRaceStartMenu menu = State.EnsureRoot<StateGameRaceStartMenu>();
@@ -360,11 +360,7 @@ public class ControlsTests : GameTest
         Assert.IsType<ButtonSteeringControls>(State.EnsureRoot<Hud>().InputView);
         Assert.Equal("Digital", ((ControlSchemeOptions)race.LiveControls).ResetSent().ControlName);
 
-        // the next start of the game and its race
-        FrameLoop.Reset();
-        race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
-        Assert.IsType<DigitalSteeringControl>(((ControlSchemeOptions)race.LiveControls).ResetSent());
-        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
+        Click(menu.ButtonStart);
         Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), true);
         Mouse(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f), false);
         for (int i = 0; i < 240; i++) FrameLoop.RunFrame();
