@@ -21,13 +21,6 @@ public class AdsTests : GameTest
         }
     }
 
-    private static T Add<T>() where T : State
-    {
-        T state = State.EnsureRoot<T>();
-        ControlNode.GetRoot().AddChild(state);
-        return state;
-    }
-
     // the settings, the edition, the player's profile and the bundle loader, then the ad manager
     private static AdManagerIga StartAds(string edition)
     {

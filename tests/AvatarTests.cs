@@ -233,28 +233,13 @@ public class AvatarTests : GameTest
     {
     }
 
-    private static T Add<T>() where T : State
-    {
-        T state = State.EnsureRoot<T>();
-        if (!state.IsActive()) ControlNode.GetRoot().AddChild(state);
-        return state;
-    }
-
     // the shipped settings and edition (its flags and free avatar items), the player's profile and the bundle loader
     private static void StartGame()
     {
         ControlNode.EnsureRoot();
         State.EnsureRoot<ScreenManager>();
         State.EnsureRoot<AvatarTestApplication>().GuiSkin = GUI.skin;
-        Bitwise.AppConfig.LoadAppConfig(true);
-        Core.StringTable.Destroy();
-        Core.StringTable.GetData();
-        GameArgumentsBase arguments = Add<GameArgumentsBase>();
-        arguments.OnLateUpdate();
-        arguments.SetEdition(((XmlGameSettings)arguments.GameSettings).GetDefaultEdition());
-        Add<ProfileManager>();
-        Add<AssetBundleManager>();
-        Add<UpdateManager>();
+        StartTheGame();
         Add<MenuBarManager>();
     }
 

@@ -150,7 +150,7 @@ public class MenuTests : GameTest
         Click(Find<Button>(State.EnsureRoot<StateGameMenuModeSelection>(), "ButtonPlayTIMERACE"));
         FrameLoop.Run(Settle);
         Click(Find<Button>(State.EnsureRoot<StateGameMenuTrackSelection>(), "ButtonPlayAlpine"));
-        GameStart.RunUntil(() => !State.EnsureRoot<StateLoading>().IsActive(), 300);
+        FrameLoop.RunFrame();
         State.EnsureRoot<ModePlay>().ExitToMenu();
         Assert.True(GameStart.RunUntil(() => !State.EnsureRoot<ModePlay>().IsActive(), 600));
 

@@ -27,6 +27,29 @@ public abstract class GameTest : IDisposable
         Directory.Delete(DataFolder, true);
     }
 
+    // a state of the game put under the root, as the start puts it there
+    public static T Add<T>() where T : State
+    {
+        T state = State.EnsureRoot<T>();
+        if (!state.IsActive()) ControlNode.GetRoot().AddChild(state);
+        return state;
+    }
+
+    // the shipped settings and edition, the string table, the player's profile and the bundle loader, as the start leaves them
+    public static void StartTheGame()
+    {
+        ControlNode.EnsureRoot();
+        Bitwise.AppConfig.LoadAppConfig(true);
+        Core.StringTable.Destroy();
+        Core.StringTable.GetData();
+        GameArgumentsBase arguments = Add<GameArgumentsBase>();
+        arguments.OnLateUpdate();
+        arguments.SetEdition(((XmlGameSettings)arguments.GameSettings).GetDefaultEdition());
+        Add<ProfileManager>();
+        Add<AssetBundleManager>();
+        Add<UpdateManager>();
+    }
+
     // the mouse at a point of the screen (GUI coordinates, from the top left), the left button held or not
     protected static void Mouse(Vector2 point, bool down)
     {
@@ -44,7 +67,7 @@ public abstract class GameTest : IDisposable
     }
 
     // a press and release in the middle of a control of a screen
-    protected static void Click(Control control)
+    protected static void Click(Magic.Gui.Unity.Controls.Control control)
     {
         Click(control.GetBounds().center);
     }
