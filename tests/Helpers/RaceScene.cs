@@ -13,25 +13,20 @@ using UnityEngine;
 public static class RaceScene
 {
     /// <summary>
-    /// The game as its start leaves it (settings, edition, profiles, bundle loader, ad manager and the application), then a
-    /// race on the track begun as track selection hands it on: the choice in the user config and the menu's call of the
-    /// play mode. Returns the race mode once its scenes are loaded and its start menu is up.
+    /// The game started into its main menu as the player starts it, then a race on the track begun as track selection
+    /// hands it on: the choice in the user config and the menu mode's preparation of the play mode. Returns the race
+    /// mode once its scenes are loaded and its start menu is up.
     /// </summary>
     public static ModeGameRace StartFromMenu(string track, GameMode mode)
     {
         Application.platform = RuntimePlatform.Android;
-        GameTest.StartTheGame();
-        GameTest.Add<AdManagerIga>();
+        GameStart.StartIntoMainMenu();
         ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
         XmlGameUserConfig config = (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
-        config.Language = "en";
         config.TrackName = track;
         config.GameMode = mode;
         config.Weather = (int)Weather.SUN;
-        State.EnsureRoot<MagicGame>().GuiSkin = GUI.skin;
-        GameTest.Add<MagicGame>();
-
-        State.EnsureRoot<ModeMenu>().GotoModePlayAction();
+        State.EnsureRoot<ModeMenu>().PrepareMode();
         // the stand-in loads no art: the scenes' objects come when the game has loaded the track (and with it unloaded
         // what was there) until the start menu is set up on them
         for (int frame = 0; frame < 300 && State.EnsureRoot<StateGameRaceStartMenu>().RootControl == null; frame++)
@@ -85,10 +80,13 @@ public static class RaceScene
         GameObject trackRoot = new GameObject("Track");
         GameObject camera = new GameObject("Camera");
         camera.transform.parent = trackRoot.transform;
+        camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.AddComponent<AudioListener>();
         camera.AddComponent<SmoothFollowGame>();
         camera.AddComponent<SmoothLookAtGame>();
+        camera.AddComponent<FirstPersonCam>();
+        camera.AddComponent<HelicopterCam>();
         Child(trackRoot, "EndPosition").position = new Vector3(0, -100, 250);
         CrashMap(crashMap);
         SkierPrefabs();
@@ -173,6 +171,7 @@ public static class RaceScene
         setup.CamTargetRoot = Child(model, "CamTargetRoot");
         setup.LeftFoot = Child(model, "LeftFoot");
         setup.RightFoot = Child(model, "RightFoot");
+        setup.LeftFoot.gameObject.AddComponent<SkierTracks>();
         setup.SkierRig = Child(model, "SkierRig");
         setup.MeshesRoot = Child(model, "Meshes");
         setup.MeshesRoot.gameObject.AddComponent<Lod>();
@@ -180,6 +179,7 @@ public static class RaceScene
         setup.SkierAnimationRoot = Child(model, "Animation");
         setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
         setup.ShadowBlobMaterialSwitcher = Child(model, "ShadowBlob").gameObject;
+        setup.RenderersToDisableForFirstPersonMode = new Renderer[] { Child(model, "Head").gameObject.AddComponent<MeshRenderer>() };
         setup.SkierSnowParticles = new ParticleEmitter[0];
         setup.SkierLargeSnowParticles = new ParticleEmitter[0];
 
@@ -205,7 +205,7 @@ public static class RaceScene
     {
         Transform sound = Child(parent, name);
         sound.gameObject.AddComponent<AudioSource>();
-        sound.gameObject.AddComponent<ScriptSoundGroup>();
+        sound.gameObject.AddComponent<ScriptSoundGroup>().SoundGroup = SoundGroupManager.SoundGroup.PLAYER;
         return sound;
     }
 }
