@@ -52,8 +52,7 @@ public class ControlsTests : GameTest
         GhostData run = RaceScene.Run("Alpine", GameMode.DEFAULT);
         race.SetRaceData(run, null);
         race.SetReplayMode(false);
-        world.CreateSkier(run, false);
-        world.StartAllSkiers();
+        RaceScene.Ski(world, run);
         return race;
     }
 

@@ -301,9 +301,7 @@ public class SkierBodyTests : GameTest
         run.FirstRaceData().raceData.addEvent(100, 1, 1000);
         run.FirstRaceData().raceData.addEvent(130, 1, -1000);
         run.FirstRaceData().raceData.addEvent(160, 1, 0);
-        world.CreateSkier(run, false);
-        world.StartAllSkiers();
-        return world.getLiveSkier();
+        return RaceScene.Ski(world, run);
     }
 
     private static bool RunUntil(Skiing.GameRaceWorld world, Func<bool> done)
@@ -362,9 +360,7 @@ public class SkierBodyTests : GameTest
         Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT, trackArea);
         Appearances.GhostData run = RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
         run.FirstRaceData().raceData.addEvent(100, 1, 1000);
-        world.CreateSkier(run, false);
-        world.StartAllSkiers();
-        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Skiing.SkierPhysics skier = RaceScene.Ski(world, run);
         Assert.Equal(10f, UnityEngine.Time.fixedDeltaTime);
 
         Func<bool> frame = () =>
@@ -393,9 +389,7 @@ public class SkierBodyTests : GameTest
         Appearances.GhostData run = RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
         run.FirstRaceData().raceData.addEvent(110, 1, 200);
         run.FirstRaceData().raceData.addEvent(125, 1, 0);
-        world.CreateSkier(run, false);
-        world.StartAllSkiers();
-        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Skiing.SkierPhysics skier = RaceScene.Ski(world, run);
 
         // the second gate stands 4 m either side of the line at z 111.4
         Assert.True(RunUntil(world, () => skier.StopShadow().Z > 111.4));

@@ -60,8 +60,7 @@ public class RaceTests : GameTest
     public void TimeAttackAddsBonusTimeAtEachCheckpointAndEndsOnTimeOut()
     {
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.MINIMODE_TIMEATTACK);
-        world.CreateSkier(RaceScene.Run("Alpine", GameMode.MINIMODE_TIMEATTACK), false);
-        world.StartAllSkiers();
+        RaceScene.Ski(world, RaceScene.Run("Alpine", GameMode.MINIMODE_TIMEATTACK));
         RaceScene.RaceUntilDone(world, 20000);
         Skiing.SkierPhysics skier = world.getLiveSkier();
         RaceController run = skier.GetData();
@@ -107,9 +106,7 @@ public class RaceTests : GameTest
     public void ASnapshotRestoresTheSkiersStateExactly()
     {
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT);
-        world.CreateSkier(RaceScene.Run("Alpine", GameMode.DEFAULT), false);
-        world.StartAllSkiers();
-        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Skiing.SkierPhysics skier = RaceScene.Ski(world, RaceScene.Run("Alpine", GameMode.DEFAULT));
         RaceScene.RaceUntilDone(world, 200);
         Skiing.SkierPhysics.snapShot saved = default(Skiing.SkierPhysics.snapShot);
         saved.saveData(skier);
@@ -142,9 +139,7 @@ public class RaceTests : GameTest
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT, trackArea);
         GhostData run = RaceScene.Run("Alpine", GameMode.DEFAULT);
         run.FirstRaceData().raceData.addEvent(100, 1, 1000);
-        world.CreateSkier(run, false);
-        world.StartAllSkiers();
-        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Skiing.SkierPhysics skier = RaceScene.Ski(world, run);
         int frames = 0;
         while (((SkierBase)skier).GetStatus() != SkierBase.SkierStatus.CRASHING && frames++ < 2000)
         {
@@ -170,9 +165,7 @@ public class RaceTests : GameTest
     public void AtTheFinishLineTheSkierStopsThereAndCheers()
     {
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT);
-        world.CreateSkier(RaceScene.Run("Alpine", GameMode.DEFAULT), false);
-        world.StartAllSkiers();
-        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Skiing.SkierPhysics skier = RaceScene.Ski(world, RaceScene.Run("Alpine", GameMode.DEFAULT));
         RaceScene.RaceUntilDone(world, 3000);
         for (int i = 0; i < 120 && ((SkierBase)skier).GetStatus() != SkierBase.SkierStatus.FINISHANIMATION; i++)
         {
@@ -195,8 +188,7 @@ public class RaceTests : GameTest
         run.FirstRaceData().raceData.addEvent(100, 1, 300);
         run.FirstRaceData().raceData.addEvent(130, 1, -300);
         run.FirstRaceData().raceData.addEvent(160, 1, 0);
-        world.CreateSkier(run, false);
-        world.StartAllSkiers();
+        RaceScene.Ski(world, run);
         RaceScene.RaceUntilDone(world, 3000);
         int[] times = run.FirstRaceData().checkPointList.ToArray();
         Assert.Equal(6, times.Length);

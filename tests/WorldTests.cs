@@ -943,9 +943,7 @@ public class RaceCameraTests : GameTest
     public void TheTrackCameraFollowsTheSkierAndSwitchesToFirstPersonAndTheHelicopterWhichADragTurns()
     {
         Skiing.GameRaceWorld world = RaceScene.Start("Alpine", Magic.Game.Common.User.GameMode.DEFAULT);
-        world.CreateSkier(RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT), false);
-        world.StartAllSkiers();
-        Skiing.SkierPhysics skier = world.getLiveSkier();
+        Skiing.SkierPhysics skier = RaceScene.Ski(world, RaceScene.Run("Alpine", Magic.Game.Common.User.GameMode.DEFAULT));
         Transform camera = world.CameraObject.transform;
         Assert.Same(world.CameraRig(), world.CameraObject.GetComponent<RaceCamerasTrigger>().Target);
         FrameLoop.RunFrame();

@@ -101,6 +101,14 @@ public static class RaceScene
         return ghost;
     }
 
+    /// <summary>Puts the run's skier on the track and sets it off; returns the live skier.</summary>
+    public static Skiing.SkierPhysics Ski(GameRaceWorld world, GhostData run)
+    {
+        world.CreateSkier(run, false);
+        world.StartAllSkiers();
+        return world.getLiveSkier();
+    }
+
     /// <summary>Runs frames until the skier's run is done or the frames are used up; returns the frames run.</summary>
     public static int RaceUntilDone(GameRaceWorld world, int frames)
     {
