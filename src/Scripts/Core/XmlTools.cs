@@ -16,6 +16,7 @@ namespace Core
     {
         private static Dictionary<string, Type> s_typesByName;
         private static Type[] s_dynamicTypes;
+        private static Dictionary<string, XmlSerializer> s_serializers = new Dictionary<string, XmlSerializer>();
 
         public static T LoadXml<T>(string path, bool trace) where T : class
         {
@@ -107,6 +108,7 @@ namespace Core
             }
         }
 
+        // a serializer made with these arguments is compiled anew each time: each type and root gets one, kept
         private static XmlSerializer CreateSerializer(Type type, string rootName, Type[] extraTypes)
         {
             if (s_dynamicTypes == null)
@@ -114,7 +116,14 @@ namespace Core
                 s_dynamicTypes = typeof(XmlTools).Assembly.GetTypes().Where(t => t.IsDefined(typeof(XmlDynamicTypeAttribute), false)).ToArray();
             }
             Type[] types = s_dynamicTypes.Where(t => t != type).Concat(extraTypes ?? new Type[0]).ToArray();
-            return new XmlSerializer(type, null, types, new XmlRootAttribute(rootName), null);
+            string key = type.AssemblyQualifiedName + "|" + rootName + "|" + string.Join(",", types.Select(t => t.FullName).ToArray());
+            XmlSerializer serializer;
+            if (!s_serializers.TryGetValue(key, out serializer))
+            {
+                serializer = new XmlSerializer(type, null, types, new XmlRootAttribute(rootName), null);
+                s_serializers[key] = serializer;
+            }
+            return serializer;
         }
 
         private static Dictionary<string, Type> GetTypesByName()
