@@ -134,13 +134,14 @@ public class AdsTests : GameTest
     {
         StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         AdManagerIga ads = State.EnsureRoot<AdManagerIga>();
+        // the menu binds its ads as it comes up and StateIga binds them again on its first display: two views
+        Assert.True(GameStart.RunUntil(() => ads.IsInitialized, 60)); // its bundle is in
+        Assert.Equal(2, ads.GetChildrenOfType()[0].ViewCount);
         Click(menu.ButtonBack); // from the profile screen that the first start opens
         Button button = ((Control)menu.RootControl).GetControlById<Button>("ButtonIgaMenu");
 
         Assert.True(button.IsVisibleInHierarchy());
         Assert.Equal("AdMenu", button.GetChildren().normal.background.name);
-        // the menu binds its ads as it comes up and StateIga binds them again on its first display: two views
-        Assert.Equal(2, ads.GetChildrenOfType()[0].ViewCount);
 
         Click(button);
 

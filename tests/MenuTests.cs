@@ -23,13 +23,10 @@ public class MenuTests : GameTest
         }
     }
 
-    // starts the game into the main menu; the player has made a profile of his own, so its screen closes
+    // starts the game into the main menu as a new player, who names himself on the profile screen that opens
     private static StateGameMenuMain StartIntoMainMenu()
     {
-        StateGameMenuMain menu = GameStart.StartIntoMainMenu();
-        State.EnsureRoot<ProfileManager>().CurrentProfile.IsDefaultProfile = false;
-        Click(menu.ButtonBack);
-        return menu;
+        return GameStart.StartAsNamedPlayer("Racer_7");
     }
 
     private static StateGameMenuModeSelection OpenModeSelection()
@@ -73,7 +70,7 @@ public class MenuTests : GameTest
         Assert.IsType<StateGameMobileMenuMain>(menu);
         Assert.Contains(menu, State.EnsureRoot<MenuBarManager>().BarStates);
         Assert.IsType<StateTopBar>(menu.ChildList.Single());
-        Assert.Equal("Player", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
+        Assert.Equal("Racer_7", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
 
         ((State)menu).ChangeToState(State.EnsureRoot<StateGameMenuInit>());
         FrameLoop.Run(2);
@@ -101,6 +98,7 @@ public class MenuTests : GameTest
     {
         StateGameMenuModeSelection modes = OpenModeSelection();
 
+        Assert.True(modes.IsActive());
         Assert.Equal(2, modes.CanvasSwipeContent.GetChildren().Count);
         Assert.True(Find<Button>(modes, "ButtonPlayTIMERACE").IsVisibleInHierarchy());
         Assert.True(Find<Button>(modes, "ButtonPlayTIMEBOMB").IsVisibleInHierarchy());

@@ -30,14 +30,6 @@ public class ProfileTests : GameTest
         return profile.AddPlayerStats(1, -1, (int)weather, GameMode.DEFAULT, RaceType.TRAINING, 65000, meters, 1, 1, 0, topSpeed, maxJump, crashes, 0);
     }
 
-    private static void Type(TextInput field, string keys)
-    {
-        Click(field);
-        Input.inputString = keys + "\n"; // the return closes a handheld's keyboard
-        FrameLoop.RunFrame();
-        Input.inputString = string.Empty;
-    }
-
     // the options from the main menu's settings button on a handheld (where the pages swipe), once settled
     private static StateGameMobileOptions OpenOptions(StateGameMenuMain menu)
     {
@@ -82,14 +74,15 @@ public class ProfileTests : GameTest
         Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
         FrameLoop.Reset();
         GameStart.StartIntoMainMenu();
-        Assert.Equal("Anna_1", State.EnsureRoot<StatePlayerProfile>().LabelUsername.IsEnabled());
+        Assert.False(State.EnsureRoot<StatePlayerProfile>().IsActive());
+        Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
         Assert.Equal("Anna_1", State.EnsureRoot<ProfileManager>().Config.ProfilList.Single().Player.Nickname);
         // the offline profile made for the default name followed the rename
         Assert.Equal("Anna_1", State.EnsureRoot<OfflineProfileManager>().Config.ProfilList.Single().Nickname);
     }
 
     [Fact]
-    public void TheProfileScreenKeepsTheNameWhenTheTypedOneIsEmptyOrTooShort()
+    public void AnEmptyOrTooShortNameIsRefusedAndPlayLeadsTheStillDefaultPlayerBackToTheProfileScreen()
     {
         StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         StatePlayerProfile screen = State.EnsureRoot<StatePlayerProfile>();
@@ -101,6 +94,11 @@ public class ProfileTests : GameTest
 
         Assert.Equal("Player", State.EnsureRoot<ProfileManager>().CurrentProfile.Player.Nickname);
         Assert.Equal("Player", State.EnsureRoot<OfflineProfileManager>().CurrentProfile.Nickname);
+
+        Click(menu.ButtonPlay);
+        FrameLoop.Run(2);
+        Assert.False(State.EnsureRoot<StateGameMenuModeSelection>().IsActive());
+        Assert.True(menu.IsActive() && screen.IsActive());
     }
 
     [Fact]

@@ -273,11 +273,11 @@ public class RaceFlowTests : GameTest
         Assert.False(hud.HudGhost.IsEnabled());
 
         while (hud.CurrentState != Hud.HudState.CHECKPOINT) FrameLoop.RunFrame();
-        Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().checkPointList[0]), HudText("HudPlayer"));
+        Assert.Equal("Racer_7:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().checkPointList[0]), HudText("HudPlayer"));
         while (!skier.GetData().GetDone()) FrameLoop.RunFrame();
         FrameLoop.RunFrame();
         Assert.Equal(Hud.HudState.FINISHED, hud.CurrentState);
-        Assert.Equal("Player:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().finalTime), HudText("HudPlayer"));
+        Assert.Equal("Racer_7:     " + ModeGameRace.FormatTime(skier.RaceSource.FirstRaceData().finalTime), HudText("HudPlayer"));
         Assert.False(hud.HudSpeed.IsEnabled());
     }
 
@@ -315,7 +315,19 @@ public class RaceFlowTests : GameTest
         StateGameRaceRanking ranking = State.EnsureRoot<StateGameRaceRanking>();
         Assert.True(ranking.IsActive());
         Assert.False(summary.IsActive());
-        Assert.Equal(new[] { "1", "Player", ModeGameRace.FormatTime(run.finalTime) }, new[] { "LabelRank", "LabelName", "LabelResult" }.Select(id => ranking.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>(id).IsEnabled()));
+        Assert.Equal(new[] { "1", "Racer_7", ModeGameRace.FormatTime(run.finalTime) }, new[] { "LabelRank", "LabelName", "LabelResult" }.Select(id => ranking.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>(id).IsEnabled()));
+
+        // back to the menu: the ad manager's figures of the run are kept and found again at the next start
+        Click(finished.ButtonBack);
+        Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonBack);
+        Assert.True(GameStart.RunUntil(() => !State.EnsureRoot<ModePlay>().IsActive(), 600));
+        Geometry.ProfileStats figures = State.EnsureRoot<AdManagerIga>().GetProfile().GetCurrentProfile();
+        Assert.Equal("Racer_7", figures.GetProfileName());
+        Assert.True(figures.HasStats());
+        string kept = figures.ToCommandString();
+        FrameLoop.Reset();
+        GameStart.StartIntoMainMenu();
+        Assert.Equal(kept, State.EnsureRoot<AdManagerIga>().GetProfile().GetCurrentProfile().ToCommandString());
     }
 
     [Fact]
@@ -376,7 +388,7 @@ public class RaceFlowTests : GameTest
         Assert.Equal(2, race.RaceWorld.Skiers().Count);
         Skiing.SkierPhysics ghost = race.RaceWorld.Skiers()[1];
         Assert.False(ghost.isLiveSkier);
-        Assert.Equal("Player:     " + ModeGameRace.FormatTime(recorded[5]), HudText("HudGhost"));
+        Assert.Equal("Racer_7:     " + ModeGameRace.FormatTime(recorded[5]), HudText("HudGhost"));
         SkiToTheFinish();
         Assert.Equal(recorded, ghost.RaceSource.FirstRaceData().checkPointList);
 

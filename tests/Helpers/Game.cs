@@ -59,7 +59,7 @@ public abstract class GameTest : IDisposable
     }
 
     // a press and release, then the frame in which the root node runs the GUI action it queued
-    protected static void Click(Vector2 point)
+    public static void Click(Vector2 point)
     {
         Mouse(point, true);
         Mouse(point, false);
@@ -67,9 +67,18 @@ public abstract class GameTest : IDisposable
     }
 
     // a press and release in the middle of a control of a screen
-    protected static void Click(Magic.Gui.Unity.Controls.Control control)
+    public static void Click(Magic.Gui.Unity.Controls.Control control)
     {
         Click(control.GetBounds().center);
+    }
+
+    // keys typed into a text field that a press focused
+    public static void Type(TextInput field, string keys)
+    {
+        Click(field);
+        Input.inputString = keys + "\n"; // the return closes a handheld's keyboard
+        FrameLoop.RunFrame();
+        Input.inputString = string.Empty;
     }
 
     // a finger on the screen at a point (GUI coordinates), as the device reports it (from the bottom left)

@@ -21,6 +21,15 @@ public static class GameStart
         return State.EnsureRoot<StateGameMenuMain>();
     }
 
+    /// <summary>Starts into the main menu and names the player on the profile screen that the first start opens.</summary>
+    public static StateGameMenuMain StartAsNamedPlayer(string name)
+    {
+        StateGameMenuMain menu = StartIntoMainMenu();
+        GameTest.Type(State.EnsureRoot<StatePlayerProfile>().TextInputEnterNick, "\b\b\b\b\b\b" + name);
+        GameTest.Click(menu.ButtonBack);
+        return menu;
+    }
+
     /// <summary>Runs frames until the condition holds (at most the given count); returns whether it holds.</summary>
     public static bool RunUntil(Func<bool> done, int maxFrames)
     {

@@ -13,20 +13,22 @@ using UnityEngine;
 public static class RaceScene
 {
     /// <summary>
-    /// The game started into its main menu as the player starts it, then a race on the track begun as track selection
-    /// hands it on: the choice in the user config and the menu mode's preparation of the play mode. Returns the race
-    /// mode once its scenes are loaded and its start menu is up.
+    /// The game started as the player starts it, then a race begun as he begins it: he names himself on the profile
+    /// screen, presses Play, the mode's button and the track's sunny weather and play button. Returns the race mode once
+    /// its scenes are loaded and its start menu is up.
     /// </summary>
     public static ModeGameRace StartFromMenu(string track, GameMode mode)
     {
         Application.platform = RuntimePlatform.Android;
-        GameStart.StartIntoMainMenu();
+        StateGameMenuMain menu = GameStart.StartAsNamedPlayer("Racer_7");
         ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
-        XmlGameUserConfig config = (XmlGameUserConfig)State.EnsureRoot<UserConfigManager>().Config;
-        config.TrackName = track;
-        config.GameMode = mode;
-        config.Weather = (int)Weather.SUN;
-        State.EnsureRoot<ModeMenu>().PrepareMode();
+        GameTest.Click(menu.ButtonPlay);
+        FrameLoop.Run(90); // the swipe settles on its page
+        GameTest.Click(Find(State.EnsureRoot<StateGameMenuModeSelection>(), "ButtonPlay" + (StateGameMenuModeSelection.GameType)(mode - 1)));
+        FrameLoop.Run(90);
+        StateGameMenuTrackSelection tracks = State.EnsureRoot<StateGameMenuTrackSelection>();
+        GameTest.Click(Find(tracks, "RadioButtonSun" + track));
+        GameTest.Click(Find(tracks, "ButtonPlay" + track));
         // the stand-in loads no art: the scenes' objects come when the game has loaded the track (and with it unloaded
         // what was there) until the start menu is set up on them
         for (int frame = 0; frame < 300 && State.EnsureRoot<StateGameRaceStartMenu>().RootControl == null; frame++)
@@ -145,6 +147,11 @@ public static class RaceScene
         GameObject speed = Child(replay, "ReplaySpeed").gameObject;
         Image(speed, "Speed");
         Child(speed, "SpeedText").gameObject.AddComponent<GUIText>();
+    }
+
+    private static Magic.Gui.Unity.Controls.Control Find(State screen, string id)
+    {
+        return ((Magic.Gui.Unity.Controls.Control)screen.RootControl).GetControlById<Magic.Gui.Unity.Controls.Control>(id);
     }
 
     private static GameObject Image(GameObject holder, string name, int size = 64)

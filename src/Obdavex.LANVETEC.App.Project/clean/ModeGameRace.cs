@@ -134,6 +134,7 @@ public class ModeGameRace : ModeRace
 		this.RaceInfo.initData();
 		this.ghostData = null;
 		State.EnsureRoot<Hud>().destroyHud();
+		State.EnsureRoot<AdManagerIga>().GetProfile().SaveProfiles();
 		State.EnsureRoot<UserConfigManager>().save();
 		this.DisposeRaceWorld();
 		this.SoundScriptBeep = null;

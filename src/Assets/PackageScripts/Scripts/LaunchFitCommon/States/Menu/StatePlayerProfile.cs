@@ -53,6 +53,8 @@ public class StatePlayerProfile : StateGameMenuBar
         if (stateProfile.checkNickname()) {
             currentProfile.Player.Nickname = this.TextInputEnterNick.IsEnabled();
             currentOfflineProfile.Nickname = this.TextInputEnterNick.IsEnabled();
+            currentProfile.IsDefaultProfile = false;
+            State.EnsureRoot<AdManagerIga>().GetProfile().SwitchProfile(currentProfile.Player.Nickname, true);
 
             State.EnsureRoot<ProfileManager>().save();
             State.EnsureRoot<OfflineProfileManager>().save();
