@@ -219,15 +219,6 @@ public class AvatarTests : GameTest
         Assert.Equal(new Color(1f, 0f, 0f), copy.DressColor1);
     }
 
-    // the skier's dress, as the scene's dress script drives its material's colours
-    private class Dress : DressCustomizer
-    {
-        protected override void SetShaderColor(string property, Color color)
-        {
-            foreach (Material material in materialSwitcher.Materials) material.SetColor(property, color);
-        }
-    }
-
     // the application whose skin the screen's controls take their styles from
     public class AvatarTestApplication : MagicApplication
     {
@@ -259,7 +250,7 @@ public class AvatarTests : GameTest
         AvatarFeatureTextureSwitcher helmets = Helmets(skier);
         GameObject body = Child(skier, "Body");
         body.AddComponent<MaterialSwitcher>().Materials = new[] { new Material(), new Material(), new Material(), new Material { shader = Shader.Find("Dynamic Dress Shader") } };
-        body.AddComponent<Dress>().ColorblendTextures = new System.Collections.Generic.List<Texture2D> { Filled("d0", 1, 1, Color.white), Filled("d1", 1, 1, Color.grey) };
+        body.AddComponent<SkierDressCustomizer>().ColorblendTextures = new System.Collections.Generic.List<Texture2D> { Filled("d0", 1, 1, Color.white), Filled("d1", 1, 1, Color.grey) };
         AvatarCustomizer customizer = skier.AddComponent<AvatarCustomizer>();
         customizer.AvatarFeatures.Add(new AvatarFeature { Id = FeatureId.Helmet });
         AvatarFeature jersey = new AvatarFeature { Id = FeatureId.Jersey };
@@ -340,7 +331,7 @@ public class AvatarTests : GameTest
     }
 
     [Fact]
-    public void TheDressColourIsPickedOnTheWheelPutOnTheDressAndKept()
+    public void TheDressColourIsPickedOnTheWheelPutOnTheDressAndKeptForTheNextStart()
     {
         Texture2D[] helmets;
         Renderer helmet;
@@ -361,7 +352,14 @@ public class AvatarTests : GameTest
         Assert.Equal(0f, picked.hue, 2);
         Assert.Equal(0.5f, picked.saturation, 2);
         Click(screen.ButtonOkay.GetCenter());
-        Assert.Equal(Magic.Game.Common.Profile.XmlProfile.ColorToString(dress.GetColor("_Color")), State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["DressColor1"]);
+        string kept = Magic.Game.Common.Profile.XmlProfile.ColorToString(dress.GetColor("_Color"));
+        Assert.Equal(kept, State.EnsureRoot<ProfileManager>().CurrentProfile.Settings["DressColor1"]);
+
+        // the next start's skier wears it
+        FrameLoop.Reset();
+        OpenScreen(out helmets, out helmet);
+        dress = helmet.transform.parent.Find("Body").GetComponent<MaterialSwitcher>().Materials[3];
+        Assert.Equal(kept, Magic.Game.Common.Profile.XmlProfile.ColorToString(dress.GetColor("_Color")));
     }
 
     [Fact]
@@ -398,7 +396,7 @@ public class AvatarTests : GameTest
         dressMaterial.SetTexture("_ColorDetailTex", Filled("detail", 2, 1, Color.clear));
         MaterialSwitcher switcher = body.AddComponent<MaterialSwitcher>();
         switcher.Materials = new[] { new Material(), new Material(), new Material(), dressMaterial };
-        Dress dress = body.AddComponent<Dress>();
+        SkierDressCustomizer dress = body.AddComponent<SkierDressCustomizer>();
         dress.ColorblendTextures = new System.Collections.Generic.List<Texture2D>();
         for (int i = 0; i < 11; i++) dress.ColorblendTextures.Add(Filled("blend" + i, 2, 1, Color.white));
         dress.ColorblendTextures[1].SetPixels(new[] { Color.white, Color.black });
