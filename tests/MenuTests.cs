@@ -210,24 +210,45 @@ public class MenuTests : GameTest
         Assert.False(popup.IsActive());
     }
 
-    [Fact]
-    public void TheLoadingScreenNamesTrackModeAndWeatherAndChangesItsHint()
+    // the menu's loading screen of a race on the Glacier on ice
+    private static StateGameMenuLoading ShowLoadingOfGlacierOnIce()
     {
-        StartIntoMainMenu();
         UserConfig().TrackName = "Glacier";
         UserConfig().Weather = (int)Magic.Game.Common.User.Weather.ICE;
         StateGameMenuLoading loading = (StateGameMenuLoading)State.EnsureRoot<StateLoading>();
         loading.PreLoadingInProgress = true;
         State.EnsureRoot<ModeGameMenu>().AddChild(loading);
         FrameLoop.RunFrame();
+        return loading;
+    }
+
+    [Fact]
+    public void TheLoadingScreenNamesTrackModeAndWeatherAndChangesItsHint()
+    {
+        StartIntoMainMenu();
+        StateGameMenuLoading loading = ShowLoadingOfGlacierOnIce();
 
         Assert.Equal("Glacier", loading.LabelTrack.IsEnabled());
-        Assert.Equal("StateMenuModeSelection.ModeParallel, Ice", loading.LabelDescription.IsEnabled());
+        Assert.Equal("Parallel race, Ice", loading.LabelDescription.IsEnabled());
         string hint = loading.TextHint.IsEnabled();
         Assert.Contains("StateLoading.TextHint.", UserConfig().LastLoadingHint);
         FrameLoop.Run(600);
         Assert.NotEqual(hint, loading.TextHint.IsEnabled());
         Assert.Contains(loading.TextHint.IsEnabled(), new[] { "Lean into the turns to keep your speed.", "Snow is slower than ice." });
+    }
+
+    [Fact]
+    public void ForAGermanPlayerTheLoadingScreenSpeaksGermanAndShowsTheTracksFlag()
+    {
+        StartIntoMainMenu();
+        UserConfig().Language = "de";
+        State.EnsureRoot<MagicGame>().ReloadStrings();
+        StateGameMenuLoading loading = ShowLoadingOfGlacierOnIce();
+
+        Assert.Equal("Gletscher", loading.LabelTrack.IsEnabled());
+        Assert.Equal("Parallelrennen, Eis", loading.LabelDescription.IsEnabled());
+        Assert.Contains(loading.TextHint.IsEnabled(), new[] { "Leg dich in die Kurven, um schnell zu bleiben.", "Auf Schnee bist du langsamer als auf Eis." });
+        Assert.Equal("FRA", loading.ImageFlag.IsEnabled().normal.background.name);
     }
 
     [Fact]
@@ -278,7 +299,7 @@ public class MenuTests : GameTest
         StateGameMenuMain menu = StartIntoMainMenu();
         Click(menu.ButtonExit);
         StateConfirm confirm = State.EnsureRoot<StateConfirm>();
-        Assert.Equal("StateMenuExit.Text", confirm.Text.IsEnabled());
+        Assert.Equal("Do you really want to quit?", confirm.Text.IsEnabled());
         Click(confirm.ButtonCancel);
         Assert.False(State.EnsureRoot<StateMenuExit>().IsActive());
         Assert.False(FrameLoop.QuitRequested);

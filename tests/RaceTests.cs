@@ -300,7 +300,7 @@ public class RaceFlowTests : GameTest
         StateGameRaceSummary summary = State.EnsureRoot<StateGameRaceSummary>();
 
         SingleRoundData run = skier.RaceSource.FirstRaceData();
-        Assert.Equal("StateGameRaceSummary.PersonalBest", summary.LabelTitle.IsEnabled());
+        Assert.Equal("New best time!", summary.LabelTitle.IsEnabled());
         Assert.Equal(ModeGameRace.FormatTime(run.checkPointList[0]), summary.LabelTime1.IsEnabled());
         Assert.Equal(StateGameRaceSummary.convertSectorTime(run.checkPointList[3] - run.checkPointList[2]), summary.LabelSector4.IsEnabled());
         Assert.Equal(ModeGameRace.FormatTime(run.finalTime), summary.LabelTime6.IsEnabled());

@@ -221,7 +221,7 @@ public abstract class Hud : State
         if (!raceMode.IsReplay) GetChildrenOfType();
 
         camSkier = raceMode.RaceWorld.getCamSkier();
-        playerName = StringTable.Translate(camSkier.RaceSource.Header.Key);
+        playerName = StringTable.TranslateWithDefault(camSkier.RaceSource.Header.Key, camSkier.RaceSource.Header.Key);
     }
 
     private void resetState()

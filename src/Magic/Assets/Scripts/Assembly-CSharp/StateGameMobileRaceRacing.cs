@@ -38,7 +38,7 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 				string name = gd.Header.Key;
 				if(first)
 					text += "\n";
-				text += Core.StringTable.Translate("StateNotificationPopup.TextDesc.Decryptor").Replace("%name%", Core.StringTable.Translate(name)).Replace("%ski%", ski);
+				text += Core.StringTable.Translate("StateNotificationPopup.TextDesc.Decryptor").Replace("%name%", Core.StringTable.TranslateWithDefault(name, name)).Replace("%ski%", ski);
 				first = true;
 			}
 		}
