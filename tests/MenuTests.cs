@@ -208,23 +208,16 @@ public class MenuTests : GameTest
         Assert.False(popup.IsActive());
     }
 
-    // the menu's loading screen of a race on the Glacier on ice
-    private static StateGameMenuLoading ShowLoadingOfGlacierOnIce()
+    [Fact]
+    public void TheLoadingScreenNamesTrackModeAndWeatherAndChangesItsHint()
     {
+        StartIntoMainMenu();
         UserConfig().TrackName = "Glacier";
         UserConfig().Weather = (int)Magic.Game.Common.User.Weather.ICE;
         StateGameMenuLoading loading = (StateGameMenuLoading)State.EnsureRoot<StateLoading>();
         loading.PreLoadingInProgress = true;
         State.EnsureRoot<ModeGameMenu>().AddChild(loading);
         FrameLoop.RunFrame();
-        return loading;
-    }
-
-    [Fact]
-    public void TheLoadingScreenNamesTrackModeAndWeatherAndChangesItsHint()
-    {
-        StartIntoMainMenu();
-        StateGameMenuLoading loading = ShowLoadingOfGlacierOnIce();
 
         Assert.Equal("Glacier", loading.LabelTrack.IsEnabled());
         Assert.Equal("Parallel race, Ice", loading.LabelDescription.IsEnabled());
@@ -238,15 +231,25 @@ public class MenuTests : GameTest
     [Fact]
     public void ForAGermanPlayerTheLoadingScreenSpeaksGermanAndShowsTheTracksFlag()
     {
-        StartIntoMainMenu();
-        UserConfig().Language = "de";
-        State.EnsureRoot<MagicGame>().ReloadStrings();
-        StateGameMenuLoading loading = ShowLoadingOfGlacierOnIce();
+        StateGameMenuMain menu = StartIntoMainMenu();
+        StateGameMobileOptions options = OpenOptions(menu);
+        SwipeToNextPage();
+        Click(options.ButtonLanguage);
+        Click(menu.ButtonBack);
+        Click(menu.ButtonPlay);
+        FrameLoop.Run(Settle);
+        Click(Find<Button>(State.EnsureRoot<StateGameMenuModeSelection>(), "ButtonPlayTIMERACE"));
+        FrameLoop.Run(Settle);
+        StateGameMenuTrackSelection tracks = State.EnsureRoot<StateGameMenuTrackSelection>();
+        Click(Find<RadioButton>(tracks, "RadioButtonSnowForest"));
+        Click(Find<Button>(tracks, "ButtonPlayForest"));
+        StateGameMenuLoading loading = (StateGameMenuLoading)State.EnsureRoot<StateLoading>();
 
-        Assert.Equal("Gletscher", loading.LabelTrack.IsEnabled());
-        Assert.Equal("Parallelrennen, Eis", loading.LabelDescription.IsEnabled());
+        Assert.True(loading.IsActive());
+        Assert.Equal("Wald", loading.LabelTrack.IsEnabled());
+        Assert.Equal("Zeitrennen, Schnee", loading.LabelDescription.IsEnabled());
         Assert.Contains(loading.TextHint.IsEnabled(), new[] { "Leg dich in die Kurven, um schnell zu bleiben.", "Auf Schnee bist du langsamer als auf Eis." });
-        Assert.Equal("FRA", loading.ImageFlag.IsEnabled().normal.background.name);
+        Assert.Equal("SUI", loading.ImageFlag.IsEnabled().normal.background.name);
     }
 
     [Fact]
@@ -284,6 +287,7 @@ public class MenuTests : GameTest
 
         FrameLoop.Run(60);
         Assert.Equal("OC:18 Mobile  v1.01", credits.TextRevision.IsEnabled());
+        Assert.Equal("Magic Ski\nMade by the Magic Ski team.\nThank you for playing!", text.IsEnabled());
         Assert.Equal(top - Screen.height * 0.1f, text.GetBounds().y, 0);
         Assert.False(menu.IsActive());
 

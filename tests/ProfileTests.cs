@@ -30,28 +30,6 @@ public class ProfileTests : GameTest
         return profile.AddPlayerStats(1, -1, (int)weather, GameMode.DEFAULT, RaceType.TRAINING, 65000, meters, 1, 1, 0, topSpeed, maxJump, crashes, 0);
     }
 
-    // the options from the main menu's settings button on a handheld (where the pages swipe), once settled
-    private static StateGameMobileOptions OpenOptions(StateGameMenuMain menu)
-    {
-        Application.platform = RuntimePlatform.Android;
-        Click(menu.ButtonSettings);
-        FrameLoop.Run(90);
-        return (StateGameMobileOptions)State.EnsureRoot<StateGameOptions>();
-    }
-
-    // a finger across the screen to the next page, then the frames for the swipe to settle
-    private static void SwipeToNextPage()
-    {
-        Touch(new Vector2(400f, 250f), TouchPhase.Began);
-        for (float x = 392f; x >= 240f; x -= 8f)
-        {
-            Touch(new Vector2(x, 250f), TouchPhase.Moved);
-        }
-        Touch(new Vector2(240f, 250f), TouchPhase.Ended);
-        Touch(Vector2.zero, TouchPhase.Canceled);
-        FrameLoop.Run(90);
-    }
-
     // the text of the hint that the menu shows at a control
     private static string Hint(State menu, string id)
     {

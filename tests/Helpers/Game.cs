@@ -81,6 +81,28 @@ public abstract class GameTest : IDisposable
         Input.inputString = string.Empty;
     }
 
+    // the options from the main menu's settings button on a handheld (where the pages swipe), once settled
+    protected static StateGameMobileOptions OpenOptions(StateGameMenuMain menu)
+    {
+        Application.platform = RuntimePlatform.Android;
+        Click(menu.ButtonSettings);
+        FrameLoop.Run(90);
+        return (StateGameMobileOptions)State.EnsureRoot<StateGameOptions>();
+    }
+
+    // a finger across the screen to the next page, then the frames for the swipe to settle
+    protected static void SwipeToNextPage()
+    {
+        Touch(new Vector2(400f, 250f), TouchPhase.Began);
+        for (float x = 392f; x >= 240f; x -= 8f)
+        {
+            Touch(new Vector2(x, 250f), TouchPhase.Moved);
+        }
+        Touch(new Vector2(240f, 250f), TouchPhase.Ended);
+        Touch(Vector2.zero, TouchPhase.Canceled);
+        FrameLoop.Run(90);
+    }
+
     // a finger on the screen at a point (GUI coordinates), as the device reports it (from the bottom left)
     protected static void Touch(Vector2 point, TouchPhase phase)
     {
