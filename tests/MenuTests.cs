@@ -29,20 +29,6 @@ public class MenuTests : GameTest
         return GameStart.StartAsNamedPlayer("Racer_7");
     }
 
-    private static StateGameMenuModeSelection OpenModeSelection()
-    {
-        Click(StartIntoMainMenu().ButtonPlay);
-        FrameLoop.Run(Settle);
-        return State.EnsureRoot<StateGameMenuModeSelection>();
-    }
-
-    private static StateGameMenuTrackSelection OpenTrackSelection(string mode)
-    {
-        Click(Find<Button>(OpenModeSelection(), "ButtonPlay" + mode));
-        FrameLoop.Run(Settle);
-        return State.EnsureRoot<StateGameMenuTrackSelection>();
-    }
-
     private static T Find<T>(State state, string id) where T : Control
     {
         return ((Control)state.RootControl).GetControlById<T>(id);
@@ -96,7 +82,7 @@ public class MenuTests : GameTest
     [Fact]
     public void TheModeSelectionListsTheEditionsModesOnPagesAndGoesOnToTheTrackSelection()
     {
-        StateGameMenuModeSelection modes = OpenModeSelection();
+        StateGameMenuModeSelection modes = GameStart.OpenModeSelection(StartIntoMainMenu());
 
         Assert.True(modes.IsActive());
         Assert.Equal(2, modes.CanvasSwipeContent.GetChildren().Count);
@@ -114,7 +100,7 @@ public class MenuTests : GameTest
     [Fact]
     public void TheTrackSelectionPagesTheModesTracksAndHandsTheChosenOneToThePlayMode()
     {
-        StateGameMenuTrackSelection tracks = OpenTrackSelection("TIMERACE");
+        StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(StartIntoMainMenu(), "TIMERACE");
         TrackCatalog catalog = new TrackCatalog(tracks, null);
 
         Assert.Equal(2, catalog.PageCount);
@@ -135,7 +121,7 @@ public class MenuTests : GameTest
     [Fact]
     public void BackAndEscapeReturnToThePreviousScreensAndThePlayModeReturnsToTheMenu()
     {
-        StateGameMenuTrackSelection tracks = OpenTrackSelection("TIMERACE");
+        StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(StartIntoMainMenu(), "TIMERACE");
 
         Click(tracks.ButtonBack);
         Assert.True(State.EnsureRoot<StateGameMenuModeSelection>().IsActive());
@@ -160,7 +146,7 @@ public class MenuTests : GameTest
     [Fact]
     public void AConfirmationRunsTheChosenAnswerAndAnErrorClosesOnOk()
     {
-        StateGameMenuTrackSelection tracks = OpenTrackSelection("TIMERACE");
+        StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(StartIntoMainMenu(), "TIMERACE");
         UserConfig().set_PB("DEFAULTAlpineSUN", new System.Collections.Generic.List<int> { 0, 0, 0, 0, 0, 61500 });
         tracks.SelectedTrack.RefreshInfoPanel();
         Assert.Equal("1:01.500", Find<Label>(tracks, "LabelPBTime").IsEnabled());
@@ -236,11 +222,7 @@ public class MenuTests : GameTest
         SwipeToNextPage();
         Click(options.ButtonLanguage);
         Click(menu.ButtonBack);
-        Click(menu.ButtonPlay);
-        FrameLoop.Run(Settle);
-        Click(Find<Button>(State.EnsureRoot<StateGameMenuModeSelection>(), "ButtonPlayTIMERACE"));
-        FrameLoop.Run(Settle);
-        StateGameMenuTrackSelection tracks = State.EnsureRoot<StateGameMenuTrackSelection>();
+        StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(menu, "TIMERACE");
         Click(Find<RadioButton>(tracks, "RadioButtonSnowForest"));
         Click(Find<Button>(tracks, "ButtonPlayForest"));
         StateGameMenuLoading loading = (StateGameMenuLoading)State.EnsureRoot<StateLoading>();

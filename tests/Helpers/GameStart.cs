@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Magic.Gui.Unity.Controls;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,22 @@ public static class GameStart
         GameTest.Type(State.EnsureRoot<StatePlayerProfile>().TextInputEnterNick, "\b\b\b\b\b\b" + name);
         GameTest.Click(menu.ButtonBack);
         return menu;
+    }
+
+    /// <summary>The mode selection that the main menu's Play opens, its pages settled.</summary>
+    public static StateGameMenuModeSelection OpenModeSelection(StateGameMenuMain menu)
+    {
+        GameTest.Click(menu.ButtonPlay);
+        FrameLoop.Run(90);
+        return State.EnsureRoot<StateGameMenuModeSelection>();
+    }
+
+    /// <summary>The track selection that the mode's button opens there, its pages settled.</summary>
+    public static StateGameMenuTrackSelection OpenTrackSelection(StateGameMenuMain menu, string mode)
+    {
+        GameTest.Click(((Control)OpenModeSelection(menu).RootControl).GetControlById<Control>("ButtonPlay" + mode));
+        FrameLoop.Run(90);
+        return State.EnsureRoot<StateGameMenuTrackSelection>();
     }
 
     /// <summary>Runs frames until the condition holds (at most the given count); returns whether it holds.</summary>

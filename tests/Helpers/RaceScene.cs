@@ -22,11 +22,7 @@ public static class RaceScene
         Application.platform = RuntimePlatform.Android;
         StateGameMenuMain menu = GameStart.StartAsNamedPlayer("Racer_7");
         ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
-        GameTest.Click(menu.ButtonPlay);
-        FrameLoop.Run(90); // the swipe settles on its page
-        GameTest.Click(Find(State.EnsureRoot<StateGameMenuModeSelection>(), "ButtonPlay" + (StateGameMenuModeSelection.GameType)(mode - 1)));
-        FrameLoop.Run(90);
-        StateGameMenuTrackSelection tracks = State.EnsureRoot<StateGameMenuTrackSelection>();
+        StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(menu, ((StateGameMenuModeSelection.GameType)(mode - 1)).ToString());
         GameTest.Click(Find(tracks, "RadioButtonSun" + track));
         GameTest.Click(Find(tracks, "ButtonPlay" + track));
         // the stand-in loads no art: the scenes' objects come when the game has loaded the track (and with it unloaded
