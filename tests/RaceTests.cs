@@ -333,7 +333,7 @@ public class RaceFlowTests : GameTest
     [Fact]
     public void APauseHoldsTheRunTheResumeCountsDownThreeSecondsAndARestartSetsOffAFreshRun()
     {
-        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT);
+        ModeGameRace race = RaceScene.StartFromMenu("Alpine", GameMode.DEFAULT, "Snow");
         Click(State.EnsureRoot<StateGameRaceStartMenu>().ButtonStart);
         TapToStart();
         for (int i = 0; i < 120; i++) FrameLoop.RunFrame();
@@ -364,6 +364,7 @@ public class RaceFlowTests : GameTest
         Mouse(new Vector2(Screen.width * 0.95f, Screen.height * 0.05f), false);
         Skiing.SkierPhysics first = race.RaceWorld.getLiveSkier();
         Assert.True(first.Distance() > 10);
+        Assert.Equal("ski_weich_langsamb_loop", first.BaseSetup.SoundSki.GetComponent<AudioSource>().clip.name);
         Click(paused.ButtonRestart);
         for (int i = 0; i < 10; i++) FrameLoop.RunFrame();
         Assert.True(State.EnsureRoot<StateGameRaceRacing>().IsActive());

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Resources. Loads text assets from the Resources folder beside the build
 // (a path without its extension, as Unity names it). Art is not decoded: an image or font file there (a blank
-// placeholder) loads as an empty Texture2D or Font named after it.
+// placeholder) loads as an empty Texture2D or Font named after it, a sound file as an AudioClip. As in Unity, the
+// case of the path's letters does not matter.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,6 +13,7 @@ namespace UnityEngine
         private static readonly string[] TextExtensions = { ".xml", ".txt", ".bytes", ".json", ".csv", "" };
         private static readonly string[] ImageExtensions = { ".png", ".jpg", ".tga" };
         private static readonly string[] FontExtensions = { ".ttf", ".otf" };
+        private static readonly string[] SoundExtensions = { ".mp3", ".ogg", ".wav" };
 
         /// <summary>The folder that Resources.Load reads; the Resources folder beside the build unless set.</summary>
         public static string Folder { get; set; }
@@ -36,12 +38,28 @@ namespace UnityEngine
                 return new Texture2D(0, 0) { name = name };
             if (systemTypeInstance.IsAssignableFrom(typeof(Font)) && Find(path, FontExtensions) != null)
                 return new Font { name = name };
+            if (systemTypeInstance.IsAssignableFrom(typeof(AudioClip)) && Find(path, SoundExtensions) != null)
+                return new AudioClip { name = name };
             return null;
         }
 
         private static string Find(string path, string[] extensions)
         {
-            return extensions.Select(ext => Path.Combine(Folder, path + ext)).FirstOrDefault(File.Exists);
+            return extensions.Select(ext => FindIgnoringCase(path + ext)).FirstOrDefault(found => found != null);
+        }
+
+        private static string FindIgnoringCase(string path)
+        {
+            string found = Path.Combine(Folder, path);
+            if (File.Exists(found)) return found;
+            found = Folder;
+            foreach (string part in path.Split('/'))
+            {
+                if (!Directory.Exists(found)) return null;
+                found = Directory.EnumerateFileSystemEntries(found).FirstOrDefault(entry => string.Equals(Path.GetFileName(entry), part, StringComparison.OrdinalIgnoreCase));
+                if (found == null) return null;
+            }
+            return File.Exists(found) ? found : null;
         }
 
         public static void UnloadAsset(Object assetToUnload)

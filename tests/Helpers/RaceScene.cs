@@ -14,16 +14,16 @@ public static class RaceScene
 {
     /// <summary>
     /// The game started as the player starts it, then a race begun as he begins it: he names himself on the profile
-    /// screen, presses Play, the mode's button and the track's sunny weather and play button. Returns the race mode once
-    /// its scenes are loaded and its start menu is up.
+    /// screen, presses Play, the mode's button and the track's weather (sun unless named) and play button. Returns the
+    /// race mode once its scenes are loaded and its start menu is up.
     /// </summary>
-    public static ModeGameRace StartFromMenu(string track, GameMode mode)
+    public static ModeGameRace StartFromMenu(string track, GameMode mode, string weather = "Sun")
     {
         Application.platform = RuntimePlatform.Android;
         StateGameMenuMain menu = GameStart.StartAsNamedPlayer("Racer_7");
         ((Profiles.ProfileStatsHolder)Singletons.SingletonBase.Instance()).Instance().Reload();
         StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(menu, ((StateGameMenuModeSelection.GameType)(mode - 1)).ToString());
-        GameTest.Click(Find(tracks, "RadioButtonSun" + track));
+        GameTest.Click(Find(tracks, "RadioButton" + weather + track));
         GameTest.Click(Find(tracks, "ButtonPlay" + track));
         // the stand-in loads no art: the scenes' objects come when the game has loaded the track (and with it unloaded
         // what was there) until the start menu is set up on them
