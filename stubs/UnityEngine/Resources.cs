@@ -13,7 +13,7 @@ namespace UnityEngine
         private static readonly string[] TextExtensions = { ".xml", ".txt", ".bytes", ".json", ".csv", "" };
         private static readonly string[] ImageExtensions = { ".png", ".jpg", ".tga" };
         private static readonly string[] FontExtensions = { ".ttf", ".otf" };
-        private static readonly string[] SoundExtensions = { ".mp3", ".ogg", ".wav" };
+        private static readonly string[] SoundExtensions = { ".mp3" };
 
         /// <summary>The folder that Resources.Load reads; the Resources folder beside the build unless set.</summary>
         public static string Folder { get; set; }
