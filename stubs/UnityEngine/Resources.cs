@@ -32,8 +32,9 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(path)) return null;
             string name = Path.GetFileNameWithoutExtension(path);
-            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && Find(path, TextExtensions) != null)
-                return new TextAsset(File.ReadAllBytes(Find(path, TextExtensions))) { name = name };
+            string textFile = systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) ? Find(path, TextExtensions) : null;
+            if (textFile != null)
+                return new TextAsset(File.ReadAllBytes(textFile)) { name = name };
             if (systemTypeInstance.IsAssignableFrom(typeof(Texture2D)) && Find(path, ImageExtensions) != null)
                 return new Texture2D(0, 0) { name = name };
             if (systemTypeInstance.IsAssignableFrom(typeof(Font)) && Find(path, FontExtensions) != null)
