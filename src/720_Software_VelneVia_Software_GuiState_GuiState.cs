@@ -175,6 +175,7 @@ public class ControlNode : MagicBehaviour
         if (singletonNode == null)
         {
             Globals.AssertFail("ControlNode.AddSingletonNode: singleton node " + typeof (T).Name + " not found");
+            return null;
         }
         AddChild(singletonNode);
         return singletonNode as T;
@@ -713,8 +714,8 @@ public class ControlNode : MagicBehaviour
 
         DestroyEditorProxy();
 
-        List<ControlNode> childListClone = ChildList;
-        foreach (ControlNode child in childListClone.Where(t => t != null))
+        List<ControlNode> childListClone = ChildList.ToList();
+        foreach (ControlNode child in childListClone.Where(t => t != null && t.Parent == this))
         {
             child.Deactivate(null);
         }
