@@ -130,6 +130,9 @@ public class StateGameRaceSummary : StateGameMenuBar
 
         LabelTitle.SetText(title);
 
+        if (ownRaceData == null)
+            return;
+
         if (isTimeBomb())
         {
             LabelTime6.SetText(ModeGameRace.FormatTime(ownRaceData.TotalFinalTime()));
