@@ -75,7 +75,7 @@ namespace Skiing
             base.Update(triggerFlagSound);
             SkierBase.SkierStatus skierStatus = ((SkierBase)Body).GetStatus();
 
-            if (skierStatus >= SkierBase.SkierStatus.STARTING && skierStatus <= SkierBase.SkierStatus.CRASHING)
+            if (skierStatus >= SkierBase.SkierStatus.STARTING && skierStatus < SkierBase.SkierStatus.CRASHING)
             {
                 float volume = (float)Body.Speed() / 30f;
                 volume = Mathf.Min(volume, 1f);
