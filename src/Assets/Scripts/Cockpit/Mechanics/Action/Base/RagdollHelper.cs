@@ -142,7 +142,7 @@ namespace Skiing
                 axis.Normalize();
                 var side = Vector3D.UnitX;
                 var up = Vector3D.NegativeUnitZ;
-                if (side.Dot(axis) > up.Dot(axis))
+                if (System.Math.Abs(side.Dot(axis)) < System.Math.Abs(up.Dot(axis)))
                 {
                     up = side.Cross(axis);
                     side = axis.Cross(up);
