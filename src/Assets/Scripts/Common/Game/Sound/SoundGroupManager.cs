@@ -26,6 +26,8 @@ public class SoundGroupManager : State
 
 	private float[] mVolumes = new float[Enum.GetNames(typeof(SoundGroup)).Length];
 
+	private float[] mRawVolumes = new float[Enum.GetNames(typeof(SoundGroup)).Length];
+
 	public bool mInitialized;
 
 	public int GlobalPriority
@@ -97,11 +99,12 @@ public class SoundGroupManager : State
 	public void SetBaseVolume(SoundGroup group, float volume)
 	{
 		mBaseVolumes[(int)group] = volume;
-		ApplyVolume(group, mVolumes[(int)group]);
+		ApplyVolume(group, mRawVolumes[(int)group]);
 	}
 
 	public void ApplyVolume(SoundGroup group, float volume)
 	{
+		mRawVolumes[(int)group] = volume;
 		volume *= mBaseVolumes[(int)group];
 		mVolumes[(int)group] = volume;
 		if (mMuted)
