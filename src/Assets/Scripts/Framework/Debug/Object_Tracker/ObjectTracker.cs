@@ -76,7 +76,7 @@ public class ObjectTracker : State
                 }
             }
         }
-        using (List<string>.Enumerator enumerator2 = list2.GetEnumerator())
+        using (List<string>.Enumerator enumerator2 = list3.GetEnumerator())
         {
             while (enumerator2.MoveNext())
             {
