@@ -43,7 +43,7 @@ namespace App.Serialization
 
 		public static void DeleteDirectory( string path, bool recursive )
 		{
-			Directory.Delete( path, true );
+			Directory.Delete( path, recursive );
 		}
 
 		public static void Vibrate()
