@@ -562,6 +562,7 @@ namespace Geometry
                 Finishes = Finishes + other.Finishes;
                 Laps = Laps + other.Laps;
                 Crashes = Crashes + other.Crashes;
+                Replays = Replays + other.Replays;
 
                 if (other.TopSpeed > TopSpeed) TopSpeed = other.TopSpeed;
                 if (other.MaxJumpDistance > MaxJumpDistance) MaxJumpDistance = other.MaxJumpDistance;
