@@ -109,7 +109,7 @@ namespace Magic.Gui.Unity.Reader {
                 texture = loadEmbedTexture(state, path);
             } else {
                 if (properties == null) {
-                    var match = Regex.Match(path, @"source='([\w/\.]+)'");
+                    var match = Regex.Match(path, @"source='([^']+)'");
                     texture = loadEmbedTexture(state, match.Groups[1].Value);
                 } else {
                     foreach (var m in Regex.Matches(path, @"(\w+)='([^']+)'").Cast<Match>().Select(x => x.Groups)) {
