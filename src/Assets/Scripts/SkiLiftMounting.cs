@@ -8,6 +8,7 @@ public class SkiLiftMounting : MonoBehaviour
 	public float MountingElementsRotation;
 
 
+	[SerializeField, HideInInspector]
 	private float m_LastMountingElementsRotation;
 
 
