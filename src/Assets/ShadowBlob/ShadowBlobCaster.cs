@@ -60,7 +60,11 @@ public class ShadowBlobCaster : MonoBehaviour
 	}
 
 	public void                      OnEnable() {
-		CreateBlob();
+		if (blob == null && decalMesh != null) {
+			CreateBlob();
+			decalMesh.AddDecal(blob);
+		} else
+			CreateBlob();
 	}
 
 	private void                     CreateBlob() {
