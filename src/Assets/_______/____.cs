@@ -133,8 +133,8 @@ public class RootNode : ControlNode
         Globals.Assert(!m_isInsideUpdateRecursion);
         m_isInsideUpdateRecursion = true;
         this.PreUpdate();
-        foreach (Action action in m_afterUpdateActions)
-            action();
+        for (int i = 0; i < m_afterUpdateActions.Count; ++i)
+            m_afterUpdateActions[i]();
         m_afterUpdateActions.Clear();
         Globals.Assert(m_isInsideUpdateRecursion);
         m_isInsideUpdateRecursion = false;
@@ -155,8 +155,8 @@ public class RootNode : ControlNode
         {
             PostUpdate();
             
-            foreach (Action action in m_afterUpdateActions)
-                action();
+            for (int i = 0; i < m_afterUpdateActions.Count; ++i)
+                m_afterUpdateActions[i]();
             m_afterUpdateActions.Clear();
         }
         catch (System.Exception error)
@@ -339,8 +339,8 @@ public class RootNode : ControlNode
             if (loadingPhase != this.m_loadingPhaseLastUpdate && loadingPhase == LoadingPhase.FINISHED)
                 RunOrderedUpdateRecursive(this);
             this.m_loadingPhaseLastUpdate = loadingPhase;
-            foreach (Action action in m_afterUpdateActions)
-                action();
+            for (int i = 0; i < m_afterUpdateActions.Count; ++i)
+                m_afterUpdateActions[i]();
             m_afterUpdateActions.Clear();
         }
         catch (System.Exception error)
