@@ -20,6 +20,10 @@ namespace App.Serialization
 			{
 				ramp = 2.0 * rampEnd / 3.1415926535 + value - rampEnd;
 			}
+			else if (value < 1.0)
+			{
+				ramp = 2.0 * rampEnd / 3.1415926535 + linearEnd - rampEnd + (1.0 - linearEnd) * (2.0 / 3.1415926535) * MathUtil.L((value - linearEnd) / (1.0 - linearEnd) * 3.1415926535 / 2.0);
+			}
 			else
 			{
 				return value;
@@ -114,7 +118,7 @@ namespace App.Serialization
 				result.X = scaleFrom * from.X - scaleTo * from.Y;
 				result.Y = scaleFrom * from.Y + scaleTo * from.X;
 				result.Z = scaleFrom * from.Z - scaleTo * from.W;
-				result.W = from.Z;
+				result.W = scaleFrom * from.W + scaleTo * from.Z;
 			}
 			return result;
 		}
