@@ -19,9 +19,10 @@ public class StateInitRetry : State
             _loadingFromWebFailed = _background == null;
         }
 
-        if (MagicApplication.RefreshRoot().GuiSkin != null) {
+        GUISkin skin = MagicApplication.RefreshRoot().GuiSkin != null ? MagicApplication.RefreshRoot().GuiSkin : GUI.skin;
+        if (skin != null) {
             if (_labelStyle == null) {
-                _labelStyle = new GUIStyle(MagicApplication.RefreshRoot().GuiSkin.FindStyle("Label")) {
+                _labelStyle = new GUIStyle(skin.FindStyle("Label")) {
                     alignment = TextAnchor.MiddleCenter,
                     normal = {textColor = Color.black}
                 };
