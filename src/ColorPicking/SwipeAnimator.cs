@@ -365,6 +365,8 @@ namespace ColorPicking
                     }
                     else
                     {
+                        if (currentItem == null)
+                            return;
                         releasedObj = currentItem;
                         releasedIdx = currentIndex;
                         releaseOutsideButton = true;
@@ -471,9 +473,21 @@ namespace ColorPicking
                         o.MoveToY(o.GetBounds().y - wObject.GetBounds().height);
                 }
 
+                foreach (var b in CollectButtons(wObject))
+                    itemButtons.Remove(b);
                 items.Remove(wObject);
                 activeCanvas.GetChildren().Remove(wObject);
                 wObject.RemoveFromParent();
+
+                if (idx <= currentIndex)
+                {
+                    if (idx < currentIndex || currentIndex >= items.Count)
+                        currentIndex--;
+                    if (currentIndex >= 0)
+                        SnapTo(items[currentIndex], currentIndex, true);
+                    else
+                        currentItem = null;
+                }
 
                 // init content
                 var objSize = 0f;
