@@ -43,7 +43,7 @@ namespace ColorPicking
 
         private void SetAlphaRecursive(Magic.Gui.Unity.Controls.Control control, float val)
         {
-            var isPassive = val > control.Tint.a && ( control == offImage && this.IsOn() || control == onImage && !this.IsOn());
+            var isPassive = control == offImage && this.IsOn() || control == onImage && !this.IsOn();
             control.Tint.a = val;
             control.Visible = val > 0f && !isPassive;
 

@@ -260,7 +260,7 @@ public class StateGameMobileOptions : StateGameOptions
 		setButtonsEnabled();
 		LayoutPages();
 		SetAlphaRecursive(CanvasSensitivity, mIsControlTilt);
-		SetAlphaRecursive(CanvasCamTilt, mIsControlTilt);
+		mButtonCamTilt.SetAlpha(mIsControlTilt);
 	}
 
 	public override void UpdateOrdered()
