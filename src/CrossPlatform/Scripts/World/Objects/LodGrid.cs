@@ -32,7 +32,8 @@ public class LodGrid : MonoBehaviour
             string indexStr = child.name.Substring(transform.GetChild(i).name.Length - 1, 1);
             if (int.TryParse(indexStr, out index))
             {
-                item.children[index] = child.gameObject;
+                if (index < item.children.Length)
+                    item.children[index] = child.gameObject;
 
                 while (tempList.Count < index + 1)
                     tempList.Add(null);
@@ -40,7 +41,7 @@ public class LodGrid : MonoBehaviour
                 tempList[index] = child.gameObject;
             }
         }
-        if (tempList.Count < transform.childCount)
+        if (tempList.Count != transform.childCount)
             item.children = tempList.ToArray();
 
         if (transform.childCount == 0 && tempList.Count == 0)
@@ -205,6 +206,9 @@ public class LodGrid : MonoBehaviour
                 child.parent = single;
             nr_childs_moved++;
         }
+#if UNITY_EDITOR
+        UnityEditor.EditorUtility.ClearProgressBar();
+#endif
 
         if (!Application.isPlaying && !forceRebuild)
         {
@@ -270,8 +274,11 @@ public class LodGrid : MonoBehaviour
     void ClearTreeAndSingle()
     {
         while (single.childCount > 0)
+        {
             while (single.GetChild(0).childCount > 0)
                 DestroyImmediate(single.GetChild(0).GetChild(0).gameObject);
+            DestroyImmediate(single.GetChild(0).gameObject);
+        }
     }
 
     void SetSingle(LodCell item, int index)
@@ -291,7 +298,8 @@ public class LodGrid : MonoBehaviour
             foreach (GridEntry it in item.Entries)
             {
                 for (int j = 0; j < it.children.Length; j++) //structurePartCount
-                    it.children[j].GetComponent<Renderer>().enabled = j == index;
+                    if (it.children[j] != null)
+                        it.children[j].GetComponent<Renderer>().enabled = j == index;
             }
         }
         else
