@@ -85,7 +85,7 @@ namespace CustomAvatar
 
 		public void SetVariationTexture(TexturePatch patch, int index, Texture2D texture)
 		{
-			while (GetVariationCount() <= index)
+			while (EconomyId.Count <= index)
 			{
 				EconomyId.Add(null);
 			}
