@@ -96,7 +96,7 @@ public class DecalMesh : MonoBehaviour {
 		var retval = new List<DecalMesh2>(m_decals.Count);
 		m_vertexCount = 0;
 		m_triangleCount = 0;
-		m_hasNormals = m_hasAlpha = m_hasUV0 = false;
+		m_hasNormals = m_hasTangents = m_hasAlpha = m_hasUV0 = false;
 
 		LinkedListNode<DecalMesh2> d = m_decals.First;
 		float dt = Time.deltaTime;
@@ -136,10 +136,10 @@ public class DecalMesh : MonoBehaviour {
 					decal.hasNormals = true;
 					m_vertexCount += decal.vertexCount;
 					m_triangleCount += decal.indexCount;
-					m_hasNormals = decal.GetNormals() != null && decal.GetNormals().Length > 0;
-					m_hasTangents = decal.GetTangents() != null && decal.GetTangents().Length > 0;
-					m_hasAlpha = decal.GetColors() != null && decal.GetColors().Length > 0;
-					m_hasUV0 = decal.GetUvs() != null && decal.GetUvs().Length > 0;
+					m_hasNormals |= decal.GetNormals() != null && decal.GetNormals().Length > 0;
+					m_hasTangents |= decal.GetTangents() != null && decal.GetTangents().Length > 0;
+					m_hasAlpha |= decal.GetColors() != null && decal.GetColors().Length > 0;
+					m_hasUV0 |= decal.GetUvs() != null && decal.GetUvs().Length > 0;
 				} else {
 					decal.hasNormals = false;
 				}
@@ -189,21 +189,21 @@ public class DecalMesh : MonoBehaviour {
 
 			// Copy normals.
 			if (normals != null) {
-				if (decal.GetNormals().Length > 0) {
+				if (decal.GetNormals() != null && decal.GetNormals().Length > 0) {
 					System.Array.Copy(decal.GetNormals(), 0, normals, currentVertexCount, decal.vertexCount);
 				} else { Globals.ReportError("Decal requires normals", null); }
 			}
 
 			// Copy tangents.
 			if (tangents != null) {
-				if (decal.GetTangents().Length > 0) {
+				if (decal.GetTangents() != null && decal.GetTangents().Length > 0) {
 					System.Array.Copy(decal.GetTangents(), 0, tangents, currentVertexCount, decal.vertexCount);
 				} else { Globals.ReportError("Decal requires tangents", null); }
 			}
 
 			// Copy colors.
 			if (colors != null) {
-				if (decal.GetColors().Length > 0) {
+				if (decal.GetColors() != null && decal.GetColors().Length > 0) {
 					float fade = 1f;
 					float fadeStart = DecalFadeDistance * DecalFadeDistance * m_fov_factor;
 					float d_squared = decal.bounds.SqrDistance(camera_pos) * m_fov_factor;
@@ -230,7 +230,7 @@ public class DecalMesh : MonoBehaviour {
 
 			// Copy UVs.
 			if (uv0 != null) {
-				if (decal.GetUvs().Length > 0) { System.Array.Copy(decal.GetUvs(), 0, uv0, currentVertexCount, decal.vertexCount); } else { Globals.ReportError("Decal requires UVs", null); }
+				if (decal.GetUvs() != null && decal.GetUvs().Length > 0) { System.Array.Copy(decal.GetUvs(), 0, uv0, currentVertexCount, decal.vertexCount); } else { Globals.ReportError("Decal requires UVs", null); }
 			}
 
 			// Track what our current index is.
