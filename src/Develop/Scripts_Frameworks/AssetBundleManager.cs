@@ -271,7 +271,7 @@ public class AssetBundleManager : State
                 Globals.Assert(false);
                 continue;
             }
-            if (foundEntry.loadedBundle != null)
+            if (foundEntry.loadedBundle != null || (foundEntry.isPrecached && foundEntry.downloadState == DownloadState.Downloaded))
                 progress += 1f;
             else if (foundEntry.download != null)
                 progress += foundEntry.download.progress;
