@@ -386,8 +386,9 @@ public class StateMenuBar : State
 		
 		m_listUiHintsCurrent = new List<TextBinder>();
 		
-		if ( m_dicUiHints.TryGetValue( m_uihintPair.Level, out m_listUiHintsCurrent ) ) {
-			foreach ( TextBinder pair in m_listUiHintsCurrent ) {
+		List<TextBinder> listLevelHints;
+		if ( m_dicUiHints.TryGetValue( m_uihintPair.Level, out listLevelHints ) ) {
+			foreach ( TextBinder pair in listLevelHints ) {
 				if ( pair.FallbackControl == null || ! pair.FallbackControl.Visible || ! pair.FallbackControl.IsEnabled() )
 					continue;
 				
@@ -402,6 +403,7 @@ public class StateMenuBar : State
 				pair.Canvas = canvasHint;
 				pair.SetTexts();
 				this.SetHintVisible( pair, true );
+				m_listUiHintsCurrent.Add( pair );
 			}
 		}
 	}
