@@ -185,7 +185,7 @@ namespace Physics
 
 		private float FromRpm(float rpm)
 		{
-			return (float)(rpm / 376.99111842);
+			return (float)(rpm * 6.283185307 / 60f);
 		}
 	}
 }
