@@ -126,7 +126,7 @@ namespace Bitwise
         {
             if (this.boxedValue == null)
             {
-                writer.WriteAttributeString("xsi:nil", "true");
+                writer.WriteAttributeString("xsi", "nil", XmlSchema.InstanceNamespace, "true");
             }
 			else
 			{
