@@ -139,8 +139,8 @@ namespace Physics
 			if (0f < clutchTimer)
 			{
 				engine.ClutchEngagement = 0f;
-				clutchTimer -= 1f;
-				if (clutchTimer >= 0f)
+				clutchTimer -= deltaTime;
+				if (clutchTimer <= 0f)
 				{
 					engine.ClutchEngagement = 1f;
 				}
@@ -152,6 +152,7 @@ namespace Physics
 			if (shiftCooldownTimer > 0f)
 			{
 				shiftCooldownTimer -= deltaTime;
+				return;
 			}
 			if (engine.Throttle > 0f && CurrentGear == 0)
 			{
