@@ -22,7 +22,7 @@ public class StateGameMobileRaceRacing : StateGameRaceRacing
 		for(int i = 0; i < raceMode.RaceInfo.getSkierCount(); i++)
 		{
 			sd = raceMode.RaceInfo.readData(i);
-			if(this.IsSingleGhostReplay == 0 && sd.data.FirstRaceData().finalTime == 0)
+			if(this.IsSingleGhostReplay == 0 && sd.data != null && sd.data.FirstRaceData().finalTime == 0)
 				continue;
 			gd = sd.data;
 			if(gd != null && gd.GetSettings() != null)
