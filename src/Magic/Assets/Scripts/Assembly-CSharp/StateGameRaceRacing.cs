@@ -140,7 +140,7 @@ public class StateGameRaceRacing : State
 						{
 							string sSerialized = ss.Data;
 							Appearances.RaceInfo.SkierData sdata = new Appearances.RaceInfo.SkierData(sSerialized, -1, false);
-							if(sdata.data.Version == 2)
+							if(sdata.data != null && sdata.data.Version == 2)
 								raceMode.RaceInfo.addData(sdata);
 						}
 					}
