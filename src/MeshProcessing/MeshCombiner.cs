@@ -129,6 +129,10 @@ namespace Runtime.MeshProcessing
 					continue;
 				}
 
+                if (filter.renderer.sharedMaterial == null)
+                {
+                    continue;
+                }
                 CombineInstance ci = new CombineInstance();
                 ci.mesh = filter.sharedMesh;
                 ci.transform = filter.transform.localToWorldMatrix;
@@ -146,6 +150,10 @@ namespace Runtime.MeshProcessing
 					continue;
 				}
 				if (skinnedMeshRenderer.sharedMesh == null)
+				{
+					continue;
+				}
+				if (skinnedMeshRenderer.sharedMaterial == null)
 				{
 					continue;
 				}
@@ -191,7 +199,7 @@ namespace Runtime.MeshProcessing
 			}
 			foreach (var oldMesh in meshes)
 			{
-				Destroy(oldMesh);
+				if (oldMesh != finalMesh) Destroy(oldMesh);
 			}
 			return go;
 		}
