@@ -97,6 +97,7 @@ public class LightmapTransporter : MonoBehaviour
         if(_ShowSource)
             RestoreRenderers(true);
         SetTargetLightmaps();
+        _ShowSource = true;
     }
 
     Transform ResolveName(string name)
@@ -133,6 +134,8 @@ public class LightmapTransporter : MonoBehaviour
 
         foreach (var target in Targets)
         {
+            if (target == null)
+                continue;
             var renderers = target.GetComponentsInChildren<Renderer>().ToList();
             var enabledStates = new List<bool>();
             foreach (var r in renderers)
