@@ -65,7 +65,8 @@ public class OfflineProfileManager : GameConfigManager<XmlOfflineProfiles>
             if (xmlOfflineProfile == null)
             {
                 xmlOfflineProfile = this.PrintTree(nickname);
-                this.Config.ProfilList.Add(xmlOfflineProfile);
+                if (xmlOfflineProfile != null)
+                    this.Config.ProfilList.Add(xmlOfflineProfile);
             }
         }
         return xmlOfflineProfile;
