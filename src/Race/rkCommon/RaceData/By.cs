@@ -89,20 +89,23 @@ namespace Appearances {
 
 		public static void adjustGhost(GhostData ghostData){
 			global::Core.Globals.LogCategoryTrace(LogCat.GAMEPLAY,"ghostdata version: " + ghostData.Version);
+			if (ghostData.raceData.Count == 0) {
+				return;
+			}
 			var raceDataList = ghostData.raceData[0].checkPointList;
 			if (raceDataList.Count >= 6){
 				return;
 			}
 			var track = ghostData.GetSettings().track;
 			global::Core.Globals.LogCategoryTrace(LogCat.GAMEPLAY,"ghostdata track: " + track);
-			if (track.Equals("Bcr")) {
+			if (track.Equals("Bcr") && raceDataList.Count >= 5) {
 				raceDataList.Add(raceDataList[4]);
 				raceDataList[4] = raceDataList[3];
 				raceDataList[3] = raceDataList[2];
 				raceDataList[2] = raceDataList[2] - 9000;
 				
 			}
-			else if (track.Equals("Vdi")) {
+			else if (track.Equals("Vdi") && raceDataList.Count >= 4) {
 				raceDataList.Add(raceDataList[2]);
 				raceDataList.Add(raceDataList[3]);
 				raceDataList[3] = raceDataList[1];
@@ -110,19 +113,19 @@ namespace Appearances {
 				raceDataList[1] = raceDataList[0];
 				raceDataList[0] = raceDataList[0] - 15000;
 			}
-			else if (track.Equals("Whm")) {
+			else if (track.Equals("Whm") && raceDataList.Count >= 5) {
 				raceDataList.Add(raceDataList[4]);
 				raceDataList[4] = raceDataList[3];
 				raceDataList[3] = raceDataList[2];
 				raceDataList[2] = raceDataList[2] - 14000;
 			}
-			else if (track.Equals("Soc")) {
+			else if (track.Equals("Soc") && raceDataList.Count >= 5) {
 				raceDataList.Add(raceDataList[4]);
 				raceDataList[4] = raceDataList[3];
 				raceDataList[3] = raceDataList[2];
 				raceDataList[2] = raceDataList[2] - 11000;
 			} 
-			else if (track.Equals("Schl")) {
+			else if (track.Equals("Schl") && raceDataList.Count >= 4) {
 				raceDataList.Add(raceDataList[2]);
 				raceDataList.Add(raceDataList[3]);
 				raceDataList[3] = raceDataList[2] - 11000;
