@@ -54,7 +54,7 @@ namespace Records {
 			if (this.fading) {
 				float num = this.alphaSpeed * Time.deltaTime;
 				this.SetAlphaRecursive(Control, Control.Tint.a + num);
-				bool flag = this.alphaSpeed < 0f && Control.Tint.a <= this.TargetAlpha;
+				bool flag = this.alphaSpeed <= 0f && Control.Tint.a <= this.TargetAlpha;
 				bool flag2 = this.alphaSpeed > 0f && Control.Tint.a >= this.TargetAlpha;
 				if (flag || flag2) {
 					Control.Tint.a = this.TargetAlpha;
