@@ -92,8 +92,8 @@ public class DebugReplayCam : TargetCameraBase {
   if(forward.y > 0) {
    forward.y = -forward.y;
    lastRot.SetLookRotation(forward);
-   localRotateX = Quaternion.Euler(lastRot.eulerAngles.x, 0, 0);
-   localRotateY = Quaternion.Euler(0, lastRot.eulerAngles.y, 0);
+   localRotateX = Quaternion.Euler(0, lastRot.eulerAngles.y, 0);
+   localRotateY = Quaternion.Euler(lastRot.eulerAngles.x, 0, 0);
    localRotateZ = Quaternion.Euler(0, 0, lastRot.eulerAngles.z);
   }
   lastPos = position - forward * 15;
@@ -122,7 +122,10 @@ public class DebugReplayCam : TargetCameraBase {
   base.transform.position = Target.position - base.transform.rotation * Vector3.forward * zoomValue;
 
   lastPos = base.transform.position;
-  lastRot = Quaternion.Inverse(base.transform.rotation);
+  lastRot = base.transform.rotation;
+  localRotateX = Quaternion.Euler(0, newYAngle, 0);
+  localRotateY = Quaternion.Euler(newXAngle, 0, 0);
+  localRotateZ = Quaternion.identity;
   ResetPositionEnabled = false;
  }
 
