@@ -232,11 +232,11 @@ public class ReplaySegment : UnityEngine.MonoBehaviour {
 
   if(!foundCamera) {
    //okay, there is no camera specified, so check, if some random children exists, which are probably the camera node!
-   if(transform.childCount == 1) {
+   if(transform.childCount == 1 && !foundSensorBox) {
     //only 1 child, thats probably the camera
     CameraNode = transform.GetChild(0).gameObject;
     CameraNode.name = camname;
-   } else //no children at all! create a new one
+   } else //no usable camera child! create a new one
    {
     CameraNode = new GameObject(camname);
     CameraNode.transform.parent = transform;
