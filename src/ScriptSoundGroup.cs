@@ -313,7 +313,8 @@ void Awake()
             this.mFadeSecsRemaining = fadeSecs;
             this.mFadeTime = fadeSecs;
             this.mFadeFrom = this.Volume;
-            this.Volume = 0f;
+            this.mVolumeMax = 0f;
+            this.AudioSource.volume = 0f;
             this.mFadeIsRunning = true;
             this.mFadingIn = true;
         }
