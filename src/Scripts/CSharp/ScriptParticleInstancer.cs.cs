@@ -65,7 +65,7 @@ public class ScriptParticleInstancer : MonoBehaviour
 		{
 			Particle[] particles = this.ParticeSystemEmitter.particles;
 			UnityEngine.Random.seed = 0;
-			int num = (int)((float)particles.Length * this.ScaleFactor);
+			int num = Mathf.Min(particles.Length, (int)((float)particles.Length * this.ScaleFactor));
 			this.crowd = new CombineInstance[num];
 			Vector3[] vertices = new Vector3[]
 			{
@@ -133,7 +133,7 @@ public class ScriptParticleInstancer : MonoBehaviour
 				}
 				else
 				{
-					this.crowd[i].mesh = this.InstanceGeometry[num2].GetComponent<MeshFilter>().sharedMesh;
+					this.crowd[i].mesh = (Mesh)UnityEngine.Object.Instantiate(this.InstanceGeometry[num2].GetComponent<MeshFilter>().sharedMesh);
 				}
 			}
 			if (!this.AlignToView)
