@@ -1,5 +1,6 @@
 #region
 
+using System.Globalization;
 using UnityEngine;
 
 #endregion
@@ -85,7 +86,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetVector2(Vector2 value) {
-            SetValue("[" + value.x + "," + value.y + "]");
+            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "]");
             return this;
         }
 
@@ -95,7 +96,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetVector3(Vector3 value) {
-            SetValue("[" + value.x + "," + value.y + "," + value.z + "]");
+            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.z.ToString(CultureInfo.InvariantCulture) + "]");
             return this;
         }
 
@@ -105,7 +106,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetVector4(Vector4 value) {
-            SetValue("[" + value.x + "," + value.y + "," + value.z + "," + value.w + "]");
+            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.z.ToString(CultureInfo.InvariantCulture) + "," + value.w.ToString(CultureInfo.InvariantCulture) + "]");
             return this;
         }
 
@@ -115,7 +116,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetQuaternion(Quaternion value) {
-            SetValue("[" + value.x + "," + value.y + "," + value.z + "," + value.w + "]");
+            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.z.ToString(CultureInfo.InvariantCulture) + "," + value.w.ToString(CultureInfo.InvariantCulture) + "]");
             return this;
         }
 
@@ -125,7 +126,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetColor(Color value) {
-            SetValue("[" + value.r + "," + value.g + "," + value.b + "," + value.a + "]");
+            SetValue("[" + value.r.ToString(CultureInfo.InvariantCulture) + "," + value.g.ToString(CultureInfo.InvariantCulture) + "," + value.b.ToString(CultureInfo.InvariantCulture) + "," + value.a.ToString(CultureInfo.InvariantCulture) + "]");
             return this;
         }
 
@@ -135,7 +136,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetRect(Rect value) {
-            SetValue("[" + value.x + "," + value.y + "," + value.width + "," + value.height + "]");
+            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.width.ToString(CultureInfo.InvariantCulture) + "," + value.height.ToString(CultureInfo.InvariantCulture) + "]");
             return this;
         }
 
