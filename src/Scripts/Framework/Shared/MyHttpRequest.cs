@@ -22,6 +22,8 @@ public class MyHttpRequest {
         result = "error=" + ((HttpWebResponse)e.Response).StatusCode;
       } else if (e.Status == WebExceptionStatus.Timeout) {
         result = "error=TimeOut";
+      } else {
+        result = "error=" + e.Status;
       }
     }
     return result;
