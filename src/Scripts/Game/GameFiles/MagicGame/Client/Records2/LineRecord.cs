@@ -32,7 +32,7 @@ namespace Records2 {
 				this.Id = Convert.ToInt32(numbers[0]);
 				this.Label = numbers[1];
 				this.Count = Convert.ToInt32(numbers[2]);
-				this.Weight = (float)Convert.ToDouble(numbers[3]);
+				this.Weight = (float)Convert.ToDouble(numbers[3], System.Globalization.CultureInfo.InvariantCulture);
 				this.Tag = numbers[4];
 				if (numbers.Length >= 9) {
 					this.Cost = Convert.ToInt32(numbers[5]);
