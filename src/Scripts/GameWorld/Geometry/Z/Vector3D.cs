@@ -436,7 +436,9 @@ namespace Geometry
         public static Vector3D operator /(double divisor, Vector3D value)
         {
             Vector3D result;
-            Divide(ref value, divisor, out result);
+            result.X = divisor / value.X;
+            result.Y = divisor / value.Y;
+            result.Z = divisor / value.Z;
             return result;
         }
 
