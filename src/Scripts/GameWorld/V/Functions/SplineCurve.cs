@@ -275,7 +275,7 @@ namespace App.Serialization
             if (segment == (this.samples.Length - 1))
             {
                 double tailFraction = (param - this.samples[segment].Parameter) / (1.0 - this.samples[segment].Parameter);
-                return (((1.0 - tailFraction) * (segment - 1)) * this.sampleSpacing) + (tailFraction * this.curveLength);
+                return (((1.0 - tailFraction) * segment) * this.sampleSpacing) + (tailFraction * this.curveLength);
             }
             double fraction = (param - this.samples[segment].Parameter) / (this.samples[segment + 1].Parameter - this.samples[segment].Parameter);
             double length = (((1.0 - fraction) * segment) + (fraction * (segment + 1))) * this.sampleSpacing;
@@ -301,9 +301,9 @@ namespace App.Serialization
             int count = this.samples.Length;
             int nearestIndex = -1;
             double nearestDistance = double.MaxValue;
-            for (int i = 0; i <= (int)range; i++)
+            for (int i = 0; i <= (int)(range / this.sampleSpacing); i++)
             {
-                int index = ((int)start) + i;
+                int index = ((int)(start / this.sampleSpacing)) + i;
                 double distance;
                 if (index == count)
                 {
