@@ -86,7 +86,7 @@ namespace Magic.Gui.Unity.Reader
             if (TryGetStringAttribute(node, id, out string temp, string.Empty))
                 try
                 {
-					val = Convert.ToSingle(temp);
+					val = Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture);
                     return true;
                 }
                 catch (FormatException) { }
@@ -116,7 +116,7 @@ namespace Magic.Gui.Unity.Reader
             if (TryGetStringAttribute(node, id, out string temp, string.Empty))
                 try
                 {
-                    val = Convert.ToSingle(temp);
+                    val = Convert.ToSingle(temp, System.Globalization.CultureInfo.InvariantCulture);
                     return true;
                 }
                 catch (FormatException) { }
@@ -132,7 +132,7 @@ namespace Magic.Gui.Unity.Reader
                 try
                 {
                     isPercent = temp.EndsWith("%");
-                    val = Convert.ToSingle(temp.TrimEnd('%'));
+                    val = Convert.ToSingle(temp.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture);
                     return true;
                 }
                 catch (FormatException) { }
