@@ -48,7 +48,7 @@ namespace Magic.Gui.Unity.Controls {
             base.DrawBackground();
             GUI.SetNextControlName(GetId());
             var text = IsEnabled() ?? string.Empty;
-            var typed = GUI.TextField(bounds, text, 0, guiStyle);
+            var typed = GUI.TextField(bounds, text, -1, guiStyle);
             if (typed != text) {
                 // characters the input does not take are dropped, then the text is cut to maxChars
                 if (!string.IsNullOrEmpty(restrict)) {
