@@ -508,13 +508,13 @@ namespace Skiing
 		public void SetFromMatrix(Geometry.Matrix3 matrix)
 		{
 			M00 = matrix.M00;
-			M01 = matrix.M01;
-			M02 = matrix.M02;
-			M10 = matrix.M10;
+			M01 = matrix.M10;
+			M02 = matrix.M20;
+			M10 = matrix.M01;
 			M11 = matrix.M11;
-			M12 = matrix.M12;
-			M20 = matrix.M20;
-			M21 = matrix.M21;
+			M12 = matrix.M21;
+			M20 = matrix.M02;
+			M21 = matrix.M12;
 			M22 = matrix.M22;
 		}
 		public void SetFromQuaternion(Quaternion rotation)
