@@ -38,6 +38,8 @@ namespace Skiing {
 
 		public void                      Reset() {
 			finishDelay = 1.0;
+			elapsed     = 0.0;
+			reversed    = false;
 			started     = false;
 			finished    = false;
 		}
@@ -125,8 +127,8 @@ namespace Skiing {
 				normalIndex++;
 				if (normalIndex >= groundNormals.Length) normalIndex = 0;
 			}
-			Vector3D zero = Vector3D.Zero;
-			foreach (Vector3D v3 in groundNormals) {
+			Vector3D zero = groundNormals == null ? new Vector3D(Vector3.up) : Vector3D.Zero;
+			foreach (Vector3D v3 in groundNormals ?? new Vector3D[0]) {
 				zero += v3;
 			}
 			zero.Normalize();
