@@ -128,27 +128,27 @@ namespace Geometry
 		public static Matrix3 FromRotation(DoubleQuaternion rotation)
 		{
 			Matrix3 result;
+			double twoX = 2.0 * rotation.X;
 			double twoY = 2.0 * rotation.Y;
 			double twoZ = 2.0 * rotation.Z;
-			double twoW = 2.0 * rotation.W;
-			double xy = twoY * rotation.X;
-			double xz = twoZ * rotation.X;
-			double xw = twoW * rotation.X;
+			double xx = twoX * rotation.X;
+			double xy = twoX * rotation.Y;
+			double xz = twoX * rotation.Z;
+			double xw = twoX * rotation.W;
 			double yy = twoY * rotation.Y;
-			double yz = twoZ * rotation.Y;
-			double yw = twoW * rotation.Y;
+			double yz = twoY * rotation.Z;
+			double yw = twoY * rotation.W;
 			double zz = twoZ * rotation.Z;
-			double zw = twoW * rotation.Z;
-			double ww = twoW * rotation.W;
-			result.M00 = 1.0 - (zz + ww);
-			result.M01 = yz - xw;
-			result.M02 = yw + xz;
-			result.M10 = yz + xw;
-			result.M11 = 1.0 - (yy + ww);
-			result.M12 = zw - xy;
-			result.M20 = yw - xz;
-			result.M21 = zw + xy;
-			result.M22 = 1.0 - (yy + zz);
+			double zw = twoZ * rotation.W;
+			result.M00 = 1.0 - (yy + zz);
+			result.M01 = xy + zw;
+			result.M02 = xz - yw;
+			result.M10 = xy - zw;
+			result.M11 = 1.0 - (zz + xx);
+			result.M12 = yz + xw;
+			result.M20 = xz + yw;
+			result.M21 = yz - xw;
+			result.M22 = 1.0 - (yy + xx);
 			return result;
 		}
 
