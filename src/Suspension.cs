@@ -121,7 +121,7 @@ namespace Physics
 				WheelState.Center = rayStart - Vector3D.UnitY * SpringLength;
 				float lengthChange = PreviousLength - SpringLength;
 				float compression = Spec.RestLength - SpringLength;
-				float damping = ((!(lengthChange < 0f)) ? Spec.ReboundDamping : Spec.CompressionDamping);
+				float damping = ((!(lengthChange < 0f)) ? Spec.CompressionDamping : Spec.ReboundDamping);
 				float springForce = compression / Spec.RestLength * Spec.SpringRate;
 				float dampingForce = lengthChange / timeStep * damping;
 				float force = springForce + dampingForce;
