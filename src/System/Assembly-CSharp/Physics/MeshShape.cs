@@ -24,9 +24,7 @@ namespace Physics
                     Vector3 vertex = vertices[i];
                     if (transform != null)
                     {
-                        vertex += transform.localPosition;
-                        vertex.Scale(transform.root.localScale);
-                        vertex += transform.position;
+                        vertex = transform.TransformPoint(vertex);
                     }
                     PhysVector point = PhysicsConverter.FromUnityVector(vertex);
                     points.Add(point);
