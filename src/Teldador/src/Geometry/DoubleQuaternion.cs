@@ -239,7 +239,6 @@ namespace Geometry {
 		}
 
 		public static Vector3D Rotate(DoubleQuaternion rotation, Vector3D vector) {
-			vector.Normalize();
 			DoubleQuaternion pure = new DoubleQuaternion(vector.X, vector.Y, vector.Z, 0d);
 			pure = pure * DoubleQuaternion.Conjugate(rotation);
 			pure = rotation * pure;
