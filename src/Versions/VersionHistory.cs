@@ -338,7 +338,7 @@ namespace Scheduling
 			var path = this.GetPairedFile ();
 
 			var sb = new StringBuilder();
-			var sw = new StringWriter(sb);
+			var sw = new Utf8StringWriter(sb);
 
 			_xmlDoc.Save(sw);
 
@@ -395,6 +395,12 @@ namespace Scheduling
 				parent.ReplaceChild(node, list[0]);
 				_nodes[versionId] = node;
 			}
+		}
+
+		private class Utf8StringWriter : StringWriter
+		{
+			public Utf8StringWriter(StringBuilder sb) : base(sb) {}
+			public override System.Text.Encoding Encoding { get { return System.Text.Encoding.UTF8; } }
 		}
 
 		static string XPathLiteral(string value)
