@@ -802,6 +802,7 @@ public abstract class State : ControlNode {
       return;
     }
 
+    r.Status = LoadingResource.State.STOPPED;
     EnsureRoot<AssetBundleManager>().StopLoadingScene3(this, levelName);
   }
 
@@ -820,6 +821,7 @@ public abstract class State : ControlNode {
       return;
     }
 
+    r.Status = LoadingResource.State.STOPPED;
     EnsureRoot<AssetBundleManager>().StopPostLoadingAction3(r.Action);
   }
 
