@@ -62,7 +62,8 @@ namespace App.Serialization
 			
 			
 			lookup_name_to_type = new Dictionary<string, Type>();
-			lookup_statname_to_typename = new Dictionary<string, string>();
+			if (lookup_statname_to_typename == null)
+				lookup_statname_to_typename = new Dictionary<string, string>();
 			
 			
 			Type[] types_core = Assembly.GetAssembly(typeof(MagicSerializer)).GetTypes();
