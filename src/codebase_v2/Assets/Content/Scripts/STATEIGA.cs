@@ -138,7 +138,7 @@ public class StateIga : State
 				if (go == null) 
 				{
 					Globals.WarnCategoryMessage(LogCat.DIGA, "Can't find a defined gameobject with " + name + " in the scene");
-					break;
+					continue;
 				}
 				
 				
@@ -147,7 +147,7 @@ public class StateIga : State
 				{
 					go.SetActive(false);
 					Globals.WarnCategoryMessage(LogCat.DIGA, "Couldn't find a texture for button = " + m_dIgaTypes[locationId]);
-					break;
+					continue;
 				}
 				
 				MeshRenderer mr = go.GetComponent<MeshRenderer>();
@@ -186,7 +186,7 @@ public class StateIga : State
 				{
 					Globals.WarnCategoryMessage(LogCat.DIGA, "Couldn't find a texture for button = " + m_dIgaTypes[locationId]);
 					button.Visible = false;
-					break;
+					continue;
 				}			
 							
 				button.SetBackground(texture);
@@ -227,7 +227,7 @@ public class StateIga : State
 				{
 					Globals.WarnCategoryMessage(LogCat.DIGA, "Couldn't find a texture for image = " + m_dIgaTypes[locationId]);
 					gimage.Visible = false;
-					break;
+					continue;
 				}
 
 				if (!gimage.Visible)
