@@ -38,8 +38,10 @@ public class SplineController : SplineControllerBase {
   if(Nodes == null || Nodes.Length < 2)
    return;
 
-  this.SetupSplineInterpolator(si, Nodes);
-  si.StartInterpolation(null, false, WrapMode);
+  if(!Application.isPlaying) {
+   this.SetupSplineInterpolator(si, Nodes);
+   si.StartInterpolation(null, false, WrapMode);
+  }
 
   Vector3 current = Nodes[0].position;
   for(int i = 1; i <= DrawSteps; i++) {

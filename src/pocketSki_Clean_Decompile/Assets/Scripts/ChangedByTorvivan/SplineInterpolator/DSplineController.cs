@@ -43,8 +43,11 @@ public class DSplineController : SplineControllerBase
         {
             return;
         }
-        this.SetupSplineInterpolator(component, this.Nodes);
-        component.StartInterpolation(null, false, this.WrapMode);
+        if (!Application.isPlaying)
+        {
+            this.SetupSplineInterpolator(component, this.Nodes);
+            component.StartInterpolation(null, false, this.WrapMode);
+        }
         Vector3 previous = this.Nodes[0].position;
         for (int i = 1; i <= this.DrawSteps; i++)
         {
