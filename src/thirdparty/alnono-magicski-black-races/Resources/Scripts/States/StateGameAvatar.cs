@@ -798,7 +798,8 @@ public partial class StateGameAvatar : State
 
     public override void OnDeactivate()
     {
-        SaveAvatar(true);
+        if (guiLoaded)
+            SaveAvatar(true);
 
         if (mCoyIntroLoading != null)
         {
