@@ -371,7 +371,7 @@ namespace Magic.Gui.Unity.Controls
 
         public void ResetTooltip(string value)
         {
-            this.m_tooltip = string.Empty;
+            this.m_tooltip = value;
         }
 
         public string GetTooltip()
@@ -809,6 +809,7 @@ namespace Magic.Gui.Unity.Controls
             if (this.GetParent() != null)
             {
                 this.GetParent().GetChildren().Remove(this);
+                this.SetParent(null);
             }
         }
 
