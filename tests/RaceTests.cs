@@ -137,6 +137,7 @@ public class RaceTests : GameTest
             trackArea.SetPixel(x, 0, x >= 2 && x <= 4 ? Color.white : Color.clear);
         }
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT, trackArea);
+        ControlNode.GetRoot().AddChild(State.EnsureRoot<SoundGroupManager>());
         GhostData run = RaceScene.Run("Alpine", GameMode.DEFAULT);
         run.FirstRaceData().raceData.addEvent(100, 1, 1000);
         Skiing.SkierPhysics skier = RaceScene.Ski(world, run);
@@ -150,6 +151,10 @@ public class RaceTests : GameTest
         Assert.Equal(1, run.FirstRaceData().crashCounter);
         Assert.Single(skier.GetData().Events.OfType<EventVibrate>());
         double crashedAt = skier.Distance();
+        FrameLoop.RunFrame();
+        world.Update();
+        Assert.True(skier.BaseSetup.SoundCrashing.GetComponent<ScriptSoundGroup>().IsPlaying);
+        Assert.False(skier.BaseSetup.SoundSki.GetComponent<ScriptSoundGroup>().IsPlaying);
 
         while (((SkierBase)skier).GetStatus() == SkierBase.SkierStatus.CRASHING && frames++ < 2000)
         {
