@@ -71,9 +71,11 @@ public class MenuTests : GameTest
         Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
         Assert.True(State.EnsureRoot<StateProfile>().IsActive());
         Click(menu.ButtonBack);
+        string look = new AvatarAppearance(State.EnsureRoot<ProfileManager>().CurrentProfile.Settings).ToString();
         Click(State.EnsureRoot<StateTopBar>().ButtonAvatar);
         Assert.True(State.EnsureRoot<StateGameAvatar>().IsActive());
-        Click(menu.ButtonBack);
+        Click(menu.ButtonBack); // before the screen has loaded the look: the stored look stays
+        Assert.Equal(look, new AvatarAppearance(State.EnsureRoot<ProfileManager>().CurrentProfile.Settings).ToString());
         Click(menu.ButtonPlay);
         Assert.False(menu.IsActive());
         Assert.IsType<StateGameMobileMenuModeSelection>(State.EnsureRoot<ModeGameMenu>().ChildList.Single());
