@@ -833,6 +833,15 @@ public class WorldTests
         Assert.Equal(new[] { new Vector3(-0.5f, 0.1f, 1.5f), new Vector3(0.5f, 0.1f, 1.5f), new Vector3(0.5f, 0.1f, 2.5f), new Vector3(-0.5f, 0.1f, 2.5f) }, mesh.vertices);
         Assert.Equal(new[] { 1, 0, 2, 2, 3, 0 }, mesh.triangles);
         Assert.Equal(255, mesh.colors32[0].a);
+
+        // a hidden ghost's blob goes, and comes back when it is shown again
+        caster.enabled = false;
+        FrameLoop.RunFrame();
+        Assert.Empty(mesh.vertices);
+        caster.enabled = true;
+        caster.UpdateManual(1f);
+        FrameLoop.RunFrame();
+        Assert.Equal(4, mesh.vertices.Length);
     }
 
     [Fact]
