@@ -144,7 +144,7 @@ namespace UnityEngine
         }
 
         /// <summary>A press inside the field focuses it (a press elsewhere takes the focus away); the focused field takes
-        /// Input.inputString ('\b' deletes).
+        /// Input.inputString ('\b' deletes) up to maxLength characters (a negative maxLength: no limit, as in Unity).
         /// A device's touch screen keyboard types into its field while it shows, whatever GUI.enabled says; its return closes it.</summary>
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
@@ -170,7 +170,7 @@ namespace UnityEngine
                 {
                     if (result.Length > 0) result.Length--;
                 }
-                else if (c != '\n' && c != '\r' && (maxLength <= 0 || result.Length < maxLength))
+                else if (c != '\n' && c != '\r' && (maxLength < 0 || result.Length < maxLength))
                 {
                     result.Append(c);
                 }
