@@ -251,6 +251,7 @@ public class WorldTests
     public void LodShowsTheLevelForTheCameraDistanceScaledByTheFieldOfView()
     {
         FrameLoop.Reset();
+        Lod.Enabled = true; // as no mode is loading: a test that ends on a loading screen leaves it off
         Camera camera = MainCamera(new Vector3(0, 0, 8));
         GameObject skier = new GameObject("skier");
         MeshRenderer high = MeshObject(skier, "high", Vector3.zero, null);
