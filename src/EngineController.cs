@@ -36,7 +36,7 @@ namespace Physics
 			int count = 0;
 			if (ClutchEngagement == 0f && !isBlending)
 			{
-				CurrentRpm = (float)MathUtil.e((double)CurrentRpm, (double)EngineData.BlendRpm);
+				CurrentRpm = (float)MathUtil.Max((double)CurrentRpm, (double)EngineData.BlendRpm);
 				return FromRpm(CurrentRpm);
 			}
 			for (int i = 0; i < 2; i++)
@@ -67,7 +67,7 @@ namespace Physics
 				}
 			}
 			Force = sum;
-			CurrentRpm = (float)MathUtil.e((double)rpm, (double)EngineData.BlendRpm);
+			CurrentRpm = (float)MathUtil.Max((double)rpm, (double)EngineData.BlendRpm);
 			Force = FromRpm(CurrentRpm);
 			return sum;
 		}
@@ -131,7 +131,7 @@ namespace Physics
 			}
 			if (newRpm < CurrentRpm)
 			{
-				if (MathUtil.e((double)GetBoundState().CurrentSpeed()) > 5.0)
+				if (MathUtil.Abs((double)GetBoundState().CurrentSpeed()) > 5.0)
 				{
 					Speed = (0f - CurrentRpm) * EngineData.RollingDrag;
 				}

@@ -77,8 +77,8 @@ namespace Physics
 			else
 			{
 				t = (rpm - lowerRpm) / (upperRpm - lowerRpm);
-				t = (float)MathUtil.F(1.0, (double)t);
-				t = (float)MathUtil.e(0.0, (double)t);
+				t = (float)MathUtil.Min(1.0, (double)t);
+				t = (float)MathUtil.Max(0.0, (double)t);
 			}
 			return lowerTorque * (1f - t) + upperTorque * t;
 		}

@@ -25,7 +25,7 @@ namespace Mechanisms
 		public float ComputeForce(float input, float scale, float curvature)
 		{
 			float ratio = input / scale;
-			return (float)MathUtil.L(scale * MathUtil.I(ratio - curvature * (ratio - MathUtil.I(ratio))));
+			return (float)MathUtil.Sin(scale * MathUtil.Atan(ratio - curvature * (ratio - MathUtil.Atan(ratio))));
 		}
 	}
 }

@@ -416,7 +416,7 @@ namespace Mechanisms
 					}
 					if (rotor.GetRatio())
 					{
-						maxSlip = (float)MathUtil.e((double)maxSlip, MathUtil.e((double)rotor.GetGain()));
+						maxSlip = (float)MathUtil.Max((double)maxSlip, MathUtil.Abs((double)rotor.GetGain()));
 					}
 				}
 			}

@@ -99,18 +99,18 @@ namespace Mechanisms
 		public float GetSteerAngle(float speed)
 		{
 			float t = (speed - SpeedStart) / (SpeedEnd - SpeedStart);
-			t = (float)MathUtil.F(1.0, (double)t);
-			t = (float)MathUtil.e(0.0, (double)t);
-			t = (float)MathUtil.L(t * 3.1415926535 / 2.0);
+			t = (float)MathUtil.Min(1.0, (double)t);
+			t = (float)MathUtil.Max(0.0, (double)t);
+			t = (float)MathUtil.Sin(t * 3.1415926535 / 2.0);
 			return LowSpeedSteer * (1f - t) + HighSpeedSteer * t;
 		}
 
 		public float GetMaxSteerRate(float speed)
 		{
 			float t = (speed - SpeedStart) / (SpeedEnd - SpeedStart);
-			t = (float)MathUtil.F(1.0, (double)t);
-			t = (float)MathUtil.e(0.0, (double)t);
-			t = (float)MathUtil.L(t * 3.1415926535 / 2.0);
+			t = (float)MathUtil.Min(1.0, (double)t);
+			t = (float)MathUtil.Max(0.0, (double)t);
+			t = (float)MathUtil.Sin(t * 3.1415926535 / 2.0);
 			return LowSpeedBrake * (1f - t) + HighSpeedBrake * t;
 		}
 

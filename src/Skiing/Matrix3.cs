@@ -208,8 +208,8 @@ namespace Skiing
 		}
 		public static Matrix3 FromAxisAngle(Geometry.Vector3D axis, double angle)
 		{
-			double cos = Scheduling.MathUtil.J(angle);
-			double sin = Scheduling.MathUtil.L(angle);
+			double cos = Scheduling.MathUtil.Cos(angle);
+			double sin = Scheduling.MathUtil.Sin(angle);
 			double oneMinusCos = 1.0 - cos;
 			double xx = axis.X * axis.X;
 			double yy = axis.Y * axis.Y;
@@ -325,7 +325,7 @@ namespace Skiing
 			result.M21 = M01 * M20 - M00 * M21;
 			result.M22 = M00 * M11 - M01 * M10;
 			double determinant = M00 * result.M00 + M01 * result.M10 + M02 * result.M20;
-			if (Scheduling.MathUtil.e(determinant) <= 1.192092896E-12)
+			if (Scheduling.MathUtil.Abs(determinant) <= 1.192092896E-12)
 			{
 				return Zero();
 			}
@@ -450,7 +450,7 @@ namespace Skiing
 		}
 		public void Orthonormalize()
 		{
-			double invLength = Scheduling.MathUtil.F(M00 * M00 + M10 * M10 + M20 * M20);
+			double invLength = Scheduling.MathUtil.InverseSqrt(M00 * M00 + M10 * M10 + M20 * M20);
 			M00 *= invLength;
 			M10 *= invLength;
 			M20 *= invLength;
@@ -458,7 +458,7 @@ namespace Skiing
 			M01 -= dot * M00;
 			M11 -= dot * M10;
 			M21 -= dot * M20;
-			invLength = Scheduling.MathUtil.F(M01 * M01 + M11 * M11 + M21 * M21);
+			invLength = Scheduling.MathUtil.InverseSqrt(M01 * M01 + M11 * M11 + M21 * M21);
 			M01 *= invLength;
 			M11 *= invLength;
 			M21 *= invLength;
@@ -467,7 +467,7 @@ namespace Skiing
 			M02 -= dot * M00 + secondDot * M01;
 			M12 -= dot * M10 + secondDot * M11;
 			M22 -= dot * M20 + secondDot * M21;
-			invLength = Scheduling.MathUtil.F(M02 * M02 + M12 * M12 + M22 * M22);
+			invLength = Scheduling.MathUtil.InverseSqrt(M02 * M02 + M12 * M12 + M22 * M22);
 			M02 *= invLength;
 			M12 *= invLength;
 			M22 *= invLength;
@@ -560,7 +560,7 @@ namespace Skiing
 			axis = default(Geometry.Vector3D);
 			double trace = M00 + M11 + M22;
 			double cos = 0.5 * (trace - 1.0);
-			angle = Scheduling.MathUtil.c(cos);
+			angle = Scheduling.MathUtil.Acos(cos);
 			if (angle > 0.0)
 			{
 				if (angle < 3.1415926535)
@@ -574,14 +574,14 @@ namespace Skiing
 				{
 					if (M00 >= M22)
 					{
-						axis.A(0, 0.5 * Scheduling.MathUtil.H(M00 - M11 - M22 + 1.0));
+						axis.A(0, 0.5 * Scheduling.MathUtil.Sqrt(M00 - M11 - M22 + 1.0));
 						double halfInverse = 0.5 / axis.A(0);
 						axis.A(1, halfInverse * M01);
 						axis.A(2, halfInverse * M02);
 					}
 					else
 					{
-						axis.A(2, 0.5 * Scheduling.MathUtil.H(M22 - M00 - M11 + 1.0));
+						axis.A(2, 0.5 * Scheduling.MathUtil.Sqrt(M22 - M00 - M11 + 1.0));
 						double halfInverse = 0.5 / axis.A(2);
 						axis.A(0, halfInverse * M02);
 						axis.A(1, halfInverse * M12);
@@ -589,14 +589,14 @@ namespace Skiing
 				}
 				else if (M11 >= M22)
 				{
-					axis.A(1, 0.5 * Scheduling.MathUtil.H(M11 - M00 - M22 + 1.0));
+					axis.A(1, 0.5 * Scheduling.MathUtil.Sqrt(M11 - M00 - M22 + 1.0));
 					double halfInverse = 0.5 / axis.A(1);
 					axis.A(0, halfInverse * M01);
 					axis.A(2, halfInverse * M12);
 				}
 				else
 				{
-					axis.A(2, 0.5 * Scheduling.MathUtil.H(M22 - M00 - M11 + 1.0));
+					axis.A(2, 0.5 * Scheduling.MathUtil.Sqrt(M22 - M00 - M11 + 1.0));
 					double halfInverse = 0.5 / axis.A(2);
 					axis.A(0, halfInverse * M02);
 					axis.A(1, halfInverse * M12);
@@ -646,7 +646,7 @@ namespace Skiing
 			double trace = M00 + M11 + M22;
 			if (trace > 0.0)
 			{
-				double root = Scheduling.MathUtil.H(trace + 1.0);
+				double root = Scheduling.MathUtil.Sqrt(trace + 1.0);
 				result.W = root * 0.5;
 				root = 0.5 / root;
 				result.X = (M12 - M21) * root;
@@ -655,7 +655,7 @@ namespace Skiing
 			}
 			else if (M00 >= M11 && M00 >= M22)
 			{
-				double rootX = Scheduling.MathUtil.H(1.0 + M00 - M11 - M22);
+				double rootX = Scheduling.MathUtil.Sqrt(1.0 + M00 - M11 - M22);
 				double halfInverseX = 0.5 / rootX;
 				result.X = 0.5 * rootX;
 				result.Y = (M01 + M10) * halfInverseX;
@@ -664,7 +664,7 @@ namespace Skiing
 			}
 			else if (M11 > M22)
 			{
-				double rootY = Scheduling.MathUtil.H(1.0 + M11 - M00 - M22);
+				double rootY = Scheduling.MathUtil.Sqrt(1.0 + M11 - M00 - M22);
 				double halfInverseY = 0.5 / rootY;
 				result.X = (M10 + M01) * halfInverseY;
 				result.Y = 0.5 * rootY;
@@ -673,7 +673,7 @@ namespace Skiing
 			}
 			else
 			{
-				double rootZ = Scheduling.MathUtil.H(1.0 + M22 - M00 - M11);
+				double rootZ = Scheduling.MathUtil.Sqrt(1.0 + M22 - M00 - M11);
 				double halfInverseZ = 0.5 / rootZ;
 				result.X = (M20 + M02) * halfInverseZ;
 				result.Y = (M21 + M12) * halfInverseZ;

@@ -64,13 +64,13 @@ namespace Skiing
 		private SurfaceProfile BuildProfile(double speed, double carve, double grip, double speedCurve, double dragScale, double dragOffset, double carveCurve, double threshold0Min, double threshold0Max, double threshold1Min, double threshold1Max, double threshold2Min, double threshold2Max, double gripCurve, double damping0Min, double damping0Max, double damping1Min, double damping1Max, double damping2Min, double damping2Max, double stiffness0Min, double stiffness0Max, double stiffness1Min, double stiffness1Max, double stiffness2Min, double stiffness2Max)
 		{
 			SurfaceProfile profile = new SurfaceProfile();
-			speed = Scheduling.MathUtil.f(speed, speedCurve);
+			speed = Scheduling.MathUtil.Pow(speed, speedCurve);
 			profile.Drag = (1.0 - speed) * dragScale + dragOffset;
-			carve = Scheduling.MathUtil.f(carve, carveCurve);
+			carve = Scheduling.MathUtil.Pow(carve, carveCurve);
 			profile.Thresholds[0] = (1.0 - carve) * threshold0Min + carve * threshold0Max;
 			profile.Thresholds[1] = (1.0 - carve) * threshold1Min + carve * threshold1Max;
 			profile.Thresholds[2] = (1.0 - carve) * threshold2Min + carve * threshold2Max;
-			grip = Scheduling.MathUtil.f(grip, gripCurve);
+			grip = Scheduling.MathUtil.Pow(grip, gripCurve);
 			profile.Damping[0] = (1.0 - grip) * damping0Min + grip * damping0Max;
 			profile.Damping[1] = (1.0 - grip) * damping1Min + grip * damping1Max;
 			profile.Damping[2] = (1.0 - grip) * damping2Min + grip * damping2Max;

@@ -85,7 +85,7 @@ namespace Skiing {
 				}
 				var h   = trajectory.GetLength();
 				runOutDuration = (v+2)*h / ((v + 1)*startSpeed);
-				deceleration = -(v + 1)*startSpeed / MathUtil.f(runOutDuration, v + 1);
+				deceleration = -(v + 1)*startSpeed / MathUtil.Pow(runOutDuration, v + 1);
 			}
 			elapsed += deltaTime;
 			double num3= elapsed;
@@ -93,7 +93,7 @@ namespace Skiing {
 			Vector3D eye  = GetBlendedPosition(num3);
 			Vector3D xA2;
 			if (num3 + 0.2 * runOutDuration > runOutDuration) {
-				var s  = num3 * startSpeed + deceleration * MathUtil.f(num3, v + 2) / ((v + 1) * (v + 2));
+				var s  = num3 * startSpeed + deceleration * MathUtil.Pow(num3, v + 2) / ((v + 1) * (v + 2));
 				var h = trajectory.GetParamFromLength(s);
 				trajectory.TryGetFrame(out xA2, h);
 				xA2.A(1, 0.0);
@@ -166,7 +166,7 @@ namespace Skiing {
 		private Vector3D                 GetBlendedPosition(double time) {
 			double v      = 1.0;
 			if (time > runOutDuration) time = runOutDuration;
-			var num5 = time * startSpeed + deceleration * MathUtil.f(time, v + 2) / ((v + 1) * (v + 2));
+			var num5 = time * startSpeed + deceleration * MathUtil.Pow(time, v + 2) / ((v + 1) * (v + 2));
 			var num3  = 2 * time / runOutDuration;
 			if (num3 > 1.0) num3 = 1.0;
 			var num4 = 1.0 - num3;

@@ -429,8 +429,8 @@ namespace Skiing
 				}
 				direction.Normalize();
 				double factor = velocity / 20.0;
-				factor = MathUtil.F(1.0, factor);
-				factor = MathUtil.e(0.0, factor);
+				factor = MathUtil.Min(1.0, factor);
+				factor = MathUtil.Max(0.0, factor);
 				Vector3D to = this.physics.GetCurrentPosition() + direction * (1.0 + 4.0 * factor) + heightOffset;
 				this.Session.TrackPhysics().A("trackColl", true);
 				JointState hit;
@@ -824,7 +824,7 @@ namespace Skiing
 				}
 				friction = this.currentAirFriction.Friction;
 			}
-			this.physics.globalFriction = MathUtil.j(friction * 1000.0) / 1000.0;
+			this.physics.globalFriction = MathUtil.Floor(friction * 1000.0) / 1000.0;
 			if (this.currentFrame <= 2)
 			{
 				Globals.TraceCategoryMessage(LogCat.PHYSICS, string.Concat(new object[]
@@ -897,7 +897,7 @@ namespace Skiing
 		private void UpdateTrailPaths(bool reset = false)
 		{
 			Vector3D direction;
-			if (MathUtil.C(this.physics.GetBeamLoad()) > 10.0 && this.physics.GetLastVelocityDelta().SqrMagnitude() > 15.0)
+			if (MathUtil.Abs(this.physics.GetBeamLoad()) > 10.0 && this.physics.GetLastVelocityDelta().SqrMagnitude() > 15.0)
 			{
 				direction = this.physics.GetLastVelocityDelta();
 			}

@@ -98,8 +98,8 @@ namespace Geometry
         public Vector3D SamplePosition(double t)
         {
             if (!m_isInterval) return m_positions[m_endIndex];
-            t = MathUtil.e(t, 0);
-            t = MathUtil.F(t, 1);
+            t = MathUtil.Max(t, 0);
+            t = MathUtil.Min(t, 1);
             return m_positions[m_startIndex]*(1 - t) + m_positions[m_endIndex]*t;
         }
 
@@ -111,8 +111,8 @@ namespace Geometry
         public DoubleQuaternion SampleRotation(double t)
         {
             if (!m_isInterval) return m_rotations[m_endIndex];
-            t = MathUtil.e(t, 0);
-            t = MathUtil.F(t, 1);
+            t = MathUtil.Max(t, 0);
+            t = MathUtil.Min(t, 1);
             return DoubleQuaternion.Slerp(m_rotations[m_startIndex], m_rotations[m_endIndex], t);
         }
 

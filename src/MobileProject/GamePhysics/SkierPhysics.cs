@@ -515,7 +515,7 @@ namespace RaceControls
             Vector3D pointVelocity = this.body.GetPointVelocity(arm);
             double normalSpeed = Vector3D.Dot(pointVelocity, up);
             double approachSpeed = normalSpeed * -1.0;
-            depth = MathUtil.e(0.0, depth - 0.02);
+            depth = MathUtil.Max(0.0, depth - 0.02);
             Vector3D impulse = (approachSpeed > 0.0) ? (effectiveMass * approachSpeed * up * 0.075) : Vector3D.Zero;
             impulse += up * depth * 50.0;
             this.body.ApplyImpulseAt(arm, impulse);
@@ -569,7 +569,7 @@ namespace RaceControls
             }
             double doubleState = this.stance * 2.0;
             double tolerance = 0.4;
-            double baseState = MathUtil.j(doubleState);
+            double baseState = MathUtil.Floor(doubleState);
             if (baseState == 2.0)
             {
                 baseState = 1.0;
@@ -643,8 +643,8 @@ namespace RaceControls
         private void UpdateBalance()
         {
             double dt = this.physicsManager.StepRate;
-            double target = MathUtil.A((this.tiltInput * -1.0 + 1.0) * 0.5, 0.0, 1.0);
-            if (MathUtil.e(target - 0.5) > 0.1)
+            double target = MathUtil.Clamp((this.tiltInput * -1.0 + 1.0) * 0.5, 0.0, 1.0);
+            if (MathUtil.Abs(target - 0.5) > 0.1)
             {
                 if (target < this.stance)
                 {
@@ -682,8 +682,8 @@ namespace RaceControls
                     this.stance -= dt;
                 }
             }
-            this.stance = MathUtil.F(1.0, this.stance);
-            this.stance = MathUtil.e(0.0, this.stance);
+            this.stance = MathUtil.Min(1.0, this.stance);
+            this.stance = MathUtil.Max(0.0, this.stance);
             this.balance = this.stance;
         }
 
@@ -769,7 +769,7 @@ namespace RaceControls
                 double turnAngle = (this.agility + (double)this.random.NextDouble()) * 3.1415926535 / 180.0 * dt;
                 Vector3D turnTorque = this.body.Orientation * this.body.LocalInertia * this.body.OrientationConjugate * up * turnAngle;
                 double friction = (this.overrideFriction == 0.0) ? this.slipFriction : this.overrideFriction;
-                double turnFactor = MathUtil.A(friction, -1.0, 1.0);
+                double turnFactor = MathUtil.Clamp(friction, -1.0, 1.0);
                 Vector3D torque = turnTorque * turnFactor;
                 this.body.Torque += torque * invDt;
                 Vector3D expectedSpin = this.body.LocalInertia * Vector3D.UnitY * turnAngle * turnFactor * invDt;
@@ -778,8 +778,8 @@ namespace RaceControls
                 {
                     Vector3D halfSpin = this.body.WorldInertia * expectedSpin / 2.0;
                     double correctedFactor = (((halfSpin - localSpin) * invDt + localSpin * 2.0) / (invDt * turnAngle)).Y;
-                    correctedFactor = MathUtil.F(2.0, correctedFactor);
-                    correctedFactor = MathUtil.e(-2.0, correctedFactor);
+                    correctedFactor = MathUtil.Min(2.0, correctedFactor);
+                    correctedFactor = MathUtil.Max(-2.0, correctedFactor);
                     double factorDelta = correctedFactor - turnFactor;
                     if (factorDelta != 0.0)
                     {
@@ -790,9 +790,9 @@ namespace RaceControls
                 double grip = this.sideFriction;
                 double maxForce = 9.81 * this.maxNoSlip;
                 double frictionForce = -sideMomentum * grip;
-                double frictionMagnitude = MathUtil.e(frictionForce);
+                double frictionMagnitude = MathUtil.Abs(frictionForce);
                 double stopForce = -sideMomentum * invDt;
-                double stopMagnitude = MathUtil.e(stopForce);
+                double stopMagnitude = MathUtil.Abs(stopForce);
                 if (stopMagnitude > maxForce)
                 {
                     stopForce = stopForce * maxForce / stopMagnitude;
@@ -810,7 +810,7 @@ namespace RaceControls
                 this.accumulatedForce += appliedForce * sideways;
                 double forwardVelocity = Vector3D.Dot(this.projectedForward, linearVelocity);
                 this.accumulatedForce += this.projectedForward * -1.0 * forwardVelocity * this.sideDrag;
-                this.lateralForce = MathUtil.e(appliedForce);
+                this.lateralForce = MathUtil.Abs(appliedForce);
                 this.SetVerticalSpeed(this.GetVerticalSpeed() * 0.9 + appliedForce * 0.1);
                 this.SetHeightAboveGround(this.GetHeightAboveGround() * 0.9 + stopForce * 0.1);
                 this.accumulatedForce += -speed * speed * this.airFriction * dragDirection;
@@ -831,8 +831,8 @@ namespace RaceControls
             if (this.projectedForward.SqrMagnitude() != 0.0)
             {
                 double blend = (this.velocity.Magnitude() - 11.0) / 10.0;
-                blend = MathUtil.e(0.2, blend);
-                blend = MathUtil.F(0.75, blend);
+                blend = MathUtil.Max(0.2, blend);
+                blend = MathUtil.Min(0.75, blend);
                 forward = Vector3D.Lerp(forward, this.projectedForward, blend);
             }
             Vector3D zAxis = forward;

@@ -439,7 +439,7 @@ public class ModeGameRace : ModeRace
 	public static string FormatSignedTime(int A_0)
 	{
 		string text = (A_0 >= 0) ? "+" : "-";
-		A_0 = (int)Scheduling.MathUtil.C((double)A_0);
+		A_0 = (int)Scheduling.MathUtil.Abs((double)A_0);
 		float num = (float)A_0 / 1000f;
 		int num2 = (int)(num / 60f);
 		num -= (float)(num2 * 60);

@@ -189,7 +189,7 @@ namespace Skiing
 				return -1;
 			}
 			RaceController raceController = RaceController.CreateRun(this.gameMode, this.Clock(), modeGameRace.RaceInfo, false, currentTrackName, curve);
-			double num = MathUtil.j(track.StartSpeed * 100.0) / 100.0;
+			double num = MathUtil.Floor(track.StartSpeed * 100.0) / 100.0;
 			Globals.TraceCategoryMessage(LogCat.PHYSICS, "startspeed = " + num, null);
 			SkierPhysics skier = new SkierPhysics("SkierModel", str, this.Clock(), decodedSki, currentWeather, raceController, this, isGhost, flag, airfrictions, false, num);
 			this.ConfigureSkierQuality(skier, isGhost);
@@ -411,7 +411,7 @@ namespace Skiing
 			XmlAppTrack track = State.EnsureRoot<GameArgumentsBase>().Edition.GetTrack(this.trackName);
 			if (track != null)
 			{
-				this.SplineStartPos = MathUtil.j(track.SplineStartPos * 100.0) / 100.0;
+				this.SplineStartPos = MathUtil.Floor(track.SplineStartPos * 100.0) / 100.0;
 				Globals.TraceCategoryMessage(LogCat.PHYSICS, "SplineStartPos = " + this.SplineStartPos, null);
 				for (int i = 0; i <= track.Checkpoints.Length - 1; i++)
 				{

@@ -14,7 +14,7 @@ namespace App.Serialization
 			double ramp;
 			if (value < rampEnd && rampEnd != 0.0)
 			{
-				ramp = rampEnd * (2.0 / 3.1415926535) * (MathUtil.L(value / rampEnd * 3.1415926535 / 2.0 - 1.57079632675) + 1.0);
+				ramp = rampEnd * (2.0 / 3.1415926535) * (MathUtil.Sin(value / rampEnd * 3.1415926535 / 2.0 - 1.57079632675) + 1.0);
 			}
 			else if (value < linearEnd)
 			{
@@ -22,7 +22,7 @@ namespace App.Serialization
 			}
 			else if (value < 1.0)
 			{
-				ramp = 2.0 * rampEnd / 3.1415926535 + linearEnd - rampEnd + (1.0 - linearEnd) * (2.0 / 3.1415926535) * MathUtil.L((value - linearEnd) / (1.0 - linearEnd) * 3.1415926535 / 2.0);
+				ramp = 2.0 * rampEnd / 3.1415926535 + linearEnd - rampEnd + (1.0 - linearEnd) * (2.0 / 3.1415926535) * MathUtil.Sin((value - linearEnd) / (1.0 - linearEnd) * 3.1415926535 / 2.0);
 			}
 			else
 			{
@@ -37,10 +37,10 @@ namespace App.Serialization
 		public static DoubleQuaternion Exp(DoubleQuaternion q)
 		{
 			DoubleQuaternion result = q;
-			double angle = MathUtil.H(q.X * q.X + q.Y * q.Y + q.Z * q.Z);
-			double sin = MathUtil.L(angle);
-			result.W = MathUtil.J(angle);
-			if (MathUtil.C(sin) > 0.0001)
+			double angle = MathUtil.Sqrt(q.X * q.X + q.Y * q.Y + q.Z * q.Z);
+			double sin = MathUtil.Sin(angle);
+			result.W = MathUtil.Cos(angle);
+			if (MathUtil.Abs(sin) > 0.0001)
 			{
 				double factor = sin / angle;
 				result.X = factor * q.X;
@@ -51,17 +51,17 @@ namespace App.Serialization
 		}
 		public static double Norm(DoubleQuaternion q)
 		{
-			return MathUtil.H(q.X * q.X + q.Y * q.Y + q.Z * q.Z + q.W * q.W);
+			return MathUtil.Sqrt(q.X * q.X + q.Y * q.Y + q.Z * q.Z + q.W * q.W);
 		}
 		public static DoubleQuaternion Log(DoubleQuaternion q)
 		{
 			DoubleQuaternion result = q;
 			result.W = 0.0;
-			if (MathUtil.C(q.W) < 1.0)
+			if (MathUtil.Abs(q.W) < 1.0)
 			{
-				double angle = MathUtil.c(q.W);
-				double sin = MathUtil.L(angle);
-				if (MathUtil.C(sin) > 0.0001)
+				double angle = MathUtil.Acos(q.W);
+				double sin = MathUtil.Sin(angle);
+				if (MathUtil.Abs(sin) > 0.0001)
 				{
 					double factor = angle / sin;
 					result.X = q.X * factor;
@@ -96,10 +96,10 @@ namespace App.Serialization
 				double scaleTo;
 				if (1.0 - cos > 1E-05)
 				{
-					double angle = MathUtil.c(cos);
-					double inverseSin = 1.0 / MathUtil.L(angle);
-					scaleFrom = MathUtil.L((1.0 - t) * angle) * inverseSin;
-					scaleTo = MathUtil.L(t * angle) * inverseSin;
+					double angle = MathUtil.Acos(cos);
+					double inverseSin = 1.0 / MathUtil.Sin(angle);
+					scaleFrom = MathUtil.Sin((1.0 - t) * angle) * inverseSin;
+					scaleTo = MathUtil.Sin(t * angle) * inverseSin;
 				}
 				else
 				{
@@ -113,8 +113,8 @@ namespace App.Serialization
 			}
 			else
 			{
-				double scaleFrom = MathUtil.L((1.0 - t) * 3.1415926535 * 0.5);
-				double scaleTo = MathUtil.L(t * 3.1415926535 * 0.5);
+				double scaleFrom = MathUtil.Sin((1.0 - t) * 3.1415926535 * 0.5);
+				double scaleTo = MathUtil.Sin(t * 3.1415926535 * 0.5);
 				result.X = scaleFrom * from.X - scaleTo * from.Y;
 				result.Y = scaleFrom * from.Y + scaleTo * from.X;
 				result.Z = scaleFrom * from.Z - scaleTo * from.W;

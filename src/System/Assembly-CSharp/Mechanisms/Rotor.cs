@@ -184,7 +184,7 @@ namespace Mechanisms
             this.AngularVelocity += this.Speed * base.GetInverseGain() * base.GetInverseRatio() * deltaTime;
             this.Angle += this.AngularVelocity * deltaTime;
             base.Force = this.AngularVelocity;
-            this.Angle = (float)MathUtil.d(MathUtil.d((double)this.Angle, 6.283185307) + 6.283185307, 6.283185307);
+            this.Angle = (float)MathUtil.Remainder(MathUtil.Remainder((double)this.Angle, 6.283185307) + 6.283185307, 6.283185307);
         }
     }
 }

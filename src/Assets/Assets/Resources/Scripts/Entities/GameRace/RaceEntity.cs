@@ -637,10 +637,10 @@ namespace RaceControls
 			double num2 = 2.0 * num;
 			double num3 = this.World.Distance() - num2 - 1.0;
 			double num4 = this.World.Distance() + num2 + 1.0;
-			num3 = global::Scheduling.MathUtil.e(num3, 0.0);
-			num3 = global::Scheduling.MathUtil.F(num3, this.World.Spline.GetLength());
-			num4 = global::Scheduling.MathUtil.e(num4, 0.0);
-			num4 = global::Scheduling.MathUtil.F(num4, this.World.Spline.GetLength());
+			num3 = global::Scheduling.MathUtil.Max(num3, 0.0);
+			num3 = global::Scheduling.MathUtil.Min(num3, this.World.Spline.GetLength());
+			num4 = global::Scheduling.MathUtil.Max(num4, 0.0);
+			num4 = global::Scheduling.MathUtil.Min(num4, this.World.Spline.GetLength());
 			return this.World.Spline.FindLengthInRange(this.World.StopShadow(), num3, num4, false);
 		}
 
