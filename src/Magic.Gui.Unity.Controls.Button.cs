@@ -42,7 +42,7 @@ namespace Magic.Gui.Unity.Controls {
 		}
 
 		public override Vector2 GetTextSize() {
-			return this.guiStyle.CalcSize(new GUIContent(this.IsEnabled()));
+			return this.guiStyle.CalcSize(new GUIContent(this.GetText()));
 		}
 
 		public override void ApplyTooltipRole() {
@@ -195,34 +195,34 @@ namespace Magic.Gui.Unity.Controls {
 
 			Rect position = new Rect(this.bounds);
 			position.x -= 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.y -= 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.x += 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.x += 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.y += 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.y += 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.x -= 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.x -= 1f;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 
 			position.x += 1f;
 			position.y -= 1f;
 
 			this.ShadowStyle.normal.textColor = A_1.normal.textColor;
-			GUI.Label(position, this.IsEnabled(), this.ShadowStyle);
+			GUI.Label(position, this.GetText(), this.ShadowStyle);
 		}
 
 		public bool ShowsDebugBox() {
@@ -235,7 +235,7 @@ namespace Magic.Gui.Unity.Controls {
 			if (!((Control)this).IsEnabled() || this.GetState().IsDisabledByModalState || State.ButtonsDisabled) {
 				if (this.DisabledStyle != null) {
 					GUI.enabled = true;
-					GUI.Box(this.bounds, this.IsEnabled(), this.DisabledStyle);
+					GUI.Box(this.bounds, this.GetText(), this.DisabledStyle);
 					return;
 				}
 				flag = false;
@@ -243,7 +243,7 @@ namespace Magic.Gui.Unity.Controls {
 
 			if (this.IsCovered) {
 				GUI.enabled = true;
-				GUI.Label(this.bounds, this.IsEnabled(), this.guiStyle);
+				GUI.Label(this.bounds, this.GetText(), this.guiStyle);
 				this.ResolveStyle(this.guiStyle);
 				return;
 			}
@@ -252,8 +252,8 @@ namespace Magic.Gui.Unity.Controls {
 			GUI.SetNextControlName(this.GetId());
 
 			bool show = !this.AutoRepeat ? 
-				GUI.Button(this.bounds, new GUIContent(this.IsEnabled(), !flag ? string.Empty : this.GetTooltip()), ((Control)this).ResolveStyle(this.guiStyle)) : 
-				GUI.RepeatButton(this.bounds, new GUIContent(this.IsEnabled(), !flag ? string.Empty : this.GetTooltip()), ((Control)this).ResolveStyle(this.guiStyle));
+				GUI.Button(this.bounds, new GUIContent(this.GetText(), !flag ? string.Empty : this.GetTooltip()), ((Control)this).ResolveStyle(this.guiStyle)) : 
+				GUI.RepeatButton(this.bounds, new GUIContent(this.GetText(), !flag ? string.Empty : this.GetTooltip()), ((Control)this).ResolveStyle(this.guiStyle));
 
 			show &= this.CanActivate;
 

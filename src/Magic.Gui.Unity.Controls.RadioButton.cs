@@ -15,11 +15,11 @@ namespace Magic.Gui.Unity.Controls {
 
 		public RadioButton(RadioButton A_1) : base(A_1) { }
 
-		public bool GetBottom() {
+		public bool IsSelected() {
 			return this.selected;
 		}
 
-		public void SetFocused(bool A_1) {
+		public void SetSelected(bool A_1) {
 			if (this.selected != A_1) {
 				this.selected = A_1;
 				if (this.selected && !this.IsIndependent) this.DeselectGroupPeers(this.GetRootControl());
@@ -66,7 +66,7 @@ namespace Magic.Gui.Unity.Controls {
 			if (!((Control)this).IsEnabled() || this.GetState().IsDisabledByModalState || State.ButtonsDisabled) {
 				if (this.DisabledStyle != null) {
 					GUI.enabled = true;
-					GUI.Box(this.bounds, this.IsEnabled(), this.DisabledStyle);
+					GUI.Box(this.bounds, this.GetText(), this.DisabledStyle);
 					return;
 				}
 				flag = false;
@@ -74,7 +74,7 @@ namespace Magic.Gui.Unity.Controls {
 
 			if (this.IsCovered) {
 				GUI.enabled = true;
-				GUI.Label(this.bounds, this.IsEnabled(), this.guiStyle);
+				GUI.Label(this.bounds, this.GetText(), this.guiStyle);
 				this.ResolveStyle(this.guiStyle);
 				return;
 			}
@@ -82,15 +82,15 @@ namespace Magic.Gui.Unity.Controls {
 			GUI.enabled = GUI.enabled && !State.ButtonsDisabled;
 			GUI.SetNextControlName(this.GetId());
 
-			bool flag2 = GUI.Button(this.bounds, new GUIContent(this.IsEnabled(), !flag ? string.Empty : this.GetTooltip()), !this.GetBottom() ? ((Control)this).ResolveStyle(this.guiStyle) : this.selectedStyle);
+			bool flag2 = GUI.Button(this.bounds, new GUIContent(this.GetText(), !flag ? string.Empty : this.GetTooltip()), !this.IsSelected() ? ((Control)this).ResolveStyle(this.guiStyle) : this.selectedStyle);
 
 			this.ResolveStyle(this.guiStyle);
 
 			if (flag2 && !State.ButtonsDeactivated) {
-				bool flag3 = !(flag2 && this.GetBottom()) || this.IsIndependent;
+				bool flag3 = !(flag2 && this.IsSelected()) || this.IsIndependent;
 
 				if (flag3 || (RootNode.GuiAction != null && this.IsMouseOver())) {
-					this.SetFocused(!this.GetBottom());
+					this.SetSelected(!this.IsSelected());
 					if (this.OnClick != null) RootNode.GuiAction = new Action(this.InvokeClick);
 					if (!String.IsNullOrEmpty(this.ClickSound)) {
 						GameObject clickSoundGo = GameObject.Find(this.ClickSound);
@@ -135,7 +135,7 @@ namespace Magic.Gui.Unity.Controls {
 			if (A_1 != null && !String.IsNullOrEmpty(this.GroupName) && !this.IsIndependent) {
 				foreach (Control current in A_1.GetChildren()) {
 					var radioButton = current as RadioButton;
-					if (radioButton != null && radioButton != this && radioButton.GetBottom() && radioButton.GroupName == this.GroupName) radioButton.SetFocused(false);
+					if (radioButton != null && radioButton != this && radioButton.IsSelected() && radioButton.GroupName == this.GroupName) radioButton.SetSelected(false);
 					this.DeselectGroupPeers(current);
 				}
 			}

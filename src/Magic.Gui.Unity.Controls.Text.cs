@@ -41,7 +41,7 @@ namespace Magic.Gui.Unity.Controls {
 		}
 
 		public override void SetText(string A_1) {
-			if (this.IsEnabled() != A_1) {
+			if (this.GetText() != A_1) {
 				base.SetText(A_1);
 				if (this.FitHeight()) this.RefreshScrollingAncestor(this.GetParent());
 			}
@@ -69,8 +69,8 @@ namespace Magic.Gui.Unity.Controls {
 		}
 
 		private bool FitHeight() {
-			if (!string.IsNullOrEmpty(this.IsEnabled()) && !string.IsNullOrEmpty(this.autoHeight)) {
-				float diff = this.guiStyle.CalcHeight(new GUIContent(this.IsEnabled()), this.bounds.width) - this.bounds.height;
+			if (!string.IsNullOrEmpty(this.GetText()) && !string.IsNullOrEmpty(this.autoHeight)) {
+				float diff = this.guiStyle.CalcHeight(new GUIContent(this.GetText()), this.bounds.width) - this.bounds.height;
 				if (diff != 0f) {
 					if (this.autoHeight == "top") this.ResizeBounds(new Vector2(0f, -diff), Vector2.zero, this.expandParent, this.expandParentUntil);
 					else if (this.autoHeight == "middle") this.ResizeBounds(new Vector2(0f, -diff / 2f), new Vector2(0f, diff / 2f), this.expandParent, this.expandParentUntil);

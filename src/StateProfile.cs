@@ -27,7 +27,7 @@ public class StateProfile : State {
 	/// </summary>
 	/// <param name="child">State of profile</param>
 	protected void ShowState(State child) {
-		if (child is StatePlayerProfile) RadioButtonProfile.SetFocused(true);
+		if (child is StatePlayerProfile) RadioButtonProfile.SetSelected(true);
 		if (this.currentChild != null) this.currentChild.RemoveSelf();
 
 		AddChild(child);

@@ -81,7 +81,7 @@ public class AdsTests : GameTest
         Button button = ((Control)menu.RootControl).GetControlById<Button>("ButtonIgaMenu");
 
         Assert.True(button.Visible);
-        Assert.Equal("AdMenu", button.GetChildren().normal.background.name);
+        Assert.Equal("AdMenu", button.GetStyle().normal.background.name);
         Assert.Equal(1, ads.GetChildrenOfType()[0].ViewCount);
 
         Input.mousePosition = new Vector3(button.GetCenter().x, Screen.height - button.GetCenter().y, 0f);
@@ -141,7 +141,7 @@ public class AdsTests : GameTest
         Button button = ((Control)menu.RootControl).GetControlById<Button>("ButtonIgaMenu");
 
         Assert.True(button.IsVisibleInHierarchy());
-        Assert.Equal("AdMenu", button.GetChildren().normal.background.name);
+        Assert.Equal("AdMenu", button.GetStyle().normal.background.name);
 
         Click(button);
 

@@ -323,7 +323,7 @@ public class AvatarTests : GameTest
         Click(screen.ButtonStartingNumber.GetCenter());
         screen.SliderStartingNumber.Value = 99;
         Click(screen.ButtonOnePlus.GetCenter());
-        Assert.Equal("99", screen.LabelStartingNumber.IsEnabled());
+        Assert.Equal("99", screen.LabelStartingNumber.GetText());
         Click(screen.ButtonOneMinus.GetCenter());
         FrameLoop.Run(40);
         Click(screen.ButtonOkay.GetCenter());

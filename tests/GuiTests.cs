@@ -92,10 +92,10 @@ public class GuiTests : GameTest
         Assert.IsType<CheckBox>(state.CheckBoxSound);
         Assert.IsType<GridItem>(root.GetControlById<Control>("GridItemB"));
         Assert.Equal(new[] { "RadioButtonA", "RadioButtonB" }, root.FindControlsByIdPrefix<RadioButton>("Radio").ConvertAll(c => c.GetId()));
-        Assert.Equal(24, state.SNOW.GetChildren().fontSize);
+        Assert.Equal(24, state.SNOW.GetStyle().fontSize);
         Assert.Equal(Color.red, state.SNOW.GetQualifiedId());
-        Assert.Equal(14, state.ButtonOk.GetChildren().fontSize);
-        Assert.Equal("Snow", state.SNOW.IsEnabled());
+        Assert.Equal(14, state.ButtonOk.GetStyle().fontSize);
+        Assert.Equal("Snow", state.SNOW.GetText());
     }
 
     [Fact]
@@ -188,10 +188,10 @@ public class GuiTests : GameTest
         state.CheckBoxSound.OnClick = b => checks++;
 
         Click(state.RadioButtonB.GetCenter());
-        Assert.True(state.RadioButtonB.GetBottom());
-        Assert.False(state.RadioButtonA.GetBottom());
+        Assert.True(state.RadioButtonB.IsSelected());
+        Assert.False(state.RadioButtonA.IsSelected());
         Click(state.RadioButtonB.GetCenter());
-        Assert.True(state.RadioButtonB.GetBottom());
+        Assert.True(state.RadioButtonB.IsSelected());
 
         Click(state.CheckBoxSound.GetCenter());
         Assert.True(state.CheckBoxSound.Selected);
@@ -217,14 +217,14 @@ public class GuiTests : GameTest
 
         Input.inputString = "Anna";
         FrameLoop.RunFrame();
-        Assert.Null(state.TextInputName.IsEnabled());
+        Assert.Null(state.TextInputName.GetText());
         Click(state.TextInputName.GetCenter());
         Input.inputString = "Ab1cdefghij";
         FrameLoop.RunFrame();
-        Assert.Equal("Abcdefgh", state.TextInputName.IsEnabled());
+        Assert.Equal("Abcdefgh", state.TextInputName.GetText());
         Input.inputString = "\b";
         FrameLoop.RunFrame();
-        Assert.Equal("Abcdefg", state.TextInputName.IsEnabled());
+        Assert.Equal("Abcdefg", state.TextInputName.GetText());
         Assert.True(state.TextInputName.GetChildren());
         state.TextInputName.SetText("Anna 2");
         Assert.False(state.TextInputName.GetChildren());
@@ -234,12 +234,12 @@ public class GuiTests : GameTest
     public void LabelsAndTextsShowTheirTranslatedStringsInTheChosenLanguage()
     {
         StateGuiTest state = OpenScreen("GuiTestScreen");
-        Assert.Equal("Ice", state.ICE.IsEnabled());
+        Assert.Equal("Ice", state.ICE.GetText());
 
         StringTable.Set("language", "de");
         Control.ApplyTooltipToTree(ControlNode.GetRoot());
-        Assert.Equal("Schnee", state.SNOW.IsEnabled());
-        Assert.Equal("Eis", state.ICE.IsEnabled());
+        Assert.Equal("Schnee", state.SNOW.GetText());
+        Assert.Equal("Eis", state.ICE.GetText());
     }
 
     [Fact]
@@ -372,12 +372,12 @@ public class GuiTests : GameTest
         ImageSequence sequence = state.Find<ImageSequence>("ImageSequence");
         List<string> shown = new List<string>();
         sequence.Start();
-        EachFrame(() => shown.Add(sequence.IsEnabled().normal.background.name));
+        EachFrame(() => shown.Add(sequence.GetStyle().normal.background.name));
         FrameLoop.Run(14);
         Assert.Equal(new[] { "Spin00", "Spin01", "Spin02", "Spin03", "Spin00" }, new[] { shown[1], shown[4], shown[7], shown[10], shown[13] });
         sequence.ShowFrame(2);
         FrameLoop.RunFrame();
-        Assert.Equal("Spin02", sequence.IsEnabled().normal.background.name);
+        Assert.Equal("Spin02", sequence.GetStyle().normal.background.name);
     }
 
     [Fact]

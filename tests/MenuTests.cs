@@ -56,7 +56,7 @@ public class MenuTests : GameTest
         Assert.IsType<StateGameMobileMenuMain>(menu);
         Assert.Contains(menu, State.EnsureRoot<MenuBarManager>().BarStates);
         Assert.IsType<StateTopBar>(menu.ChildList.Single());
-        Assert.Equal("Racer_7", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
+        Assert.Equal("Racer_7", State.EnsureRoot<StateTopBar>().LabelUsername.GetText());
 
         ((State)menu).ChangeToState(State.EnsureRoot<StateGameMenuInit>());
         FrameLoop.Run(2);
@@ -151,7 +151,7 @@ public class MenuTests : GameTest
         StateGameMenuTrackSelection tracks = GameStart.OpenTrackSelection(StartIntoMainMenu(), "TIMERACE");
         UserConfig().set_PB("DEFAULTAlpineSUN", new System.Collections.Generic.List<int> { 0, 0, 0, 0, 0, 61500 });
         tracks.SelectedTrack.RefreshInfoPanel();
-        Assert.Equal("1:01.500", Find<Label>(tracks, "LabelPBTime").IsEnabled());
+        Assert.Equal("1:01.500", Find<Label>(tracks, "LabelPBTime").GetText());
 
         Click(Find<Button>(tracks, "ButtonDelPB"));
         StateConfirm confirm = State.EnsureRoot<StateConfirm>();
@@ -162,7 +162,7 @@ public class MenuTests : GameTest
 
         Click(Find<Button>(tracks, "ButtonDelPB"));
         Click(confirm.ButtonOk);
-        Assert.Equal("-:--.---", Find<Label>(tracks, "LabelPBTime").IsEnabled());
+        Assert.Equal("-:--.---", Find<Label>(tracks, "LabelPBTime").GetText());
 
         StateError error = tracks.AddSingletonNode<StateError>();
         FrameLoop.RunFrame();
@@ -188,10 +188,10 @@ public class MenuTests : GameTest
         popup.ShowPopup("Track unlocked", null);
         popup.ShowPopup("Ghost beaten", null);
         FrameLoop.Run(30);
-        Assert.Equal("Track unlocked", popup.TextDesc.IsEnabled());
+        Assert.Equal("Track unlocked", popup.TextDesc.GetText());
         Assert.True(popup.CanvasDialog.GetBounds().y >= 0f);
         FrameLoop.Run(270);
-        Assert.Equal("Ghost beaten", popup.TextDesc.IsEnabled());
+        Assert.Equal("Ghost beaten", popup.TextDesc.GetText());
         FrameLoop.Run(300);
         Assert.False(popup.IsActive());
     }
@@ -207,13 +207,13 @@ public class MenuTests : GameTest
         State.EnsureRoot<ModeGameMenu>().AddChild(loading);
         FrameLoop.RunFrame();
 
-        Assert.Equal("Glacier", loading.LabelTrack.IsEnabled());
-        Assert.Equal("Parallel race, Ice", loading.LabelDescription.IsEnabled());
-        string hint = loading.TextHint.IsEnabled();
+        Assert.Equal("Glacier", loading.LabelTrack.GetText());
+        Assert.Equal("Parallel race, Ice", loading.LabelDescription.GetText());
+        string hint = loading.TextHint.GetText();
         Assert.Contains("StateLoading.TextHint.", UserConfig().LastLoadingHint);
         FrameLoop.Run(600);
-        Assert.NotEqual(hint, loading.TextHint.IsEnabled());
-        Assert.Contains(loading.TextHint.IsEnabled(), new[] { "Lean into the turns to keep your speed.", "Snow is slower than ice." });
+        Assert.NotEqual(hint, loading.TextHint.GetText());
+        Assert.Contains(loading.TextHint.GetText(), new[] { "Lean into the turns to keep your speed.", "Snow is slower than ice." });
     }
 
     [Fact]
@@ -230,10 +230,10 @@ public class MenuTests : GameTest
         StateGameMenuLoading loading = (StateGameMenuLoading)State.EnsureRoot<StateLoading>();
 
         Assert.True(loading.IsActive());
-        Assert.Equal("Wald", loading.LabelTrack.IsEnabled());
-        Assert.Equal("Zeitrennen, Schnee", loading.LabelDescription.IsEnabled());
-        Assert.Contains(loading.TextHint.IsEnabled(), new[] { "Leg dich in die Kurven, um schnell zu bleiben.", "Auf Schnee bist du langsamer als auf Eis." });
-        Assert.Equal("SUI", loading.ImageFlag.IsEnabled().normal.background.name);
+        Assert.Equal("Wald", loading.LabelTrack.GetText());
+        Assert.Equal("Zeitrennen, Schnee", loading.LabelDescription.GetText());
+        Assert.Contains(loading.TextHint.GetText(), new[] { "Leg dich in die Kurven, um schnell zu bleiben.", "Auf Schnee bist du langsamer als auf Eis." });
+        Assert.Equal("SUI", loading.ImageFlag.GetStyle().normal.background.name);
     }
 
     [Fact]
@@ -250,7 +250,7 @@ public class MenuTests : GameTest
         FrameLoop.RunFrame();
         Input.inputString = string.Empty;
 
-        Assert.Equal("Anna", screen.TextInputName.IsEnabled());
+        Assert.Equal("Anna", screen.TextInputName.GetText());
         Assert.True(State.EnsureRoot<StateTouchScreenKeyboard>().IsModal);
         Assert.True(menu.IsDisabledByModalState);
 
@@ -270,8 +270,8 @@ public class MenuTests : GameTest
         float top = text.GetBounds().y;
 
         FrameLoop.Run(60);
-        Assert.Equal("OC:18 Mobile  v1.01", credits.TextRevision.IsEnabled());
-        Assert.Equal("Magic Ski\nMade by the Magic Ski team.\nThank you for playing!", text.IsEnabled());
+        Assert.Equal("OC:18 Mobile  v1.01", credits.TextRevision.GetText());
+        Assert.Equal("Magic Ski\nMade by the Magic Ski team.\nThank you for playing!", text.GetText());
         Assert.Equal(top - Screen.height * 0.1f, text.GetBounds().y, 0);
         Assert.False(menu.IsActive());
 
@@ -285,7 +285,7 @@ public class MenuTests : GameTest
         StateGameMenuMain menu = StartIntoMainMenu();
         Click(menu.ButtonExit);
         StateConfirm confirm = State.EnsureRoot<StateConfirm>();
-        Assert.Equal("Do you really want to quit?", confirm.Text.IsEnabled());
+        Assert.Equal("Do you really want to quit?", confirm.Text.GetText());
         Click(confirm.ButtonCancel);
         Assert.False(State.EnsureRoot<StateMenuExit>().IsActive());
         Assert.False(FrameLoop.QuitRequested);

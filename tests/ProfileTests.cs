@@ -34,7 +34,7 @@ public class ProfileTests : GameTest
     private static string Hint(State menu, string id)
     {
         Control hint = ((Control)menu.RootControl).GetControlById<Control>(id + "UiHint");
-        return hint.GetAllControlsByType<Text>().Single(t => t.IsVisibleInHierarchy()).IsEnabled();
+        return hint.GetAllControlsByType<Text>().Single(t => t.IsVisibleInHierarchy()).GetText();
     }
 
     [Fact]
@@ -43,17 +43,17 @@ public class ProfileTests : GameTest
         StateGameMenuMain menu = GameStart.StartIntoMainMenu();
         StatePlayerProfile screen = State.EnsureRoot<StatePlayerProfile>();
         Assert.True(screen.IsActive());
-        Assert.Equal("Player", screen.TextInputEnterNick.IsEnabled());
+        Assert.Equal("Player", screen.TextInputEnterNick.GetText());
 
         Type(screen.TextInputEnterNick, "\b\b\b\b\b\bAnna_1");
         Click(menu.ButtonBack);
 
         Assert.False(screen.IsActive());
-        Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
+        Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.GetText());
         FrameLoop.Reset();
         GameStart.StartIntoMainMenu();
         Assert.False(State.EnsureRoot<StatePlayerProfile>().IsActive());
-        Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.IsEnabled());
+        Assert.Equal("Anna_1", State.EnsureRoot<StateTopBar>().LabelUsername.GetText());
         Assert.Equal("Anna_1", State.EnsureRoot<ProfileManager>().Config.ProfilList.Single().Player.Nickname);
         // the offline profile made for the default name followed the rename
         Assert.Equal("Anna_1", State.EnsureRoot<OfflineProfileManager>().Config.ProfilList.Single().Nickname);
@@ -92,7 +92,7 @@ public class ProfileTests : GameTest
         Click(State.EnsureRoot<StateTopBar>().ButtonProfile);
 
         Assert.Equal(new[] { "Playtime", "0h 02m 10s", "Distance", "2.00 km", "", "", "Starts", "2", "Finished", "2", "Crashes", "3", "Highest jump", "3.50 m", "Top speed", "108.00 km/h" },
-            State.EnsureRoot<StatePlayerProfile>().CanvasStats.GetAllControlsByType<Label>().Select(l => l.IsEnabled()));
+            State.EnsureRoot<StatePlayerProfile>().CanvasStats.GetAllControlsByType<Label>().Select(l => l.GetText()));
     }
 
     [Fact]
@@ -112,14 +112,14 @@ public class ProfileTests : GameTest
         Rect slider = options.SliderSensitivity.GetBounds();
         Mouse(new Vector2(slider.xMax - 1f, slider.center.y), true);
         Mouse(new Vector2(slider.xMax - 1f, slider.center.y), false);
-        Assert.Equal("100", options.LabelSensitivityValue.IsEnabled());
+        Assert.Equal("100", options.LabelSensitivityValue.GetText());
         SwipeToNextPage(); // the game settings
         Click(options.CanvasMusic);
         Assert.Equal(0f, music.GetComponent<AudioSource>().volume);
         Assert.False(music.GetComponent<AudioSource>().isPlaying);
         Click(options.ButtonLanguage);
         Assert.Equal("Sonne", StringTable.Translate("SUN"));
-        Assert.Equal("GER", options.ImageFlag.IsEnabled().normal.background.name);
+        Assert.Equal("GER", options.ImageFlag.GetStyle().normal.background.name);
         Click(menu.ButtonBack);
 
         FrameLoop.Reset();
@@ -130,7 +130,7 @@ public class ProfileTests : GameTest
         Click(menu.ButtonBack);
         options = OpenOptions(menu);
         Assert.Equal("TiltMan", options.CurrentRaceControlUnit.SchemeName);
-        Assert.Equal("100", options.LabelSensitivityValue.IsEnabled());
+        Assert.Equal("100", options.LabelSensitivityValue.GetText());
     }
 
     [Fact]

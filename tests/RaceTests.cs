@@ -305,10 +305,10 @@ public class RaceFlowTests : GameTest
         StateGameRaceSummary summary = State.EnsureRoot<StateGameRaceSummary>();
 
         SingleRoundData run = skier.RaceSource.FirstRaceData();
-        Assert.Equal("New best time!", summary.LabelTitle.IsEnabled());
-        Assert.Equal(ModeGameRace.FormatTime(run.checkPointList[0]), summary.LabelTime1.IsEnabled());
-        Assert.Equal(StateGameRaceSummary.convertSectorTime(run.checkPointList[3] - run.checkPointList[2]), summary.LabelSector4.IsEnabled());
-        Assert.Equal(ModeGameRace.FormatTime(run.finalTime), summary.LabelTime6.IsEnabled());
+        Assert.Equal("New best time!", summary.LabelTitle.GetText());
+        Assert.Equal(ModeGameRace.FormatTime(run.checkPointList[0]), summary.LabelTime1.GetText());
+        Assert.Equal(StateGameRaceSummary.convertSectorTime(run.checkPointList[3] - run.checkPointList[2]), summary.LabelSector4.GetText());
+        Assert.Equal(ModeGameRace.FormatTime(run.finalTime), summary.LabelTime6.GetText());
         Assert.Equal(run.checkPointList, State.EnsureRoot<UserConfigManager>().Config.get_PB("DEFAULTAlpineSUN"));
 
         XmlGameProfile profile = (XmlGameProfile)State.EnsureRoot<ProfileManager>().CurrentProfile;
@@ -320,7 +320,7 @@ public class RaceFlowTests : GameTest
         StateGameRaceRanking ranking = State.EnsureRoot<StateGameRaceRanking>();
         Assert.True(ranking.IsActive());
         Assert.False(summary.IsActive());
-        Assert.Equal(new[] { "1", "Racer_7", ModeGameRace.FormatTime(run.finalTime) }, new[] { "LabelRank", "LabelName", "LabelResult" }.Select(id => ranking.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>(id).IsEnabled()));
+        Assert.Equal(new[] { "1", "Racer_7", ModeGameRace.FormatTime(run.finalTime) }, new[] { "LabelRank", "LabelName", "LabelResult" }.Select(id => ranking.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>(id).GetText()));
 
         // back to the menu: the ad manager's figures of the run are kept and found again at the next start
         Click(finished.ButtonBack);
@@ -356,9 +356,9 @@ public class RaceFlowTests : GameTest
         Click(State.EnsureRoot<StateGameRaceOverlay>().ButtonResume);
         StateGameRaceResume resume = State.EnsureRoot<StateGameRaceResume>();
         Assert.True(resume.IsActive());
-        Assert.Equal("3", resume.LabelResumeCountdown.IsEnabled());
+        Assert.Equal("3", resume.LabelResumeCountdown.GetText());
         for (int i = 0; i < 150; i++) FrameLoop.RunFrame();
-        Assert.Equal("1", resume.LabelResumeCountdown.IsEnabled());
+        Assert.Equal("1", resume.LabelResumeCountdown.GetText());
         Assert.True(race.IsPaused);
         for (int i = 0; i < 40; i++) FrameLoop.RunFrame();
         Assert.False(resume.IsActive());

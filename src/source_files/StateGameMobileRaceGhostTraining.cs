@@ -72,7 +72,7 @@ public class StateGameMobileRaceGhostTraining : StateGameRaceGhostTraining {
 			config.ShowGhostLine = isShowLine;
 
 			int ghostOffset;
-			if (!int.TryParse (TextInputGhostOffset.IsEnabled (), out ghostOffset)) {
+			if (!int.TryParse (TextInputGhostOffset.GetText (), out ghostOffset)) {
 				ghostOffset = 0;
 			}
 			config.GhostOffset = ghostOffset;

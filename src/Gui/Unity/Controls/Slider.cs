@@ -14,8 +14,8 @@ namespace Magic.Gui.Unity.Controls
         public Action<Slider> ValueChanged;
         public float SnapInterval = 0f;
         public float Value;
-        public new bool GetBottom() { return horizontal; }
-        public new bool GetChildren() { return drag; }
+        public bool IsHorizontal() { return horizontal; }
+        public bool IsDragging() { return drag; }
 
         GUIStyle sliderStyle;
         GUIStyle thumbStyle;
@@ -75,7 +75,7 @@ namespace Magic.Gui.Unity.Controls
                 sliderStyleBgSize.x = Math.Max(t.width, thumbStyle.normal.background.width);
                 sliderStyleBgSize.y = Math.Max(t.height, thumbStyle.normal.background.height);
             }
-            SetSizeIfUnset(GetBottom() ? 160 : 12, GetBottom() ? 12 : 160);
+            SetSizeIfUnset(IsHorizontal() ? 160 : 12, IsHorizontal() ? 12 : 160);
         }
 
         void SetHorizontal(bool value) { horizontal = value; }
@@ -83,7 +83,7 @@ namespace Magic.Gui.Unity.Controls
         protected override void ComputeLayout(float scaleWidth, float scaleHeight)
         {
             base.ComputeLayout(scaleWidth, scaleHeight);
-            if (!GetBottom())
+            if (!IsHorizontal())
             {
                 bounds = new Rect(bounds.x, bounds.y + bounds.height, bounds.height, bounds.width);
                 RotateTo(270f, false);
@@ -158,8 +158,8 @@ namespace Magic.Gui.Unity.Controls
         {
             if (SnapInterval > 0)
             {
-                var h = GetBottom() && (key == KeyCode.RightArrow || key == KeyCode.LeftArrow);
-                var v = !GetBottom() && (key == KeyCode.UpArrow || key == KeyCode.DownArrow);
+                var h = IsHorizontal() && (key == KeyCode.RightArrow || key == KeyCode.LeftArrow);
+                var v = !IsHorizontal() && (key == KeyCode.UpArrow || key == KeyCode.DownArrow);
                 if (h || v)
                 {
                     var newVal = Value;
@@ -176,7 +176,7 @@ namespace Magic.Gui.Unity.Controls
             base.NavigateByKey(key);
         }
 
-        public override string ToString() { return base.ToString() + (GetBottom() ? " horizontal" : " vertical"); }
+        public override string ToString() { return base.ToString() + (IsHorizontal() ? " horizontal" : " vertical"); }
 
         public static Control Create(State state, XmlNode node)
         {

@@ -29,10 +29,10 @@ namespace ColorPicking
 
 			hitArea = activeCanvas.GetBounds () ;
 			if (axis == GestureAxis.Horizontal) {
-				if (ownerCanvas.ShowsDebugBox ().height > 0f)
-					hitArea.height = ownerCanvas.ShowsDebugBox ().height ;
-			} else if (ownerCanvas.ShowsDebugBox ().width > 0f) {
-				hitArea.width = ownerCanvas.ShowsDebugBox ().width ;
+				if (ownerCanvas.GetContentRect ().height > 0f)
+					hitArea.height = ownerCanvas.GetContentRect ().height ;
+			} else if (ownerCanvas.GetContentRect ().width > 0f) {
+				hitArea.width = ownerCanvas.GetContentRect ().width ;
 			}
 		}
 

@@ -139,7 +139,7 @@ public partial class StateGameMenuModeSelection : StateGameMenuBar
 			index++;
 		}
 
-		float exclude = this.ImageDots.GetBounds().width * (1f - this.ImageDots.GetBottom().width) * 0.5f;
+		float exclude = this.ImageDots.GetBounds().width * (1f - this.ImageDots.GetUvRect().width) * 0.5f;
 		this.CanvasDots.MoveToX(this.CanvasDots.GetBounds().xMin + exclude);
 
 		this.Swipe.Initialize();
@@ -325,7 +325,7 @@ public partial class StateGameMenuModeSelection : StateGameMenuBar
 			this.pageCanvases.Add(canvasC);
 		}
 
-		UnityEngine.Rect rect = this.ImageDots.GetBottom();
+		UnityEngine.Rect rect = this.ImageDots.GetUvRect();
 		rect.width = UnityEngine.Mathf.Clamp01(this.pageCanvases.Count * 0.1f);
 		this.ImageDots.SetUvRect(rect);
 	}

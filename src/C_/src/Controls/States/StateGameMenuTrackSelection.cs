@@ -110,7 +110,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
         this.StartCoroutine(tasks);
 
         // dots
-        Rect uvRect = ImageDots.GetBottom();
+        Rect uvRect = ImageDots.GetUvRect();
         uvRect.width = Mathf.Clamp01(Tracks.PageCount * 0.1f);
         ImageDots.SetUvRect(uvRect);
 
@@ -224,7 +224,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
         Tracks.RefreshPageIndices();
 
         // hacky centering of dots
-        float delta = ImageDots.GetBounds().width * (1.0f - ImageDots.GetBottom().width) * 0.5f;
+        float delta = ImageDots.GetBounds().width * (1.0f - ImageDots.GetUvRect().width) * 0.5f;
         CanvasDots.MoveToX(CanvasDots.GetBounds().xMin + delta);
         Swipe.Initialize();
         CanvasDots.Visible = true;

@@ -139,7 +139,7 @@ public class StateGameMobileRaceControls : State
         }
 
         // hacky centering of dots
-        float delta = this.ImageDots.GetBounds().width * (1.0f - this.ImageDots.GetBottom().width) * 0.5f;
+        float delta = this.ImageDots.GetBounds().width * (1.0f - this.ImageDots.GetUvRect().width) * 0.5f;
         this.CanvasDots.MoveToX(this.CanvasDots.GetBounds().xMin + delta);
         
         // init track swipe
@@ -255,7 +255,7 @@ public class StateGameMobileRaceControls : State
             SwipeUnits.Add(unit);
         }
         
-        Rect uvRect = ImageDots.GetBottom();
+        Rect uvRect = ImageDots.GetUvRect();
         uvRect.width = Mathf.Clamp01(IssueSwipeUnits.Count * 0.1f);
         ImageDots.SetUvRect(uvRect);
     }

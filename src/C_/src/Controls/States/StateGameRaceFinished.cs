@@ -51,13 +51,13 @@ public class StateGameRaceFinished : StateGameMenuBar
         if (state is StateGameRaceRanking)
         {
             this.CanvasContent.Visible = true;
-            RadioButtonRanking.SetFocused(true);
+            RadioButtonRanking.SetSelected(true);
             pCanvasCurrentContent = (state as StateGameRaceRanking).CanvasRankingRoot;
         }
         else if (state is StateGameRaceSummary)
         {
             this.CanvasContent.Visible = true;
-            RadioButtonSummary.SetFocused(true);
+            RadioButtonSummary.SetSelected(true);
             pCanvasCurrentContent = (state as StateGameRaceSummary).CanvasSummary;
         }
         else
@@ -71,7 +71,7 @@ public class StateGameRaceFinished : StateGameMenuBar
     {
         if (IssueModeMode.IsReplay)
             return null;
-        if (RadioButtonRanking != null && RadioButtonRanking.GetBottom())
+        if (RadioButtonRanking != null && RadioButtonRanking.IsSelected())
             return State.EnsureRoot<StateGameRaceRanking>();
         else
             return State.EnsureRoot<StateGameRaceSummary>();

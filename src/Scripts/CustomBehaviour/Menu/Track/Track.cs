@@ -119,16 +119,16 @@ namespace Appearances {
 			switch (weather)
 			{
 				case Weather.ICE:
-					this.ButtonIce.SetFocused(true);
+					this.ButtonIce.SetSelected(true);
 					this.selectedWeather = 2;
 					break;
 				case Weather.SNOW:
-					this.ButtonSnow.SetFocused(true);
+					this.ButtonSnow.SetSelected(true);
 					this.selectedWeather = 4;
 					break;
 				case Weather.SUN:
 				default:
-					this.ButtonSun.SetFocused(true);
+					this.ButtonSun.SetSelected(true);
 					this.selectedWeather = 3;
 					break;
 			}

@@ -44,11 +44,11 @@ namespace Magic.Gui.Unity.Controls {
         // a click toggles the box, then runs OnClick as a button does
         protected override void DrawButton() {
             if (IsCovered || State.ButtonsDisabled) {
-                GUI.Label(bounds, IsEnabled(), guiStyle);
+                GUI.Label(bounds, GetText(), guiStyle);
                 return;
             }
             GUI.SetNextControlName(GetId());
-            var selected = GUI.Toggle(bounds, Selected, new GUIContent(IsEnabled(), GetTooltip()), guiStyle);
+            var selected = GUI.Toggle(bounds, Selected, new GUIContent(GetText(), GetTooltip()), guiStyle);
             if (selected != Selected && !State.ButtonsDeactivated) {
                 Selected = selected;
                 ShouldSkipLayout();

@@ -43,7 +43,7 @@ namespace Magic.Gui.Unity.Controls {
 
     #region Properties
 
-        public float ColumnOffset() {
+        public float GetFixedColumnsWidth() {
             return fixedColumnsWidth;
         }
 
@@ -51,7 +51,7 @@ namespace Magic.Gui.Unity.Controls {
             fixedColumnsWidth = value;
         }
 
-        public float GetBottom() {
+        public float GetFixedRowsHeight() {
             return fixedRowsHeight;
         }
 
@@ -59,11 +59,11 @@ namespace Magic.Gui.Unity.Controls {
             fixedRowsHeight = value;
         }
 
-        public float GetChildren() {
+        public float GetHorizontalGap() {
             return horizontalGap;
         }
 
-        public float IsEnabled() {
+        public float GetPercentColumnsWidth() {
             return percentColumnsWidth;
         }
 
@@ -71,7 +71,7 @@ namespace Magic.Gui.Unity.Controls {
             percentColumnsWidth = value;
         }
 
-        public float GetQualifiedId() {
+        public float GetPercentRowsHeight() {
             return percentRowsHeight;
         }
 
@@ -79,7 +79,7 @@ namespace Magic.Gui.Unity.Controls {
             percentRowsHeight = value;
         }
 
-        public float GetHeight() {
+        public float GetVerticalGap() {
             return verticalGap;
         }
 
@@ -127,13 +127,13 @@ namespace Magic.Gui.Unity.Controls {
                 var control = children[i];
                 if (control.GetHeight().HasValue) {
                     if (control.HeightInPercent) {
-                        SetPercentRowsHeight(GetQualifiedId() + control.GetHeight().Value);
+                        SetPercentRowsHeight(GetPercentRowsHeight() + control.GetHeight().Value);
                     }
                     else {
-                        SetFixedRowsHeight(GetBottom() + control.GetHeight().Value);
+                        SetFixedRowsHeight(GetFixedRowsHeight() + control.GetHeight().Value);
                     }
                     if (i > 0) {
-                        SetFixedRowsHeight(GetBottom() + verticalGap);
+                        SetFixedRowsHeight(GetFixedRowsHeight() + verticalGap);
                     }
                 }
                 if (i == 0) {
@@ -142,13 +142,13 @@ namespace Magic.Gui.Unity.Controls {
                         var current = items[j];
                         if (current.GetWidth().HasValue) {
                             if (current.WidthInPercent) {
-                                SetPercentColumnsWidth(IsEnabled() + current.GetWidth().Value);
+                                SetPercentColumnsWidth(GetPercentColumnsWidth() + current.GetWidth().Value);
                             }
                             else {
-                                SetFixedColumnsWidth(ColumnOffset() + current.GetWidth().Value);
+                                SetFixedColumnsWidth(GetFixedColumnsWidth() + current.GetWidth().Value);
                             }
                             if (j > 0) {
-                                SetFixedColumnsWidth(ColumnOffset() + horizontalGap);
+                                SetFixedColumnsWidth(GetFixedColumnsWidth() + horizontalGap);
                             }
                         }
                     }

@@ -60,15 +60,15 @@ namespace Magic.Gui.Unity.Controls {
                 global::Core.Globals.ReportErrorCategory(LogCat.GUI, "GridItem: failed to get according Grid ('" + GetId() + "')");
                 return;
             }
-            bounds.x = PreviousItem != null ? PreviousItem.GetBounds().x + PreviousItem.GetBounds().width + grid2.GetChildren() : grid.GetBounds().x;
+            bounds.x = PreviousItem != null ? PreviousItem.GetBounds().x + PreviousItem.GetBounds().width + grid2.GetHorizontalGap() : grid.GetBounds().x;
             bounds.y = grid.GetBounds().y;
             if (GetWidth().HasValue) {
                 if (GetHeight().HasValue) {
                     bounds.height = !HeightInPercent ? GetHeight().Value : grid.GetBounds().height * GetHeight().Value / 100f;
                     if (WidthInPercent) {
-                        var num = grid.GetBounds().width - grid2.ColumnOffset();
-                        var num2 = grid.GetBounds().width - (grid.GetChildren().Count - 1) * grid2.GetChildren();
-                        bounds.width = !(num2 * grid2.IsEnabled() / 100f > num) ? num2 * GetWidth().Value / 100f : GetWidth().Value * num / grid2.IsEnabled();
+                        var num = grid.GetBounds().width - grid2.GetFixedColumnsWidth();
+                        var num2 = grid.GetBounds().width - (grid.GetChildren().Count - 1) * grid2.GetHorizontalGap();
+                        bounds.width = !(num2 * grid2.GetPercentColumnsWidth() / 100f > num) ? num2 * GetWidth().Value / 100f : GetWidth().Value * num / grid2.GetPercentColumnsWidth();
                     }
                     else {
                         bounds.width = GetWidth().Value;

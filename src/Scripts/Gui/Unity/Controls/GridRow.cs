@@ -72,14 +72,14 @@ namespace Magic.Gui.Unity.Controls {
                 return;
             }
             bounds.x = grid.GetBounds().x;
-            bounds.y = PreviousRow != null ? PreviousRow.GetBounds().y + PreviousRow.GetBounds().height + grid.GetHeight() : grid.GetBounds().y;
+            bounds.y = PreviousRow != null ? PreviousRow.GetBounds().y + PreviousRow.GetBounds().height + grid.GetVerticalGap() : grid.GetBounds().y;
             if (GetWidth().HasValue) {
                 if (GetHeight().HasValue) {
                     bounds.width = !WidthInPercent ? GetWidth().Value : grid.GetBounds().width * GetWidth().Value / 100f;
                     if (HeightInPercent) {
-                        var num = grid.GetBounds().height - grid.GetBottom();
-                        var num2 = grid.GetBounds().height - (((Control)grid).GetChildren().Count - 1) * grid.GetHeight();
-                        bounds.height = !(num2 * grid.GetQualifiedId() / 100f > num) ? num2 * GetHeight().Value / 100f : GetHeight().Value * num / grid.GetQualifiedId();
+                        var num = grid.GetBounds().height - grid.GetFixedRowsHeight();
+                        var num2 = grid.GetBounds().height - (((Control)grid).GetChildren().Count - 1) * grid.GetVerticalGap();
+                        bounds.height = !(num2 * grid.GetPercentRowsHeight() / 100f > num) ? num2 * GetHeight().Value / 100f : GetHeight().Value * num / grid.GetPercentRowsHeight();
                     }
                     else {
                         bounds.height = GetHeight().Value;

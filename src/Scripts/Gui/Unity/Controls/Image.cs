@@ -47,12 +47,12 @@ namespace Magic.Gui.Unity.Controls {
     #region Public Methods and Operators
 
         // the style the image is drawn with (its texture is the background)
-        public new GUIStyle IsEnabled() {
+        public GUIStyle GetStyle() {
             return style;
         }
 
         // the part of the texture shown, in texture coordinates
-        public new Rect GetBottom() {
+        public Rect GetUvRect() {
             return uvRect;
         }
 

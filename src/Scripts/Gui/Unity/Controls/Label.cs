@@ -21,12 +21,12 @@ namespace Magic.Gui.Unity.Controls {
     #region Public Methods and Operators
 
         public override Vector2 GetTextSize() {
-            return guiStyle.CalcSize(new GUIContent(IsEnabled()));
+            return guiStyle.CalcSize(new GUIContent(GetText()));
         }
 
         public override void DrawBackground() {
             base.DrawBackground();
-            GUI.Label(bounds, IsEnabled(), guiStyle);
+            GUI.Label(bounds, GetText(), guiStyle);
         }
 
         public static Control Create(State state, XmlNode node) {

@@ -41,13 +41,13 @@ namespace Magic.Gui.Unity.Controls {
 
         // whether the text holds only characters the input takes
         public new bool GetChildren() {
-            return string.IsNullOrEmpty(restrict) || Regex.IsMatch(IsEnabled() ?? string.Empty, "^[" + restrict + "]*$");
+            return string.IsNullOrEmpty(restrict) || Regex.IsMatch(GetText() ?? string.Empty, "^[" + restrict + "]*$");
         }
 
         public override void DrawBackground() {
             base.DrawBackground();
             GUI.SetNextControlName(GetId());
-            var text = IsEnabled() ?? string.Empty;
+            var text = GetText() ?? string.Empty;
             var typed = GUI.TextField(bounds, text, -1, guiStyle);
             if (typed != text) {
                 // characters the input does not take are dropped, then the text is cut to maxChars

@@ -132,7 +132,7 @@ namespace Magic.Gui.Unity.Controls
         {
         }
 
-        public Rect ShowsDebugBox()
+        public Rect GetContentRect()
         {
             return this.contentRect;
         }

@@ -600,8 +600,8 @@ public partial class StateGameAvatar : State
         RadioButtonFemale.OnClick = OnGenderPressed;
         RadioButtonMale.OnClick   = OnGenderPressed;
         LayoutVariations(descriptor, 2);
-        RadioButtonMale.SetFocused(currentSettings.PlayerModel == 0);
-        RadioButtonFemale.SetFocused(!RadioButtonMale.GetBottom());
+        RadioButtonMale.SetSelected(currentSettings.PlayerModel == 0);
+        RadioButtonFemale.SetSelected(!RadioButtonMale.IsSelected());
     }
 
     protected void ApplySkinTone(AvatarFeatureDescriptor descriptor, object value)
@@ -919,7 +919,7 @@ public partial class StateGameAvatar : State
 
         if (mMouseDown && !mLastMouseDown)
         {
-            if (SliderBrightness != null && SliderBrightness.GetChildren())
+            if (SliderBrightness != null && SliderBrightness.IsDragging())
             {
                 ColorPicker.inputEnabled = false;
                 wheelInput.acceptsInput = false;
@@ -1044,7 +1044,7 @@ public partial class StateGameAvatar : State
     protected void FinishLayout()
     {
         needsRecalc = true;
-        Rect rect = ImageDots.GetBottom();
+        Rect rect = ImageDots.GetUvRect();
         rect.width = pageCanvases.Count * 0.1f;
         ImageDots.SetUvRect(rect);
         wheelInput.Refresh();
@@ -1092,7 +1092,7 @@ public partial class StateGameAvatar : State
 
         if (pageCanvases.Count > 0)
         {
-            float offset = ImageDots.GetBounds().width * (1f - ImageDots.GetBottom().width) * 0.5f;
+            float offset = ImageDots.GetBounds().width * (1f - ImageDots.GetUvRect().width) * 0.5f;
             CanvasDots.MoveToX(CanvasDots.GetBounds().xMin + offset);
 
             offset = (3 - rowCount) * CanvasOneVariation.GetBounds().height;
@@ -1103,7 +1103,7 @@ public partial class StateGameAvatar : State
 
             Image bevel = CanvasDots.GetControlById<Image>("ImageBevel");
             if (bevel != null)
-                bevel.ApplyWidth(bevel.GetBounds().width * ImageDots.GetBottom().width);
+                bevel.ApplyWidth(bevel.GetBounds().width * ImageDots.GetUvRect().width);
         }
 
         if (wheelInput != null)

@@ -1194,11 +1194,11 @@ namespace Magic.Gui.Unity.Controls
             }
             else if (this.GetId().Equals("ImageTooltip"))
             {
-                Control.s_tooltipBoxStyle = (this as Image).IsEnabled();
+                Control.s_tooltipBoxStyle = (this as Image).GetStyle();
             }
             else if (this.GetId().Equals("LabelTooltip"))
             {
-                Control.s_tooltipLabelStyle = (this as Label).GetChildren();
+                Control.s_tooltipLabelStyle = (this as Label).GetStyle();
             }
         }
 

@@ -51,8 +51,8 @@ public class StatePlayerProfile : StateGameMenuBar
 
         // Update nickname (but only if it's all up kosher)
         if (stateProfile.checkNickname()) {
-            currentProfile.Player.Nickname = this.TextInputEnterNick.IsEnabled();
-            currentOfflineProfile.Nickname = this.TextInputEnterNick.IsEnabled();
+            currentProfile.Player.Nickname = this.TextInputEnterNick.GetText();
+            currentOfflineProfile.Nickname = this.TextInputEnterNick.GetText();
             currentProfile.IsDefaultProfile = false;
             State.EnsureRoot<AdManagerIga>().GetProfile().SwitchProfile(currentProfile.Player.Nickname, true);
 
@@ -226,7 +226,7 @@ public class StatePlayerProfile : StateGameMenuBar
     /// <returns></returns>
     private bool checkNickname()
     {
-        string name = this.TextInputEnterNick.IsEnabled();
+        string name = this.TextInputEnterNick.GetText();
         var check = false;
         check = Regex.IsMatch(name, "^[A-Za-z0-9_]{3,13}$");
         bool filtered = this.TextInputEnterNick.GetChildren();

@@ -155,13 +155,13 @@ public class StateGameMobileOptions : StateGameOptions
 	public override void OnDeactivate()
 	{
 		int result;
-		if (!int.TryParse(TextInputCpDuration.IsEnabled(), out result))
+		if (!int.TryParse(TextInputCpDuration.GetText(), out result))
 		{
 			result = 3000;
 		}
 		float num = (float)result / 1000f;
 		userConfig.CheckPointDuration = num;
-		if (!int.TryParse(TextInputFcDistance.IsEnabled(), out result))
+		if (!int.TryParse(TextInputFcDistance.GetText(), out result))
 		{
 			result = 12000;
 		}
@@ -253,7 +253,7 @@ public class StateGameMobileOptions : StateGameOptions
 		{
 			mSwipe = new SwipeAnimator(CanvasSwipe, PointerGesture.GestureAxis.Horizontal, SwipeAnimator.SnapAlignment.Center);
 		}
-		Rect rect = ImageDots.GetBottom();
+		Rect rect = ImageDots.GetUvRect();
 		rect.width = Mathf.Clamp01((float)mPages.Count * 0.1f);
 		ImageDots.SetUvRect(rect);
 		UpdateControlScheme();
@@ -266,7 +266,7 @@ public class StateGameMobileOptions : StateGameOptions
 	public override void UpdateOrdered()
 	{
 		base.UpdateOrdered();
-		if (!IsDisabledByModalState && mSwipe != null && CanvasContent != null && CanvasContent.Visible && SliderSensitivity != null && !SliderSensitivity.GetChildren())
+		if (!IsDisabledByModalState && mSwipe != null && CanvasContent != null && CanvasContent.Visible && SliderSensitivity != null && !SliderSensitivity.IsDragging())
 		{
 			mSwipe.Update();
 		}
@@ -292,7 +292,7 @@ public class StateGameMobileOptions : StateGameOptions
 			canvas.MoveToX(CanvasSwipe.GetBounds().width / 2f - canvas.GetBounds().width / 2f + (float)i * (canvas.GetBounds().width + 50f));
 		}
 		CanvasSwipe.Visible = true;
-		float num = ImageDots.GetBounds().width * (1f - ImageDots.GetBottom().width) * 0.5f;
+		float num = ImageDots.GetBounds().width * (1f - ImageDots.GetUvRect().width) * 0.5f;
 		CanvasDots.MoveToX(CanvasSwipe.GetBounds().center.x - CanvasDots.GetBounds().width / 2f + num);
 		CanvasDots.Visible = mPages.Count > 1;
 		mSwipe.Initialize();

@@ -59,17 +59,17 @@ namespace Magic.Gui.Unity.Controls
 			this.fontSize = size;
 		}
 
-		public int GetBottom()
+		public int GetFontSize()
 		{
 			return this.fontSize;
 		}
 
-		public GUIStyle GetChildren()
+		public GUIStyle GetStyle()
 		{
 			return this.guiStyle;
 		}
 
-		public string IsEnabled()
+		public string GetText()
 		{
 			return this._label;
 		}
@@ -198,11 +198,11 @@ namespace Magic.Gui.Unity.Controls
 		{
 			base.ApplyTooltip( updateTexts );
 			
-			if ( updateTexts || string.IsNullOrEmpty( this.IsEnabled() ) )
+			if ( updateTexts || string.IsNullOrEmpty( this.GetText() ) )
 				this.SetId(
 					StringTable.TranslateWithDefault( base.GetQualifiedId(), null )
 					?? StringTable.TranslateWithDefault( this.GetId(), null )
-					?? this.IsEnabled()
+					?? this.GetText()
 				);
 		}
 
