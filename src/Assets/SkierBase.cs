@@ -50,7 +50,7 @@ namespace Skiing
 					SkierPhysics2.Lean = 0f;
 					SkierPhysics2.TargetSteer = 0f;
 				}
-				SkierPhysics2.Update((float)RaceClock.StepRate);
+				SkierPhysics2.Update((float)RaceClock.StepDuration);
 			}
 		}
 
@@ -495,7 +495,7 @@ namespace Skiing
 
 		public double CurrentTime()
 		{
-			return currentFrame * RaceClock.StepRate;
+			return currentFrame * RaceClock.StepDuration;
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
@@ -567,7 +567,7 @@ namespace Skiing
 		[System.Runtime.CompilerServices.SpecialName]
 		public double GetTimeStep()
 		{
-			return RaceClock.StepDuration;
+			return RaceClock.StepRate;
 		}
 
 		public void ApplyQualityLod()

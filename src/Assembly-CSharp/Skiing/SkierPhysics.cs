@@ -639,7 +639,7 @@ namespace Skiing
 					base.SetStatus(SkierStatus.RACING);
 				}
 			}
-			double step = this.RaceClock.StepRate;
+			double step = this.RaceClock.StepDuration;
 			if (!this.finishedByTimeBomb && (int)base.GetStatus() >= 7 && !this.IsInactive())
 			{
 				this.finishRun.Update(step);

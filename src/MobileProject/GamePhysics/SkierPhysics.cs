@@ -391,8 +391,8 @@ namespace RaceControls
             {
                 this.ApplySkiForces();
             }
-            this.body.IntegrateForces(this.physicsManager.StepRate);
-            this.body.IntegrateMotion(this.physicsManager.StepRate);
+            this.body.IntegrateForces(this.physicsManager.StepDuration);
+            this.body.IntegrateMotion(this.physicsManager.StepDuration);
             if (this.traceBit && this.physicsManager.stepCount < 2)
             {
                 Globals.trace(LogCat.PHYSICS, "StepPhysic, updateimpulse, step = " + this.physicsManager.stepCount + "pos = " + this.body.Position);
@@ -413,8 +413,8 @@ namespace RaceControls
                 }
                 this.RestoreState();
                 this.ResolveContacts();
-                this.body.IntegrateForces(this.physicsManager.StepRate);
-                this.body.IntegrateMotion(this.physicsManager.StepRate);
+                this.body.IntegrateForces(this.physicsManager.StepDuration);
+                this.body.IntegrateMotion(this.physicsManager.StepDuration);
                 if (this.penetration > 0.1)
                 {
                     this.body.Position.Y += this.penetration - 0.1;
@@ -432,7 +432,7 @@ namespace RaceControls
             }
             this.flatForward = this.body.Orientation.GetColumn(2);
             this.flatForward.Y = 0.0;
-            this.velocity = (this.currentPosition - this.previousPosition) * (1.0 / (this.physicsManager.StepRate * 1.0));
+            this.velocity = (this.currentPosition - this.previousPosition) * (1.0 / (this.physicsManager.StepDuration * 1.0));
             this.previousVerticalSpeed = this.GetVerticalSpeed();
             this.previousSpeed = this.GetHeightAboveGround();
         }
@@ -642,7 +642,7 @@ namespace RaceControls
 
         private void UpdateBalance()
         {
-            double dt = this.physicsManager.StepRate;
+            double dt = this.physicsManager.StepDuration;
             double target = MathUtil.Clamp((this.tiltInput * -1.0 + 1.0) * 0.5, 0.0, 1.0);
             if (MathUtil.Abs(target - 0.5) > 0.1)
             {
@@ -717,7 +717,7 @@ namespace RaceControls
 
         private void ApplySkiForces()
         {
-            double dt = this.physicsManager.StepRate;
+            double dt = this.physicsManager.StepDuration;
             double invDt = 1.0 / dt;
             this.accumulatedForce = Vector3D.Zero;
             this.lateralForce = 0.0;

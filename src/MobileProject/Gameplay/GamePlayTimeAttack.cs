@@ -96,7 +96,7 @@ namespace RaceControls
             if (reached)
             {
                 double fraction = (checkpointTime - this.World.Offset()) / (this.World.Distance() - this.World.Offset());
-                double partialFrame = this.FrameClock.StepRate * fraction;
+                double partialFrame = this.FrameClock.StepDuration * fraction;
                 double currentTime = this.World.CurrentTime();
                 int item = (int)((currentTime + partialFrame) * 1.0 * 1000.0);
                 this.World.RaceSource.FirstRaceData().checkPointList.Add(item);
@@ -151,7 +151,7 @@ namespace RaceControls
 
         protected override void RecordTime()
         {
-            double frameTime = this.FrameClock.StepRate;
+            double frameTime = this.FrameClock.StepDuration;
             this.segmentTime -= frameTime;
             this.totalTime += frameTime;
             if (this.messageTimer > 0.0)

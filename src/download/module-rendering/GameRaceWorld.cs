@@ -548,7 +548,7 @@ namespace Skiing
 			{
 				return;
 			}
-			this.cameraRig.UpdateCameras((float)this.Clock().StepRate);
+			this.cameraRig.UpdateCameras((float)this.Clock().StepDuration);
 		}
 		
 		public void DetachCamera()
@@ -604,7 +604,7 @@ namespace Skiing
 			}
 			this.RaceTime += this.FrameDelta;
 			double num = (double)(this.RaceTime - this.Clock().ElapsedTime);
-			int num2 = (int)(num / this.Clock().StepRate);
+			int num2 = (int)(num / this.Clock().StepDuration);
 			for (int i = 0; i < num2; i++)
 			{
 				this.StepFrame();
@@ -613,7 +613,7 @@ namespace Skiing
 			{
 				this.UpdatePhysxState();
 			}
-			float num3 = (float)((this.RaceTime - this.Clock().ElapsedTime) / this.Clock().StepRate);
+			float num3 = (float)((this.RaceTime - this.Clock().ElapsedTime) / this.Clock().StepDuration);
 			num3 = Mathf.Clamp01(num3);
 			foreach (SkierPhysics skier2 in this.Skiers())
 			{

@@ -12,8 +12,8 @@ namespace Physics
         protected uint collisionMask;
         protected FilterDelegate filterCallback;
         private readonly List<Collider2> objects = new List<Collider2>();
-        private double stepDuration;
         private double stepRate;
+        private double stepDuration;
 
         protected PhysicsManager()
         {
@@ -99,30 +99,6 @@ namespace Physics
             this.stepCount++;
         }
 
-        public double StepDuration
-        {
-            get
-            {
-                return this.stepDuration;
-            }
-            private set
-            {
-                this.stepDuration = value;
-            }
-        }
-
-        public double ElapsedTime
-        {
-            get
-            {
-                return (this.stepCount * this.StepRate);
-            }
-            set
-            {
-                this.stepCount = (int) (value / this.StepRate);
-            }
-        }
-
         public double StepRate
         {
             get
@@ -135,10 +111,34 @@ namespace Physics
             }
         }
 
-        protected void SetStepDuration(double duration)
+        public double ElapsedTime
         {
-            this.StepDuration = duration;
-            this.StepRate = 1.0 / this.StepDuration;
+            get
+            {
+                return (this.stepCount * this.StepDuration);
+            }
+            set
+            {
+                this.stepCount = (int) (value / this.StepDuration);
+            }
+        }
+
+        public double StepDuration
+        {
+            get
+            {
+                return this.stepDuration;
+            }
+            private set
+            {
+                this.stepDuration = value;
+            }
+        }
+
+        protected void SetStepRate(double rate)
+        {
+            this.StepRate = rate;
+            this.StepDuration = 1.0 / this.StepRate;
         }
 
         public bool Raycast(out JointState hit, Vector3D from, Vector3D to, bool option = true)

@@ -158,7 +158,7 @@ namespace Skiing
 				Core.Globals.ReportError("JointConstraintP2.Iterate Error: Body2 is null", null);
 				return;
 			}
-			double rate = physics.StepRate;
+			double rate = physics.StepDuration;
 			double inverseRate = 1.0 / rate;
 			for (int i = 0; i < 4; i++) {
 				if (AxisLimits[i] != Double.MaxValue) {
@@ -236,7 +236,7 @@ namespace Skiing
 				lastStep = physics.stepCount;
 			}
 			for (int j = 1; j <= 4; j++) {
-				double rate = physics.StepRate;
+				double rate = physics.StepDuration;
 				double inverseRate = 1.0 / rate;
 				for (int i = 0; i < 3; i++) {
 					if (MaxForce.A(i) != 0.0) {
@@ -295,7 +295,7 @@ namespace Skiing
 				if (this.BodyADynamic) {
 					inverseMassSum += 1.0 / BodyA.Mass;
 				}
-				inverseMassSum *= physics.StepRate;
+				inverseMassSum *= physics.StepDuration;
 				Geometry.Vector3D dampingForce = (velocityDifference - remaining) / inverseMassSum;
 				if (this.BodyADynamic) {
 					BodyA.ApplyForce(-dampingForce);

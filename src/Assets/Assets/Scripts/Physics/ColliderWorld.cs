@@ -17,13 +17,13 @@ namespace Physics
 
         private Dictionary<ColliderShape, Collider2> excludedColliders = new Dictionary<ColliderShape, Collider2>();
 
-        public ColliderWorld(double time) : base()
+        public ColliderWorld(double stepRate) : base()
         {
             Config = new ShapeFactory();
-            SetStepDuration(time);
+            SetStepRate(stepRate);
         }
 
-        public PhysicsScene StepDuration()
+        public PhysicsScene GetScene()
         {
             return scene;
         }
@@ -37,7 +37,7 @@ namespace Physics
         {
             base.AddObject(collider);
 
-            if (null != StepDuration() && collider is ShapeBody)
+            if (null != GetScene() && collider is ShapeBody)
             {
                 ShapeBody body = collider as ShapeBody;
 
@@ -49,7 +49,7 @@ namespace Physics
                     }
                     else
                     {
-                        StepDuration().a(body.Body);
+                        GetScene().a(body.Body);
                         sceneColliders.Add(body.Body, body);
                     }
                 }
@@ -70,7 +70,7 @@ namespace Physics
                 PhysVector second;
                 double distance;
 
-                foreach (ColliderShape other in StepDuration().b())
+                foreach (ColliderShape other in GetScene().b())
                 {
                     if (other.i())
                     {
@@ -203,9 +203,9 @@ namespace Physics
         {
             base.Close();
 
-            if (null != StepDuration())
+            if (null != GetScene())
             {
-                StepDuration().d();
+                GetScene().d();
             }
 
             SetScene(null);
@@ -216,7 +216,7 @@ namespace Physics
 
         public override Collider2 Cast(AirModel airModel, bool flag, bool flag2 = false)
         {
-            return new ShapeBody(airModel, flag, StepDuration(), flag2);
+            return new ShapeBody(airModel, flag, GetScene(), flag2);
         }
 
         public override bool IsReady()
@@ -225,14 +225,14 @@ namespace Physics
             physicsWorld = new PhysicsWorldImpl();
             physicsWorld.yN = false;
             SetScene(new PhysicsScene(physicsWorld));
-            StepDuration().B().b(0.1);
+            GetScene().B().b(0.1);
 
             return true;
         }
 
         public override void RemoveObject(Collider2 collider)
         {
-            if (null != StepDuration() && collider is ShapeBody)
+            if (null != GetScene() && collider is ShapeBody)
             {
                 ShapeBody body = collider as ShapeBody;
 
@@ -244,7 +244,7 @@ namespace Physics
                     }
                     else
                     {
-                        StepDuration().A(body.Body);
+                        GetScene().A(body.Body);
                         sceneColliders.Remove(body.Body);
                     }
                 }
@@ -265,7 +265,7 @@ namespace Physics
         public override void Step()
         {
             LateUpdateObjects();
-            if (null != StepDuration()) StepDuration().A(StepRate, false);
+            if (null != GetScene()) GetScene().A(StepDuration, false);
             base.Step();
 
             UpdateObjects();

@@ -386,7 +386,7 @@ namespace RaceControls
 			}
 			if (this.respawnTimer > 0.0)
 			{
-				double num = this.FrameClock.StepRate;
+				double num = this.FrameClock.StepDuration;
 				this.respawnTimer -= num;
 				if (this.respawnTimer <= 0.0 && !this.RespawnCancelled)
 				{
@@ -526,7 +526,7 @@ namespace RaceControls
 			{
 				double num2 = this.World.CurrentTime();
 				double num3 = (num - this.World.Offset()) / (this.World.Distance() - this.World.Offset());
-				double num4 = num2 + this.FrameClock.StepRate * num3;
+				double num4 = num2 + this.FrameClock.StepDuration * num3;
 				int time = (int)(num4 * 1000.0);
 				EventCheckPoint item = new EventCheckPoint(this.CheckpointIndex, time, false);
 				this.Events.Add(item);
