@@ -322,7 +322,7 @@ public class ControlsTests : GameTest
         Input.mousePosition = new Vector3(slider.xMax - 1f, Screen.height - slider.center.y, 0f);
         Input.SetKey(KeyCode.Mouse0, true);
         FrameLoop.RunFrame();
-        Assert.Equal(1f, ((TiltSteeringControl)screen.CurrentSwipeUnit.Scheme).HasAutoThrottle(), 2);
+        Assert.Equal(1f, ((TiltSteeringControl)screen.CurrentSwipeUnit.Scheme).GetSensitivity(), 2);
 
         Click(((Control)screen.RootControl).GetControlById<Button>("ButtonSwipeMore"));
         Assert.Equal("Digital", screen.CurrentSwipeUnit.SchemeName);

@@ -76,7 +76,7 @@ namespace RaceControls
 		/// Gets the sensitivity
 		/// </summary>
 		[System.Runtime.CompilerServices.SpecialName]
-		public float HasAutoThrottle()
+		public float GetSensitivity()
 		{
 			return gainCurveCenter;
 		}
@@ -109,13 +109,13 @@ namespace RaceControls
 			string val;
 			if (userConfig.TryGetValue(this.ControlName + "Sensitivity", out val))
 			{
-				changes = !val.Equals(this.HasAutoThrottle().ToString());
+				changes = !val.Equals(this.GetSensitivity().ToString());
 			}
 			else
 			{
 				changes = true;
 			}
-			userConfig[this.ControlName + "Sensitivity"] = (this.HasAutoThrottle()).ToString();
+			userConfig[this.ControlName + "Sensitivity"] = (this.GetSensitivity()).ToString();
 
 			return changes;
 		}

@@ -277,7 +277,7 @@ public class StateGameMobileRaceControls : State
         // only the tilt scheme has a rotation and sensitivity setup
         if (plControl is TiltSteeringControl)
         {
-			SliderSensitivity.Value = (plControl as TiltSteeringControl).HasAutoThrottle();
+			SliderSensitivity.Value = (plControl as TiltSteeringControl).GetSensitivity();
 			this.IssueRotationAllowed = true;
         }
         else

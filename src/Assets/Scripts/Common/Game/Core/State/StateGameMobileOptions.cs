@@ -452,7 +452,7 @@ public class StateGameMobileOptions : StateGameOptions
 		mIsControlTilt = ((controlUnit is TiltSteeringControl) ? 1 : 0);
 		if (controlUnit is TiltSteeringControl)
 		{
-			SliderSensitivity.Value = (controlUnit as TiltSteeringControl).HasAutoThrottle();
+			SliderSensitivity.Value = (controlUnit as TiltSteeringControl).GetSensitivity();
 			mControlHasSense = true;
 		}
 		else
