@@ -392,7 +392,7 @@ public class ControlNode : MagicBehaviour
             node.NotifyObjectAdded(child);
         }
     }
-    protected internal void NotifyObjectRemoved(MagicBehaviour child)
+    protected internal void NotifyObjectDisabled(MagicBehaviour child)
     {
         if (m_OnDestroyAllHandler != null)
         {
@@ -401,10 +401,10 @@ public class ControlNode : MagicBehaviour
 
         foreach (var node in ChildList)
         {
-            node.NotifyObjectRemoved(child);
+            node.NotifyObjectDisabled(child);
         }
     }
-    protected internal void NotifyTypedObjectAdded(MagicBehaviour child)
+    protected internal void NotifyObjectEnabled(MagicBehaviour child)
     {
         if (m_OnStartHandler != null)
         {
@@ -413,11 +413,11 @@ public class ControlNode : MagicBehaviour
 
         foreach (var node in ChildList)
         {
-            node.NotifyTypedObjectAdded(child);
+            node.NotifyObjectEnabled(child);
         }
     }
 
-    public void NotifyTypedObjectRemoved(MagicBehaviour child)
+    public void NotifyObjectRemoved(MagicBehaviour child)
     {
         if (m_OnStartAllHandler != null)
         {
@@ -426,7 +426,7 @@ public class ControlNode : MagicBehaviour
 
         foreach (var node in ChildList)
         {
-            node.NotifyTypedObjectRemoved(child);
+            node.NotifyObjectRemoved(child);
         }
     }
 

@@ -15,12 +15,12 @@ public abstract class MagicBehaviour : MonoBehaviour {
 	}
 
 	public virtual void OnDisable() {
-		RootNode.NotifyTypedObjectAdded(this);
+		RootNode.NotifyObjectDisabled(this);
 		AssetBundleManager.NotifyObjectAdded(this);
 	}
 
 	public virtual void OnEnable() {
-		RootNode.NotifyTypedObjectRemoved(this);
+		RootNode.NotifyObjectEnabled(this);
 	}
 
 	public virtual void Start() { }

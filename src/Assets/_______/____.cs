@@ -217,24 +217,24 @@ public class RootNode : ControlNode
     {
         s_updateComponents.Remove(mb);
         if (ControlNode.Root != null)
-            ((ControlNode)ControlNode.Root).NotifyTypedObjectRemoved(mb);
+            ((ControlNode)ControlNode.Root).NotifyObjectRemoved(mb);
     }
 
     // remove the component from array
-    public static void NotifyTypedObjectAdded(MagicBehaviour mb)
+    public static void NotifyObjectDisabled(MagicBehaviour mb)
     {
         s_fixedUpdateComponents.Remove(mb);
         if (ControlNode.Root != null)
-            ((ControlNode)ControlNode.Root).NotifyObjectRemoved(mb);
+            ((ControlNode)ControlNode.Root).NotifyObjectDisabled(mb);
     }
 	
-    public static void NotifyTypedObjectRemoved(MagicBehaviour mb)
+    public static void NotifyObjectEnabled(MagicBehaviour mb)
     {
         s_fixedUpdateComponents.Add(mb);
 
         RootNode root = ControlNode.GetRoot();
         if (root != null)
-            ((ControlNode)root).NotifyTypedObjectAdded(mb);
+            ((ControlNode)root).NotifyObjectEnabled(mb);
     }
     
     // event when the app has lost/taken focus, but is still in foreground
