@@ -48,12 +48,12 @@ namespace Physics
 
 		public float GetTotalLength()
 		{
-			return Spec.RestLength + WheelState.GetInverseRatio();
+			return Spec.RestLength + WheelState.GetElapsedTime();
 		}
 
 		public void GetEndpoints(out Vector3D top, out Vector3D bottom)
 		{
-			float halfTrack = WheelState.GetInverseGain().TrackWidth * 0.5f;
+			float halfTrack = WheelState.GetChassis().TrackWidth * 0.5f;
 			if (Offset.X < 0.0)
 			{
 				halfTrack = 0f - halfTrack;
@@ -112,7 +112,7 @@ namespace Physics
 			{
 				WheelState.IsClockwise = true;
 				WheelState.Axle = hit;
-				float length = (float)((double)totalLength * hit.Stiffness - WheelState.GetInverseRatio());
+				float length = (float)((double)totalLength * hit.Stiffness - WheelState.GetElapsedTime());
 				if (length < 0f)
 				{
 					length = 0f;

@@ -414,7 +414,7 @@ namespace Mechanisms
 					{
 						StateCache.SurfaceIds[i] = rotor.Axle.BodyRef.Key;
 					}
-					if (rotor.GetRatio())
+					if (rotor.IsActive())
 					{
 						maxSlip = (float)MathUtil.Max((double)maxSlip, MathUtil.Abs((double)rotor.GetGain()));
 					}

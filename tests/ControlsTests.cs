@@ -72,7 +72,7 @@ public class ControlsTests : GameTest
         RaceController skier = race.RaceWorld.getLiveSkier().GetData();
         Assert.Equal(500, skier.linksRechts);
         Assert.Equal(1000, skier.hockeBremse);
-        Assert.True(race.RaceWorld.getLiveSkier().StopShadow().X > 0.1);
+        Assert.True(race.RaceWorld.getLiveSkier().GetCurrentPosition().X > 0.1);
     }
 
     [Fact]

@@ -93,7 +93,7 @@ public class GuiTests : GameTest
         Assert.IsType<GridItem>(root.GetControlById<Control>("GridItemB"));
         Assert.Equal(new[] { "RadioButtonA", "RadioButtonB" }, root.FindControlsByIdPrefix<RadioButton>("Radio").ConvertAll(c => c.GetId()));
         Assert.Equal(24, state.SNOW.GetStyle().fontSize);
-        Assert.Equal(Color.red, state.SNOW.GetQualifiedId());
+        Assert.Equal(Color.red, state.SNOW.GetTextColor());
         Assert.Equal(14, state.ButtonOk.GetStyle().fontSize);
         Assert.Equal("Snow", state.SNOW.GetText());
     }

@@ -392,11 +392,11 @@ public class SkierBodyTests : GameTest
         Skiing.SkierPhysics skier = RaceScene.Ski(world, run);
 
         // the second gate stands 4 m either side of the line at z 111.4
-        Assert.True(RunUntil(world, () => skier.StopShadow().Z > 111.4));
-        Assert.True(skier.StopShadow().X > 4.55);
+        Assert.True(RunUntil(world, () => skier.GetCurrentPosition().Z > 111.4));
+        Assert.True(skier.GetCurrentPosition().X > 4.55);
         Assert.Equal(1, skier.GetData().GetPassedFlagCount());
-        Assert.True(RunUntil(world, () => skier.StopShadow().Z < 111.4));
-        Assert.Equal(0, skier.StopShadow().X, 3);
+        Assert.True(RunUntil(world, () => skier.GetCurrentPosition().Z < 111.4));
+        Assert.Equal(0, skier.GetCurrentPosition().X, 3);
         Assert.True(RunUntil(world, () => skier.GetData().GetDone()));
         Assert.Equal(3, skier.GetData().GetPassedFlagCount());
         Assert.Equal(0, run.FirstRaceData().crashCounter);

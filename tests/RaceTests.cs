@@ -112,19 +112,19 @@ public class RaceTests : GameTest
         saved.saveData(skier);
         int frame = skier.currentFrame;
         double raceTime = world.RaceTime;
-        Geometry.Vector3D position = skier.StopShadow();
+        Geometry.Vector3D position = skier.GetCurrentPosition();
         RaceScene.RaceUntilDone(world, 300);
         int laterFrame = skier.currentFrame;
-        Geometry.Vector3D later = skier.StopShadow();
+        Geometry.Vector3D later = skier.GetCurrentPosition();
 
         saved.readData(skier);
         world.Clock().stepCount = frame;
         world.RaceTime = raceTime;
         Assert.Equal(frame, skier.currentFrame);
-        Assert.Equal(position, skier.StopShadow());
+        Assert.Equal(position, skier.GetCurrentPosition());
         RaceScene.RaceUntilDone(world, 300);
         Assert.Equal(laterFrame, skier.currentFrame);
-        Assert.Equal(later, skier.StopShadow());
+        Assert.Equal(later, skier.GetCurrentPosition());
         Assert.NotEqual(position, later);
     }
 
@@ -147,7 +147,7 @@ public class RaceTests : GameTest
             FrameLoop.RunFrame();
             world.Update();
         }
-        Assert.True(System.Math.Abs(skier.StopShadow().X) > 10);
+        Assert.True(System.Math.Abs(skier.GetCurrentPosition().X) > 10);
         Assert.Equal(1, run.FirstRaceData().crashCounter);
         Assert.Single(skier.GetData().Events.OfType<EventVibrate>());
         double crashedAt = skier.Distance();
@@ -162,7 +162,7 @@ public class RaceTests : GameTest
             world.Update();
         }
         Assert.Equal(SkierBase.SkierStatus.RACING, ((SkierBase)skier).GetStatus());
-        Assert.InRange(skier.StopShadow().X, -1, 1);
+        Assert.InRange(skier.GetCurrentPosition().X, -1, 1);
         Assert.True(skier.Distance() < crashedAt);
     }
 
@@ -179,8 +179,8 @@ public class RaceTests : GameTest
         }
 
         Assert.Equal(SkierBase.SkierStatus.FINISHANIMATION, ((SkierBase)skier).GetStatus());
-        Assert.Equal(250, skier.StopShadow().Z, 6);
-        Assert.Equal(-99.9, skier.StopShadow().Y, 6);
+        Assert.Equal(250, skier.GetCurrentPosition().Z, 6);
+        Assert.Equal(-99.9, skier.GetCurrentPosition().Y, 6);
         Assert.True(skier.SkierPhysics2.IsWin);
         Assert.True(skier.ModelSetup.SkierAnimationRoot.GetComponent<Animation>().IsPlaying("finish_win"));
     }

@@ -23,7 +23,7 @@ namespace RaceControls
 
         public override double ComputeSpeedSample()
         {
-            return this.World.Spline.GetLengthFromPosition(this.World.StopShadow(), false);
+            return this.World.Spline.GetLengthFromPosition(this.World.GetCurrentPosition(), false);
         }
     }
 }

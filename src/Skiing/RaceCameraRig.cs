@@ -197,7 +197,7 @@ namespace Skiing
 					{
 						var targetCameraBase = enumerator.Current;
 						targetCameraBase.Target = player.CamTarget;
-						targetCameraBase.TargetDirection = player.GetStatus().ToVector3();
+						targetCameraBase.TargetDirection = player.GetBoardForward().ToVector3();
 						targetCameraBase.TargetVelocity = Vector3.zero;
 					}
 				}
@@ -250,8 +250,8 @@ namespace Skiing
 
 		public void UpdateCameras(float deltaTime)
 		{
-			var direction = _player.GetStatus().ToVector3();
-			var velocity = _player.Forward().ToVector3();
+			var direction = _player.GetBoardForward().ToVector3();
+			var velocity = _player.GetLastVelocityDelta().ToVector3();
 			using (var enumerator = _allCams.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -365,7 +365,7 @@ namespace Skiing
 			{
 				if (_firstPersonCam != null)
 				{
-					_firstPersonCam.IsFirstPersonFlying = _player.IsActiveState();
+					_firstPersonCam.IsFirstPersonFlying = _player.IsAirborne();
 				}
 				var handlesCrashes = _camOptions[_camIdx].HandlesCrashes;
 				if (_player.IsReplaying)

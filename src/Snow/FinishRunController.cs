@@ -76,8 +76,8 @@ namespace Skiing {
 				startVelocity  = board.GetLastVelocityDelta();
 				startVelocity.A(1, 0.0);
 				startSpeed     = startVelocity.Magnitude();
-				startPosition  = skier.StopShadow();
-				startDirection = skier.GetStatus();
+				startPosition  = skier.GetCurrentPosition();
+				startDirection = skier.GetBoardForward();
 				if (board.GetBeamLoad() < 0.0) {
 					reversed = true;
 					startDirection.Y = 0.0;
@@ -132,7 +132,7 @@ namespace Skiing {
 				zero += v3;
 			}
 			zero.Normalize();
-			var item         = (eye - skier.StopShadow()) / deltaTime;
+			var item         = (eye - skier.GetCurrentPosition()) / deltaTime;
 			dir += item;
 			board.GetBoardBody().SetMomentum(dir * board.GetBoardBody().Mass);
 			Vector3D xA3 = zero;
@@ -190,7 +190,7 @@ namespace Skiing {
 		}
 
 		private void                     Start() {
-			trajectory = FindNearestTrajectory(skier.StopShadow());
+			trajectory = FindNearestTrajectory(skier.GetCurrentPosition());
 		}
 
 	}

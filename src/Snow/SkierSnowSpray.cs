@@ -27,9 +27,9 @@ namespace Skiing {
 			}
 			var intensityC = Mathf.Abs((float) board.previousSpeed - (float) board.previousVerticalSpeed);
 			var       intensityX = 0f;
-			if (Mathf.Abs((float)skier.ProcessFrame())>Mathf.Abs((float)skier.FreezeRagdoll()))
-				intensityX = Mathf.Min(1f, Mathf.Abs((float)skier.ProcessFrame() - (float)skier.FreezeRagdoll())/5f);
-			if (!(skier.IsActiveState() || skier.IsInactive() || intensityX <= 0.0)) {
+			if (Mathf.Abs((float)skier.GetVerticalSpeed())>Mathf.Abs((float)skier.GetHeightAboveGround()))
+				intensityX = Mathf.Min(1f, Mathf.Abs((float)skier.GetVerticalSpeed() - (float)skier.GetHeightAboveGround())/5f);
+			if (!(skier.IsAirborne() || skier.IsInactive() || intensityX <= 0.0)) {
 				var kp = ((float)skier.Speed() - 5)/20f;
 				kp = Mathf.Clamp(kp, 0.5f, 1.25f);
 				var velU = board.GetBoardRight().ToVector3() * intensityC*kp * 0.5f + board.GetBoardForward().ToVector3();

@@ -75,7 +75,7 @@ namespace Skiing
 
 		public Interpolator CenterTrailPath = new Interpolator(true);
 
-		public Vector3D GetStatus()
+		public Vector3D GetBoardForward()
 		{
 			return this.physics.GetBoardForward();
 		}
@@ -85,47 +85,47 @@ namespace Skiing
 			return this.CrashTimer > 0.0;
 		}
 
-		public bool IsActiveState()
+		public bool IsAirborne()
 		{
-			return this.physics.IsTurning();
+			return this.physics.IsAirborne();
 		}
 
-		public bool GetCurrentFrame()
+		public bool WasAirborne()
 		{
 			return this.physics.WasAirborne();
 		}
 
-		public double GetTimeStep()
+		public double GetLateralSpeed()
 		{
 			return this.physics.GetLateralSpeed();
 		}
 
-		public double ApplyQualityLod()
+		public double GetForwardSpeed()
 		{
 			return this.physics.GetForwardSpeed();
 		}
 
-		public double HideGhost()
+		public double GetLateralForce()
 		{
 			return this.physics.lateralForce;
 		}
 
-		public double FreezeRagdoll()
+		public double GetHeightAboveGround()
 		{
 			return this.physics.GetHeightAboveGround();
 		}
 
-		public double ProcessFrame()
+		public double GetVerticalSpeed()
 		{
 			return this.physics.GetVerticalSpeed();
 		}
 
-		public Vector3D StopShadow()
+		public Vector3D GetCurrentPosition()
 		{
 			return this.physics.GetCurrentPosition();
 		}
 
-		public Vector3D SelectModel()
+		public Vector3D GetPreviousPosition()
 		{
 			return this.physics.GetPreviousPosition();
 		}
@@ -168,7 +168,7 @@ namespace Skiing
 			this.distance = value;
 		}
 
-		public Vector3D Forward()
+		public Vector3D GetLastVelocityDelta()
 		{
 			return this.physics.GetLastVelocityDelta();
 		}
@@ -204,7 +204,7 @@ namespace Skiing
 			this.StepRace();
 			this.UpdateTrailPaths(false);
 			this.SkierPhysics2.TargetLean = (float)this.physics.GetAngularSpeed();
-			this.SkierPhysics2.IsPushing = this.physics.IsTurning();
+			this.SkierPhysics2.IsPushing = this.physics.IsAirborne();
 			this.SkierPhysics2.Lean = (float)this.physics.slipFriction;
 			this.SkierPhysics2.TargetSteer = (float)this.physics.overrideFriction;
 			this.SkierPhysics2.TargetCrouch = (float)this.physics.balance;
@@ -369,7 +369,7 @@ namespace Skiing
 
 		private bool CheckCrash()
 		{
-			if (this.physics.GetBeamHit().BodyRef.Key == 1)
+			if (this.physics.GetGroundHit().BodyRef.Key == 1)
 			{
 				if (!this.IsInactive())
 				{
@@ -742,7 +742,7 @@ namespace Skiing
 					Vector3D push;
 					if (this.GetData().InitialPosition.SqrMagnitude() > this.physics.GetLastVelocityDelta().SqrMagnitude())
 					{
-						push = this.physics.GetContactNormal();
+						push = this.physics.GetProjectedForward();
 						push.Normalize();
 						push *= this.GetData().InitialPosition.Magnitude();
 					}
@@ -765,7 +765,7 @@ namespace Skiing
 			{
 				this.FinishRun(this.GetData().GetStarted());
 			}
-			if (!this.physics.IsTurning() && this.physics.WasAirborne())
+			if (!this.physics.IsAirborne() && this.physics.WasAirborne())
 			{
 				int jumpDistance = (int)(this.physics.GetForwardSpeed() * 1000.0);
 				if (jumpDistance > this.RaceSource.FirstRaceData().maxJumpDistance)
@@ -947,9 +947,9 @@ namespace Skiing
 				{
 					SkierTracks current = enumerator.Current;
 					bool paused = current.Paused;
-					if (this.physics.IsTurning() || this.Speed() < 10.0 || this.IsInactive())
+					if (this.physics.IsAirborne() || this.Speed() < 10.0 || this.IsInactive())
 					{
-						if (this.physics.IsTurning() && !this.physics.WasAirborne())
+						if (this.physics.IsAirborne() && !this.physics.WasAirborne())
 						{
 							current.TrimOldStripes(4f);
 						}
@@ -963,10 +963,10 @@ namespace Skiing
 						}
 						current.Paused = false;
 						float turn = (float)(this.physics.GetAngularSpeed() * 5.0);
-						float verticalSpeed = (float)((this.previousVerticalSpeed + this.ProcessFrame()) * 0.5);
-						float height = (float)((this.previousHeight + this.FreezeRagdoll()) * 0.5);
-						this.previousVerticalSpeed = this.ProcessFrame();
-						this.previousHeight = this.FreezeRagdoll();
+						float verticalSpeed = (float)((this.previousVerticalSpeed + this.GetVerticalSpeed()) * 0.5);
+						float height = (float)((this.previousHeight + this.GetHeightAboveGround()) * 0.5);
+						this.previousVerticalSpeed = this.GetVerticalSpeed();
+						this.previousHeight = this.GetHeightAboveGround();
 						float fade = 0f;
 						if (Mathf.Abs(verticalSpeed) > Mathf.Abs(height))
 						{

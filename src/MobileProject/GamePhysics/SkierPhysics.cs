@@ -129,7 +129,7 @@ namespace RaceControls
 
         private double currentSpeed;
 
-        private bool turning;
+        private bool airborne;
 
         private bool wasAirborne;
 
@@ -183,12 +183,12 @@ namespace RaceControls
             this.currentSpeed = value;
         }
 
-        public Vector3D GetContactNormal()
+        public Vector3D GetProjectedForward()
         {
             return this.projectedForward;
         }
 
-        public JointState GetBeamHit()
+        public JointState GetGroundHit()
         {
             return this.groundHit;
         }
@@ -203,14 +203,14 @@ namespace RaceControls
             return this.groundPoint;
         }
 
-        public bool IsTurning()
+        public bool IsAirborne()
         {
-            return this.turning;
+            return this.airborne;
         }
 
-        protected void SetTurning(bool value)
+        protected void SetAirborne(bool value)
         {
-            this.turning = value;
+            this.airborne = value;
         }
 
         public bool WasAirborne()
@@ -360,7 +360,7 @@ namespace RaceControls
             {
                 Globals.TraceCategoryMessage(LogCat.PHYSICS, "BoardPhysics.BeamTo: no ground hit at coords " + position, null);
             }
-            this.SetTurning(false);
+            this.SetAirborne(false);
         }
 
         public void SetRandomSeed(int seed)
@@ -689,9 +689,9 @@ namespace RaceControls
 
         private void UpdateAirborne()
         {
-            this.SetWasAirborne(this.IsTurning());
+            this.SetWasAirborne(this.IsAirborne());
             this.SetLateralSpeed(this.GetForwardSpeed());
-            if (this.IsTurning())
+            if (this.IsAirborne())
             {
                 if (!this.hasContacts)
                 {
@@ -699,7 +699,7 @@ namespace RaceControls
                 }
                 else
                 {
-                    this.SetTurning(false);
+                    this.SetAirborne(false);
                     this.SetForwardSpeed((this.airborneStart - this.body.Position).Magnitude());
                     if (this.GetForwardSpeed() > 30.0)
                     {
@@ -709,7 +709,7 @@ namespace RaceControls
             }
             else if (this.body.Position.Y > this.groundPoint.Y + this.airborneThreshold)
             {
-                this.SetTurning(true);
+                this.SetAirborne(true);
                 this.airborneStart = this.body.Position;
                 this.SetForwardSpeed(0.0);
             }
@@ -725,7 +725,7 @@ namespace RaceControls
             Vector3D forward = this.body.Orientation.GetColumn(2);
             Vector3D linearVelocity = this.body.GetLinearVelocity();
             Vector3D up = this.GetGroundUp();
-            bool grounded = !this.IsTurning();
+            bool grounded = !this.IsAirborne();
             Vector3D dragDirection = linearVelocity;
             double speed = dragDirection.Normalize();
             Vector3D angularVelocity = this.body.InertiaTensor * this.body.AngularMomentum;
@@ -849,8 +849,8 @@ namespace RaceControls
             {
                 physics.balance = this.savedBalance;
                 physics.hasCollision = this.savedHasCollision;
-                physics.SetTurning(this.savedTurning);
-                physics.SetWasAirborne(this.savedAirborne);
+                physics.SetAirborne(this.savedIsAirborne);
+                physics.SetWasAirborne(this.savedWasAirborne);
                 physics.SetLateralSpeed(this.savedLateralSpeed);
                 physics.SetForwardSpeed(this.savedForwardSpeed);
                 physics.edgeHold = this.savedEdgeHold;
@@ -881,8 +881,8 @@ namespace RaceControls
             {
                 this.savedBalance = physics.balance;
                 this.savedHasCollision = physics.hasCollision;
-                this.savedTurning = physics.IsTurning();
-                this.savedAirborne = physics.WasAirborne();
+                this.savedIsAirborne = physics.IsAirborne();
+                this.savedWasAirborne = physics.WasAirborne();
                 this.savedLateralSpeed = physics.GetLateralSpeed();
                 this.savedForwardSpeed = physics.GetForwardSpeed();
                 this.savedEdgeHold = physics.edgeHold;
@@ -915,9 +915,9 @@ namespace RaceControls
 
             public bool savedHasCollision;
 
-            public bool savedTurning;
+            public bool savedIsAirborne;
 
-            public bool savedAirborne;
+            public bool savedWasAirborne;
 
             public double savedLateralSpeed;
 

@@ -441,7 +441,7 @@ namespace Skiing
 			{
 				if (skier != null)
 				{
-					skier.ProcessFrame();
+					skier.GetVerticalSpeed();
 				}
 			}
 		}
@@ -625,7 +625,7 @@ namespace Skiing
 						Vector3 vector = skier2.RagdollConfig.CurrentPosition().ToVector3() - this.getCamSkier().RagdollConfig.CurrentPosition().ToVector3();
 						if (!skier2.isInVisible && vector.sqrMagnitude > skier2.MaxLodDistance * skier2.MaxLodDistance)
 						{
-							skier2.HideGhost();
+							skier2.GetLateralForce();
 						}
 						else if (skier2.isInVisible && vector.sqrMagnitude < skier2.MaxLodDistance * skier2.MaxLodDistance)
 						{
@@ -653,7 +653,7 @@ namespace Skiing
 			{
 				if (skier != null)
 				{
-					skier.SelectModel();
+					skier.GetPreviousPosition();
 				}
 			}
 		}
@@ -685,7 +685,7 @@ namespace Skiing
 				{
 					skier.EnableRagdoll(false);
 				}
-				if (skier.IsActiveState())
+				if (skier.IsAirborne())
 				{
 					num++;
 				}
@@ -761,11 +761,11 @@ namespace Skiing
 			}
 			SkierPhysics camSkier = this.getCamSkier();
 			this.ConfigureSkierQuality(camSkier, true);
-			camSkier.ApplyQualityLod();
+			camSkier.GetForwardSpeed();
 			camSkier.SetGhostTarget(skier);
 			camSkier.GetData().OnCrashChanged(false);
 			this.ConfigureSkierQuality(skier, false);
-			skier.ApplyQualityLod();
+			skier.GetForwardSpeed();
 			skier.SetGhostTarget(null);
 			skier.GetData().OnCrashChanged(true);
 			this.cameraRig.SetTarget(skier);

@@ -620,7 +620,7 @@ public abstract class Hud : State
         }
         else
         {
-            jumpDistance = (int)camSkier.ApplyQualityLod();
+            jumpDistance = (int)camSkier.GetForwardSpeed();
             ((MobileHud)this).showJump(jumpDistance + " m");
         }
     }

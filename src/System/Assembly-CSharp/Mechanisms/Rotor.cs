@@ -70,7 +70,7 @@ namespace Mechanisms
             this.Reset();
         }
 
-        public ChassisSpec GetInverseGain()
+        public ChassisSpec GetChassis()
         {
             return this.chassis;
         }
@@ -80,7 +80,7 @@ namespace Mechanisms
             this.chassis = value;
         }
 
-        public float GetInverseRatio()
+        public float GetElapsedTime()
         {
             return this.elapsedTime;
         }
@@ -92,14 +92,14 @@ namespace Mechanisms
 
         public float GetGain()
         {
-            if (!this.GetRatio())
+            if (!this.IsActive())
             {
                 return 0f;
             }
             return this.RestAngle;
         }
 
-        public bool GetRatio()
+        public bool IsActive()
         {
             return this.active;
         }
@@ -174,8 +174,8 @@ namespace Mechanisms
             this.connection = parentConnection;
             this.SetChassis(chassisSpec);
             base.Parent = parentConnection;
-            this.SetGain(this.GetInverseGain().MaxSteerAngle);
-            this.SetRatio(this.GetInverseGain().Wheelbase);
+            this.SetGain(this.GetChassis().MaxSteerAngle);
+            this.SetRatio(this.GetChassis().Wheelbase);
             return base.Bind(this.connection.GetBoundState());
         }
 

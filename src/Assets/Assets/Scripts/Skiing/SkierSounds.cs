@@ -80,7 +80,7 @@ namespace Skiing
                 float volume = (float)Body.Speed() / 30f;
                 volume = Mathf.Min(volume, 1f);
                 skiSound.Volume = volume;
-                bool isActive = Body.IsActiveState();
+                bool isActive = Body.IsAirborne();
 
                 if (lastActiveState != isActive)
                 {

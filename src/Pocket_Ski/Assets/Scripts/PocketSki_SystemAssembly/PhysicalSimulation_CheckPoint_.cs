@@ -42,8 +42,8 @@ namespace RaceControls
             closePass = false;
             Geometry.Vector3D gate = this.EndPoint - this.StartPoint;
             Geometry.Vector2d normal = new Geometry.Vector2d(gate.Z, -gate.X);
-            Geometry.Vector3D current = skier.StopShadow();
-            Geometry.Vector3D previous = skier.SelectModel();
+            Geometry.Vector3D current = skier.GetCurrentPosition();
+            Geometry.Vector3D previous = skier.GetPreviousPosition();
             Geometry.Vector3D movement = current - previous;
             Skiing.SideTest side = new Skiing.SideTest(normal, Geometry.Vector2d.Dot(normal, new Geometry.Vector2d(this.StartPoint.X, this.StartPoint.Z)));
             if (Scheduling.MathUtil.Sign(side.SignedDistance(new Geometry.Vector2d(previous.X, previous.Z))) != Scheduling.MathUtil.Sign(side.SignedDistance(new Geometry.Vector2d(current.X, current.Z))))

@@ -58,7 +58,7 @@ public class SoundGroupManager : State
 		mInitialized = true;
 	}
 
-	public bool RefreshRoot()
+	public bool IsMuted()
 	{
 		return mMuted;
 	}

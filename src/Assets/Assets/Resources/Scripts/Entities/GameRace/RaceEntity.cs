@@ -362,7 +362,7 @@ namespace RaceControls
 			if (this.CrashMap != null)
 			{
 				var colour = default(Color);
-				bool flag = this.CrashMap.TrySample(this.World.StopShadow(), out colour, false);
+				bool flag = this.CrashMap.TrySample(this.World.GetCurrentPosition(), out colour, false);
 				if (!flag || !((double)colour.a >= this.CrashLimit))
 				{
 					if (!this.World.IsInactive())
@@ -487,7 +487,7 @@ namespace RaceControls
 				return -1.0;
 			}
 			var colour = default(Color);
-			if (!this.ScoreMap.TrySample(this.World.StopShadow(), out colour, true))
+			if (!this.ScoreMap.TrySample(this.World.GetCurrentPosition(), out colour, true))
 			{
 				return -1.0;
 			}
@@ -633,7 +633,7 @@ namespace RaceControls
 
 		public virtual double ComputeSpeedSample()
 		{
-			double num = (this.World.StopShadow() - this.World.SelectModel()).Magnitude();
+			double num = (this.World.GetCurrentPosition() - this.World.GetPreviousPosition()).Magnitude();
 			double num2 = 2.0 * num;
 			double num3 = this.World.Distance() - num2 - 1.0;
 			double num4 = this.World.Distance() + num2 + 1.0;
@@ -641,7 +641,7 @@ namespace RaceControls
 			num3 = global::Scheduling.MathUtil.Min(num3, this.World.Spline.GetLength());
 			num4 = global::Scheduling.MathUtil.Max(num4, 0.0);
 			num4 = global::Scheduling.MathUtil.Min(num4, this.World.Spline.GetLength());
-			return this.World.Spline.FindLengthInRange(this.World.StopShadow(), num3, num4, false);
+			return this.World.Spline.FindLengthInRange(this.World.GetCurrentPosition(), num3, num4, false);
 		}
 
 		public virtual void UpdateJumps()
@@ -654,17 +654,17 @@ namespace RaceControls
 			while (this.CheckpointIndex < this.CheckpointTimes.Count && this.TryPassCheckpoint())
 			{
 			}
-			if (this.World.IsActiveState())
+			if (this.World.IsAirborne())
 			{
-				if (this.World.GetTimeStep() < 5.0 && this.World.ApplyQualityLod() >= 5.0)
+				if (this.World.GetLateralSpeed() < 5.0 && this.World.GetForwardSpeed() >= 5.0)
 				{
-					EventJump item = new EventJump(this.World.IsActiveState(), (float)this.World.ApplyQualityLod());
+					EventJump item = new EventJump(this.World.IsAirborne(), (float)this.World.GetForwardSpeed());
 					this.Events.Add(item);
 				}
 			}
-			else if (this.World.GetCurrentFrame() && this.World.GetTimeStep() >= 5.0)
+			else if (this.World.WasAirborne() && this.World.GetLateralSpeed() >= 5.0)
 			{
-				EventJump item2 = new EventJump(this.World.IsActiveState(), (float)this.World.ApplyQualityLod());
+				EventJump item2 = new EventJump(this.World.IsAirborne(), (float)this.World.GetForwardSpeed());
 				this.Events.Add(item2);
 			}
 		}

@@ -112,7 +112,7 @@ public class StateGameRaceRanking : State
         labelRank = node.GetControlById<Label>("LabelName");
         if (labelRank != null)
         {
-            Color color = labelRank.GetQualifiedId();
+            Color color = labelRank.GetTextColor();
             color.a = 1.0f;
             labelRank.SetTextColor(color);
             

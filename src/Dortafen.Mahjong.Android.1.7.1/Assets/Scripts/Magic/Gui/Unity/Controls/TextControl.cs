@@ -78,7 +78,7 @@ namespace Magic.Gui.Unity.Controls
 
         protected string styleName;
 
-		public UnityEngine.Color GetQualifiedId()
+		public UnityEngine.Color GetTextColor()
 		{
 			return this.guiStyle.normal.textColor;
 		}
