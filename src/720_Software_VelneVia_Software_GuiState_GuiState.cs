@@ -543,7 +543,7 @@ public class ControlNode : MagicBehaviour
             return true;
         }
 
-        return (ChildList.OfType<State>().Any(child => ((ControlNode)child).ShouldSuppressEvent(msgEvent)));
+        return (ChildList.OfType<State>().Any(child => child.ShouldSuppressEvent(msgEvent)));
     }
 
     void CollectObjectsOfTypeFromChild<T>(MagicBehaviour child, List<T> childsOfType, Action<T> onOfType) where T : MagicBehaviour

@@ -226,13 +226,13 @@ namespace Magic.Gui.Unity.Controls {
 		}
 
 		public bool ShowsDebugBox() {
-			return this.OnClick != null && (((Control)this).IsEnabled() && this.IsVisibleInHierarchy() && !this.GetState().IsDisabledByModalState && !State.ButtonsDeactivated && !State.ButtonsDisabled);
+			return this.OnClick != null && (this.IsEnabled() && this.IsVisibleInHierarchy() && !this.GetState().IsDisabledByModalState && !State.ButtonsDeactivated && !State.ButtonsDisabled);
 		}
 
 		protected virtual void DrawButton() {
 			bool flag = true;
 
-			if (!((Control)this).IsEnabled() || this.GetState().IsDisabledByModalState || State.ButtonsDisabled) {
+			if (!this.IsEnabled() || this.GetState().IsDisabledByModalState || State.ButtonsDisabled) {
 				if (this.DisabledStyle != null) {
 					GUI.enabled = true;
 					GUI.Box(this.bounds, this.GetText(), this.DisabledStyle);

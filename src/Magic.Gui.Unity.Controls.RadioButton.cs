@@ -63,7 +63,7 @@ namespace Magic.Gui.Unity.Controls {
 		protected override void DrawButton() {
 			bool flag = true;
 
-			if (!((Control)this).IsEnabled() || this.GetState().IsDisabledByModalState || State.ButtonsDisabled) {
+			if (!this.IsEnabled() || this.GetState().IsDisabledByModalState || State.ButtonsDisabled) {
 				if (this.DisabledStyle != null) {
 					GUI.enabled = true;
 					GUI.Box(this.bounds, this.GetText(), this.DisabledStyle);

@@ -153,7 +153,7 @@ void SetupHints()
 
 		string lastHintKey = userConfig.LastLoadingHint;
 		int hintIndex = -1;
-        var loadingKeyValueList = StringTable.Load("^" + ((Control)TextHint).GetQualifiedId() + ".\\d+");
+        var loadingKeyValueList = StringTable.Load("^" + TextHint.GetQualifiedId() + ".\\d+");
         foreach (KeyValuePair<string, string> hint in loadingKeyValueList)
         {
             var key = hint.Key;

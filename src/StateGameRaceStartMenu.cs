@@ -54,7 +54,7 @@ public partial class StateGameRaceStartMenu : StateGameMenuBar
 		_menuBarManager.ChangeToState(this);
 		_isDisabled = IsDisabledByModalState;
 		_buttons = new List<string>();
-		((ModeRace)State.EnsureRoot<ModeGameRace>()).SetTimeScale(1f);
+		State.EnsureRoot<ModeGameRace>().SetTimeScale(1f);
 		var stateLoading = State.EnsureRoot<StateLoading>();
 		if (stateLoading.IsActive())
 		{

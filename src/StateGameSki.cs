@@ -123,7 +123,7 @@ void OnDeactivate()
 		ImageProgressGrip.ApplyWidth(cachedWidth * (editedSki.grip / 100f));
 		ImageProgressSpeed.ApplyWidth(cachedWidth * (editedSki.speed / 100f));
 
-		var s = StringTable.Translate(((Control)LabelSum).GetQualifiedId());
+		var s = StringTable.Translate(LabelSum.GetQualifiedId());
 		s = s.Replace("%sum%", editedSki.TotalGrip().ToString());
 		LabelSum.SetText(s);
 

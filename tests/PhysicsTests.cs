@@ -325,7 +325,7 @@ public class SkierBodyTests : GameTest
         ScriptSoundGroup ski = skier.BaseSetup.SoundSki.GetComponent<ScriptSoundGroup>();
         ScriptSoundGroup landing = skier.BaseSetup.SoundLanding.GetComponent<ScriptSoundGroup>();
 
-        Assert.True(RunUntil(world, () => ((Skiing.SkierBase)skier).GetStatus() == Skiing.SkierBase.SkierStatus.RACING));
+        Assert.True(RunUntil(world, () => skier.GetStatus() == Skiing.SkierBase.SkierStatus.RACING));
         Assert.True(ski.IsPlaying);
         Assert.Equal((float)skier.Speed() / 30f * 0.5f, ski.AudioSource.volume, 5);
         Assert.False(landing.IsPlaying);
@@ -369,7 +369,7 @@ public class SkierBodyTests : GameTest
             // the race mode's FixedUpdate, then its update
             world.ResetPhysicsTimer();
             world.Update();
-            return ((Skiing.SkierBase)skier).GetStatus() == Skiing.SkierBase.SkierStatus.CRASHING;
+            return skier.GetStatus() == Skiing.SkierBase.SkierStatus.CRASHING;
         };
         for (int i = 0; i < 1000 && !frame(); i++) { }
         Assert.True(skier.PhysicsPending);

@@ -46,7 +46,7 @@ public class RaceTests : GameTest
         RaceController run = skier.GetData();
 
         Assert.True(run.GetDone());
-        Assert.Equal(SkierBase.SkierStatus.FINISHED, ((SkierBase)skier).GetStatus());
+        Assert.Equal(SkierBase.SkierStatus.FINISHED, skier.GetStatus());
         EventCheckPoint[] passed = run.Events.OfType<EventCheckPoint>().Where(e => !e.isPreCheckPoint).ToArray();
         Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, passed.Select(e => e.number));
         Assert.Equal(passed.Select(e => e.time), skier.RaceSource.FirstRaceData().checkPointList);
@@ -75,7 +75,7 @@ public class RaceTests : GameTest
         Assert.True(run.LastTime <= 0.0);
         int expected = (int)((12 + bonus.Sum()) * 1000);
         Assert.InRange(skier.RaceSource.FirstRaceData().finalTime, expected - 50, expected + 50);
-        Assert.Equal(SkierBase.SkierStatus.CRASHING, ((SkierBase)skier).GetStatus());
+        Assert.Equal(SkierBase.SkierStatus.CRASHING, skier.GetStatus());
     }
 
     [Fact]
@@ -142,7 +142,7 @@ public class RaceTests : GameTest
         run.FirstRaceData().raceData.addEvent(100, 1, 1000);
         Skiing.SkierPhysics skier = RaceScene.Ski(world, run);
         int frames = 0;
-        while (((SkierBase)skier).GetStatus() != SkierBase.SkierStatus.CRASHING && frames++ < 2000)
+        while (skier.GetStatus() != SkierBase.SkierStatus.CRASHING && frames++ < 2000)
         {
             FrameLoop.RunFrame();
             world.Update();
@@ -156,12 +156,12 @@ public class RaceTests : GameTest
         Assert.True(skier.BaseSetup.SoundCrashing.GetComponent<ScriptSoundGroup>().IsPlaying);
         Assert.False(skier.BaseSetup.SoundSki.GetComponent<ScriptSoundGroup>().IsPlaying);
 
-        while (((SkierBase)skier).GetStatus() == SkierBase.SkierStatus.CRASHING && frames++ < 2000)
+        while (skier.GetStatus() == SkierBase.SkierStatus.CRASHING && frames++ < 2000)
         {
             FrameLoop.RunFrame();
             world.Update();
         }
-        Assert.Equal(SkierBase.SkierStatus.RACING, ((SkierBase)skier).GetStatus());
+        Assert.Equal(SkierBase.SkierStatus.RACING, skier.GetStatus());
         Assert.InRange(skier.GetCurrentPosition().X, -1, 1);
         Assert.True(skier.Distance() < crashedAt);
     }
@@ -172,13 +172,13 @@ public class RaceTests : GameTest
         GameRaceWorld world = RaceScene.Start("Alpine", GameMode.DEFAULT);
         Skiing.SkierPhysics skier = RaceScene.Ski(world, RaceScene.Run("Alpine", GameMode.DEFAULT));
         RaceScene.RaceUntilDone(world, 3000);
-        for (int i = 0; i < 120 && ((SkierBase)skier).GetStatus() != SkierBase.SkierStatus.FINISHANIMATION; i++)
+        for (int i = 0; i < 120 && skier.GetStatus() != SkierBase.SkierStatus.FINISHANIMATION; i++)
         {
             FrameLoop.RunFrame();
             world.Update();
         }
 
-        Assert.Equal(SkierBase.SkierStatus.FINISHANIMATION, ((SkierBase)skier).GetStatus());
+        Assert.Equal(SkierBase.SkierStatus.FINISHANIMATION, skier.GetStatus());
         Assert.Equal(250, skier.GetCurrentPosition().Z, 6);
         Assert.Equal(-99.9, skier.GetCurrentPosition().Y, 6);
         Assert.True(skier.SkierPhysics2.IsWin);
@@ -401,7 +401,7 @@ public class RaceFlowTests : GameTest
         Click(State.EnsureRoot<StateGameRaceFinished>().ButtonBack);
         Click(menu.ButtonGhost);
         StateGameMobileRaceGhostTraining ghosts = (StateGameMobileRaceGhostTraining)State.EnsureRoot<StateGameRaceGhostTraining>();
-        Assert.True(((Magic.Gui.Unity.Controls.Control)ghosts.ButtonReplayOwnGhost).IsEnabled());
+        Assert.True(ghosts.ButtonReplayOwnGhost.IsEnabled());
         Click(ghosts.ButtonReplayOwnGhost);
         Assert.True(race.IsReplay);
         Assert.True(State.EnsureRoot<StateGameRaceRacing>().IsActive());

@@ -190,7 +190,7 @@ namespace Skiing
 			_player = player;
 			if (player != null)
 			{
-				_characterStatus = ((SkierBase)player).GetStatus();
+				_characterStatus = player.GetStatus();
 				using (var enumerator = _allCams.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -348,8 +348,8 @@ namespace Skiing
 			{
 				return;
 			}
-			var statusChanged = _characterStatus != ((SkierBase)_player).GetStatus();
-			_characterStatus = ((SkierBase)_player).GetStatus();
+			var statusChanged = _characterStatus != _player.GetStatus();
+			_characterStatus = _player.GetStatus();
 			if (_characterStatus >= SkierBase.SkierStatus.FINISHED)
 			{
 				if (_smoothFollowGame is SmoothFollowGame)
@@ -454,7 +454,7 @@ namespace Skiing
 
 		private bool IsCrashCam()
 		{
-			return _player != null && (((SkierBase)_player).GetStatus() == SkierBase.SkierStatus.CRASHING || ((SkierBase)_player).GetStatus() == SkierBase.SkierStatus.FINISHEDCRASH);
+			return _player != null && (_player.GetStatus() == SkierBase.SkierStatus.CRASHING || _player.GetStatus() == SkierBase.SkierStatus.FINISHEDCRASH);
 		}
 
 		private void SelectCamera(int index)

@@ -17,7 +17,7 @@ namespace Skiing {
 		}
 
 		public void                      EmitSnowSpray(int frame) {
-			if ((int) ((SkierBase) skier).GetStatus() >= (int) SkierBase.SkierStatus.FINISHANIMATION) return;
+			if ((int) skier.GetStatus() >= (int) SkierBase.SkierStatus.FINISHANIMATION) return;
 			if (!initialized) {
 				initialized = true;
 				if (skier.ModelSetup.SkierSnowParticles.Length > 0)

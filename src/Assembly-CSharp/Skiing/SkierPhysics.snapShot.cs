@@ -98,7 +98,7 @@ namespace Skiing
 				this.respawnDistance = skier.respawnDistance;
 				this.missedFlagTimer = skier.MissedFlagTimer;
 				this.Frame = skier.currentFrame;
-				this.Status = ((SkierBase)skier).GetStatus();
+				this.Status = skier.GetStatus();
 				this.forceStopped = skier.ForceStopped;
 				this.raceSnapshot = skier.GetData().CreateSnapshot();
 				this.raceSnapshot.saveData(skier.GetData());

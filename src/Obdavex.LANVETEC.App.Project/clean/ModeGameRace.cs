@@ -265,7 +265,7 @@ public class ModeGameRace : ModeRace
 		}
 		if (!this.IsPaused && this.RaceWorld != null && this.RaceWorld.IsTrackReady)
 		{
-			if (this.LiveControls != null && this.RaceWorld.IsRunning() && (int)((Skiing.SkierBase)this.RaceWorld.getLiveSkier()).GetStatus() < 7)
+			if (this.LiveControls != null && this.RaceWorld.IsRunning() && (int)this.RaceWorld.getLiveSkier().GetStatus() < 7)
 			{
 				this.LiveControls.Update(ref this.ghostData.FirstRaceData().raceData, this.RaceWorld.Clock().stepCount);
 			}

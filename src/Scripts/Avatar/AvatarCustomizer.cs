@@ -86,7 +86,7 @@ namespace CustomAvatar
 					{
 						Shader value = this.PossibleShaders[i];
 						string value2 = this.PossibleTextureIds[i];
-						if (!(material == null) && ((UnityEngine.Object)material.shader).name == ((UnityEngine.Object)value).name)
+						if (!(material == null) && material.shader.name == value.name)
 						{
 							Texture texture = material.GetTexture(value2);
 							if (texture && texture is Texture2D)

@@ -525,7 +525,7 @@ namespace Skiing
 			this.SetRunning(true);
 			foreach (SkierPhysics skier in this.Skiers())
 			{
-				if (((SkierBase)skier).GetStatus() < SkierBase.SkierStatus.RACING)
+				if (skier.GetStatus() < SkierBase.SkierStatus.RACING)
 				{
 					skier.Start();
 				}

@@ -85,7 +85,7 @@ public class StateLoading : State
 	public override void OnEscapeEvent(ref bool isLoading)
 	{
 		isLoading = true;
-		if (this.CanvasCancelLoading != null && this.CanvasCancelLoading.Visible && this.ButtonCancelLoading != null && this.ButtonCancelLoading.Visible && ((Control)this.ButtonCancelLoading).IsEnabled())
+		if (this.CanvasCancelLoading != null && this.CanvasCancelLoading.Visible && this.ButtonCancelLoading != null && this.ButtonCancelLoading.Visible && this.ButtonCancelLoading.IsEnabled())
 		{
 			this.OnCancelLoading();
 		}
@@ -186,11 +186,11 @@ public class StateLoading : State
 	{
 		if (string.IsNullOrEmpty(StateLoading.m_Default))
 		{
-			StateLoading.m_Default = global::Core.StringTable.Translate(((Control)this.LabelTitel).GetQualifiedId());
+			StateLoading.m_Default = global::Core.StringTable.Translate(this.LabelTitel.GetQualifiedId());
 		}
 		if (string.IsNullOrEmpty(StateLoading.m_Preparing))
 		{
-			StateLoading.m_Preparing = global::Core.StringTable.Translate(((Control)this.LabelTitel).GetQualifiedId() + ".Preparing");
+			StateLoading.m_Preparing = global::Core.StringTable.Translate(this.LabelTitel.GetQualifiedId() + ".Preparing");
 		}
 		int num = Mathf.FloorToInt(Time.time) % 4;
 		string text = (global::ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? StateLoading.m_Default : StateLoading.m_Preparing;

@@ -296,7 +296,7 @@ public abstract class Hud : State
     {
         foreach (Skiing.SkierPhysics skier in raceMode.RaceWorld.Skiers())
         {
-            isOneSkierFinished |= ((SkierBase)skier).GetStatus() == SkierBase.SkierStatus.FINISHED;
+            isOneSkierFinished |= skier.GetStatus() == SkierBase.SkierStatus.FINISHED;
         }
     }
 

@@ -91,7 +91,7 @@ namespace Magic.Gui.Unity.Controls
 
             if (thumbStyle.normal.background != null)
             {
-                var h = ((Texture)thumbStyle.normal.background).height * (needsInitialLayout ? 1 : GetBounds().height / GetClipRect().height);
+                var h = thumbStyle.normal.background.height * (needsInitialLayout ? 1 : GetBounds().height / GetClipRect().height);
                 bounds.y += 0.5f * bounds.height - 0.5f * h;
                 bounds.height = h;
             }

@@ -56,7 +56,7 @@ namespace Appearances {
 			this.pages = new List<TrackPage>();
 			List<XmlAppTrack> list = (from Track in xmlGameEdition.GetTracksByGameType(xmlGameUserConfig.GameType)
 			select Track).ToList<XmlAppTrack>();
-			List<Canvas> list2 = ((Control) this.pageCanvas).FindControlsByIdPrefix<Canvas>("CanvasTrack");
+			List<Canvas> list2 = this.pageCanvas.FindControlsByIdPrefix<Canvas>("CanvasTrack");
 			int num = list2.Count;
 			int num2 = (int)Mathf.Ceil((float)list.Count / (float)num);
 			for (int i = 0; i < num2; i++)
@@ -65,7 +65,7 @@ namespace Appearances {
 				List<XmlAppTrack> list3 = list.GetRange(0, count);
 				TrackPage item = this.CreatePage(i, list3);
 				list.RemoveRange(0, count);
-				((Control)this.swipeContent).AddChild((Control)item.Canvas);
+				this.swipeContent.AddChild((Control)item.Canvas);
 				this.pages.Add(item);
 			}
 		}

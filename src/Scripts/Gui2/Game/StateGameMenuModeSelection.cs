@@ -471,7 +471,7 @@ public partial class StateGameMenuModeSelection : StateGameMenuBar
 		public void RefreshText()
 		{
 			this.LabelTitle.SetText(StringTable.Translate("StateMenuModeSelection." + this.modeType));
-			this.TextInfo.SetText(StringTable.Translate(((Control)this.TextInfo).GetQualifiedId() + "." + this.modeType));
+			this.TextInfo.SetText(StringTable.Translate(this.TextInfo.GetQualifiedId() + "." + this.modeType));
 		}
 	}
 

@@ -73,7 +73,7 @@ namespace Skiing
         public override void Update(bool triggerFlagSound)
         {
             base.Update(triggerFlagSound);
-            SkierBase.SkierStatus skierStatus = ((SkierBase)Body).GetStatus();
+            SkierBase.SkierStatus skierStatus = Body.GetStatus();
 
             if (skierStatus >= SkierBase.SkierStatus.STARTING && skierStatus < SkierBase.SkierStatus.CRASHING)
             {

@@ -469,7 +469,7 @@ public class StateGameRaceFinished : StateGameMenuBar
             bool qIsOnline;
             XmlGameOfflineProfile.GhostDataPair ghostDataPair = XmlGameOfflineProfile.GetTrainingGhostForRacing(IssueModeMode.CurrentTrackName, IssueModeMode.CurrentWeather, IssueModeMode.CurrentGameMode, out qIsOnline);
             GhostData ghostData;
-            if (null != ghostDataPair && GhostData.TryLoad(ghostDataPair.Data, out ghostData) && ((RaceData)ghostData).Version == 2) mtvGhost = ghostData;
+            if (null != ghostDataPair && GhostData.TryLoad(ghostDataPair.Data, out ghostData) && ghostData.Version == 2) mtvGhost = ghostData;
         }
         return mtvGhost;
     }

@@ -90,7 +90,7 @@ public class StateGameRaceRacing : State
 		this.SetControlFlag(true);	
 		this.SetRootControl((Core.GuiLayout)Magic.Gui.Unity.Reader.GuiReader.LoadGuiSource((State)this, "StateGameRaceRacing", (List<string>)null));
 		status = Skiing.SkierBase.SkierStatus.UNINITIALIZED;
-		((ModeRace)raceMode).SetTimeScale(1f);
+		raceMode.SetTimeScale(1f);
 		raceMode.StartBeepActive = false;
 		if(raceMode.SoundScriptBeep != null)
 		{
@@ -227,7 +227,7 @@ public class StateGameRaceRacing : State
 		
 		if(CamSkier != null)
 		{
-			Skiing.SkierBase.SkierStatus skierStatus = ((Skiing.SkierBase)CamSkier).GetStatus();
+			Skiing.SkierBase.SkierStatus skierStatus = CamSkier.GetStatus();
 			bool statusChanged = status != skierStatus;
 
 			switch(skierStatus)
@@ -261,7 +261,7 @@ public class StateGameRaceRacing : State
 						{
 							if(!raceMode.RaceWorld.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_REPLAY))
 							raceMode.RaceWorld.SetCameraType(Skiing.RaceCameraRig.CameraType.CAM_THIRD_PERSON);
-							((ModeRace)raceMode).SetTimeScale(1f);
+							raceMode.SetTimeScale(1f);
 						}
 					}
 					finishCountdown -= deltaTime;
@@ -276,7 +276,7 @@ public class StateGameRaceRacing : State
 
 	protected virtual Geometry.ProfileStats.PlayerStats RefreshRoot()
 	{
-		if(CamSkier == null || raceMode == null || raceMode.RaceWorld == null || ((Skiing.SkierBase)CamSkier).GetStatus() == Skiing.SkierBase.SkierStatus.BEFORE_START)
+		if(CamSkier == null || raceMode == null || raceMode.RaceWorld == null || CamSkier.GetStatus() == Skiing.SkierBase.SkierStatus.BEFORE_START)
 			return null;
 		Appearances.GhostData ghost = raceMode.RaceWorld.getLiveSkier().RaceSource;
 		int trackId = raceMode.CurrentTrackId;
@@ -306,7 +306,7 @@ public class StateGameRaceRacing : State
 		replaySpeedIndex = ((replaySpeedIndex < 0) ? 0 : replaySpeedIndex);
 		replaySpeedIndex = ((replaySpeedIndex < replaySpeeds.Count) ? replaySpeedIndex : replaySpeeds.Count - 1);
 		((StateGameMobileRaceRacing)this).MobileHud.showReplayFactor(replaySpeeds[replaySpeedIndex] + "x");
-		((ModeRace)raceMode).SetTimeScale(replaySpeeds[replaySpeedIndex]);
+		raceMode.SetTimeScale(replaySpeeds[replaySpeedIndex]);
 	}
 
 	protected virtual bool CanPause()
@@ -342,7 +342,7 @@ public class StateGameRaceRacing : State
 
 	protected virtual void PauseRace()
 	{
-		if(CamSkier != null && ((Skiing.SkierBase)CamSkier).GetStatus() >= Skiing.SkierBase.SkierStatus.FINISHED)
+		if(CamSkier != null && CamSkier.GetStatus() >= Skiing.SkierBase.SkierStatus.FINISHED)
 			return;
 		this.SetControlFlag(false);
 		this.AddSingletonNode<StateGameRacePaused>();

@@ -78,7 +78,7 @@ namespace Magic.Gui.Unity.Controls {
                     bounds.width = !WidthInPercent ? GetWidth().Value : grid.GetBounds().width * GetWidth().Value / 100f;
                     if (HeightInPercent) {
                         var num = grid.GetBounds().height - grid.GetFixedRowsHeight();
-                        var num2 = grid.GetBounds().height - (((Control)grid).GetChildren().Count - 1) * grid.GetVerticalGap();
+                        var num2 = grid.GetBounds().height - (grid.GetChildren().Count - 1) * grid.GetVerticalGap();
                         bounds.height = !(num2 * grid.GetPercentRowsHeight() / 100f > num) ? num2 * GetHeight().Value / 100f : GetHeight().Value * num / grid.GetPercentRowsHeight();
                     }
                     else {

@@ -301,7 +301,7 @@ public abstract class State : ControlNode {
   public A AddSingletonNode<A>() where A : State
   {
     A goalState = EnsureRoot<A>();
-    ((ControlNode)this).AddChild( goalState );
+    this.AddChild( goalState );
     return goalState;
   }
 
@@ -356,12 +356,12 @@ public abstract class State : ControlNode {
 
     var screenManager = EnsureRoot<ScreenManager>();
     if (!MagicApplication.RefreshRoot().IsActive() && !screenManager.IsActive()) {
-      ((ControlNode)ControlNode.GetRoot()).AddChild(screenManager);
+      ControlNode.GetRoot().AddChild(screenManager);
     }
 
     var preInit = EnsureRoot<StatePreInit>();
     if (!MagicApplication.RefreshRoot().IsActive() && !preInit.IsActive()) {
-      ((ControlNode)ControlNode.GetRoot()).AddChild(preInit);
+      ControlNode.GetRoot().AddChild(preInit);
     }
   }
 

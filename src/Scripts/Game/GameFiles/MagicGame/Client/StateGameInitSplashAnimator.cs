@@ -133,7 +133,7 @@ public class StateGameInitSplashAnimator : State
     private void goToNextApplicationMode()
     {
         this.RemoveSelf();
-        ((ControlNode)this).OnChildRemoved(this);
+        this.OnChildRemoved(this);
     }
 
     private static string GetRootTextureName(string spriteName)

@@ -1204,7 +1204,7 @@ namespace Magic.Gui.Unity.Controls
 
         protected virtual void HandleEvent(object controlEvent, ref bool isEventConsumed)
         {
-            if (this != Control.s_focusedControl || this.GetState() == null || !((ControlNode)this.GetState()).IsActive() || this.GetState().IsDisabledByModalState)
+            if (this != Control.s_focusedControl || this.GetState() == null || !this.GetState().IsActive() || this.GetState().IsDisabledByModalState)
             {
                 return;
             }

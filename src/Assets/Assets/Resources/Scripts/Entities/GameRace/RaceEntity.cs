@@ -565,7 +565,7 @@ namespace RaceControls
 		{
 			int num;
 			int num2;
-			while (this.World.RaceSource.FirstRaceData().raceData.readEvent(((SkierBase)this.World).GetCurrentFrame(), out num, out num2))
+			while (this.World.RaceSource.FirstRaceData().raceData.readEvent(this.World.GetCurrentFrame(), out num, out num2))
 			{
 				switch (num)
 				{

@@ -7,7 +7,7 @@ public class ModePlay : State {
 	/// the state machine to go to the menu mode.
 	/// </summary>
 	public virtual void ExitToMenu() {
-		if (((ControlNode)State.EnsureRoot<StateLoading>()).IsActive() == false) {
+		if (State.EnsureRoot<StateLoading>().IsActive() == false) {
 			AddSingletonNode<StateLoading>();
 			AssetBundleManager.OnLateUpdate();
 			// force garbage collection, since resources aren't necessarily garbage-collected after a loading process
