@@ -39,9 +39,9 @@ namespace Skiing
 
 		public virtual void UpdateSkier()
 		{
-			if (RaceTimer != null)
+			if (Sounds != null)
 			{
-				RaceTimer.Update(GetData().GetFlagEvent());
+				Sounds.Update(GetData().GetFlagEvent());
 			}
 			if (SkierPhysics2 != null)
 			{
@@ -618,7 +618,7 @@ namespace Skiing
 
 		public SkierSetup ModelSetup;
 
-		public SkierControllerBase RaceTimer;
+		public SkierControllerBase Sounds;
 
 		protected bool ForceStopped;
 

@@ -9,7 +9,7 @@ namespace Skiing {
             SnowCondition = snowCondition;
         }
 
-        public virtual void OnEnter() {
+        public virtual void Release() {
         }
 
         public virtual void OnExit() {

@@ -192,10 +192,10 @@ namespace Skiing
 		public override void Cleanup()
 		{
 			base.Cleanup();
-			if (this.RaceTimer != null)
+			if (this.Sounds != null)
 			{
-				this.RaceTimer.OnEnter();
-				this.RaceTimer = null;
+				this.Sounds.Release();
+				this.Sounds = null;
 			}
 		}
 
@@ -320,7 +320,7 @@ namespace Skiing
 			base.SetupBase(active);
 			if (!this.isGhost)
 			{
-				this.RaceTimer = new SkierSounds(this, this.Weather);
+				this.Sounds = new SkierSounds(this, this.Weather);
 			}
 		}
 
@@ -951,7 +951,7 @@ namespace Skiing
 					{
 						if (this.physics.IsAirborne() && !this.physics.WasAirborne())
 						{
-							current.TrimOldStripes(4f);
+							current.TrimNewestSegments(4f);
 						}
 						current.Paused = true;
 					}

@@ -40,7 +40,7 @@ public class SkierTracks : MonoBehaviour
 		decalMesh.AddDecal(item);
 	}
 
-	public void                      TrimOldStripes(float maxLength) {
+	public void                      TrimNewestSegments(float maxLength) {
 		if (stripes.Count < 1) return;
 		float num   = maxLength * maxLength;
 		float num2  = 0f;

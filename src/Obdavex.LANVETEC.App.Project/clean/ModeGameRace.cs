@@ -248,9 +248,9 @@ public class ModeGameRace : ModeRace
 		}
 		foreach (Skiing.SkierBase current in this.RaceWorld.Skiers())
 		{
-			if (current.RaceTimer != null)
+			if (current.Sounds != null)
 			{
-				current.RaceTimer.OnExit();
+				current.Sounds.OnExit();
 			}
 		}
 	}

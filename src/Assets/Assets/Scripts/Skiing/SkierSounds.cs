@@ -57,9 +57,9 @@ namespace Skiing
             skiSound.GetComponent<AudioSource>().Stop();
         }
 
-        public override void OnEnter()
+        public override void Release()
         {
-            base.OnEnter();
+            base.Release();
             Resources.UnloadAsset(skiSound.GetComponent<AudioSource>().clip);
             skiSound.GetComponent<AudioSource>().clip = null;
         }

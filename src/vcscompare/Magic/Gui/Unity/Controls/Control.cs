@@ -939,7 +939,7 @@ namespace Magic.Gui.Unity.Controls
             return result;
         }
 
-        public Control FindChildById(string id)
+        public Control FindAncestorById(string id)
         {
             if (this.GetParent() != null)
             {
