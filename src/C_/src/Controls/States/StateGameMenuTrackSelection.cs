@@ -21,7 +21,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 	protected TrackCatalog Tracks;
 	protected XmlGameUserConfig UserConfig;
 	protected bool Populated;
-    private bool IssueUpdateElementsEngaged;
+    private bool updateElementsEngaged;
     protected bool WasDisabledByModalState;
     protected MenuBarManager MenuBar;
     protected SwipeAnimator Swipe;
@@ -89,7 +89,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 		CanvasPage.Visible = false;
 		CanvasDots.Visible = false;
         Populated = false;
-        IssueUpdateElementsEngaged = false;
+        updateElementsEngaged = false;
         ButtonBack.OnClick = new System.Action<Button>(this.OnBackPressed);
         ButtonSettings.OnClick = new System.Action<Button>(this.OnSettingsPressed);
     }
@@ -116,7 +116,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 
         // done
         OnRootUpdate();
-        IssueUpdateElementsEngaged = true;
+        updateElementsEngaged = true;
         UpdateElements();
     }
 
@@ -277,7 +277,7 @@ public class StateGameMenuTrackSelection : StateGameMenuBar
 
     private void UpdateElements()
     {
-        if (!IssueUpdateElementsEngaged) return;
+        if (!updateElementsEngaged) return;
         if (!Tracks.IsActive) return;
 
         BuildTrackList();

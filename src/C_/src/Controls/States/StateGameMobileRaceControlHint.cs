@@ -16,7 +16,7 @@ public class StateGameMobileRaceControlHint : State
 
     private float rotationPlacement;
     private bool rotationAnimation;
-    private float IssueTimeScale;
+    private float lastTime;
 
 
     public override void OnActivate()
@@ -25,7 +25,7 @@ public class StateGameMobileRaceControlHint : State
 
 		rotationAnimation = false;
         rotationPlacement = 0.5f;
-        IssueTimeScale = -1.0f;
+        lastTime = -1.0f;
 
         // init gui
         SetRootControl((GuiLayout)GuiReader.LoadGuiSource(this, "StateGameRaceControlHint", null));
@@ -40,10 +40,10 @@ public class StateGameMobileRaceControlHint : State
 			ImageControls.SetTexture(texture);
 
             // does this control scheme allow rotation?
-            if (scheme is TiltSteeringControl) IssueRotationAllowed = true;
+            if (scheme is TiltSteeringControl) rotationAllowed = true;
             else
             {
-                IssueRotationAllowed = false;
+                rotationAllowed = false;
                 ImageControls.RotateTo(0f, true);
             }
         }
@@ -54,12 +54,12 @@ public class StateGameMobileRaceControlHint : State
     {
         base.UpdateOrdered();
 
-        if (IssueTimeScale < 0f) IssueTimeScale = Globals.AppTime();
-        float deltaTime = Globals.AppTime() - IssueTimeScale;
-        IssueTimeScale = Globals.AppTime();
+        if (lastTime < 0f) lastTime = Globals.AppTime();
+        float deltaTime = Globals.AppTime() - lastTime;
+        lastTime = Globals.AppTime();
 
         // check if there is a running animation
-        if (IssueRotationAllowed)
+        if (rotationAllowed)
         {
             // prepare rotation animation
             if ((rotationPlacement == 1.0f || rotationPlacement == -1.0f)) rotationAnimation = !rotationAnimation;
@@ -70,5 +70,5 @@ public class StateGameMobileRaceControlHint : State
         }
     }
 
-	private bool IssueRotationAllowed;
+	private bool rotationAllowed;
 }

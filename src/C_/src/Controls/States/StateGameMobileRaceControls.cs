@@ -30,36 +30,36 @@ public class StateGameMobileRaceControls : State
 
     private float rotationPlacement;
     private bool rotationAnimation;
-    private float IssueCamTiltDesired;
-    private float IssueCamTiltCurrent;
-    private bool IssueRotationAllowed;
-    private List<SwipeUnit> IssueSwipeUnits;
-    private ModeGameRace IssueMode;
+    private float camTiltDesired;
+    private float camTiltCurrent;
+    private bool rotationAllowed;
+    private List<SwipeUnit> swipeUnits;
+    private ModeGameRace raceMode;
     private SwipeAnimator TrackSwipe;
-    private float IssueTimeScale;
-    private ControlSchemeOptions IssueScheme;
-    private XmlDictionary<string> IssueControls;
-    private bool IssueCamTiltNewBackup;
+    private float lastTime;
+    private ControlSchemeOptions schemeOptions;
+    private XmlDictionary<string> profileControls;
+    private bool wasOnlineSaved;
     public bool CamTilt { get { return right; } }
     public List<SwipeUnit> SwipeUnits
     {
-        get { return IssueSwipeUnits; }
+        get { return swipeUnits; }
     }
 
     public override void OnDeactivate()
     {
-        if (IssueMode.LiveControls != null) {
-            bool next = IssueScheme.SaveControls ();
+        if (raceMode.LiveControls != null) {
+            bool next = schemeOptions.SaveControls ();
             if (next) {
-                State.EnsureRoot<Hud> ().setControl (IssueScheme.ResetSent ());
+                State.EnsureRoot<Hud> ().setControl (schemeOptions.ResetSent ());
                 ControlNode.RaiseEventFromRoot (new ControlsSavedDialog (), true);
             }
-            if (IssueCamTiltNewBackup)
-                IssueControls.OnlineSaved = (NullableValue<bool>)!next;
+            if (wasOnlineSaved)
+                profileControls.OnlineSaved = (NullableValue<bool>)!next;
         }
 		
-        IssueSwipeUnits.Clear();
-        IssueSwipeUnits = null;
+        swipeUnits.Clear();
+        swipeUnits = null;
         
         base.OnDeactivate();
     }
@@ -70,12 +70,12 @@ public class StateGameMobileRaceControls : State
         base.OnActivate();
 
 		// get game mode
-		IssueMode = State.EnsureRoot<ModeGameRace>();
-        IssueScheme = (IssueMode.LiveControls as ControlSchemeOptions);
+		raceMode = State.EnsureRoot<ModeGameRace>();
+        schemeOptions = (raceMode.LiveControls as ControlSchemeOptions);
 		
 		// get last controls
-		IssueControls = State.EnsureRoot<ProfileManager>().CurrentProfile.Controls;
-		IssueCamTiltNewBackup = IssueControls.OnlineSaved.HasValue() && IssueControls.OnlineSaved.GetValue();
+		profileControls = State.EnsureRoot<ProfileManager>().CurrentProfile.Controls;
+		wasOnlineSaved = profileControls.OnlineSaved.HasValue() && profileControls.OnlineSaved.GetValue();
 		
         base.SetRootControl((GuiLayout)GuiReader.LoadGuiSource(this, "StateGameRaceControls", null));
 
@@ -85,7 +85,7 @@ public class StateGameMobileRaceControls : State
         CanvasSensitivity.Visible = CanvasCamTilt.Visible = false;
         
         // no rotation at start
-        IssueCamTiltCurrent = 0.0f;
+        camTiltCurrent = 0.0f;
 
         // create all swipe units for scheme configuration
         InitUnits();
@@ -98,10 +98,10 @@ public class StateGameMobileRaceControls : State
 		// reset rotation
 		rotationAnimation = false;
 		rotationPlacement = 0.5f;
-		IssueTimeScale = -1.0f;
+		lastTime = -1.0f;
 
 		// does this mode allow camera orientation change?
-		right = IssueScheme.IsCameraTiltEnabled();
+		right = schemeOptions.IsCameraTiltEnabled();
 		mButtonCamTilt.SetOn(right);
 		// Slider callbacks
 		this.SliderSensitivity.ValueChanged = new System.Action<Slider>(this.OnSensitivityChanged);
@@ -115,9 +115,9 @@ public class StateGameMobileRaceControls : State
 		if (this.TrackSwipe != null && CanvasContent != null && CanvasContent.Visible == true && !IsDisabledByModalState)
 			this.TrackSwipe.Update();
         
-        if (IssueTimeScale < 0f) IssueTimeScale = Globals.AppTime();
-        float deltaTime = Globals.AppTime() - IssueTimeScale;
-        IssueTimeScale = Globals.AppTime();
+        if (lastTime < 0f) lastTime = Globals.AppTime();
+        float deltaTime = Globals.AppTime() - lastTime;
+        lastTime = Globals.AppTime();
         
         // check if there is a running animation
         this.AnimateRotation (deltaTime);
@@ -135,7 +135,7 @@ public class StateGameMobileRaceControls : State
             units.Canvas.MoveToX((float)i * units.Canvas.GetBounds().width);
 
             // is this swipe unit index the current selected one by the motion scheme?
-			if (i == IssueScheme.GetSchemeIndex()) lCurrentUnit = this.SwipeUnits[i];
+			if (i == schemeOptions.GetSchemeIndex()) lCurrentUnit = this.SwipeUnits[i];
         }
 
         // hacky centering of dots
@@ -147,7 +147,7 @@ public class StateGameMobileRaceControls : State
 		// show the canvas only for tilt schemes
 		bool supportsShake = lCurrentUnit.Scheme is TiltSteeringControl;
 		this.CanvasSensitivity.Visible = this.CanvasCamTilt.Visible = supportsShake;
-		IssueCamTiltCurrent = supportsShake ? 1 : 0;
+		camTiltCurrent = supportsShake ? 1 : 0;
         this.TrackSwipe.MoveTo(lCurrentUnit.Canvas);
         
         MoveToControlUnit();
@@ -156,7 +156,7 @@ public class StateGameMobileRaceControls : State
     private void AnimateRotation(float deltaTime)
     {
         // rotation not allowed
-        if (!this.IssueRotationAllowed) return;
+        if (!this.rotationAllowed) return;
         
         // prepare rotation animation
         if ((rotationPlacement == 1.0f || rotationPlacement == -1.0f)) rotationAnimation = !rotationAnimation;
@@ -169,16 +169,16 @@ public class StateGameMobileRaceControls : State
     private void AnimateCamTilt(float deltaTime)
     {
         // cam tilt unchanged, hence no modification needed
-        if (this.IssueCamTiltDesired == this.IssueCamTiltCurrent) return;
+        if (this.camTiltDesired == this.camTiltCurrent) return;
         
-        int desiredDirection = (this.IssueCamTiltDesired > this.IssueCamTiltCurrent) ? 1 : -1;
+        int desiredDirection = (this.camTiltDesired > this.camTiltCurrent) ? 1 : -1;
         
-        float newTransition = (this.IssueCamTiltCurrent) + ((deltaTime / maxThrottleTilt) * desiredDirection);
-        this.IssueCamTiltCurrent = Mathf.Clamp(newTransition, 0.0f, 1.0f);
+        float newTransition = (this.camTiltCurrent) + ((deltaTime / maxThrottleTilt) * desiredDirection);
+        this.camTiltCurrent = Mathf.Clamp(newTransition, 0.0f, 1.0f);
         
         // fade button
-        this.mButtonCamTilt.SetAlpha(this.IssueCamTiltCurrent);
-        this.updateCanvas(CanvasSensitivity, this.IssueCamTiltCurrent);
+        this.mButtonCamTilt.SetAlpha(this.camTiltCurrent);
+        this.updateCanvas(CanvasSensitivity, this.camTiltCurrent);
     }
 
     private void ToggleCamTiltState()
@@ -224,14 +224,14 @@ public class StateGameMobileRaceControls : State
     private void InitUnits()
     {
         // create swipe list
-        this.IssueSwipeUnits = new List<SwipeUnit>();
+        this.swipeUnits = new List<SwipeUnit>();
 
         // hide content
         Control root = (Control)RootControl;
         Canvas litContent = root.GetControlById<Canvas> ("CanvasControl");
         litContent.Visible = false;
 
-        foreach (SteeringControl plCarControlScheme in this.IssueScheme.GetSchemes ())
+        foreach (SteeringControl plCarControlScheme in this.schemeOptions.GetSchemes ())
         {
             // create content of the swipe unit for each control scheme
             Canvas litControlScheme = (Canvas) litContent.Clone(true);
@@ -256,7 +256,7 @@ public class StateGameMobileRaceControls : State
         }
         
         Rect uvRect = ImageDots.GetUvRect();
-        uvRect.width = Mathf.Clamp01(IssueSwipeUnits.Count * 0.1f);
+        uvRect.width = Mathf.Clamp01(swipeUnits.Count * 0.1f);
         ImageDots.SetUvRect(uvRect);
     }
 
@@ -272,17 +272,17 @@ public class StateGameMobileRaceControls : State
     {
         SteeringControl plControl = CurrentSwipeUnit.Scheme;
 
-        IssueCamTiltDesired = (plControl is TiltSteeringControl) ? 1 : 0;
+        camTiltDesired = (plControl is TiltSteeringControl) ? 1 : 0;
 
         // only the tilt scheme has a rotation and sensitivity setup
         if (plControl is TiltSteeringControl)
         {
 			SliderSensitivity.Value = (plControl as TiltSteeringControl).GetSensitivity();
-			this.IssueRotationAllowed = true;
+			this.rotationAllowed = true;
         }
         else
         {
-            this.IssueRotationAllowed = false;
+            this.rotationAllowed = false;
             CurrentSwipeUnit.Image.RotateTo(0.0f, true);
         }
     }

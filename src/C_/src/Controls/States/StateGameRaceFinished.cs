@@ -32,14 +32,14 @@ public class StateGameRaceFinished : StateGameMenuBar
     private List<DelayedCallback> FinishgameList = new List<DelayedCallback>();
 
     private Transform TrackCamTransform;	
-    private bool IssueKeyReleased;
-    private bool IssueGhostSaved;
-    private bool IssueSetFinishMode;
+    private bool keyReleased;
+    private bool ghostSaved;
+    private bool finishModeSet;
     private Hud HUD;
-    private bool IssueStartSuppressed;
+    private bool startSuppressed;
 	private Transform TrackCamersParent;
-    private ModeGameRace IssueModeMode;
-    private StateTopBar IssueMenuBar;
+    private ModeGameRace raceMode;
+    private StateTopBar menuBar;
 
     private Canvas pCanvasCurrentContent;
 
@@ -69,7 +69,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 
     private State litGetDefaultTabControlState()
     {
-        if (IssueModeMode.IsReplay)
+        if (raceMode.IsReplay)
             return null;
         if (RadioButtonRanking != null && RadioButtonRanking.IsSelected())
             return State.EnsureRoot<StateGameRaceRanking>();
@@ -106,9 +106,9 @@ public class StateGameRaceFinished : StateGameMenuBar
 
         base.OnDeactivate();
         
-        IssueKeyReleased = false;
-        IssueSetFinishMode = false;
-        IssueGhostSaved = false;
+        keyReleased = false;
+        finishModeSet = false;
+        ghostSaved = false;
         FinishgameList.Clear();
 
 		// restore starting camera
@@ -123,23 +123,23 @@ public class StateGameRaceFinished : StateGameMenuBar
         base.OnActivate();
 
         AlwaysReceiveKeyEscEvent = true;
-        IssueModeMode = State.EnsureRoot<ModeGameRace>();
-        IssueMenuBar = State.EnsureRoot<StateTopBar>();
+        raceMode = State.EnsureRoot<ModeGameRace>();
+        menuBar = State.EnsureRoot<StateTopBar>();
         pCanvasCurrentContent = null;
         
         State.EnsureRoot<MenuBarManager>().ChangeToState(this);
 
         HUD = State.EnsureRoot<Hud>();
-		IssueStartSuppressed = true;
+		startSuppressed = true;
 
 		this.AddSingletonNode<Hud>().SetState(Hud.HudState.FINISHED);
         
         GameObject trackCamera = GameObject.Find("EndCamera");
         if (trackCamera != null)
         {
-            IssueModeMode.RaceWorld.DetachCamera();
-            IssueModeMode.RaceWorld.CameraObject.GetComponent<TargetCameraBase>().Pause = true;
-            TrackCamTransform = IssueModeMode.RaceWorld.CameraObject.transform;
+            raceMode.RaceWorld.DetachCamera();
+            raceMode.RaceWorld.CameraObject.GetComponent<TargetCameraBase>().Pause = true;
+            TrackCamTransform = raceMode.RaceWorld.CameraObject.transform;
             TrackCamersParent = TrackCamTransform.parent;
             TrackCamTransform.parent = trackCamera.transform;
             TrackCamTransform.localPosition = Vector3.zero;
@@ -147,9 +147,9 @@ public class StateGameRaceFinished : StateGameMenuBar
             TrackCamTransform.localScale = Vector3.one;
         }
 
-        if (!IssueGhostSaved)
+        if (!ghostSaved)
         {
-            IssueGhostSaved = true;
+            ghostSaved = true;
             this.litSaveTrainingGhost();          
         }
 			
@@ -208,8 +208,8 @@ public class StateGameRaceFinished : StateGameMenuBar
             prBeforeFinished = this.FinishgameList[0];
         // skip the delay when a key gets pressed after all keys were released
         if (!InputHelper.AnyKeyDown())
-            this.IssueKeyReleased = true;
-        else if (IssueKeyReleased && prBeforeFinished != null)
+            this.keyReleased = true;
+        else if (keyReleased && prBeforeFinished != null)
         {
             this.IsGuiActionKeyBlocked = LateUpdate2();
 
@@ -249,7 +249,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 		
 		ButtonRestart.OnClick = new System.Action<Button>(this.OnRestartPressed);
 		
-		ButtonRestart.SetEnabled(IssueModeMode.credit3TC == 0);
+		ButtonRestart.SetEnabled(raceMode.credit3TC == 0);
 		
 		ButtonReplay.OnClick = new System.Action<Button>(this.OnReplayPressed);
 		ButtonBack.OnClick = new System.Action<Button>(this.OnBackPressed);
@@ -287,27 +287,27 @@ public class StateGameRaceFinished : StateGameMenuBar
 	/// </summary>
 	private void litSaveTrainingGhost()
 	{
-		if (IssueModeMode.IsReplay) return;
+		if (raceMode.IsReplay) return;
 
         // get training ghost from this run
-        GhostData ghostData = IssueModeMode.RaceWorld.getLiveSkier().RaceSource;
+        GhostData ghostData = raceMode.RaceWorld.getLiveSkier().RaceSource;
 
         // get player ghost from the file
         XmlGameOfflineProfile profile = State.EnsureRoot<OfflineProfileManager>().CurrentProfile as XmlGameOfflineProfile;
-        XmlGameOfflineProfile.GhostDataPair trainingGhost = profile.GetTrainingGhost(IssueModeMode.CurrentTrackName, IssueModeMode.CurrentWeather, IssueModeMode.CurrentGameMode);
+        XmlGameOfflineProfile.GhostDataPair trainingGhost = profile.GetTrainingGhost(raceMode.CurrentTrackName, raceMode.CurrentWeather, raceMode.CurrentGameMode);
         bool savePlayerData = (trainingGhost == null);
 
         if (trainingGhost != null)
 		{
-			if ((int) IssueModeMode.RaceWorld.Skiers()[0].GetData().GetResultKind() == 0) savePlayerData = ghostData.TotalFinalTime() > trainingGhost.Time;
+			if ((int) raceMode.RaceWorld.Skiers()[0].GetData().GetResultKind() == 0) savePlayerData = ghostData.TotalFinalTime() > trainingGhost.Time;
 			else savePlayerData = ghostData.TotalFinalTime() < trainingGhost.Time;
 		}
 
         // apply general users information, these are not stored in the data itself
-		string pCurrentTimestampText = (IssueModeMode.LiveControls as ControlSchemeOptions).ResetSent().descShort;
+		string pCurrentTimestampText = (raceMode.LiveControls as ControlSchemeOptions).ResetSent().descShort;
 
 		ghostData.GetSettings().control = pCurrentTimestampText;
-        ghostData.credit = (int) IssueModeMode.credit3TC;
+        ghostData.credit = (int) raceMode.credit3TC;
         ghostData.timestamp = (int) (TimingProbe.NowMilliseconds() / 60000);
 
 		// optimize time sheet to save space
@@ -324,9 +324,9 @@ public class StateGameRaceFinished : StateGameMenuBar
         XmlGameOfflineProfile.GhostDataPair newGhost = new XmlGameOfflineProfile.GhostDataPair
         {
             Data = ghostData.Serialize (),
-            Track = IssueModeMode.CurrentTrackName,
-            Weather = IssueModeMode.CurrentWeather,
-            GameMode = IssueModeMode.CurrentGameMode,
+            Track = raceMode.CurrentTrackName,
+            Weather = raceMode.CurrentWeather,
+            GameMode = raceMode.CurrentGameMode,
             Time = ghostData.TotalFinalTime()
         };
         fastestGhost = getFastestGhost();
@@ -347,7 +347,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 
         if (ghostData.timestamp != 8 && (State.EnsureRoot<UserConfigManager>().Config as XmlGameUserConfig).AutoUpload)
         {
-            string action = "togc18:" + IssueModeMode.CurrentGameMode + ":" + IssueModeMode.CurrentTrackName + ":" + IssueModeMode.CurrentWeather + ":" + ghostData.TotalFinalTime() + ":";
+            string action = "togc18:" + raceMode.CurrentGameMode + ":" + raceMode.CurrentTrackName + ":" + raceMode.CurrentWeather + ":" + ghostData.TotalFinalTime() + ":";
 
             Application.OpenURL(savePlayerData ? action + "O" : action + "D");
         }
@@ -361,10 +361,10 @@ public class StateGameRaceFinished : StateGameMenuBar
 	/// </summary>
 	private void ShowSummary ()
 	{
-		if (IssueModeMode.IsReplay) return;
-        if (!IssueSetFinishMode)
+		if (raceMode.IsReplay) return;
+        if (!finishModeSet)
         {
-            IssueSetFinishMode = true;
+            finishModeSet = true;
             State.EnsureRoot<StateGameRaceSummary>().CallbackFinishedAnimation = new System.Action(summaryFinished);
             this.SetRootState(State.EnsureRoot<StateGameRaceSummary>());
         }
@@ -375,7 +375,7 @@ public class StateGameRaceFinished : StateGameMenuBar
     /// </summary>
     private void Continue ()
     {
-        if (IssueMenuBar.IsActive()) return;
+        if (menuBar.IsActive()) return;
 
         this.SetupView();
 
@@ -385,7 +385,7 @@ public class StateGameRaceFinished : StateGameMenuBar
         this.AddSingletonNode<StateTopBar>();
         HUD.HideAllObjects();
         
-        if (IssueModeMode.IsReplay)
+        if (raceMode.IsReplay)
         {
             CanvasMenuBar.Visible = true;
             CanvasContent.Visible = false;
@@ -450,7 +450,7 @@ public class StateGameRaceFinished : StateGameMenuBar
 
         // get fastest ghost from all skiers, except live skier
         int minTime = 99999999;
-        foreach (SkierPhysics skier in IssueModeMode.RaceWorld.Skiers())
+        foreach (SkierPhysics skier in raceMode.RaceWorld.Skiers())
         {
             if (skier.isLiveSkier) continue;
             // get ghost
@@ -467,7 +467,7 @@ public class StateGameRaceFinished : StateGameMenuBar
         if (mtvGhost == null)
         {
             bool qIsOnline;
-            XmlGameOfflineProfile.GhostDataPair ghostDataPair = XmlGameOfflineProfile.GetTrainingGhostForRacing(IssueModeMode.CurrentTrackName, IssueModeMode.CurrentWeather, IssueModeMode.CurrentGameMode, out qIsOnline);
+            XmlGameOfflineProfile.GhostDataPair ghostDataPair = XmlGameOfflineProfile.GetTrainingGhostForRacing(raceMode.CurrentTrackName, raceMode.CurrentWeather, raceMode.CurrentGameMode, out qIsOnline);
             GhostData ghostData;
             if (null != ghostDataPair && GhostData.TryLoad(ghostDataPair.Data, out ghostData) && ghostData.Version == 2) mtvGhost = ghostData;
         }
