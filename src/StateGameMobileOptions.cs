@@ -479,9 +479,9 @@ public class StateGameMobileOptions : StateGameOptions
 			{
 				mControlMotionDir = !mControlMotionDir;
 			}
-			float value = mControlMotionPos + deltaTime / 0.8f * (float)(mControlMotionDir ? (-1) : 1);
+			float value = mControlMotionPos + deltaTime / MotionDuration * (float)(mControlMotionDir ? (-1) : 1);
 			mControlMotionPos = Mathf.Clamp(value, -1f, 1f);
-			ImageControls.RotateTo(mControlMotionPos * 20f, true);
+			ImageControls.RotateTo(mControlMotionPos * MotionAngle, true);
 		}
 	}
 
@@ -490,7 +490,7 @@ public class StateGameMobileOptions : StateGameOptions
 		if (!(mIsControlTilt == mIsControlTiltNew))
 		{
 			int num = ((!(mIsControlTilt > mIsControlTiltNew)) ? (-1) : 1);
-			float value = mIsControlTiltNew + deltaTime / 0.3f * (float)num;
+			float value = mIsControlTiltNew + deltaTime / TiltFadeDuration * (float)num;
 			mIsControlTiltNew = Mathf.Clamp(value, 0f, 1f);
 			mButtonCamTilt.SetAlpha(mIsControlTiltNew);
 			SetAlphaRecursive(CanvasSensitivity, mIsControlTiltNew);

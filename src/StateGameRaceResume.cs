@@ -100,8 +100,8 @@ public class StateGameRaceResume : StateGameMenuBar
 
 	public void StartCountdown()
 	{
-		this.countdownEnd = Core.Globals.AppTime() + 3f;
-		this.remainingSeconds = 3;
+		this.countdownEnd = Core.Globals.AppTime() + CountdownSeconds;
+		this.remainingSeconds = CountdownSeconds;
 		if (this.LabelResumeCountdown != null)
 		{
 			this.LabelResumeCountdown.SetText(this.remainingSeconds.ToString());

@@ -80,8 +80,8 @@ public class StateNotificationPopup : State
 		mLastTime = Globals.AppTime();
 		if (mMoving)
 		{
-			float x = mCurrentPos.x + num / 0.3f * mMoveDelta.x;
-			float num2 = mCurrentPos.y + num / 0.3f * mMoveDelta.y;
+			float x = mCurrentPos.x + num / MoveDuration * mMoveDelta.x;
+			float num2 = mCurrentPos.y + num / MoveDuration * mMoveDelta.y;
 			float val = (!(mCurrentPos.y < mTargetPos.y)) ? mTargetPos.y : mCurrentPos.y;
 			float num3 = ((val != mCurrentPos.y) ? mCurrentPos.y : mTargetPos.y);
 			float val2 = ((!(mCurrentPos.x < mTargetPos.x)) ? mTargetPos.x : mCurrentPos.x);
@@ -115,7 +115,7 @@ public class StateNotificationPopup : State
 
 	public bool ShowPopup(string description, string iconPath)
 	{
-		if (mQueue.Count >= 5)
+		if (mQueue.Count >= MaxQueuedPopups)
 		{
 			return false;
 		}

@@ -35,7 +35,7 @@ public class StateToast : State {
 	protected override void OnLateEnable() {
 		base.OnLateEnable();
 		
-		if (this.Visiblity == 0f) this.Visiblity = 2f;
+		if (this.Visiblity == 0f) this.Visiblity = VISIBILITY_DEFAULT;
 
 		this.showFader = new AlphaFader(this.CanvasDialog, FadeInDuration, 1f, StartHiding, 0f, this.Visiblity);
 		this.showFader.Start();

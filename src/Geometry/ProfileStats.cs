@@ -129,7 +129,7 @@ namespace Geometry
 
             str = str + EncodeEmptyStats() + ",";
             str = str + EncodePlayerStats() + ",";
-            str = str + 4;
+            str = str + PlayerStatsVersion;
 
             return str;
         }
@@ -154,7 +154,7 @@ namespace Geometry
 
             str = str + EncodeLocationStats() + ",";
             str = str + EncodePlayerStats() + ",";
-            str = str + 4;
+            str = str + PlayerStatsVersion;
             return str;
         }
 
@@ -241,13 +241,13 @@ namespace Geometry
             int version = ReadInt(decoded, index);
             index += 4;
             // Data from older client differentiate here.
-            if (version < 10)
+            if (version < IgaSwitchVersion)
             {
-                Globals.TraceMessage("found DIGA version " + version + " which precedes IGA switch version " + 10);
+                Globals.TraceMessage("found DIGA version " + version + " which precedes IGA switch version " + IgaSwitchVersion);
                 return DecodeLegacyLocationStats(encoded);
             }
 
-            if (version != 10)
+            if (version != DigaVersion)
             {
                 Globals.ReportErrorCategory(LogCat.DIGA, "DecodeDigaData: version does not match");
                 return false;
@@ -466,7 +466,7 @@ namespace Geometry
                 return false;
             }
 
-            if (stp_version != 4)
+            if (stp_version != PlayerStatsVersion)
             {
                 Globals.ReportErrorCategory(LogCat.DIGA, "ProfileStats:InitFromCommandString: player stats versions do not match");
                 return false;

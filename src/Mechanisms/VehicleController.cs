@@ -44,13 +44,13 @@ namespace Mechanisms
 
 		public float Drag;
 
-		public Suspension[] Wheels = new Suspension[4];
+		public Suspension[] Wheels = new Suspension[WheelCount];
 
 		public VehicleData Data;
 
-		public Rotor[] WheelSims = new Rotor[4];
+		public Rotor[] WheelSims = new Rotor[RotorCount];
 
-		protected AverageConnection[] Axles = new AverageConnection[2];
+		protected AverageConnection[] Axles = new AverageConnection[AxleCount];
 
 		protected Brake[] Brakes = new Brake[2];
 
@@ -82,7 +82,7 @@ namespace Mechanisms
 
 		private Rotor.RotorState[,] rotorHistory = new Rotor.RotorState[4, 2];
 
-		private Rotor.RotorState[] rotorStates = new Rotor.RotorState[4];
+		private Rotor.RotorState[] rotorStates = new Rotor.RotorState[RotorCount];
 
 		protected VehicleState StateCache;
 
@@ -225,7 +225,7 @@ namespace Mechanisms
 		{
 			bool anyContact = false;
 			bool allContact = true;
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < RotorCount; i++)
 			{
 				anyContact |= WheelSims[i].IsClockwise;
 				allContact &= WheelSims[i].IsClockwise;
@@ -331,7 +331,7 @@ namespace Mechanisms
 			TimeSinceFullContact = 0f;
 			EngineScale = 1f;
 			SlipAmount = 0f;
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < WheelCount; i++)
 			{
 				if (WheelSims[i] != null)
 				{
@@ -342,7 +342,7 @@ namespace Mechanisms
 					Wheels[i].Reset();
 				}
 			}
-			for (int i = 0; i < 2; i++)
+			for (int i = 0; i < AxleCount; i++)
 			{
 				if (Axles[i] != null)
 				{
@@ -404,7 +404,7 @@ namespace Mechanisms
 				StateCache.GearIndex = Transmission.CurrentGear;
 			}
 			float maxSlip = 0f;
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < RotorCount; i++)
 			{
 				Rotor rotor = WheelSims[i];
 				if (rotor != null)

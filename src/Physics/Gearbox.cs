@@ -87,8 +87,8 @@ namespace Physics
 		private void ShiftTo(int gear)
 		{
 			CurrentGear = gear;
-			clutchTimer = 0.1f;
-			shiftCooldownTimer = 1.5f;
+			clutchTimer = ClutchDelay;
+			shiftCooldownTimer = ShiftCooldown;
 		}
 
 		private float TorqueAtGear(int gear)

@@ -55,13 +55,13 @@ namespace RaceControls
                 double distanceAlong = gateLength * fraction;
                 if (checkCrash)
                 {
-                    if (distanceAlong > -0.55 && distanceAlong < 0.55)
+                    if (distanceAlong > -CrashMargin && distanceAlong < CrashMargin)
                     {
                         result = FlagPassed.FLAG_CRASHED_LEFT;
                         closePass = true;
                         return true;
                     }
-                    if (distanceAlong > gateLength - 0.55 && distanceAlong < gateLength + 0.55)
+                    if (distanceAlong > gateLength - CrashMargin && distanceAlong < gateLength + CrashMargin)
                     {
                         result = FlagPassed.FLAG_CRASHED_RIGHT;
                         closePass = true;
@@ -71,7 +71,7 @@ namespace RaceControls
                 if (fraction < 0.0)
                 {
                     result = FlagPassed.FLAG_MISSED_LEFT;
-                    if (distanceAlong > -0.75)
+                    if (distanceAlong > -PassMargin)
                     {
                         closePass = true;
                     }
@@ -79,7 +79,7 @@ namespace RaceControls
                 else if (fraction <= 1.0)
                 {
                     result = FlagPassed.FLAG_PASSED;
-                    if (distanceAlong < 0.75 || distanceAlong > gateLength - 0.75)
+                    if (distanceAlong < PassMargin || distanceAlong > gateLength - PassMargin)
                     {
                         closePass = true;
                     }
@@ -87,7 +87,7 @@ namespace RaceControls
                 else
                 {
                     result = FlagPassed.FLAG_MISSED_RIGHT;
-                    if (distanceAlong < gateLength + 0.75)
+                    if (distanceAlong < gateLength + PassMargin)
                     {
                         closePass = true;
                     }

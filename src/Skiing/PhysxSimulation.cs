@@ -45,7 +45,7 @@ namespace Skiing
         {
             Globals.TraceCategoryMessage(LogCat.PHYSICS, "PhysxPrepare", null);
 
-            if (Time.timeScale == 99f)
+            if (Time.timeScale == PhysicsTimeScale)
             {
                 return;
             }
@@ -53,7 +53,7 @@ namespace Skiing
             Time.fixedDeltaTime = fixedStep;
             Time.maximumDeltaTime = maxDeltaTime;
             savedTimeScale = Time.timeScale;
-            Time.timeScale = 99f;
+            Time.timeScale = PhysicsTimeScale;
             prepareTime = Globals.RealtimeSinceStartup();
         }
 
@@ -64,7 +64,7 @@ namespace Skiing
             Time.fixedDeltaTime = 10f;
             Time.maximumDeltaTime = 10f;
 
-            if (Time.timeScale == 99f)
+            if (Time.timeScale == PhysicsTimeScale)
             {
                 Time.timeScale = savedTimeScale;
             }
@@ -72,7 +72,7 @@ namespace Skiing
 
         public void UpdateUnityPhysics()
         {
-            if (Time.timeScale != 99f)
+            if (Time.timeScale != PhysicsTimeScale)
             {
                 return;
             }

@@ -19,7 +19,7 @@ namespace App.Serialization
 		{
 			System.Random random = new System.Random();
 			int i = 0;
-			while (i < 256)
+			while (i < TableSize)
 			{
 				this.permutation[i] = i;
 				this.gradients1D[i] = (random.Next(512) - 256) / 256f;
@@ -38,22 +38,22 @@ namespace App.Serialization
 			while (--i != 0)
 			{
 				int value = this.permutation[i];
-				int swapIndex = random.Next(256);
+				int swapIndex = random.Next(TableSize);
 				this.permutation[i] = this.permutation[swapIndex];
 				this.permutation[swapIndex] = value;
 			}
 			i = 0;
 			while (i < 258)
 			{
-				this.permutation[256 + i] = this.permutation[i];
-				this.gradients1D[256 + i] = this.gradients1D[i];
+				this.permutation[TableSize + i] = this.permutation[i];
+				this.gradients1D[TableSize + i] = this.gradients1D[i];
 				for (int j = 0; j < 2; j++)
 				{
-					this.gradients2D[256 + i, j] = this.gradients2D[i, j];
+					this.gradients2D[TableSize + i, j] = this.gradients2D[i, j];
 				}
 				for (int j = 0; j < 3; j++)
 				{
-					this.gradients3D[256 + i, j] = this.gradients3D[i, j];
+					this.gradients3D[TableSize + i, j] = this.gradients3D[i, j];
 				}
 				i++;
 			}
@@ -171,9 +171,9 @@ namespace App.Serialization
 		}
 		private void Setup(float value, out int b0, out int b1, out float r0, out float r1)
 		{
-			float t = value + 4096f;
-			b0 = ((int)t & 255);
-			b1 = (b0 + 1 & 255);
+			float t = value + Offset;
+			b0 = ((int)t & TableMask);
+			b1 = (b0 + 1 & TableMask);
 			r0 = t - (int)t;
 			r1 = r0 - 1f;
 		}

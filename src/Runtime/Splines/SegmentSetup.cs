@@ -37,7 +37,7 @@ namespace Runtime.Splines {
         }
 
         [SerializeField]
-        private ControlPointSetup[] mControlPoints = new ControlPointSetup[2];
+        private ControlPointSetup[] mControlPoints = new ControlPointSetup[NUM_CONTROL_POINTS];
         public Material SubDivPreviewMaterial;
         public float SubDivisionErrorMultiplier = 1.0f;
 
