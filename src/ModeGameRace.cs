@@ -99,10 +99,9 @@ public class ModeGameRace : ModeRace
 		SoundEmitter[] array = UnityEngine.Object.FindObjectsOfType(typeof(SoundEmitter)) as SoundEmitter[];
 		if (array != null)
 		{
-			SoundEmitter[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				SoundEmitter soundEmitter = array2[i];
+				SoundEmitter soundEmitter = array[i];
 				soundEmitter.StartEmitting = true;
 			}
 		}
@@ -224,10 +223,9 @@ public class ModeGameRace : ModeRace
 		SoundEmitter[] array = UnityEngine.Object.FindObjectsOfType(typeof(SoundEmitter)) as SoundEmitter[];
 		if (array != null)
 		{
-			SoundEmitter[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				SoundEmitter soundEmitter = array2[i];
+				SoundEmitter soundEmitter = array[i];
 				soundEmitter.A(A_1);
 			}
 		}
@@ -427,10 +425,9 @@ public class ModeGameRace : ModeRace
 		RacingLine[] array2 = array as RacingLine[];
 		if (array2 != null && array2.Length != 0)
 		{
-			RacingLine[] array3 = array2;
-			for (int i = 0; i < array3.Length; i++)
+			for (int i = 0; i < array2.Length; i++)
 			{
-				RacingLine racingLine = array3[i];
+				RacingLine racingLine = array2[i];
 				racingLine.enabled = A_1;
 			}
 		}
@@ -535,10 +532,9 @@ public class ModeGameRace : ModeRace
 		{
 			return true;
 		}
-		ShaderDatabase[] array3 = array2;
-		for (int i = 0; i < array3.Length; i++)
+		for (int i = 0; i < array2.Length; i++)
 		{
-			ShaderDatabase shaderDatabase = array3[i];
+			ShaderDatabase shaderDatabase = array2[i];
 			shaderDatabase.ClearPreviews();
 		}
 		return true;
@@ -552,10 +548,9 @@ public class ModeGameRace : ModeRace
 		{
 			return true;
 		}
-		ShaderDatabase[] array3 = array2;
-		for (int i = 0; i < array3.Length; i++)
+		for (int i = 0; i < array2.Length; i++)
 		{
-			ShaderDatabase shaderDatabase = array3[i];
+			ShaderDatabase shaderDatabase = array2[i];
 			shaderDatabase.ShowMaterialPreviews();
 		}
 		return true;
@@ -664,10 +659,9 @@ public class ModeGameRace : ModeRace
 			GameObject[] array = GameObject.FindGameObjectsWithTag("DisableOnLowEndGPU");
 			if (array != null)
 			{
-				GameObject[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < array.Length; i++)
 				{
-					GameObject obj = array2[i];
+					GameObject obj = array[i];
 					UnityEngine.Object.Destroy(obj);
 				}
 			}

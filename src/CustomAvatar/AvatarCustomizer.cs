@@ -133,11 +133,10 @@ namespace CustomAvatar
 						Texture2D texture2D = new Texture2D(textureBakeryValueKey.width, textureBakeryValueKey.height, textureBakeryValueKey.format, true);
 						texture2D.filterMode = textureBakeryValueKey.filterMode;
 						texture2D.wrapMode = textureBakeryValueKey.wrapMode;
-						Texture2D tex = texture2D;
-						tex.SetPixels32(textureBakeryValueKey.GetPixels32());
-						tex.Apply();
+						texture2D.SetPixels32(textureBakeryValueKey.GetPixels32());
+						texture2D.Apply();
 
-						cachedTexture = s_cachedTextures.Add(texKey, tex);
+						cachedTexture = s_cachedTextures.Add(texKey, texture2D);
 					}
 					else
 					{

@@ -736,8 +736,7 @@ namespace Skiing
 			}
 			else
 			{
-				FeatureMap[] array = components;
-				foreach (FeatureMap featureMap in array)
+				foreach (FeatureMap featureMap in components)
 				{
 					if (featureMap.Name == "CrashMap")
 					{

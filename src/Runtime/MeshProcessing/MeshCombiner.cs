@@ -78,7 +78,6 @@ namespace Runtime.MeshProcessing
 			Debug.Log("Combining Meshes (all)...");
 
 			Renderer[] rendererArr = (target ?? transform).GetComponentsInChildren<Renderer>();
-			Renderer[] rendererArrF = rendererArr;
 
 			var filteredArr = new System.Func<Renderer, bool>(
                 r =>
@@ -87,7 +86,7 @@ namespace Runtime.MeshProcessing
 
 			
 
-			var filteredRendererArr = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(rendererArrF, filteredArr));
+			var filteredRendererArr = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(rendererArr, filteredArr));
 			return CombineRendererList(filteredRendererArr);
 		}
 

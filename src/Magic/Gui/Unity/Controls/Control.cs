@@ -113,10 +113,9 @@ namespace Magic.Gui.Unity.Controls
         protected Control(Control control)
         {
             FieldInfo[] array = Globals.GetAllFields(base.GetType()).ToArray();
-            FieldInfo[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            for (int i = 0; i < array.Length; i++)
             {
-                FieldInfo fieldInfo = array2[i];
+                FieldInfo fieldInfo = array[i];
                 object value = fieldInfo.GetValue(control);
                 if (value != null && value is GUIStyle)
                 {
