@@ -60,11 +60,8 @@ public class ShadowBlobCaster : MonoBehaviour
 	}
 
 	public void                      OnEnable() {
-		if (blob == null && decalMesh != null) {
-			CreateBlob();
-			decalMesh.AddDecal(blob);
-		} else
-			CreateBlob();
+		CreateBlob();
+		if (decalMesh != null) decalMesh.AddDecal(blob);
 	}
 
 	private void                     CreateBlob() {
