@@ -1,6 +1,7 @@
 #region
 
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 #endregion
@@ -54,6 +55,11 @@ namespace Markup {
             return this;
         }
 
+        // a list of numbers as the readers take it: "[1.5,2]", whatever the device's decimal separator
+        private static string Bracketed(params float[] values) {
+            return "[" + string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture))) + "]";
+        }
+
         public XmlBuilder SetValue(float value) {
             CurrentElement.InnerText = value.ToString();
             return this;
@@ -86,7 +92,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetVector2(Vector2 value) {
-            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "]");
+            SetValue(Bracketed(value.x, value.y));
             return this;
         }
 
@@ -96,7 +102,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetVector3(Vector3 value) {
-            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.z.ToString(CultureInfo.InvariantCulture) + "]");
+            SetValue(Bracketed(value.x, value.y, value.z));
             return this;
         }
 
@@ -106,7 +112,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetVector4(Vector4 value) {
-            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.z.ToString(CultureInfo.InvariantCulture) + "," + value.w.ToString(CultureInfo.InvariantCulture) + "]");
+            SetValue(Bracketed(value.x, value.y, value.z, value.w));
             return this;
         }
 
@@ -116,7 +122,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetQuaternion(Quaternion value) {
-            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.z.ToString(CultureInfo.InvariantCulture) + "," + value.w.ToString(CultureInfo.InvariantCulture) + "]");
+            SetValue(Bracketed(value.x, value.y, value.z, value.w));
             return this;
         }
 
@@ -126,7 +132,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetColor(Color value) {
-            SetValue("[" + value.r.ToString(CultureInfo.InvariantCulture) + "," + value.g.ToString(CultureInfo.InvariantCulture) + "," + value.b.ToString(CultureInfo.InvariantCulture) + "," + value.a.ToString(CultureInfo.InvariantCulture) + "]");
+            SetValue(Bracketed(value.r, value.g, value.b, value.a));
             return this;
         }
 
@@ -136,7 +142,7 @@ namespace Markup {
         }
 
         public XmlBuilder SetRect(Rect value) {
-            SetValue("[" + value.x.ToString(CultureInfo.InvariantCulture) + "," + value.y.ToString(CultureInfo.InvariantCulture) + "," + value.width.ToString(CultureInfo.InvariantCulture) + "," + value.height.ToString(CultureInfo.InvariantCulture) + "]");
+            SetValue(Bracketed(value.x, value.y, value.width, value.height));
             return this;
         }
 
