@@ -37,6 +37,10 @@ public class PhysicsTests
         Vector2d v = new Vector2d(3, 4);
         Near(5, v.NormalizeInPlace());
         Near(0.8, Vector2d.Dot(v, Vector2d.Up));
+        Vector2d a = new Vector2d(1, 5), b = new Vector2d(4, 2);
+        Assert.Equal(new Vector2d(4, 5), Vector2d.Maximum(a, b));
+        Assert.Equal(new Vector2d(1, 2), Vector2d.Minimum(a, b));
+        Assert.Equal(new Vector2d(-3, 3), Vector2d.Subtract2(a, b));
     }
 
     static Collider2 Place(PhysicsManager world, AirModel shape, Vector3D position, bool gravity = false, bool excluded = false)

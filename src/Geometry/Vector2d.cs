@@ -213,8 +213,8 @@ namespace Geometry
 
         public static void MaximumTo(ref Vector2d left, ref Vector2d right, out Vector2d result)
         {
-            result.X = ((left.X < right.X) ? left.X : right.X);
-            result.Y = ((left.Y < right.Y) ? left.Y : right.Y);
+            result.X = ((left.X > right.X) ? left.X : right.X);
+            result.Y = ((left.Y > right.Y) ? left.Y : right.Y);
         }
 
         public static Vector2d Minimum(Vector2d left, Vector2d right)
@@ -225,8 +225,8 @@ namespace Geometry
 
         public static void MinimumTo(ref Vector2d left, ref Vector2d right, out Vector2d result)
         {
-            result.X = ((left.X > right.X) ? left.X : right.X);
-            result.Y = ((left.Y > right.Y) ? left.Y : right.Y);
+            result.X = ((left.X < right.X) ? left.X : right.X);
+            result.Y = ((left.Y < right.Y) ? left.Y : right.Y);
         }
 
         public void SetZero()
@@ -271,7 +271,7 @@ namespace Geometry
 
         public static Vector2d Subtract2(Vector2d left, Vector2d right)
         {
-            Add(ref left, ref right, out var result);
+            Subtract(ref left, ref right, out var result);
             return result;
         }
 
