@@ -165,7 +165,7 @@ public class StateGameMenuMain : StateGameMenuBar
 			ScriptSoundGroup music = menuMusic.GetComponent<ScriptSoundGroup>();
 			if (music != null)
 			{
-				music.PlayInternal();
+				music.StopPlayback();
 			}
 		}
 	}

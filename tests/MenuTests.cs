@@ -76,6 +76,11 @@ public class MenuTests : GameTest
         Assert.True(State.EnsureRoot<StateGameAvatar>().IsActive());
         Click(menu.ButtonBack); // before the screen has loaded the look: the stored look stays
         Assert.Equal(look, new AvatarAppearance(State.EnsureRoot<ProfileManager>().CurrentProfile.Settings).ToString());
+        GameObject music = new GameObject("Music") { tag = "MenuMusic" };
+        music.AddComponent<AudioSource>().loop = true;
+        music.AddComponent<ScriptSoundGroup>().PlayInternal();
+        menu.StopMenuMusic();
+        Assert.False(music.GetComponent<AudioSource>().isPlaying);
         Click(menu.ButtonPlay);
         Assert.False(menu.IsActive());
         Assert.IsType<StateGameMobileMenuModeSelection>(State.EnsureRoot<ModeGameMenu>().ChildList.Single());
